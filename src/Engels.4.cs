@@ -6,7 +6,7 @@ namespace BeldeRel
     /// <summary>
     /// The English that Maatje understands and speaks, when English is chosen.
     /// </summary>
-    internal static class Engels
+    internal static partial class Engels
     {
         /// <summary>
         /// A fixed "en-US" culture, so English replies use the same number and date format on every

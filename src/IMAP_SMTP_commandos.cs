@@ -131,7 +131,7 @@ namespace BeldeRel
     {
         public string Naam = "";
         public long Grootte;
-        public object Item;
+        public dynamic Item;
         public byte[] Inhoud;
         public MailBron Bron;
     }
@@ -143,7 +143,7 @@ namespace BeldeRel
         public bool Gelezen = true, HeeftBijlage;
         public string Tekst;       // pas bekend na laden
         public List<MailBijlage> Bijlagen; // pas bekend na laden
-        public object Item;
+        public dynamic Item;
         public MailBron Bron;      // welke bron dit bericht beheert
     }
 

@@ -429,7 +429,7 @@ namespace BeldeRel
         public bool HeleDag;
         public bool Herhaalt;
         public string Onderwerp = "", Plek = "";
-        public object Item;
+        public dynamic Item;
     }
 
     // Een agenda waar Maatje uit leest.

@@ -232,7 +232,7 @@ namespace BeldeRel
         }
 
         /// <summary>Kleine letters zonder accenten en leestekens, zodat namen goed te vergelijken zijn.</summary>
-        private static string Schoon(string t)
+        internal static string Schoon(string t)
         {
             // FormD splits accented letters into a base letter plus a mark, and dropping the
             // NonSpacingMark characters removes the accents: "café" becomes "cafe". Every other
@@ -249,7 +249,7 @@ namespace BeldeRel
         /// (a+1)×(b+1) table, which is why callers only compare words that are already close in
         /// length.
         /// </summary>
-        private static int Verschil(string a, string b)
+        internal static int Verschil(string a, string b)
         {
             var d = new int[a.Length + 1, b.Length + 1];
             for (int i = 0; i <= a.Length; i++) d[i, 0] = i;

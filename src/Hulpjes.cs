@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace BeldeRel
+{
+    /// <summary>
+    /// Kleine hulpjes die overal gebruikt worden: tekst vergelijken, instellingen en lijsten
+    /// bewaren, programma's starten en werk op de achtergrond doen. De Windows-hulpjes
+    /// (geluid, scherm, register, toetsen) staan in Hulpjes.Windows.cs.
+    /// </summary>
+    internal static partial class Hulpjes
+    {
+        // ---------------------------------------------------------------- tekst
+
+        /// <summary>Kleine letters zonder accenten en leestekens, met enkele spaties.</summary>
+        public static string Normaliseer(string tekst) { return MediaPlayer.Schoon(tekst); }
+
+        /// <summary>
+        /// De bewerkingsafstand tussen a en b. Is die groter dan max, dan komt er max + 1 terug,
+        /// zonder de hele tabel uit te rekenen voor woorden die in lengte al te ver uit elkaar liggen.
+        /// </summary>
+        public static int Afstand(string a, string b, int max)
+        {
+            if (Math.Abs(a.Length - b.Length) > max) return max + 1;
+            int d = MediaPlayer.Verschil(a, b);
+            return d <= max ? d : max + 1;
+        }
+
+        /// <summary>Waar als een van de woorden ergens in t staat (ook als deel van een woord).</summary>
+        public static bool Bevat(string t, params string[] woorden)
+        {
+            foreach (string w in woorden) if (t.Contains(w)) return true;
+            return false;
+        }
+
+        /// <summary>Waar als w als heel woord in t staat.</summary>
+        public static bool Woord(string t, string w) { return (" " + t + " ").Contains(" " + w + " "); }
+
+        /// <summary>Het eerste getal in de tekst, of -1 als er geen getal in staat.</summary>
+        public static int ZoekGetal(string t)
+        {
+            Match m = Regex.Match(t ?? "", "[0-9]+");
+            if (!m.Success) return -1;
+            int g;
+            return int.TryParse(m.Value, out g) ? g : int.MaxValue;
+        }
+
+        /// <summary>De laatste regels van een uitvoer, achter elkaar als één zin.</summary>
+        public static string LaatsteRegels(string tekst, int aantal)
+        {
+            var regels = new List<string>();
+            foreach (string r in (tekst ?? "").Replace("\0", "").Split('\r', '\n'))
+                if (r.Trim().Length > 0) regels.Add(r.Trim());
+            return string.Join(" ", regels.GetRange(Math.Max(0, regels.Count - aantal), Math.Min(aantal, regels.Count)).ToArray());
+        }
+
+        // ---------------------------------------------------------------- instellingen en lijsten
+
+        private static readonly object instellingSlot = new object();
+        private static Dictionary<string, string> instellingen;
+
+        /// <summary>De map waarin Maatje zijn instellingen en lijsten bewaart. Wordt gemaakt als hij er niet is.</summary>
+        public static string MaatjeMap()
+        {
+            string map = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BeldeRel");
+            try { Directory.CreateDirectory(map); } catch { }
+            return map;
+        }
+
+        private static string InstellingenBestand { get { return Path.Combine(MaatjeMap(), "instellingen.txt"); } }
+
+        private static Dictionary<string, string> Instellingen()
+        {
+            if (instellingen != null) return instellingen;
+            var d = new Dictionary<string, string>();
+            foreach (string[] rij in LeesLijst("instellingen.txt"))
+                if (rij.Length >= 2) d[rij[0]] = rij[1];
+            instellingen = d;
+            return d;
+        }
+
+        /// <summary>Een bewaarde instelling, of standaard als die nooit bewaard is. Een leeg bewaarde waarde blijft leeg.</summary>
+        public static string Instelling(string naam, string standaard = "")
+        {
+            lock (instellingSlot)
+            {
+                string w;
+                return Instellingen().TryGetValue(naam, out w) ? w : standaard;
+            }
+        }
+
+        /// <summary>Bewaart een instelling meteen. Null wist hem.</summary>
+        public static void ZetInstelling(string naam, string waarde)
+        {
+            lock (instellingSlot)
+            {
+                var d = Instellingen();
+                if (waarde == null) d.Remove(naam); else d[naam] = waarde;
+                var lijst = new List<string[]>();
+                foreach (var kv in d) lijst.Add(new string[] { kv.Key, kv.Value });
+                SchrijfLijst("instellingen.txt", lijst);
+            }
+        }
+
+        private static string Inpakken(string veld)
+        {
+            return (veld ?? "").Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\r", "\\r").Replace("\n", "\\n");
+        }
+
+        private static string Uitpakken(string veld)
+        {
+            var sb = new StringBuilder();
+            for (int i = 0; i < veld.Length; i++)
+            {
+                char c = veld[i];
+                if (c == '\\' && i + 1 < veld.Length)
+                {
+                    char n = veld[++i];
+                    sb.Append(n == 't' ? '\t' : n == 'r' ? '\r' : n == 'n' ? '\n' : n);
+                }
+                else sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>Een lijst uit MaatjeMap(): een rij per regel, velden gescheiden door tabs. Geen bestand: een lege lijst.</summary>
+        public static List<string[]> LeesLijst(string bestand)
+        {
+            var lijst = new List<string[]>();
+            try
+            {
+                string pad = Path.Combine(MaatjeMap(), bestand);
+                if (!File.Exists(pad)) return lijst;
+                foreach (string regel in File.ReadAllLines(pad, Encoding.UTF8))
+                {
+                    if (regel.Length == 0) continue;
+                    string[] velden = regel.Split('\t');
+                    for (int i = 0; i < velden.Length; i++) velden[i] = Uitpakken(velden[i]);
+                    lijst.Add(velden);
+                }
+            }
+            catch { }
+            return lijst;
+        }
+
+        /// <summary>Schrijft een lijst in MaatjeMap() (eerst naar een tijdelijk bestand). Onwaar als het niet lukte.</summary>
+        public static bool SchrijfLijst(string bestand, List<string[]> lijst)
+        {
+            try
+            {
+                string pad = Path.Combine(MaatjeMap(), bestand);
+                var regels = new List<string>();
+                foreach (string[] rij in lijst) regels.Add(string.Join("\t", Array.ConvertAll(rij, Inpakken)));
+                File.WriteAllLines(pad + ".nieuw", regels, new UTF8Encoding(false));
+                if (File.Exists(pad)) File.Delete(pad);
+                File.Move(pad + ".nieuw", pad);
+                return true;
+            }
+            catch { return false; }
+        }
+
+        /// <summary>Een lijst uit MaatjeMap() met velden gescheiden door een streep (|).</summary>
+        public static List<string[]> LeesLijstMetStreep(string bestand)
+        {
+            var lijst = new List<string[]>();
+            try
+            {
+                string pad = Path.Combine(MaatjeMap(), bestand);
+                if (File.Exists(pad))
+                    foreach (string regel in File.ReadAllLines(pad, Encoding.UTF8))
+                        if (regel.Trim().Length > 0) lijst.Add(regel.Split('|'));
+            }
+            catch { }
+            return lijst;
+        }
+
+        // ---------------------------------------------------------------- ongedaan maken
+
+        private static readonly List<Action> terugStappen = new List<Action>();
+        private static string terugWat;
+        private static string terugBeurt;
+        private static bool bezigMetTerug;
+
+        /// <summary>De vraag waarbij de volgende stappen horen. Het venster zet hem bij elke beurt.</summary>
+        public static string Beurt = "";
+
+        /// <summary>Onthoudt hoe een verandering terug kan. Stappen uit dezelfde beurt horen bij elkaar.</summary>
+        public static void Onthoud(Action terug)
+        {
+            lock (terugStappen)
+            {
+                if (bezigMetTerug || terug == null) return;
+                if (!ReferenceEquals(terugBeurt, Beurt)) { terugStappen.Clear(); terugBeurt = Beurt; terugWat = Beurt; }
+                terugStappen.Add(terug);
+            }
+        }
+
+        /// <summary>Wat het laatst veranderd is, of null als er niets ongedaan te maken is.</summary>
+        public static string LaatsteVerandering()
+        {
+            lock (terugStappen)
+            {
+                if (terugStappen.Count == 0) return null;
+                return string.IsNullOrEmpty(terugWat) ? Engels.T("de laatste verandering", "the last change") : terugWat;
+            }
+        }
+
+        /// <summary>Zet de laatste verandering terug, nieuwste stap eerst. Waar als alles lukte.</summary>
+        public static bool MaakOngedaan()
+        {
+            List<Action> stappen;
+            lock (terugStappen)
+            {
+                stappen = new List<Action>(terugStappen);
+                terugStappen.Clear();
+                bezigMetTerug = true;
+            }
+            bool goed = stappen.Count > 0;
+            try
+            {
+                for (int i = stappen.Count - 1; i >= 0; i--)
+                {
+                    try { stappen[i](); } catch { goed = false; }
+                }
+            }
+            finally { lock (terugStappen) bezigMetTerug = false; }
+            return goed;
+        }
+
+        // ---------------------------------------------------------------- programma's
+
+        /// <summary>Start een programma, bestand of adres met Windows' shell. Onwaar als het niet lukte.</summary>
+        public static bool Start(string bestand, string argumenten = "")
+        {
+            if (string.IsNullOrEmpty(bestand)) return false;
+            try
+            {
+                if (Path.IsPathRooted(bestand) && !File.Exists(bestand) && !Directory.Exists(bestand)) return false;
+                using (Process.Start(new ProcessStartInfo(bestand, argumenten ?? "") { UseShellExecute = true })) { }
+                return true;
+            }
+            catch { return false; }
+        }
+
+        /// <summary>Opent een adres, bestand of map met het standaardprogramma.</summary>
+        public static void Open(string adres) { Start(adres); }
+
+        public static bool Draai(string programma, string argumenten)
+        {
+            string uitvoer;
+            return Draai(programma, argumenten, out uitvoer);
+        }
+
+        /// <summary>Draait een opdrachtregelprogramma verborgen en wacht (hoogstens 2 minuten). Waar bij afsluitcode 0.</summary>
+        public static bool Draai(string programma, string argumenten, out string uitvoer)
+        {
+            uitvoer = "";
+            try
+            {
+                var psi = new ProcessStartInfo(programma, argumenten ?? "")
+                {
+                    UseShellExecute = false, CreateNoWindow = true,
+                    RedirectStandardOutput = true, RedirectStandardError = true
+                };
+                try
+                {
+                    Encoding oem = Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
+                    psi.StandardOutputEncoding = oem; psi.StandardErrorEncoding = oem;
+                }
+                catch { }
+                using (Process p = Process.Start(psi))
+                {
+                    var fout = p.StandardError.ReadToEndAsync();
+                    string uit = p.StandardOutput.ReadToEnd();
+                    if (!p.WaitForExit(120000)) { try { p.Kill(); } catch { } uitvoer = uit; return false; }
+                    uitvoer = uit + fout.Result;
+                    return p.ExitCode == 0;
+                }
+            }
+            catch { return false; }
+        }
+
+        /// <summary>Waar als er een proces met deze naam (zonder .exe) draait.</summary>
+        public static bool Draait(string proces)
+        {
+            try
+            {
+                Process[] l = Process.GetProcessesByName(proces);
+                foreach (Process p in l) p.Dispose();
+                return l.Length > 0;
+            }
+            catch { return false; }
+        }
+
+        /// <summary>Stopt alle processen met deze naam.</summary>
+        public static void Stop(string proces)
+        {
+            try
+            {
+                foreach (Process p in Process.GetProcessesByName(proces))
+                {
+                    try { p.Kill(); p.WaitForExit(3000); } catch { }
+                    p.Dispose();
+                }
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// Draait een cmd-opdracht als beheerder (Windows vraagt toestemming) en wacht tot hij klaar is.
+        /// De uitvoer gaat via een tijdelijk bestand, want een verhoogd proces kan niet omgeleid worden.
+        /// </summary>
+        public static BeheerUitkomst AlsBeheerder(string opdracht)
+        {
+            var u = new BeheerUitkomst();
+            string bestand = Path.Combine(Path.GetTempPath(), "maatje-beheer-" + Guid.NewGuid().ToString("N") + ".txt");
+            try
+            {
+                var psi = new ProcessStartInfo("cmd.exe", "/c \"(" + opdracht + ") > \"" + bestand + "\" 2>&1\"")
+                {
+                    UseShellExecute = true, Verb = "runas", WindowStyle = ProcessWindowStyle.Hidden
+                };
+                using (Process p = Process.Start(psi))
+                {
+                    p.WaitForExit();
+                    u.Code = p.ExitCode;
+                    u.Gelukt = u.Code == 0;
+                }
+                if (File.Exists(bestand))
+                {
+                    byte[] b = File.ReadAllBytes(bestand);
+                    // sfc schrijft UTF-16: dan staan er nullen tussen de letters.
+                    bool utf16 = b.Length > 1 && (b[1] == 0 || (b[0] == 0xFF && b[1] == 0xFE));
+                    u.Uitvoer = utf16 ? Encoding.Unicode.GetString(b) : Encoding.Default.GetString(b);
+                }
+            }
+            catch (System.ComponentModel.Win32Exception e) when (e.NativeErrorCode == 1223) { u.Geweigerd = true; }
+            catch { u.Mislukt = true; }
+            finally { try { File.Delete(bestand); } catch { } }
+            return u;
+        }
+
+        /// <summary>Zet een tekst in Kladblok, met de titel als bestandsnaam.</summary>
+        public static bool InKladblok(string titel, string tekst)
+        {
+            try
+            {
+                string naam = string.Join("_", (titel ?? "Maatje").Split(Path.GetInvalidFileNameChars()));
+                string map = Path.Combine(Path.GetTempPath(), "Maatje");
+                Directory.CreateDirectory(map);
+                string pad = Path.Combine(map, naam + ".txt");
+                File.WriteAllText(pad, tekst ?? "", new UTF8Encoding(true));
+                return Start("notepad.exe", "\"" + pad + "\"");
+            }
+            catch { return false; }
+        }
+
+        /// <summary>Zet de tijd voor slaapstand of scherm uit (powercfg, aan het stopcontact en op de batterij). 0 = nooit.</summary>
+        public static bool Powercfg(string instelling, int minuten)
+        {
+            bool ac = Draai("powercfg.exe", "/change " + instelling + "-ac " + minuten);
+            Draai("powercfg.exe", "/change " + instelling + "-dc " + minuten);
+            return ac;
+        }
+
+        // ---------------------------------------------------------------- venster en achtergrond
+
+        /// <summary>De synchronisatie van het venster (null zonder venster).</summary>
+        public static SynchronizationContext UiContext;
+        /// <summary>Laat Maatje iets zeggen uit zichzelf (gezet door het venster).</summary>
+        public static Action<string> Melder;
+        /// <summary>Zegt een tekst letterlijk, zonder vertalen of makkelijker maken (gezet door het venster).</summary>
+        public static Action<string> LetterlijkMelder;
+        /// <summary>Het venster waar de gebruiker was voordat Maatje naar voren kwam.</summary>
+        public static IntPtr VorigVenster = IntPtr.Zero;
+        /// <summary>Het laatste dat Maatje zei.</summary>
+        public static string LaatsteAntwoord = "";
+        public static Action Ververs;
+        public static Action<string> OpenTekst;
+        public static Action OpenSneltoets;
+        public static Func<bool> SneltoetsWeg;
+        public static Func<string> SneltoetsTekst;
+
+        /// <summary>Doet werk op de achtergrond en zegt de uitkomst als het klaar is.</summary>
+        public static void InAchtergrond(Func<string> werk)
+        {
+            var t = new Thread(() =>
+            {
+                string uit;
+                try { uit = werk(); }
+                catch { uit = "Er ging iets mis."; }
+                if (!string.IsNullOrEmpty(uit)) MeldVanuitAchtergrond(uit);
+            });
+            t.IsBackground = true;
+            try { t.SetApartmentState(ApartmentState.STA); } catch { }
+            t.Start();
+        }
+
+        /// <summary>Zegt een tekst uit een andere thread via het venster.</summary>
+        public static void MeldVanuitAchtergrond(string tekst) { Meld(Melder, tekst); }
+
+        /// <summary>Zegt een tekst uit een andere thread letterlijk, zonder vertaling of makkelijke taal.</summary>
+        public static void MeldLetterlijkVanuitAchtergrond(string tekst) { Meld(LetterlijkMelder, tekst); }
+
+        private static void Meld(Action<string> melder, string tekst)
+        {
+            try
+            {
+                if (melder == null) return;
+                if (UiContext != null) UiContext.Post(delegate { try { melder(tekst); } catch { } }, null);
+                else melder(tekst);
+            }
+            catch { }
+        }
+    }
+}
