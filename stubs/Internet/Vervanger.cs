@@ -35,6 +35,9 @@ namespace BeldeRel.Vervanger
         public int Code = 200;
         public string Soort = "application/json; charset=utf-8";
         public string Tekst = "";
+        /// <summary>Als dit 0 of meer is: zoveel nul-bytes in plaats van Tekst (voor de snelheidstest).</summary>
+        public long Nullen = -1;
+        public NameValueCollection Koppen = new NameValueCollection();
 
         public static Uitkomst Json(object o) { return new Uitkomst { Tekst = new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Serialize(o) }; }
         public static Uitkomst Xml(string xml) { return new Uitkomst { Soort = "application/rss+xml; charset=utf-8", Tekst = xml }; }
@@ -53,7 +56,7 @@ namespace BeldeRel.Vervanger
         protected static List<string[]> Gegevens(string bestand)
         {
             var l = new List<string[]>();
-            string pad = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Data", bestand);
+            string pad = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", bestand);
             foreach (string r in File.ReadAllLines(pad, Encoding.UTF8))
                 if (r.Trim().Length > 0 && !r.StartsWith("#")) l.Add(r.Split('|'));
             return l;
@@ -113,7 +116,8 @@ namespace BeldeRel.Vervanger
                     Vraag = HttpUtility.ParseQueryString(c.Request.Url.Query),
                     Koppen = c.Request.Headers
                 };
-                using (var r = new StreamReader(c.Request.InputStream, Encoding.UTF8)) v.Inhoud = r.ReadToEnd();
+                if (c.Request.ContentLength64 > 1000000) c.Request.InputStream.CopyTo(Stream.Null);
+                else using (var r = new StreamReader(c.Request.InputStream, Encoding.UTF8)) v.Inhoud = r.ReadToEnd();
                 u = null;
                 foreach (Dienst d in diensten)
                     if (Array.IndexOf(d.Hosts, v.Host) >= 0 && (u = d.Beantwoord(v)) != null) break;
@@ -122,11 +126,22 @@ namespace BeldeRel.Vervanger
             catch (Exception e) { u = new Uitkomst { Code = 500, Soort = "text/plain", Tekst = e.ToString() }; }
             try
             {
-                byte[] b = Encoding.UTF8.GetBytes(u.Tekst);
                 c.Response.StatusCode = u.Code;
                 c.Response.ContentType = u.Soort;
-                c.Response.ContentLength64 = b.Length;
-                c.Response.OutputStream.Write(b, 0, b.Length);
+                c.Response.Headers.Add(u.Koppen);
+                if (u.Nullen >= 0)
+                {
+                    c.Response.ContentLength64 = u.Nullen;
+                    byte[] blok = new byte[65536];
+                    for (long over = u.Nullen; over > 0; over -= blok.Length)
+                        c.Response.OutputStream.Write(blok, 0, (int)Math.Min(blok.Length, over));
+                }
+                else
+                {
+                    byte[] b = Encoding.UTF8.GetBytes(u.Tekst);
+                    c.Response.ContentLength64 = b.Length;
+                    c.Response.OutputStream.Write(b, 0, b.Length);
+                }
                 c.Response.Close();
             }
             catch { }
