@@ -6,12 +6,27 @@ using Xunit;
 // Instellingen, MAATJE_INTERNET en de functielijst zijn gedeeld: de tests draaien na elkaar.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace BeldeRel.Tests
 {
     /// <summary>Gedeelde hulp voor de tests: de internetvervanger en Maatje's antwoord op een zin.</summary>
     internal static class TestHulp
     {
         private static Vervanger.Server server;
+
+        /// <summary>Elke testrun krijgt een eigen, lege map voor Maatje's instellingen en lijsten (MaatjeMap).</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void EigenInstellingenMap()
+        {
+            string map = Path.Combine(Path.GetTempPath(), "maatje-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(map);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", map);
+        }
 
         /// <summary>Start (eenmalig) de internetvervanger en wijst Maatje erheen met MAATJE_INTERNET.</summary>
         public static string Internet()
