@@ -66,6 +66,9 @@ namespace BeldeRel.Tests
             File.Delete(Path.Combine(opnameMap, "starts.txt"));
         }
 
+        /// <summary>Het pad van de opnemer voor deze naam (na NeemStartsOp).</summary>
+        public static string Waar(string naam) { return Path.Combine(opnameMap, naam); }
+
         /// <summary>Wat er sinds NeemStartsOp gestart is, een regel per start (even gewacht op de opnemer).</summary>
         public static string Starts()
         {

@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Threading;
+using Microsoft.Win32;
+using Xunit;
+
+namespace BeldeRel.Tests
+{
+    // Taken van Beheer, Browsers en Maatje zelf, door Functies.Begrijp zoals het venster het doet.
+    public class BeheerEnMaatjeTests
+    {
+        private static string Ja(string zin)
+        {
+            Antwoord a = Functies.Begrijp(zin);
+            Assert.True(a.MoetVragen, "Maatje moet eerst vragen: " + a.Tekst);
+            return a.Doe();
+        }
+
+        [Fact]
+        public void BeheerKlusDraaitAlsBeheerderEnZegtDeUitkomst()
+        {
+            string gemeld = null;
+            var klaar = new AutoResetEvent(false);
+            Hulpjes.Melder = t => { gemeld = t; klaar.Set(); };
+            try
+            {
+                // Zonder cmd.exe (zoals hier) lukt het starten niet.
+                Assert.EndsWith("Windows vraagt zo om toestemming. Kies dan Ja.", Ja("naam van de computer veranderen in Keuken"));
+                Assert.True(klaar.WaitOne(10000));
+                Assert.Equal("Het lukte niet om dit te starten.", gemeld);
+
+                TestHulp.NeemStartsOp("cmd.exe");
+                Ja("naam van de computer veranderen in Keuken");
+                Assert.True(klaar.WaitOne(10000));
+                Assert.Contains("Keuken", gemeld);
+                Assert.Contains("Rename-Computer", TestHulp.Starts());
+            }
+            finally { Hulpjes.Melder = null; }
+        }
+
+        [Fact]
+        public void SysteemherstelStartNaJa()
+        {
+            TestHulp.NeemStartsOp("rstrui.exe");
+            Assert.StartsWith("Systeemherstel is geopend.", Ja("systeemherstel"));
+            Assert.Equal("rstrui.exe \n", TestHulp.Starts());
+        }
+
+        [Fact]
+        public void BrowserVindenEnEenWebsiteOpenen()
+        {
+            TestHulp.NeemStartsOp("firefox");
+            string exe = Path.Combine(Path.GetDirectoryName(TestHulp.Waar("firefox")), "firefox");
+            const string sleutel = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe";
+            using (RegistryKey k = Registry.CurrentUser.CreateSubKey(sleutel)) k.SetValue("", exe);
+            // De browserlijst wordt eenmaal per run gemaakt: opnieuw laten zoeken.
+            var lijst = typeof(BrowserFuncties).GetField("browsers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            lijst.SetValue(null, null);
+            try
+            {
+                Assert.Contains("Firefox", Functies.Begrijp("welke browsers heb ik").Doe());
+                Functies.Begrijp("open nos.nl in firefox").Doe();
+                Assert.Contains("https://nos.nl", TestHulp.Starts());
+            }
+            finally { Registry.CurrentUser.DeleteSubKeyTree(sleutel, false); lijst.SetValue(null, null); }
+        }
+
+        [Fact]
+        public void EigenOpdrachtMakenUitvoerenEnVerwijderen()
+        {
+            Assert.StartsWith("Klaar! Zeg of typ kwaktest", Ja("maak opdracht kwaktest: muis naar het midden, gooi een dobbelsteen"));
+            string uit = Functies.Begrijp("kwaktest").Doe();
+            Assert.Contains("- De muis staat nu in het midden van je scherm.", uit);
+            Assert.Contains("- Ik gooi de dobbelsteen.", uit);
+            Assert.Contains("kwaktest: muis naar het midden, gooi een dobbelsteen", TestHulp.Zeg("mijn opdrachten"));
+            Assert.Equal("De opdracht kwaktest is weg.", Ja("verwijder opdracht kwaktest"));
+        }
+
+        [Fact]
+        public void VasteHerinneringMakenTonenEnVerwijderen()
+        {
+            Assert.StartsWith("Klaar! Ik herinner je elke maandag om 19 uur aan: de vuilnisbak.", Ja("herinner mij elke maandag om 19 uur aan de vuilnisbak"));
+            Assert.Contains("elke maandag om 19 uur: de vuilnisbak", TestHulp.Zeg("mijn herinneringen"));
+            Assert.Equal("De herinnering is weg.", Ja("verwijder herinnering vuilnisbak"));
+            Assert.StartsWith("Je hebt geen herinneringen.", TestHulp.Zeg("mijn herinneringen"));
+        }
+
+        [Fact]
+        public void TaalEnMakkelijkeTaalWisselen()
+        {
+            try
+            {
+                Assert.StartsWith("Maatje now speaks English.", Functies.Begrijp("taal engels").Doe());
+                Assert.Equal("en", Hulpjes.Instelling("taal"));
+                Assert.StartsWith("Makkelijke taal staat aan.", Functies.Begrijp("makkelijke taal aan").Doe());
+                Assert.Equal("aan", Hulpjes.Instelling("makkelijk"));
+            }
+            finally
+            {
+                Hulpjes.ZetInstelling("taal", "auto");
+                Hulpjes.ZetInstelling("makkelijk", "uit");
+            }
+        }
+
+        [Fact]
+        public void HetLaatsteAntwoordKopierenEnBatterijwaarschuwing()
+        {
+            Hulpjes.LaatsteAntwoord = "";
+            Assert.Equal("Er is nog geen antwoord om te kopiëren.", Functies.Begrijp("kopieer het antwoord").Doe());
+            Hulpjes.LaatsteAntwoord = "Het is 10 uur.";
+            Functies.Begrijp("kopieer het antwoord").Doe();
+            Assert.Equal("Het is 10 uur.", System.Windows.Forms.Clipboard.GetText());
+
+            Assert.Equal("De batterijwaarschuwing staat uit.", Functies.Begrijp("batterijwaarschuwing uit").Doe());
+            Assert.Equal("uit", Hulpjes.Instelling("batterijwaarschuwing"));
+            Functies.Begrijp("batterijwaarschuwing aan").Doe();
+        }
+    }
+}
