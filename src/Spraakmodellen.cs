@@ -1,4 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Whisper.net;
+using Whisper.net.Ggml;
 
 namespace BeldeRel
 {
@@ -7,35 +13,341 @@ namespace BeldeRel
     {
         public string Naam = "";
         public long Grootte;
+        // Welk model en welke verkleining Whisper.net downloadt, en onder welke naam het bestand staat.
+        public GgmlType Soort;
+        public QuantizationType Verkleining;
+        public string Bestand = "";
     }
 
-    // Spraakherkenning met Whisper. Nog niet ingevuld (eigen stap).
+    // De spraakmodellen van Whisper: welke er zijn, welke op deze computer staat, en het downloaden.
     internal static class Spraakmodellen
     {
-        public static bool Bezig { get { return false; } }
-        public static int Procent { get { return 0; } }
-        public static Spraakmodel InGebruik() { return null; }
-        public static string Controle() { return ""; }
-        public static void Stop() { }
-        public static Spraakmodel Zoek(string naam) { return null; }
-        public static string Pad(Spraakmodel m) { return null; }
-        public static string Grootte(long bytes) { return ""; }
-        public static void Download(Spraakmodel m, Action<string> melder) { }
-        public static string Uitleg() { return ""; }
+        // De volle versie eerst: die wordt gebruikt als beide er staan.
+        static readonly Spraakmodel[] Lijst =
+        {
+            new Spraakmodel { Naam = "large-v3-turbo", Grootte = 1624555275L, Soort = GgmlType.LargeV3Turbo, Verkleining = QuantizationType.NoQuantization, Bestand = "ggml-large-v3-turbo.bin" },
+            new Spraakmodel { Naam = "large-v3-turbo-q5_0", Grootte = 574041195L, Soort = GgmlType.LargeV3Turbo, Verkleining = QuantizationType.Q5_0, Bestand = "ggml-large-v3-turbo-q5_0.bin" },
+        };
+
+        static readonly object slot = new object();
+        static CancellationTokenSource stopper;
+        static volatile bool bezig;
+        static long binnen, totaal = 1;
+
+        /// <summary>Er loopt een download.</summary>
+        public static bool Bezig { get { return bezig; } }
+
+        /// <summary>Hoeveel procent van de download binnen is (0 zonder download).</summary>
+        public static int Procent { get { return bezig ? (int)Math.Min(99, Interlocked.Read(ref binnen) * 100 / Math.Max(1, totaal)) : 0; } }
+
+        /// <summary>De map met de spraakmodellen.</summary>
+        static string Map() { return Path.Combine(Hulpjes.MaatjeMap(), "spraakmodellen"); }
+
+        /// <summary>Het model dat Maatje gebruikt als je praat, of null als er geen op de computer staat.</summary>
+        public static Spraakmodel InGebruik()
+        {
+            foreach (Spraakmodel m in Lijst) if (Pad(m) != null) return m;
+            return null;
+        }
+
+        public static Spraakmodel Zoek(string naam)
+        {
+            foreach (Spraakmodel m in Lijst) if (m.Naam == naam) return m;
+            return null;
+        }
+
+        /// <summary>Het volledige pad als het model helemaal binnen is, anders null.</summary>
+        public static string Pad(Spraakmodel m)
+        {
+            if (m == null) return null;
+            string pad = Path.Combine(Map(), m.Bestand);
+            try { return File.Exists(pad) && new FileInfo(pad).Length > 0 ? pad : null; }
+            catch { return null; }
+        }
+
+        /// <summary>Een grootte zoals mensen hem lezen: "1,5 GB" of "547 MB".</summary>
+        public static string Grootte(long bytes)
+        {
+            System.Globalization.CultureInfo c = System.Globalization.CultureInfo.GetCultureInfo(Engels.Aan ? "en-US" : "nl-NL");
+            if (bytes >= 1024L * 1024 * 1024) return (bytes / (1024.0 * 1024 * 1024)).ToString("0.0", c) + " GB";
+            if (bytes >= 1024L * 1024) return (bytes / (1024L * 1024)).ToString(c) + " MB";
+            return Math.Max(1, bytes / 1024).ToString(c) + " kB";
+        }
+
+        /// <summary>
+        /// Begint het downloaden op de achtergrond en komt meteen terug. Het bestand komt eerst onder een
+        /// tijdelijke naam binnen en krijgt pas aan het eind zijn echte naam, zodat Pad nooit een half model ziet.
+        /// </summary>
+        public static void Download(Spraakmodel m, Action<string> melder)
+        {
+            if (m == null) return;
+            CancellationTokenSource cts;
+            lock (slot)
+            {
+                if (bezig) return;
+                bezig = true;
+                binnen = 0;
+                totaal = Math.Max(1, m.Grootte);
+                stopper = cts = new CancellationTokenSource();
+            }
+            Thread t = new Thread(() =>
+            {
+                string doel = Path.Combine(Map(), m.Bestand);
+                string deel = doel + ".deel";
+                string bericht = null;
+                try
+                {
+                    Directory.CreateDirectory(Map());
+                    using (Stream bron = WhisperGgmlDownloader.Default.GetGgmlModelAsync(m.Soort, m.Verkleining, cts.Token).GetAwaiter().GetResult())
+                    using (FileStream uit = File.Create(deel))
+                    {
+                        byte[] buffer = new byte[1 << 16];
+                        int n;
+                        while ((n = bron.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            cts.Token.ThrowIfCancellationRequested();
+                            uit.Write(buffer, 0, n);
+                            Interlocked.Add(ref binnen, n);
+                        }
+                    }
+                    cts.Token.ThrowIfCancellationRequested();
+                    if (File.Exists(doel)) File.Delete(doel);
+                    File.Move(deel, doel);
+                    bericht = Engels.T("Het spraakmodel is binnen. Nu versta ik je zelf, ook zonder internet. Druk op F2 en zeg wat je wilt.",
+                                       "The speech model is ready. Now I can understand you myself, without internet. Press F2 and say what you want.");
+                }
+                catch (Exception e)
+                {
+                    try { File.Delete(deel); } catch { }
+                    // Gestopt op verzoek: daar is al iets over gezegd.
+                    if (!cts.IsCancellationRequested)
+                    {
+                        SpraakLog.Schrijf("Spraak", "Downloaden van " + m.Naam + ": " + e.Message);
+                        bericht = Engels.T("Het downloaden van het spraakmodel lukte niet. Kijk of er internet is, en zeg dan nog eens spraakmodel downloaden.",
+                                           "Downloading the speech model didn't work. Check the internet, then say download speech model again.");
+                    }
+                }
+                finally
+                {
+                    lock (slot) { bezig = false; stopper = null; }
+                }
+                if (bericht != null && melder != null) { try { melder(bericht); } catch { } }
+            });
+            t.IsBackground = true;
+            t.Start();
+        }
+
+        /// <summary>Stopt een lopende download; het halve bestand wordt weggegooid. Zonder download doet het niets.</summary>
+        public static void Stop()
+        {
+            lock (slot) { if (stopper != null) stopper.Cancel(); }
+        }
+
+        /// <summary>Welk spraakmodel Maatje gebruikt, of hoe ver de download is.</summary>
+        public static string Uitleg()
+        {
+            if (Bezig)
+                return Engels.T("Ik ben het spraakmodel aan het downloaden. Het is voor " + Procent + " procent binnen. Ik zeg het als het klaar is.",
+                                "I'm downloading the speech model. It's " + Procent + " percent done. I'll tell you when it's done.");
+            Spraakmodel m = InGebruik();
+            if (m != null)
+                return Engels.T("Ik gebruik het spraakmodel " + m.Naam + " (" + Grootte(m.Grootte) + "). Het staat op je computer, dus ik versta je ook zonder internet. Druk op F2 en zeg wat je wilt.",
+                                "I use the speech model " + m.Naam + " (" + Grootte(m.Grootte) + "). It's on your computer, so I understand you without internet too. Press F2 and say what you want.");
+            return Engels.T("Er staat nog geen spraakmodel op je computer. Als je praat, gebruik ik spraaktypen van Windows. Wil je dat ik je zelf versta, ook zonder internet? Zeg dan: spraakmodel downloaden.",
+                            "There's no speech model on your computer yet. When you speak, I use Windows voice typing. Want me to understand you myself, without internet? Then say: download speech model.");
+        }
+
+        /// <summary>Een overzicht van de eigen spraakherkenning: model, het programma van Whisper en de microfoon.</summary>
+        public static string Controle()
+        {
+            StringBuilder tekst = new StringBuilder(Engels.T("Ik heb de spraakherkenning van Maatje gecontroleerd:", "I checked Maatje's own speech recognition:"));
+            Spraakmodel m = InGebruik();
+            tekst.Append("\r\n- ").Append(m != null
+                ? Engels.T("Spraakmodel: " + m.Naam + " staat op je computer (" + Grootte(m.Grootte) + "). Goed.", "Speech model: " + m.Naam + " is on your computer (" + Grootte(m.Grootte) + "). Good.")
+                : Bezig
+                    ? Engels.T("Spraakmodel: ik ben het aan het downloaden, " + Procent + " procent is binnen.", "Speech model: I'm downloading it, " + Procent + " percent done.")
+                    : Engels.T("Spraakmodel: staat er niet. Zeg spraakmodel downloaden.", "Speech model: not there. Say download speech model."));
+
+            string fout = Herkenner.Werkt();
+            tekst.Append("\r\n- ").Append(fout == null
+                ? Engels.T("Het programma voor spraakherkenning: start goed. Goed.", "The speech recognition program: starts fine. Good.")
+                : Engels.T("Het programma voor spraakherkenning: start niet. Installeer Maatje opnieuw.", "The speech recognition program: doesn't start. Reinstall Maatje."));
+
+            tekst.Append("\r\n- ").Append(Opnemer.Microfoons() > 0
+                ? Engels.T("Microfoon: gevonden. Goed.", "Microphone: found. Good.")
+                : Engels.T("Microfoon: niet gevonden. Sluit er een aan.", "Microphone: not found. Connect one."));
+            tekst.Append("\r\n- ").Append(Spraaktypen.MicrofoonGeweigerd()
+                ? Engels.T("Toegang tot de microfoon: staat uit. Zeg microfoon privacy, of zet het aan in Instellingen, Privacy, Microfoon.", "Microphone access: off. Turn it on in Settings, Privacy, Microphone.")
+                : Engels.T("Toegang tot de microfoon: staat aan. Goed.", "Microphone access: on. Good."));
+            return tekst.ToString();
+        }
     }
 
+    // Schrijft spraak uit met Whisper.
     internal static class Herkenner
     {
-        public static string Uitschrijven(string modelPad, float[] samples, string taal, string hint) { throw new NotSupportedException("Spraakherkenning is er nog niet."); }
+        static readonly object slot = new object();
+        // Een model laden duurt lang: elk pad wordt maar één keer geladen.
+        static readonly Dictionary<string, WhisperFactory> geladen = new Dictionary<string, WhisperFactory>();
+
+        /// <summary>
+        /// De tekst van alle stukjes die Whisper hoort. taal "nl"/"en", of "auto" (of leeg) om de taal te laten raden;
+        /// hint (mag null zijn) gaat als voorafgaande tekst mee. Gooit een fout als het niet lukt.
+        /// </summary>
+        public static string Uitschrijven(string modelPad, float[] samples, string taal, string hint)
+        {
+            if (samples == null) throw new ArgumentNullException("samples");
+            if (string.IsNullOrEmpty(modelPad) || !File.Exists(modelPad))
+                throw new FileNotFoundException("Het spraakmodel staat niet op deze computer: " + modelPad, modelPad);
+            lock (slot)
+            {
+                WhisperFactory fabriek;
+                string sleutel = Path.GetFullPath(modelPad);
+                WhisperProcessorBuilder bouwer;
+                if (geladen.TryGetValue(sleutel, out fabriek)) bouwer = fabriek.CreateBuilder();
+                else
+                {
+                    // Whisper laadt het model pas bij CreateBuilder; een model dat niet laadt, wordt niet bewaard.
+                    fabriek = WhisperFactory.FromPath(sleutel);
+                    try { bouwer = fabriek.CreateBuilder(); }
+                    catch { fabriek.Dispose(); throw; }
+                    geladen[sleutel] = fabriek;
+                }
+                StringBuilder tekst = new StringBuilder();
+                bouwer = bouwer.WithSegmentEventHandler(s => tekst.Append(s.Text));
+                bouwer = string.IsNullOrEmpty(taal) || taal == "auto" ? bouwer.WithLanguageDetection() : bouwer.WithLanguage(taal);
+                if (!string.IsNullOrEmpty(hint)) bouwer = bouwer.WithPrompt(hint);
+                using (WhisperProcessor p = bouwer.Build()) p.Process(samples);
+                return tekst.ToString().Trim();
+            }
+        }
+
+        /// <summary>Null als het programma van Whisper op deze computer start, anders de fout.</summary>
+        public static string Werkt()
+        {
+            try { WhisperFactory.GetRuntimeInfo(); return null; }
+            catch (Exception e) { SpraakLog.Schrijf("Spraak", "Whisper start niet: " + e.Message); return e.Message; }
+        }
     }
 
+    // Leest een WAV-bestand als 16 kHz mono.
     internal static class WavLezer
     {
-        public static float[] Lees16kMono(string pad) { throw new NotSupportedException("Het lezen van WAV is er nog niet."); }
+        /// <summary>
+        /// Een RIFF/WAVE-bestand (PCM 16 bit of float 32 bit, mono of meer kanalen) als 16 kHz mono in [-1, 1].
+        /// Kanalen worden gemiddeld, een andere snelheid wordt omgerekend, onbekende stukken overgeslagen.
+        /// Gooit een fout als het geen WAV-bestand is dat ik kan lezen.
+        /// </summary>
+        public static float[] Lees16kMono(string pad)
+        {
+            using (BinaryReader r = new BinaryReader(File.OpenRead(pad)))
+            {
+                long lengte = r.BaseStream.Length;
+                if (lengte < 12 || Encoding.ASCII.GetString(r.ReadBytes(4)) != "RIFF") throw new InvalidDataException("Dit is geen WAV-bestand: " + pad);
+                r.ReadUInt32();
+                if (Encoding.ASCII.GetString(r.ReadBytes(4)) != "WAVE") throw new InvalidDataException("Dit is geen WAV-bestand: " + pad);
+
+                int soort = 0, kanalen = 0, snelheid = 0, bits = 0;
+                while (r.BaseStream.Position + 8 <= lengte)
+                {
+                    string naam = Encoding.ASCII.GetString(r.ReadBytes(4));
+                    long grootte = r.ReadUInt32();
+                    long begin = r.BaseStream.Position;
+                    // Een opname die nog liep kan een te grote lengte hebben: neem wat er is.
+                    grootte = Math.Min(grootte, lengte - begin);
+                    if (naam == "fmt ")
+                    {
+                        soort = r.ReadUInt16();
+                        kanalen = r.ReadUInt16();
+                        snelheid = (int)r.ReadUInt32();
+                        r.ReadUInt32();
+                        r.ReadUInt16();
+                        bits = r.ReadUInt16();
+                        // WAVE_FORMAT_EXTENSIBLE: de echte soort staat vooraan in de SubFormat-GUID.
+                        if (soort == 0xFFFE && grootte >= 26) { r.ReadBytes(8); soort = r.ReadUInt16(); }
+                    }
+                    else if (naam == "data")
+                    {
+                        if (kanalen <= 0 || snelheid <= 0) throw new InvalidDataException("Het WAV-bestand heeft geen geldige indeling: " + pad);
+                        float[] mono = LeesMonsters(r.ReadBytes((int)grootte), soort, kanalen, bits);
+                        return NaarZestienK(mono, snelheid);
+                    }
+                    // Stukken hebben een even lengte: een oneven stuk heeft een opvulbyte.
+                    r.BaseStream.Position = begin + grootte + (grootte & 1);
+                }
+                throw new InvalidDataException("Het WAV-bestand heeft geen geluid: " + pad);
+            }
+        }
+
+        // De monsters van alle kanalen, gemiddeld tot één kanaal.
+        static float[] LeesMonsters(byte[] data, int soort, int kanalen, int bits)
+        {
+            int breedte;
+            if (soort == 1 && bits == 16) breedte = 2;
+            else if (soort == 3 && bits == 32) breedte = 4;
+            else throw new InvalidDataException("Deze WAV-indeling ken ik niet (soort " + soort + ", " + bits + " bits).");
+            int aantal = data.Length / (breedte * kanalen);
+            float[] uit = new float[aantal];
+            for (int i = 0; i < aantal; i++)
+            {
+                float som = 0;
+                for (int k = 0; k < kanalen; k++)
+                {
+                    int plek = (i * kanalen + k) * breedte;
+                    som += breedte == 2 ? BitConverter.ToInt16(data, plek) / 32768f : BitConverter.ToSingle(data, plek);
+                }
+                uit[i] = Math.Max(-1f, Math.Min(1f, som / kanalen));
+            }
+            return uit;
+        }
+
+        // Rekent om naar 16 kHz door lineair tussen de monsters te schatten.
+        static float[] NaarZestienK(float[] bron, int snelheid)
+        {
+            if (snelheid == 16000 || bron.Length == 0) return bron;
+            double stap = snelheid / 16000.0;
+            int aantal = (int)Math.Floor((bron.Length - 1) / stap) + 1;
+            float[] uit = new float[aantal];
+            for (int i = 0; i < aantal; i++)
+            {
+                double plek = i * stap;
+                int links = (int)plek;
+                int rechts = Math.Min(links + 1, bron.Length - 1);
+                double deel = plek - links;
+                uit[i] = (float)(bron[links] * (1 - deel) + bron[rechts] * deel);
+            }
+            return uit;
+        }
     }
 
+    // Een licht ruisfilter dat spraak heel laat.
     internal static class Ruisfilter
     {
-        public static float[] Toepassen(float[] monster) { return monster; }
+        /// <summary>
+        /// Haalt de gelijkspanning weg (het gemiddelde) en het gebrom onder ongeveer 80 Hz. Geeft evenveel
+        /// monsters terug als erin gaan (16 kHz); nooit null.
+        /// </summary>
+        public static float[] Toepassen(float[] monster)
+        {
+            if (monster == null || monster.Length == 0) return new float[0];
+            double gemiddeld = 0;
+            foreach (float m in monster) gemiddeld += m;
+            gemiddeld /= monster.Length;
+
+            // Hoogdoorlaat van de eerste orde bij 80 Hz: y[n] = a * (y[n-1] + x[n] - x[n-1]).
+            double rc = 1.0 / (2 * Math.PI * 80), dt = 1.0 / 16000;
+            double a = rc / (rc + dt);
+            float[] uit = new float[monster.Length];
+            double vorigeX = 0, vorigeY = 0;
+            for (int i = 0; i < monster.Length; i++)
+            {
+                double x = monster[i] - gemiddeld;
+                double y = a * (vorigeY + x - vorigeX);
+                uit[i] = (float)y;
+                vorigeX = x;
+                vorigeY = y;
+            }
+            return uit;
+        }
     }
 }
