@@ -42,6 +42,8 @@ namespace BeldeRel
         public volatile bool Bezig, Klinkt;     // en: het toestel speelt / je hoort al muziek
         public long Frames;                      // en: hoevelijk rondjes zijn omgezet
         public int Piek, SampleRate, Kanalen;
+        public int Kbps;                         // de bitrate van het eerste beeldje, om tijd in bytes om te rekenen
+        public long Vanaf;                       // zoveel bytes verder beginnen (spoelen); 0 als de zender dat niet toestaat
         readonly bool zonderGeluid;             // zelftest: geen uitgang openen
         volatile bool stoppen;
         Stream bron;
@@ -106,8 +108,9 @@ namespace BeldeRel
         IntPtr wave = IntPtr.Zero;
 
         // De verbinding opbouwen; ook over https, en als de zender verwijst.
-        static Stream Open(string url)
+        static Stream Open(string url, long vanaf, out bool vanafGelukt)
         {
+            vanafGelukt = false;
             // The OR adds TLS 1.2 to the protocols already enabled and does not remove any.
             ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
             try
@@ -116,7 +119,11 @@ namespace BeldeRel
                 req.Timeout = 15000;
                 req.ReadWriteTimeout = 30000;
                 req.UserAgent = "BeldeRel";
-                return req.GetResponse().GetResponseStream();
+                // Spoelen: alleen een zender die 206 (een deel) antwoordt, begint echt verderop.
+                if (vanaf > 0) req.AddRange(vanaf);
+                HttpWebResponse antwoord = (HttpWebResponse)req.GetResponse();
+                vanafGelukt = vanaf > 0 && antwoord.StatusCode == HttpStatusCode.PartialContent;
+                return antwoord.GetResponseStream();
             }
             catch (WebException e)
             {
@@ -220,7 +227,9 @@ namespace BeldeRel
             List<IntPtr> geluid = new List<IntPtr>(), gluid = new List<IntPtr>();
             try
             {
-                bron = Open(url);
+                bool vanafGelukt;
+                bron = Open(url, Vanaf, out vanafGelukt);
+                if (!vanafGelukt) Vanaf = 0;
                 byte[] buf = new byte[65536];
                 int vol = 0;
                 bool begin = false;
@@ -252,7 +261,7 @@ namespace BeldeRel
                             // as the start of the stream.
                             if (l2 == 0 || r2 != rate) { p++; continue; }
                             begin = true; rate0 = rate; kanalen0 = kan; kbps = kb;
-                            SampleRate = rate0; Kanalen = kanalen0;
+                            SampleRate = rate0; Kanalen = kanalen0; Kbps = kbps;
                             // het eigen mp3-rechterhand, en het geluid dat eruit komt
                             mp3Formaat = Marshal.AllocHGlobal(30);
                             Marshal.WriteInt16(mp3Formaat, 0, 0x0055);              // MPEGLAYER3
