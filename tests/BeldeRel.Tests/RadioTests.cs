@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace BeldeRel.Tests
+{
+    // Radio luisteren: een zender kiezen en spelen, harder/zachter, wat er op is, uit; podcasts via Radio.Speel.
+    // Onder Mono mislukt de speler zelf (geen msacm32/winmm): hier telt wat Maatje zegt en welke zender gekozen is.
+    public class RadioTests
+    {
+        // Het lijstbestand van de zenders terugzetten zoals het was.
+        private static void MetZenderlijst(System.Action test)
+        {
+            string pad = Path.Combine(Hulpjes.MaatjeMap(), "zenders.txt");
+            byte[] oud = File.Exists(pad) ? File.ReadAllBytes(pad) : null;
+            try { test(); }
+            finally
+            {
+                Functies.Begrijp("radio uit")?.Doe?.Invoke();
+                if (oud != null) File.WriteAllBytes(pad, oud); else File.Delete(pad);
+            }
+        }
+
+        [Fact]
+        public void SpeelRadio2KiestDeZenderEnDeRadioIsTeBedienen()
+        {
+            TestHulp.Internet();   // de speler gaat dan naar de vervanger, nooit naar buiten
+            MetZenderlijst(() =>
+            {
+                Antwoord a = Functies.Begrijp("speel radio 2 af");
+                Assert.StartsWith("Je luistert naar NPO Radio 2.", a.Tekst);
+                a.Doe();
+                Assert.Equal("NPO Radio 2", Radio.Huidig.Naam);
+                // De laatst gespeelde zender staat bovenaan in het lijstbestand; "radio" speelt hem weer.
+                Assert.Equal("NPO Radio 2", Hulpjes.LeesLijst("zenders.txt")[0][0]);
+                Assert.StartsWith("Je luistert naar NPO Radio 2.", TestHulp.Zeg("radio"));
+
+                Antwoord zachter = Functies.Begrijp("radio zachter");
+                int procent = int.Parse(Regex.Match(zachter.Tekst, @"staat nu op (\d+) procent").Groups[1].Value);
+                zachter.Doe();
+                Assert.Equal("De radio staat nu op " + (procent + 20) + " procent.", TestHulp.Zeg("radio harder"));
+
+                Assert.Equal("NPO Radio 2 is live: daarin kun je niet spoelen.", TestHulp.Zeg("spoel 10 minuten vooruit"));
+                Assert.Contains("NPO Radio 2", TestHulp.Zeg("wat hoor ik nu op radio 2"));
+
+                Antwoord uit = Functies.Begrijp("radio uit");
+                Assert.Equal("De radio is uit.", uit.Tekst);
+                uit.Doe();
+                Assert.Null(Radio.Huidig);
+                Assert.Equal("De radio staat al uit.", TestHulp.Zeg("radio uit"));
+                Assert.Equal("De radio staat niet aan. Zeg bijvoorbeeld: speel radio 2.", TestHulp.Zeg("radio harder"));
+            });
+        }
+
+        [Fact]
+        public void PodcastSpeeltViaRadioMaarKomtNietInDeZenderlijst()
+        {
+            TestHulp.Internet();
+            MetZenderlijst(() =>
+            {
+                List<string[]> voor = Hulpjes.LeesLijst("zenders.txt");
+                var z = new Zender { Naam = "Proefpodcast: aflevering 1", Url = "https://podcast.example/aflevering1.mp3", Woorden = new string[0], Tijdelijk = true };
+                Assert.StartsWith("Je luistert naar Proefpodcast: aflevering 1.", Radio.Speel(z));
+                Assert.Same(z, Radio.Huidig);
+                Assert.Equal("Je luistert naar Proefpodcast: aflevering 1.", TestHulp.Zeg("wat hoor ik nu"));
+                List<string[]> na = Hulpjes.LeesLijst("zenders.txt");
+                Assert.DoesNotContain(na, r => r[0].StartsWith("Proefpodcast"));
+                if (voor.Count > 0) Assert.Equal(voor, na);
+                // "radio uit" stopt ook een podcast.
+                Functies.Begrijp("radio uit").Doe();
+                Assert.Null(Radio.Huidig);
+            });
+        }
+
+        [Fact]
+        public void WelkeZendersEnDeZelftest()
+        {
+            string zenders = TestHulp.Zeg("welke zenders");
+            Assert.StartsWith("Deze zenders ken ik: ", zenders);
+            Assert.Contains("NPO Radio 2", zenders);
+            Assert.Contains("100% NL", zenders);
+
+            string uit = Path.GetTempFileName();
+            try
+            {
+                Assert.Equal(0, Radio.Test(uit));
+                Assert.Contains("Alles goed.", File.ReadAllText(uit));
+            }
+            finally { File.Delete(uit); }
+        }
+
+        [Fact]
+        public void OmzettenMeldtPerZenderDeFoutVanDeSpeler()
+        {
+            TestHulp.Internet();
+            string uit = Path.GetTempFileName();
+            try
+            {
+                // Onder Mono geeft de speler geen beeldjes: dan is de uitkomst 1 en staat de fout erbij.
+                int code = Radio.TestOmzetten(uit, new[] { "radio2", "bestaatniet" });
+                string tekst = File.ReadAllText(uit);
+                Assert.Equal(1, code);
+                Assert.Contains("radio2 (NPO Radio 2): ", tekst);
+                Assert.Contains("FOUT  bestaatniet: die zender ken ik niet", tekst);
+            }
+            finally { File.Delete(uit); }
+        }
+    }
+}
