@@ -356,7 +356,7 @@ namespace BeldeRel
             else if (Regex.IsMatch(t, @"\b(?:vanmiddag|middag|this afternoon)\b")) { van = 12; tot = 18; }
             else if (Regex.IsMatch(t, @"\b(?:vanavond|avond|tonight|this evening)\b")) { van = 18; tot = 24; }
             // Wat overblijft na de tijdwoorden is de naam van het programma.
-            string wat = Regex.Replace(Regex.Replace(v.Ruw, @"[^\w\s]", " "), @"\b(?:ik|wil|naar|luister|luisteren|terugluisteren|terug|speel|af|nog|eens|opnieuw|het|de|programma|uitzending|van|vanochtend|vanmorgen|vanmiddag|vanavond|gisteren|vandaag|om|uur|\d+)\b", " ", RegexOptions.IgnoreCase);
+            string wat = Regex.Replace(Regex.Replace(v.Ruw, @"[^\w\s]", " "), @"\b(?:ik|wil|naar|luister|luisteren|terugluisteren|terug|speel|af|nog|eens|opnieuw|het|de|programma|uitzending|van|vanochtend|vanmorgen|vanmiddag|vanavond|gisteren|vandaag|om|uur|from|this|morning|afternoon|evening|tonight|yesterday|today|again|at|listen|to|play|the|\d+)\b", " ", RegexOptions.IgnoreCase);
             wat = Regex.Replace(wat, @"\s+", " ").Trim();
             if (z == null && wat.Length == 0)
                 return Antwoord.Info(Engels.T("Wat wil je terugluisteren? Zeg bijvoorbeeld: luister Spraakmakers van vanochtend terug.",
