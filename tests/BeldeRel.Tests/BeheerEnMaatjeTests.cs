@@ -66,6 +66,15 @@ namespace BeldeRel.Tests
         }
 
         [Fact]
+        public void MaatjeStartMetWindowsAanEnUit()
+        {
+            Assert.Equal("Klaar! Maatje start voortaan vanzelf met Windows.", Ja("start met windows aan"));
+            Assert.True(Hulpjes.StartMetWindows());
+            Ja("start met windows uit");
+            Assert.False(Hulpjes.StartMetWindows());
+        }
+
+        [Fact]
         public void EigenOpdrachtMakenUitvoerenEnVerwijderen()
         {
             Assert.StartsWith("Klaar! Zeg of typ kwaktest", Ja("maak opdracht kwaktest: muis naar het midden, gooi een dobbelsteen"));
