@@ -1,14 +1,390 @@
 using System;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace BeldeRel
 {
-    // Kennisvragen, woonplaats, weer en nieuws (I26, I27, I10, I11). Nog niet ingevuld (eigen stap).
+    /// <summary>
+    /// Kennisvragen uit Wikipedia (I26), de eigen woonplaats (I27), het weerbericht (I10) en het nieuws (I11).
+    /// </summary>
     internal static class Kennis
     {
+        const string Groep = "Internet en verbindingen";
+        static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+        /// <summary>Wanneer het laatst een artikel is voorgelezen (voor "lees verder").</summary>
         public static DateTime WikiTijd = DateTime.MinValue;
-        public static void Registreer() { }
-        public static Antwoord AlsKennisvraag(Vraag v) { return null; }
-        public static string SchonePlaats(string tekst) { return (tekst ?? "").Trim(); }
-        public static int Test(string uitvoer) { return 1; }
+        // Het artikel dat het laatst is voorgelezen, en in welke taal
+        static string titel, taal;
+        // Wat van het artikel nog niet is voorgelezen; null = nog niet opgehaald
+        static string rest;
+
+        public static void Registreer()
+        {
+            Functies.Speciaal("I27", Groep, "Je woonplaats",
+                "mijn woonplaats is Groningen, wat is mijn woonplaats",
+                5, v => IsWoonplaats(v), v => Woonplaats(v));
+            Functies.Speciaal("I26", Groep, "Opzoeken op Wikipedia",
+                "wat is een vulkaan, wie was Rembrandt, vertel over Londen, vertel meer",
+                6, v => IsVerder(v) || Onderwerp(v.Origineel, false) != null, v => Wiki(v));
+            Functies.Speciaal("I10", Groep, "Weerbericht",
+                "weerbericht, hoe wordt het weer morgen, gaat het regenen, weer voor de komende dagen, weer in Londen, weerswaarschuwingen",
+                7, v => IsWeer(v), v => Weer(v));
+            Functies.Speciaal("I11", Groep, "Nieuws",
+                "nieuws, laatste nieuws, sportnieuws, bericht 2, meer nieuws, nieuws over de verkiezingen",
+                7, v => IsNieuws(v), v => Nieuws(v));
+        }
+
+        // ------------------------------------------------------------------ Wikipedia (I26)
+
+        /// <summary>
+        /// Een duidelijke kennisvraag ("wat is een vulkaan", "wie was Rembrandt") als niets anders paste; anders null,
+        /// zodat het verbeteren van tikfouten en de voorstellen nog aan de beurt komen.
+        /// </summary>
+        public static Antwoord AlsKennisvraag(Vraag v)
+        {
+            string onderwerp = Onderwerp(v.Origineel, true);
+            return onderwerp == null ? null : Antwoord.Info(Zoek(onderwerp));
+        }
+
+        static Antwoord Wiki(Vraag v)
+        {
+            if (IsVerder(v))
+            {
+                if (titel == null) return Antwoord.Info(Engels.T("Waarover? Vraag eerst bijvoorbeeld: wat is een vulkaan.", "About what? First ask, for example: what is a volcano."));
+                return Antwoord.Info(Verder());
+            }
+            string onderwerp = Onderwerp(v.Origineel, true);
+            // Via the English keys this is also reached for sentences that are no knowledge question.
+            return onderwerp == null ? null : Antwoord.Info(Zoek(onderwerp));
+        }
+
+        /// <summary>
+        /// Wat er gevraagd wordt: "vertel over Londen", "Rembrandt op wikipedia", en met vraag ook "wat is een vulkaan".
+        /// Null als het geen kennisvraag is.
+        /// </summary>
+        static string Onderwerp(string zin, bool vraag)
+        {
+            string z = Regex.Replace((zin ?? "").Trim(), @"[\s?!.]+$", "");
+            string[] vormen = {
+                @"^(?:zoek\s+)?(.+?)\s+(?:op|in)\s+wikipedia$", @"^wikipedia\s+(?:over\s+|about\s+)?(.+)$",
+                @"^(?:look\s+up|search)\s+(.+?)\s+on\s+wikipedia$",
+                @"^vertel\s+(?:me\s+|mij\s+|eens\s+|iets\s+|wat\s+)*over\s+(.+)$", @"^tell\s+me\s+(?:something\s+|more\s+)?about\s+(.+)$" };
+            string[] vragen = { @"^(?:wat|wie)\s+(?:is|was|zijn|waren)\s+(.+)$", @"^(?:what|who)\s+(?:is|was|are|were)\s+(.+)$" };
+            Match m = null;
+            foreach (string p in vormen) if ((m = Regex.Match(z, p, RegexOptions.IgnoreCase)).Success) break;
+            if (!m.Success && vraag) foreach (string p in vragen) if ((m = Regex.Match(z, p, RegexOptions.IgnoreCase)).Success) break;
+            if (!m.Success) return null;
+            string o = Regex.Replace(m.Groups[1].Value.Trim(), @"^(?:een|de|het|a|an|the)\s+", "", RegexOptions.IgnoreCase).Trim(' ', '"', '\'');
+            // Questions about the user, the computer or "this" are no knowledge questions.
+            string n = Hulpjes.Normaliseer(o);
+            if (n.Length == 0 || n.Split(' ').Length > 6
+                || Regex.IsMatch(n, @"^(?:mijn|m n|jouw|je|jij|u|uw|ik|wij|we|dit|dat|deze|die|er|hier|daar|het|my|your|you|i|me|we|this|that|it|there|here|de tijd|het weer|the time|the weather)\b")
+                || Regex.IsMatch(n, @"\b(?:computer|laptop|maatje|wifi|internet|ip)\b"))
+                return null;
+            return o;
+        }
+
+        /// <summary>"Vertel meer" of "lees verder" na een artikel, als Maatje het laatst een artikel las (niet een mail of de bijbel).</summary>
+        static bool IsVerder(Vraag v)
+        {
+            string t = v.T, e = v.Engels;
+            if (Regex.IsMatch(t, @"^(?:vertel(?: me| mij| eens)? meer(?: erover| daarover)?|meer vertellen)$") || Regex.IsMatch(e, @"^tell me more$")) return true;
+            return titel != null && (DateTime.Now - WikiTijd).TotalMinutes < 30 && WikiTijd > Mail.LeesTijd && WikiTijd > Bijbel.LaatstTijd
+                && (Regex.IsMatch(t, @"^(?:lees verder|ga verder|verder lezen|verder|en verder|lees de rest|de rest)$") || Regex.IsMatch(e, @"^(?:read on|continue)$"));
+        }
+
+        /// <summary>De samenvatting van het artikel uit Wikipedia (Nederlands of Engels, naar de taal).</summary>
+        static string Zoek(string onderwerp)
+        {
+            string tl = Engels.T("nl", "en");
+            object j;
+            try
+            {
+                j = Gids.Json(Gids.Haal("https://" + tl + ".wikipedia.org/api/rest_v1/page/summary/" + Uri.EscapeDataString(Titel(onderwerp))));
+            }
+            catch (WebException ex)
+            {
+                var r = ex.Response as HttpWebResponse;
+                if (r != null && r.StatusCode == HttpStatusCode.NotFound)
+                    return Engels.T("Ik kan op Wikipedia niets vinden over " + onderwerp + ".", "I can't find anything about " + onderwerp + " on Wikipedia.");
+                return Engels.T("Het lukte niet om Wikipedia te lezen. Is er internet?", "I couldn't read Wikipedia. Is there internet?");
+            }
+            catch { return Engels.T("Het lukte niet om Wikipedia te lezen. Is er internet?", "I couldn't read Wikipedia. Is there internet?"); }
+            string gevonden;
+            string tekst = Samenvatting(j, onderwerp, out gevonden);
+            if (gevonden != null)
+            {
+                titel = gevonden; taal = tl; rest = null;
+                WikiTijd = DateTime.Now;
+            }
+            return tekst;
+        }
+
+        /// <summary>Een titel zoals Wikipedia hem wil: eerste letter groot, spaties als liggende streepjes.</summary>
+        static string Titel(string onderwerp)
+        {
+            string o = onderwerp.Trim();
+            return (char.ToUpper(o[0], Engels.Aan ? Engels.EN : new CultureInfo("nl-NL")) + o.Substring(1)).Replace(' ', '_');
+        }
+
+        /// <summary>
+        /// Leest het antwoord van de samenvattingsdienst. gevonden = de titel van het artikel, of null als er niets
+        /// voor te lezen is (een doorverwijspagina of een lege samenvatting).
+        /// </summary>
+        static string Samenvatting(object j, string onderwerp, out string gevonden)
+        {
+            gevonden = null;
+            string tekst = Gids.Tekst(j, "extract").Trim();
+            if (Gids.Tekst(j, "type") == "disambiguation")
+                return Engels.T(onderwerp + " kan verschillende dingen betekenen. Zeg het wat preciezer, bijvoorbeeld: wat is " + onderwerp + " in de natuur.",
+                    onderwerp + " can mean different things. Please say it more precisely.");
+            if (tekst.Length == 0) return Engels.T("Ik kan op Wikipedia niets vinden over " + onderwerp + ".", "I can't find anything about " + onderwerp + " on Wikipedia.");
+            gevonden = Gids.Tekst(j, "title");
+            if (gevonden.Length == 0) gevonden = onderwerp;
+            return tekst + Engels.T(" Wil je meer horen? Zeg dan: vertel meer.", " Want to hear more? Say: tell me more.");
+        }
+
+        /// <summary>Het volgende stuk van het artikel, na de inleiding die de samenvatting al gaf.</summary>
+        static string Verder()
+        {
+            if (rest == null)
+            {
+                try
+                {
+                    object j = Gids.Json(Gids.Haal("https://" + taal + ".wikipedia.org/w/api.php?action=query&prop=extracts&explaintext=1&exsectionformat=wiki&redirects=1&format=json&formatversion=2&titles="
+                        + Uri.EscapeDataString(titel)));
+                    object[] paginas = Gids.Rij(Gids.Veld(j, "query"), "pages");
+                    rest = Hoofdstukken(paginas.Length > 0 ? Gids.Tekst(paginas[0], "extract") : "");
+                }
+                catch { return Engels.T("Het lukte niet om verder te lezen op Wikipedia. Is er internet?", "I couldn't read on in Wikipedia. Is there internet?"); }
+            }
+            WikiTijd = DateTime.Now;
+            if (rest.Length == 0) return Engels.T("Meer staat er niet in het artikel over " + titel + ".", "There's nothing more in the article about " + titel + ".");
+            string stuk = Stuk(ref rest);
+            return rest.Length > 0 ? stuk + Engels.T(" Zeg: vertel meer, dan lees ik verder.", " Say: tell me more, and I'll read on.") : stuk;
+        }
+
+        /// <summary>
+        /// De tekst na de inleiding: kopjes ("== Geschiedenis ==") worden een zin, en bij de lijsten achteraan
+        /// (zie ook, bronnen, externe links) houdt het op.
+        /// </summary>
+        static string Hoofdstukken(string tekst)
+        {
+            int begin = tekst.IndexOf("\n==", StringComparison.Ordinal);
+            if (begin < 0) return "";
+            var sb = new StringBuilder();
+            foreach (string regel in tekst.Substring(begin).Split('\n'))
+            {
+                string r = regel.Trim();
+                Match kop = Regex.Match(r, @"^=+\s*(.*?)\s*=+$");
+                if (kop.Success)
+                {
+                    if (Regex.IsMatch(kop.Groups[1].Value, @"^(?:zie ook|bronnen|bron|externe links?|literatuur|noten|referenties|voetnoten|see also|references|external links|further reading|notes|sources|bibliography)$", RegexOptions.IgnoreCase)) break;
+                    if (kop.Groups[1].Value.Length > 0) sb.Append(kop.Groups[1].Value).Append(". ");
+                }
+                else if (r.Length > 0) sb.Append(r).Append(' ');
+            }
+            return sb.ToString().Trim();
+        }
+
+        /// <summary>Een stuk van ongeveer 900 tekens, tot het eind van een zin; de rest blijft over.</summary>
+        static string Stuk(ref string tekst)
+        {
+            if (tekst.Length <= 900) { string alles = tekst; tekst = ""; return alles; }
+            int eind = tekst.LastIndexOf(". ", 900, StringComparison.Ordinal);
+            if (eind < 300) eind = tekst.LastIndexOf(' ', 900);
+            if (eind < 0) eind = 900;
+            string stuk = tekst.Substring(0, eind + 1).Trim();
+            tekst = tekst.Substring(eind + 1).Trim();
+            return stuk;
+        }
+
+        // ------------------------------------------------------------------ woonplaats (I27)
+
+        static bool IsWoonplaats(Vraag v)
+        {
+            string n = Hulpjes.Normaliseer(v.Origineel);
+            return Regex.IsMatch(n, @"\bwoonplaats\b|^ik woon (?:in|te) |^waar woon ik$|\bhome ?town\b|^i live in |^where do i live$");
+        }
+
+        static Antwoord Woonplaats(Vraag v)
+        {
+            Match m = Regex.Match((v.Origineel ?? "").Trim(),
+                @"^(?:mijn\s+woonplaats\s+is|(?:mijn\s+)?woonplaats\s*:|ik\s+woon\s+(?:in|te)|my\s+home\s*town\s+is|(?:my\s+)?home\s*town\s*:|i\s+live\s+in)\s+(.+)$", RegexOptions.IgnoreCase);
+            if (!m.Success)
+            {
+                if (!Regex.IsMatch(Hulpjes.Normaliseer(v.Origineel), @"^(?:wat is|wat was|welke is|noem|zeg) (?:mijn|m n) woonplaats$|^waar woon ik$|^(?:what is|what s|whats) my home ?town$|^where do i live$|^(?:mijn )?woonplaats$|^(?:my )?home ?town$"))
+                    return null;
+                string eigen = Hulpjes.Instelling("woonplaats", "");
+                return Antwoord.Info(eigen.Length == 0
+                    ? Engels.T("Ik weet je woonplaats nog niet. Zeg bijvoorbeeld: mijn woonplaats is Groningen.", "I don't know your home town yet. Say, for example: my home town is York.")
+                    : Engels.T("Je woonplaats is " + eigen + ".", "Your home town is " + eigen + "."));
+            }
+            string plaats = SchonePlaats(m.Groups[1].Value);
+            if (plaats.Length == 0) return Antwoord.Info(Engels.T("Welke plaats? Zeg bijvoorbeeld: mijn woonplaats is Groningen.", "Which place? Say, for example: my home town is York."));
+            object[] r;
+            try { r = Zoekplaats(plaats); }
+            catch { return Antwoord.Info(Engels.T("Het lukte niet om " + plaats + " op te zoeken. Is er internet?", "I couldn't look up " + plaats + ". Is there internet?")); }
+            if (r.Length == 0) return Antwoord.Info(Engels.T("Ik kan " + plaats + " niet vinden.", "I can't find " + plaats + "."));
+            string naam = Gids.Tekst(r[0], "name");
+            double lat, lon;
+            if (naam.Length == 0 || !double.TryParse(Gids.Tekst(r[0], "latitude"), NumberStyles.Float, Inv, out lat)
+                || !double.TryParse(Gids.Tekst(r[0], "longitude"), NumberStyles.Float, Inv, out lon))
+                return Antwoord.Info(Engels.T("Ik kan " + plaats + " niet vinden.", "I can't find " + plaats + "."));
+            // Lucht reads the coordinates as invariant-culture text.
+            Hulpjes.ZetInstelling("woonplaats", naam);
+            Hulpjes.ZetInstelling("woonplaatslat", lat.ToString(Inv));
+            Hulpjes.ZetInstelling("woonplaatslon", lon.ToString(Inv));
+            Plaatsen.Onthoud(naam);
+            return Antwoord.Info(Engels.T("Klaar. Je woonplaats is nu " + naam + ".", "Done. Your home town is now " + naam + "."));
+        }
+
+        /// <summary>De treffers van de geocodering van open-meteo (zoals Lucht die gebruikt); gooit een fout zonder internet.</summary>
+        static object[] Zoekplaats(string plaats)
+        {
+            return Gids.Rij(Gids.Json(Gids.Haal("https://geocoding-api.open-meteo.com/v1/search?count=1&format=json&language=" + Engels.T("nl", "en") + "&name=" + Uri.EscapeDataString(plaats))), "results");
+        }
+
+        /// <summary>
+        /// De plaatsnaam uit wat er gezegd is, zonder woorden en leestekens eromheen ("in Utrecht?" → "Utrecht");
+        /// een verkeerd verstane plaats wordt met Plaatsen.Verbeter verbeterd. Nooit null.
+        /// </summary>
+        public static string SchonePlaats(string tekst)
+        {
+            string p = (tekst ?? "").Trim().Trim('"', '\'', '?', '!', '.', ',', ';', ':', ' ');
+            string oud;
+            do
+            {
+                oud = p;
+                p = Regex.Replace(p, @"^(?:in|voor|te|bij|naar|van|de\s+stad|het\s+dorp|de\s+plaats|plaats|for|at|the\s+town\s+of|the\s+city\s+of)\s+", "", RegexOptions.IgnoreCase);
+                p = Regex.Replace(p, @"\s+(?:vandaag|morgen|overmorgen|nu|graag|alsjeblieft|alstublieft|today|tomorrow|now|please)$", "", RegexOptions.IgnoreCase);
+                p = p.Trim('"', '\'', '?', '!', '.', ',', ';', ':', ' ');
+            } while (p != oud);
+            return Plaatsen.Verbeter(p) ?? p;
+        }
+
+        // ------------------------------------------------------------------ weer (I10) en nieuws (I11)
+
+        static bool IsWeer(Vraag v)
+        {
+            return Regex.IsMatch(v.T, @"\bweerbericht\b|\bweersverwachting\b|\bweerswaarschuwing(?:en)?\b|\bweeralarm\b|\bbuienradar\b|^(?:het )?weer$|^weer (?:in|voor|te|van|morgen|vandaag)\b"
+                    + @"|\b(?:hoe|wat) (?:is|wordt|word) het weer\b|\bhet weer (?:in|voor|te|van|morgen|vandaag|overmorgen|de komende)\b|\b(?:gaat|zal) het (?:vandaag |morgen )?regenen\b|\bregent het\b")
+                || Regex.IsMatch(v.Engels, @"\bweather\b|\bwill it rain\b|\bforecast\b");
+        }
+
+        static Antwoord Weer(Vraag v)
+        {
+            bool waarschuwing = Regex.IsMatch(v.T, @"waarschuwing|weeralarm|code (?:geel|oranje|rood)") || v.Engels.Contains("warning");
+            // "weer in Londen", "weather for York"; "voor morgen" and "voor de komende dagen" are no place.
+            Match m = Regex.Match((v.Origineel ?? "").Trim(), @"\b(?:in|voor|te|bij|for|at)\s+([^\s].*?)\s*[?.!]?\s*$", RegexOptions.IgnoreCase);
+            string plaats = m.Success && !Regex.IsMatch(Hulpjes.Normaliseer(m.Groups[1].Value), @"^(?:de komende|komende|morgen|vandaag|overmorgen|het weekend|de week|deze week|the coming|the next|tomorrow|today|the weekend|this week|next week|de buurt|mijn)\b")
+                ? SchonePlaats(m.Groups[1].Value) : null;
+            return Antwoord.Nu(() =>
+            {
+                string adres = "https://www.buienradar.nl/";
+                string erbij = "";
+                if (waarschuwing) adres = "https://www.buienradar.nl/nederland/weerbericht/waarschuwingen";
+                else
+                {
+                    string wat = plaats ?? Hulpjes.Instelling("woonplaats", "");
+                    if (wat.Length > 0)
+                    {
+                        try
+                        {
+                            object[] r = Zoekplaats(wat);
+                            if (r.Length > 0)
+                            {
+                                Plaatsen.Onthoud(Gids.Tekst(r[0], "name"));
+                                adres = BuienradarAdres(Gids.Tekst(r[0], "name"), Gids.Tekst(r[0], "country_code"), Gids.Tekst(r[0], "id"));
+                            }
+                            else if (plaats != null) erbij = Engels.T(" Ik kan " + plaats + " niet vinden.", " I can't find " + plaats + ".");
+                        }
+                        catch { }
+                    }
+                }
+                Hulpjes.Open(adres);
+                return "Ik open Buienradar in je browser." + erbij;
+            });
+        }
+
+        /// <summary>De pagina van een plaats bij Buienradar: /weer/naam/land/geonames-nummer (het nummer dat open-meteo geeft).</summary>
+        static string BuienradarAdres(string naam, string land, string id)
+        {
+            if (id.Length == 0 || land.Length == 0) return "https://www.buienradar.nl/";
+            return "https://www.buienradar.nl/weer/" + Uri.EscapeDataString(Hulpjes.Normaliseer(naam).Replace(' ', '-')) + "/" + land.ToLowerInvariant() + "/" + id;
+        }
+
+        static bool IsNieuws(Vraag v)
+        {
+            if (Regex.IsMatch(v.T, @"\b(?:radio|zender|podcasts?|sinterklaas\w*|mail|e mail|luister|speel|terugluisteren|tv|televisie)\b")) return false;
+            return Regex.IsMatch(v.T, @"\bnieuws\b|\bsportnieuws\b|\bnieuwsberichten\b|^(?:nieuws)?bericht \d+$|^nos$")
+                || Regex.IsMatch(v.Engels, @"\bnews\b|\bheadlines\b|^story \d+$");
+        }
+
+        static Antwoord Nieuws(Vraag v)
+        {
+            string t = v.T + " " + v.Engels;
+            string adres = "https://nos.nl/";
+            Match over = Regex.Match((v.Origineel ?? "").Trim(), @"\b(?:over|about)\s+(.+?)\s*[?.!]?\s*$", RegexOptions.IgnoreCase);
+            if (Regex.IsMatch(t, @"\bsport")) adres = "https://nos.nl/sport";
+            else if (Regex.IsMatch(t, @"\bbinnenland")) adres = "https://nos.nl/nieuws/binnenland";
+            else if (Regex.IsMatch(t, @"\bbuitenland")) adres = "https://nos.nl/nieuws/buitenland";
+            else if (Regex.IsMatch(t, @"\bpolitiek|\bpolitics")) adres = "https://nos.nl/nieuws/politiek";
+            else if (Regex.IsMatch(t, @"\beconomie|\beconomy")) adres = "https://nos.nl/nieuws/economie";
+            else if (over.Success)
+                adres = "https://nos.nl/zoeken?q=" + Uri.EscapeDataString(Regex.Replace(over.Groups[1].Value, @"^(?:de|het|een|the|a)\s+", "", RegexOptions.IgnoreCase));
+            else if (Regex.IsMatch(t, @"\blaatste|\bmeer|\bbericht|\blatest|\bmore|\bstory")) adres = "https://nos.nl/nieuws";
+            return Antwoord.Nu(() => { Hulpjes.Open(adres); return "Ik open het nieuws van de NOS in je browser."; });
+        }
+
+        // ------------------------------------------------------------------ zelftest
+
+        /// <summary>Zelftest van de eigen regels: kennisvragen herkennen, plaatsen schoonmaken, een samenvatting lezen.</summary>
+        public static int Test(string uitvoer)
+        {
+            var sb = new StringBuilder();
+            int fouten = 0;
+            Controleer(sb, ref fouten, "wat is een vulkaan", Onderwerp("wat is een vulkaan?", true), "vulkaan");
+            Controleer(sb, ref fouten, "wie was Rembrandt", Onderwerp("Wie was Rembrandt", true), "Rembrandt");
+            Controleer(sb, ref fouten, "tell me about London", Onderwerp("tell me about London", false), "London");
+            Controleer(sb, ref fouten, "Vincent van Gogh op wikipedia", Onderwerp("Vincent van Gogh op wikipedia", false), "Vincent van Gogh");
+            Controleer(sb, ref fouten, "wat is een vulkaan (zonder vraag)", Onderwerp("wat is een vulkaan", false), null);
+            Controleer(sb, ref fouten, "wat is mijn ip adres", Onderwerp("wat is mijn ip adres", true), null);
+            Controleer(sb, ref fouten, "geluid harder", Onderwerp("geluid harder", true), null);
+            Controleer(sb, ref fouten, "titel", Titel("vincent van gogh"), "Vincent_van_gogh");
+            Controleer(sb, ref fouten, "plaats \"in Utrecht?\"", SchonePlaats("in Utrecht?"), "Utrecht");
+            Controleer(sb, ref fouten, "plaats \"voor Den Haag morgen\"", SchonePlaats("voor Den Haag morgen"), "Den Haag");
+            Controleer(sb, ref fouten, "plaats leeg", SchonePlaats(null), "");
+            Controleer(sb, ref fouten, "buienradar", BuienradarAdres("Den Haag", "NL", "2747373"), "https://www.buienradar.nl/weer/den-haag/nl/2747373");
+
+            string gevonden;
+            string tekst = Samenvatting(Gids.Json("{\"type\":\"standard\",\"title\":\"Vulkaan\",\"extract\":\"Een vulkaan is een opening in de aardkorst.\"}"), "vulkaan", out gevonden);
+            Controleer(sb, ref fouten, "samenvatting", tekst.StartsWith("Een vulkaan is een opening in de aardkorst.") ? gevonden : tekst, "Vulkaan");
+            Samenvatting(Gids.Json("{\"type\":\"disambiguation\",\"title\":\"Mercurius\",\"extract\":\"Mercurius kan verwijzen naar:\"}"), "Mercurius", out gevonden);
+            Controleer(sb, ref fouten, "doorverwijspagina", gevonden, null);
+            string rest = Hoofdstukken("Inleiding.\n\n== Ontstaan ==\nMagma stijgt op.\n\n== Zie ook ==\nBerg");
+            Controleer(sb, ref fouten, "na de inleiding", rest, "Ontstaan. Magma stijgt op.");
+            string lang = new string('a', 400) + ". " + new string('b', 700) + ".";
+            string stuk = Stuk(ref lang);
+            Controleer(sb, ref fouten, "stuk tot een zin", stuk.Length + "/" + lang.Length, "401/701");
+
+            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
+            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
+            return fouten == 0 ? 0 : 1;
+        }
+
+        static void Controleer(StringBuilder sb, ref int fouten, string wat, string uitkomst, string moet)
+        {
+            if (uitkomst == moet) sb.Append("GOED  ").Append(wat).Append(": ").Append(uitkomst ?? "(geen)").Append("\r\n");
+            else
+            {
+                fouten++;
+                sb.Append("FOUT  ").Append(wat).Append(": ").Append(uitkomst ?? "(geen)").Append("   (moet zijn: ").Append(moet ?? "(geen)").Append(")\r\n");
+            }
+        }
     }
 }
