@@ -101,6 +101,8 @@ namespace BeldeRel
         static string Zoek(string onderwerp)
         {
             string tl = Engels.T("nl", "en");
+            // "Vertel meer" goes on with the new article only; after a question without an article there is nothing to go on with.
+            titel = null; rest = null;
             object j;
             try
             {
@@ -116,11 +118,8 @@ namespace BeldeRel
             catch { return Engels.T("Het lukte niet om Wikipedia te lezen. Is er internet?", "I couldn't read Wikipedia. Is there internet?"); }
             string gevonden;
             string tekst = Samenvatting(j, onderwerp, out gevonden);
-            if (gevonden != null)
-            {
-                titel = gevonden; taal = tl; rest = null;
-                WikiTijd = DateTime.Now;
-            }
+            titel = gevonden; taal = tl;
+            if (gevonden != null) WikiTijd = DateTime.Now;
             return tekst;
         }
 
@@ -140,8 +139,8 @@ namespace BeldeRel
             gevonden = null;
             string tekst = Gids.Tekst(j, "extract").Trim();
             if (Gids.Tekst(j, "type") == "disambiguation")
-                return Engels.T(onderwerp + " kan verschillende dingen betekenen. Zeg het wat preciezer, bijvoorbeeld: wat is " + onderwerp + " in de natuur.",
-                    onderwerp + " can mean different things. Please say it more precisely.");
+                return Engels.T(Gids.Tekst(j, "title") + " kan verschillende dingen betekenen. Zeg wat preciezer wat je bedoelt.",
+                    Gids.Tekst(j, "title") + " can mean different things. Please say more precisely what you mean.");
             if (tekst.Length == 0) return Engels.T("Ik kan op Wikipedia niets vinden over " + onderwerp + ".", "I can't find anything about " + onderwerp + " on Wikipedia.");
             gevonden = Gids.Tekst(j, "title");
             if (gevonden.Length == 0) gevonden = onderwerp;

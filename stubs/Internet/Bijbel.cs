@@ -1,0 +1,40 @@
+// VERVANGER (stand-in), geen deel van Maatje zelf.
+// Speelt getBible versie 2 (api.getbible.net) voor Bijbel: /v2/<vertaling>/<boeknummer>/<hoofdstuk>.json geeft het
+// hoofdstuk met verses[].verse/.text, zoals de echte dienst. De verzen staan in Data/Bijbel.txt (een paar hoofdstukken
+// uit de Statenvertaling en de King James, beide vrij van rechten); een hoofdstuk zonder verzen geeft 404.
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace BeldeRel.Vervanger
+{
+    public class Bijbel : Dienst
+    {
+        public override string[] Hosts { get { return new[] { "api.getbible.net" }; } }
+
+        public override Uitkomst Beantwoord(Verzoek v)
+        {
+            Match m = Regex.Match(v.Pad, @"^/v2/([a-z0-9]+)/(\d+)/(\d+)\.json$");
+            if (!m.Success) return null;
+            string code = m.Groups[1].Value, boek = m.Groups[2].Value, hoofdstuk = m.Groups[3].Value;
+            string[] vertaling = null;
+            string boeknaam = null;
+            var verzen = new List<object>();
+            foreach (string[] r in Gegevens("Bijbel.txt"))
+            {
+                // V|code|naam|taalcode|taal  en  T|code|boeknummer|boeknaam|hoofdstuk|vers|tekst
+                if (r[0] == "V" && r[1] == code) vertaling = r;
+                if (r[0] == "T" && r[1] == code && r[2] == boek && r[4] == hoofdstuk)
+                {
+                    boeknaam = r[3];
+                    verzen.Add(new Dictionary<string, object> { { "chapter", int.Parse(hoofdstuk) }, { "verse", int.Parse(r[5]) },
+                        { "name", r[3] + " " + hoofdstuk + ":" + r[5] }, { "text", r[6] } });
+                }
+            }
+            if (vertaling == null || verzen.Count == 0) return Uitkomst.NietGevonden();
+            return Uitkomst.Json(new Dictionary<string, object> {
+                { "translation", vertaling[2] }, { "abbreviation", code }, { "lang", vertaling[3] }, { "language", vertaling[4] },
+                { "direction", "LTR" }, { "encoding", "UTF-8" }, { "book_nr", int.Parse(boek) }, { "book_name", boeknaam },
+                { "chapter", int.Parse(hoofdstuk) }, { "name", boeknaam + " " + hoofdstuk }, { "verses", verzen } });
+        }
+    }
+}

@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace BeldeRel.Tests
+{
+    // Kennis: kennisvragen uit Wikipedia, de woonplaats, het weerbericht en het nieuws (I26, I27, I10, I11).
+    public class KennisTests
+    {
+        /// <summary>Zet instellingen tijdelijk op een waarde (null = weg) en geeft ze daarna terug.</summary>
+        private static void Met(string[] namen, string[] waarden, Action doe)
+        {
+            var oud = new string[namen.Length];
+            for (int i = 0; i < namen.Length; i++) { oud[i] = Hulpjes.Instelling(namen[i], null); Hulpjes.ZetInstelling(namen[i], waarden[i]); }
+            try { doe(); }
+            finally { for (int i = 0; i < namen.Length; i++) Hulpjes.ZetInstelling(namen[i], oud[i]); }
+        }
+
+        [Fact]
+        public void KennisvraagLeestDeSamenvattingEnVertelMeerLeestVerder()
+        {
+            TestHulp.Internet();
+            Met(new[] { "taal" }, new[] { "nl" }, () =>
+            {
+                Assert.StartsWith("Een vulkaan is een plek in de aardkorst", TestHulp.Zeg("wat is een vulkaan"));
+                string meer = TestHulp.Zeg("vertel meer");
+                Assert.StartsWith("Ontstaan. Diep onder de grond", meer);
+                Assert.DoesNotContain("Lijst van vulkanen", meer);
+                Assert.StartsWith("Rembrandt van Rijn was een Nederlandse schilder", TestHulp.Zeg("wie was Rembrandt"));
+                Assert.StartsWith("Leven. Rembrandt werd geboren in Leiden", TestHulp.Zeg("vertel meer"));
+                Assert.Equal("Meer staat er niet in het artikel over Rembrandt van Rijn.", TestHulp.Zeg("vertel meer"));
+                Assert.StartsWith("Londen is de hoofdstad", TestHulp.Zeg("vertel over Londen"));
+            });
+        }
+
+        [Fact]
+        public void InHetEngelsKomtHetArtikelUitDeEngelseWikipedia()
+        {
+            TestHulp.Internet();
+            Met(new[] { "taal" }, new[] { "en" }, () =>
+            {
+                Assert.StartsWith("A volcano is a place in the crust of the earth", TestHulp.Zeg("what is a volcano"));
+                Assert.StartsWith("Rembrandt van Rijn was a Dutch painter", TestHulp.Zeg("who was Rembrandt"));
+            });
+        }
+
+        [Fact]
+        public void AlleenEenDuidelijkeKennisvraagEnGeenArtikelGeeftUitleg()
+        {
+            Assert.Null(Kennis.AlsKennisvraag(new Vraag("ga eens lekker zitten") { Origineel = "ga eens lekker zitten" }));
+            Assert.Null(Kennis.AlsKennisvraag(new Vraag("wat is mijn ip adres") { Origineel = "wat is mijn ip adres" }));
+            TestHulp.Internet();
+            Met(new[] { "taal" }, new[] { "nl" }, () =>
+            {
+                Assert.Equal("Ik kan op Wikipedia niets vinden over flibbergast.", TestHulp.Zeg("wat is een flibbergast"));
+                Assert.StartsWith("Mercurius kan verschillende dingen betekenen.", TestHulp.Zeg("wat is mercurius"));
+                // After a question without an article there is nothing to read on with.
+                Assert.StartsWith("Waarover?", TestHulp.Zeg("vertel meer"));
+                TestHulp.GeenInternet();
+                Assert.Equal("Het lukte niet om Wikipedia te lezen. Is er internet?", TestHulp.Zeg("wat is een vulkaan"));
+            });
+        }
+
+        [Fact]
+        public void WoonplaatsZonderInternetBlijftOnveranderdEnWordtGenoemd()
+        {
+            // No geocoding stand-in is in this branch yet: only the path without internet is tested.
+            TestHulp.GeenInternet();
+            Met(new[] { "taal", "woonplaats", "woonplaatslat", "woonplaatslon" }, new[] { "nl", null, null, null }, () =>
+            {
+                Assert.Equal("Ik weet je woonplaats nog niet. Zeg bijvoorbeeld: mijn woonplaats is Groningen.", TestHulp.Zeg("wat is mijn woonplaats"));
+                Assert.Equal("Het lukte niet om Utrecht op te zoeken. Is er internet?", TestHulp.Zeg("mijn woonplaats is Utrecht?"));
+                Assert.Null(Hulpjes.Instelling("woonplaats", null));
+                Hulpjes.ZetInstelling("woonplaats", "Utrecht");
+                Assert.Equal("Je woonplaats is Utrecht.", TestHulp.Zeg("wat is mijn woonplaats"));
+                // A misheard home town is set right.
+                Assert.Equal("Utrecht", Kennis.SchonePlaats("in Utreht?"));
+            });
+        }
+
+        [Fact]
+        public void WeerberichtEnNieuwsOpenenDeBrowser()
+        {
+            TestHulp.GeenInternet();
+            Met(new[] { "taal", "woonplaats" }, new[] { "nl", null }, () =>
+            {
+                foreach (string zin in new[] { "weerbericht", "weer in Londen", "gaat het morgen regenen" })
+                {
+                    Antwoord a = Functies.Begrijp(zin);
+                    Assert.NotNull(a.Doe);
+                    Assert.Equal("Ik open Buienradar in je browser.", a.Doe());
+                }
+                foreach (string zin in new[] { "nieuws", "sportnieuws", "nieuws over de verkiezingen" })
+                {
+                    Antwoord a = Functies.Begrijp(zin);
+                    Assert.NotNull(a.Doe);
+                    Assert.Equal("Ik open het nieuws van de NOS in je browser.", a.Doe());
+                }
+            });
+        }
+
+        [Fact]
+        public void ZelftestIsGoed()
+        {
+            string uit = Path.GetTempFileName();
+            try
+            {
+                Assert.Equal(0, Kennis.Test(uit));
+                Assert.Contains("Alles goed.", File.ReadAllText(uit));
+            }
+            finally { File.Delete(uit); }
+        }
+    }
+}
