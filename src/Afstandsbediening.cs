@@ -1,20 +1,199 @@
+using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace BeldeRel
 {
-    // Helpen en geholpen worden op een andere computer. Nog niet ingevuld (eigen stap).
+    /// <summary>
+    /// Helpen en geholpen worden op een andere computer, en naar een eigen computer gaan.
+    /// Wie mag wat, staat in een lijst in MaatjeMap() (afstandsbediening.txt: naam, ikhelp, helptmij, computer).
+    /// De verbinding zelf is van Windows: Snelle hulp (of Hulp op afstand) voor mensen, Extern bureaublad voor eigen computers.
+    /// </summary>
     internal static class Afstandsbediening
     {
+        private const string Groep = "Computer";
+        private const string Bestand = "afstandsbediening.txt";
+
         public class Item
         {
             public string Naam = "";
             public bool IkHelp, HelptMij, Computer;
         }
 
+        /// <summary>Proefstand: niets starten, alleen zeggen wat ik zou starten.</summary>
         public static bool Proef;
+        /// <summary>Gezet zodra een functie in de proefstand iets zou starten.</summary>
         public static bool Gedaan;
         private static List<Item> lijst;
+
+        /// <summary>Een vaste lijst voor een proef; de lijst in MaatjeMap() blijft dan ongelezen.</summary>
         public static void ZetProefLijst(List<Item> l) { lijst = l; }
-        public static void Registreer() { }
+
+        public static void Registreer()
+        {
+            // De lijst wordt pas gelezen als hij nodig is, en een proeflijst blijft staan.
+            // Voorrang 2: voor de hulp (H18, voorrang 5), anders wordt "help Marie" de hulp van Maatje.
+            Functies.Speciaal("C29", Groep, "Iemand helpen op zijn computer", "help Marie", 2,
+                v => HelpTreffer(v) != null, v => IemandHelpen(HelpTreffer(v)));
+            Functies.Speciaal("C30", Groep, "Iemand laten meekijken om mij te helpen", "laat Jaap meekijken", 2,
+                v => LaatTreffer(v) != null, v => LaatHelpen(LaatTreffer(v)));
+            Functies.Speciaal("C31", Groep, "Naar een eigen computer gaan", "ga naar de computer Beneden", 2,
+                v => ComputerTreffer(v) != null, v => NaarComputer(ComputerTreffer(v)));
+            Functies.Speciaal("C32", Groep, "Wie kan ik helpen en wie helpt mij", "wie kan ik helpen", 2,
+                v => Regex.IsMatch(v.T, @"^(?:wie (?:kan|mag) ik helpen|wie (?:kan|mag|mogen|kunnen) (?:mij|me) helpen|wie mag (?:er )?meekijken|welke (?:eigen )?computers(?: heb ik)?|lijst (?:voor )?hulp op afstand)$"),
+                v => Antwoord.Info(LijstTekst()));
+        }
+
+        /// <summary>De lijst: de proeflijst, of anders die uit MaatjeMap().</summary>
+        private static List<Item> Lijst()
+        {
+            if (lijst != null) return lijst;
+            var l = new List<Item>();
+            foreach (string[] rij in Hulpjes.LeesLijst(Bestand))
+            {
+                if (rij.Length == 0 || rij[0].Trim().Length == 0) continue;
+                l.Add(new Item
+                {
+                    Naam = rij[0].Trim(),
+                    IkHelp = rij.Length > 1 && rij[1] == "ja",
+                    HelptMij = rij.Length > 2 && rij[2] == "ja",
+                    Computer = rij.Length > 3 && rij[3] == "ja"
+                });
+            }
+            return l;
+        }
+
+        private static Item Zoek(string naam)
+        {
+            string n = Hulpjes.Normaliseer(naam);
+            foreach (Item i in Lijst()) if (Hulpjes.Normaliseer(i.Naam) == n) return i;
+            return null;
+        }
+
+        // ---------------------------------------------------------------- herkennen
+
+        /// <summary>
+        /// De naam uit "help Marie" of "help Marie op afstand". Bij een kaal "help X" alleen als X in de lijst staat,
+        /// zodat "help geluid" de hulp van Maatje blijft.
+        /// </summary>
+        private static string HelpTreffer(Vraag v)
+        {
+            Match m = Regex.Match(v.T, @"^(?:help|hulp geven aan|kijk mee bij|meekijken bij|neem de computer over van)\s+(.+?)(\s+op afstand|\s+met (?:zijn|haar|de) computer)?$");
+            if (!m.Success) return null;
+            string naam = m.Groups[1].Value;
+            if (!m.Groups[2].Success && !Regex.IsMatch(m.Value, @"^(?:hulp geven aan|kijk mee bij|meekijken bij|neem de computer over van)\b") && Zoek(naam) == null) return null;
+            return naam;
+        }
+
+        /// <summary>De naam uit "laat Jaap meekijken" of "laat Jaap mij helpen".</summary>
+        private static string LaatTreffer(Vraag v)
+        {
+            Match m = Regex.Match(v.T, @"^(?:laat|mag)\s+(.+?)\s+(?:meekijken|mij helpen|me helpen|helpen op afstand|op afstand helpen)$");
+            if (m.Success) return m.Groups[1].Value;
+            m = Regex.Match(v.T, @"^(?:hulp vragen aan|vraag hulp aan)\s+(.+?)(?:\s+op afstand)?$");
+            return m.Success ? m.Groups[1].Value : null;
+        }
+
+        /// <summary>De naam uit "ga naar de computer Beneden".</summary>
+        private static string ComputerTreffer(Vraag v)
+        {
+            Match m = Regex.Match(v.T, @"^(?:ga naar|verbind met|verbinden met|maak verbinding met)\s+(?:de |mijn )?computer\s+(.+)$");
+            return m.Success ? m.Groups[1].Value : null;
+        }
+
+        // ---------------------------------------------------------------- doen
+
+        private static Antwoord IemandHelpen(string naam)
+        {
+            Item i = Zoek(naam);
+            if (i == null) return Onbekend(naam);
+            // Een eigen computer "helpen" is erheen gaan.
+            if (i.Computer) return NaarComputer(naam);
+            if (!i.IkHelp)
+                return Antwoord.Info(Engels.T(i.Naam + " staat niet in je lijst als iemand die jij mag helpen. Dat doe ik dus niet.",
+                    i.Naam + " is not on your list as someone you may help. So I won't do that."));
+            string n = i.Naam;
+            return Verbind(Engels.T("Snelle hulp", "Quick Assist"), Engels.T(", om " + n + " te helpen", " to help " + n),
+                () => StartSnelleHulp("/expert")
+                    ? Engels.T("Ik heb Snelle hulp gestart. Kies Iemand helpen, en geef " + n + " de code die je krijgt.",
+                        "I started Quick Assist. Choose Help someone, and give " + n + " the code you get.")
+                    : Engels.T("Het lukte niet om Snelle hulp te starten.", "Couldn't start Quick Assist."));
+        }
+
+        private static Antwoord LaatHelpen(string naam)
+        {
+            Item i = Zoek(naam);
+            if (i == null) return Onbekend(naam);
+            if (!i.HelptMij || i.Computer)
+                return Antwoord.Info(Engels.T(i.Naam + " staat niet in je lijst als iemand die jou mag helpen. Dat doe ik dus niet.",
+                    i.Naam + " is not on your list as someone who may help you. So I won't do that."));
+            string n = i.Naam;
+            return Verbind(Engels.T("Snelle hulp", "Quick Assist"), Engels.T(", zodat " + n + " je kan helpen", " so " + n + " can help you"),
+                () => StartSnelleHulp("/novice")
+                    ? Engels.T("Ik heb Snelle hulp gestart. Kies Hulp krijgen, en typ de code die " + n + " je geeft.",
+                        "I started Quick Assist. Choose Get help, and type the code " + n + " gives you.")
+                    : Engels.T("Het lukte niet om Snelle hulp te starten.", "Couldn't start Quick Assist."));
+        }
+
+        private static Antwoord NaarComputer(string naam)
+        {
+            Item i = Zoek(naam);
+            if (i == null) return Onbekend(naam);
+            if (!i.Computer || !i.IkHelp)
+                return Antwoord.Info(Engels.T(i.Naam + " staat niet in je lijst als een eigen computer waar je heen mag. Dat doe ik dus niet.",
+                    i.Naam + " is not on your list as one of your own computers you may go to. So I won't do that."));
+            string n = i.Naam;
+            return Verbind(Engels.T("Extern bureaublad", "Remote Desktop"), Engels.T(" voor de computer " + n, " for the computer " + n),
+                () => Hulpjes.Start("mstsc.exe", "/v:" + n)
+                    ? Engels.T("Ik maak verbinding met de computer " + n + ". Log daar in zoals je dat op die computer doet.",
+                        "I'm connecting to the computer " + n + ". Sign in there the way you do on that computer.")
+                    : Engels.T("Het lukte niet om Extern bureaublad te starten.", "Couldn't start Remote Desktop."));
+        }
+
+        /// <summary>Start de verbinding meteen, of zegt in de proefstand alleen wat ik zou starten.</summary>
+        private static Antwoord Verbind(string programma, string waarvoor, Func<string> doe)
+        {
+            if (!Proef) return Antwoord.Nu(doe);
+            Gedaan = true;
+            return Antwoord.Nu(() => Engels.T("Ik zou nu " + programma + " starten" + waarvoor + ".", "I would now start " + programma + waarvoor + "."));
+        }
+
+        /// <summary>Snelle hulp van Windows; zonder Snelle hulp: Hulp op afstand (msra) als helper of als wie hulp vraagt.</summary>
+        private static bool StartSnelleHulp(string msraRol)
+        {
+            return Hulpjes.Start("ms-quick-assist:") || Hulpjes.Start("quickassist.exe") || Hulpjes.Start("msra.exe", msraRol);
+        }
+
+        private static Antwoord Onbekend(string naam)
+        {
+            naam = System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(naam);
+            return Antwoord.Info(Engels.T("Ik ken " + naam + " niet. Die naam staat niet in je lijst voor hulp op afstand. Zeg: wie kan ik helpen.",
+                "I don't know " + naam + ". That name isn't on your list for remote help. Say: who can I help."));
+        }
+
+        private static string Namen(List<string> l)
+        {
+            if (l.Count == 1) return l[0];
+            return string.Join(", ", l.GetRange(0, l.Count - 1).ToArray()) + Engels.T(" en ", " and ") + l[l.Count - 1];
+        }
+
+        /// <summary>Wie ik mag helpen, wie mij mag helpen, en mijn eigen computers.</summary>
+        private static string LijstTekst()
+        {
+            var help = new List<string>(); var helpt = new List<string>(); var computers = new List<string>();
+            foreach (Item i in Lijst())
+            {
+                if (i.Computer) { if (i.IkHelp) computers.Add(i.Naam); continue; }
+                if (i.IkHelp) help.Add(i.Naam);
+                if (i.HelptMij) helpt.Add(i.Naam);
+            }
+            if (help.Count + helpt.Count + computers.Count == 0)
+                return Engels.T("Er staat nog niemand in je lijst voor hulp op afstand.", "There's nobody on your list for remote help yet.");
+            var regels = new List<string>();
+            if (help.Count > 0) regels.Add(Engels.T("Jij mag helpen: ", "You may help: ") + Namen(help) + ".");
+            if (helpt.Count > 0) regels.Add(Engels.T("Jou mogen helpen: ", "Who may help you: ") + Namen(helpt) + ".");
+            if (computers.Count > 0) regels.Add(Engels.T("Je eigen computers: ", "Your own computers: ") + Namen(computers) + ".");
+            return string.Join("\r\n", regels.ToArray());
+        }
     }
 }
