@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace BeldeRel.Tests
+{
+    // De groep Computer (C01-C19, C21-C26): de zinnen uit de vertaaltabellen, met de waarden van deze computer.
+    // Afsluiten, vergrendelen en slaapstand worden hier nooit uitgevoerd: alleen de vraag wordt bekeken.
+    public class ComputerTests : IDisposable
+    {
+        private readonly string makkelijk = Hulpjes.Instelling("makkelijk", null), taal = Hulpjes.Instelling("taal", null);
+
+        public ComputerTests()
+        {
+            Hulpjes.ZetInstelling("makkelijk", "uit");
+            Hulpjes.ZetInstelling("taal", "nl");
+        }
+
+        public void Dispose()
+        {
+            Hulpjes.ZetInstelling("makkelijk", makkelijk);
+            Hulpjes.ZetInstelling("taal", taal);
+        }
+
+        [Fact]
+        public void VragenOverDeComputerGevenDeTabelzinnenMetDeWaardenVanDezeComputer()
+        {
+            // Mono kent geen batterijstatus: dan is er geen batterij.
+            Assert.Equal("Deze computer heeft geen batterij. Hij werkt gewoon op stroom uit het stopcontact.", TestHulp.Zeg("batterij"));
+            Assert.Matches(@"^Op schijf \S+ is nog \d+ gigabyte vrij, van de \d+ gigabyte\. Dat is (?:genoeg\.|weinig\. Typ schijf opruimen of prullenbak leegmaken, dan komt er ruimte bij\.)$",
+                TestHulp.Zeg("hoeveel ruimte heb ik nog"));
+            Assert.Matches(@"^Je computer heet " + Regex.Escape(Environment.MachineName) + @"\. Het werkgeheugen is \d+ gigabyte\.$", TestHulp.Zeg("wat voor computer heb ik"));
+            Assert.Matches(@"^De computer staat al \d+ (?:dagen?|uur|minuten?)(?: en \d+ (?:uur|minuten?))? aan\.", TestHulp.Zeg("hoe lang staat de computer aan"));
+            string druk = TestHulp.Zeg("de computer is traag");
+            Assert.Matches(@"^Het werkgeheugen is voor \d+ procent in gebruik\. Dat is (?:prima|best druk|erg vol)\..* Het programma dat het meeste gebruikt is: .+, met \d+ megabyte\.$", druk);
+            Assert.StartsWith("Het werkgeheugen is voor ", TestHulp.Zeg("hoe druk is de computer"));
+            // De buren houden hun zinnen: Systeem (C28), Zoeken (C20) en Beheer.
+            Assert.DoesNotMatch("^Je computer heet", TestHulp.Zeg("hoe heet mijn computer") ?? "");
+            Assert.True(string.IsNullOrEmpty(TestHulp.Zeg("zoek de nieuwste download")));
+            Assert.StartsWith("Ik maak de wachtrij van de printer leeg", TestHulp.Zeg("printer zit vast"));
+            Assert.StartsWith("Ik zet de sluimerstand uit", TestHulp.Zeg("sluimerstand uit"));
+        }
+
+        [Fact]
+        public void DuurVanHetAanstaanInWoorden()
+        {
+            Assert.Equal("3 dagen en 2 uur", ComputerFuncties.Duur(new TimeSpan(3, 2, 40, 0)));
+            Assert.Equal("1 dag", ComputerFuncties.Duur(TimeSpan.FromDays(1)));
+            Assert.Equal("1 uur en 1 minuut", ComputerFuncties.Duur(new TimeSpan(1, 1, 0)));
+            Assert.Equal("1 minuut", ComputerFuncties.Duur(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void InHetEngelsDezelfdeFunctiesEnZinnenDieVertalen()
+        {
+            Hulpjes.ZetInstelling("taal", "en");
+            Assert.Equal("This computer has no battery. It runs on mains power.", Engels.Vertaal(TestHulp.Zeg("battery")));
+            Assert.Matches(@"^Drive \S+ has \d+ GB free out of \d+ GB\. That's (?:enough|low)", Engels.Vertaal(TestHulp.Zeg("how much disk space do i have")));
+            Assert.Matches(@"^The computer has been on for \d+ (?:days?|hours?|minutes?)", Engels.Vertaal(TestHulp.Zeg("how long has the computer been on")));
+            Assert.Equal("Ik zorg dat de computer na 30 minuten in slaapstand gaat.", TestHulp.Zeg("sleep 30 minutes"));
+            Assert.Equal("I'll shut down the computer. Save your work first! It shuts down in 5 seconds.", Engels.Vertaal(TestHulp.Zeg("shut down")));
+            // "which printers do i have" wordt via het eerste Nederlandse voorbeeld van C26 begrepen.
+            Assert.Equal("I don't see any printers. I'm opening Printers and scanners, where you can add one.", Engels.Vertaal(TestHulp.Zeg("which printers do i have")));
+        }
+
+        [Fact]
+        public void ElkVoorbeeldVertaaltDeEngelseVoorbeeldenInDezelfdeVolgorde()
+        {
+            foreach (string code in new[] { "C01", "C02", "C03", "C04", "C05", "C06", "C07", "C08", "C09", "C10", "C11", "C12", "C13", "C14", "C15", "C16",
+                "C17", "C18", "C19", "C21", "C22", "C23", "C24", "C25", "C26", "H23", "H24", "H25" })
+            {
+                Functie f = Functies.Lijst.Find(x => x.Code == code);
+                Assert.True(f != null, code);
+                Assert.True(Engels.Voorbeeld(code).Split(new[] { ", " }, StringSplitOptions.None).Length == f.Voorbeeld.Split(new[] { ", " }, StringSplitOptions.None).Length, code);
+                Assert.Equal(code.StartsWith("C") ? "Computer" : "Handig", f.Groep);
+            }
+        }
+
+        [Fact]
+        public void SlaapstandVergrendelenEnUitzettenVragenEerst()
+        {
+            Antwoord a = Functies.Begrijp("slaapstand 30 minuten");
+            Assert.Equal("Ik zorg dat de computer na 30 minuten in slaapstand gaat.", a.Tekst);
+            Assert.True(a.MoetVragen);
+            Assert.Equal("Ik zorg dat de computer na 120 minuten in slaapstand gaat.", TestHulp.Zeg("slaapstand na 2 uur"));
+            Assert.Equal("Ik zorg dat de computer nooit vanzelf in slaapstand gaat.", TestHulp.Zeg("slaapstand nooit"));
+            Assert.StartsWith("Na hoeveel minuten moet de computer in slaapstand gaan?", TestHulp.Zeg("slaapstand"));
+            // Zonder Windows kan Maatje de computer niet laten slapen, en vraagt dus ook niets.
+            Assert.Equal("Deze computer kan niet zo in slaapstand. Druk op de aan/uit-knop, of zeg computer vergrendelen.", TestHulp.Zeg("slaapstand nu"));
+
+            a = Functies.Begrijp("vergrendelen");
+            Assert.Equal("Ik vergrendel de computer. Daarna moet je opnieuw inloggen.", a.Tekst);
+            Assert.True(a.MoetVragen);
+            Assert.Equal("Ik vergrendel de computer. Daarna moet je opnieuw inloggen.", TestHulp.Zeg("zet de computer op slot"));
+            Assert.DoesNotContain("vergrendel de computer", TestHulp.Zeg("vergrendelscherm") ?? "");
+            foreach (string[] z in new[] {
+                new[] { "computer uit", "Ik zet de computer helemaal uit. Sla eerst je werk op! Over 5 seconden gaat de computer uit." },
+                new[] { "opnieuw opstarten", "Ik start de computer opnieuw op. Sla eerst je werk op! Over 5 seconden gaat de computer uit en weer aan." },
+                new[] { "afmelden", "Ik meld je af. Sla eerst je werk op! Alle programma's gaan dicht." } })
+            {
+                a = Functies.Begrijp(z[0]);
+                Assert.Equal(z[1], a.Tekst);
+                Assert.True(a.AltijdVragen, z[0]);
+            }
+        }
+
+        [Fact]
+        public void PrullenbakBekijkenEnLeegmaken()
+        {
+            // Mono zegt niet hoeveel erin zit: dan zonder aantal.
+            Assert.Equal("Dit is de prullenbak. Typ prullenbak leegmaken om alles echt weg te gooien.", TestHulp.Zeg("prullenbak"));
+            foreach (string zin in new[] { "prullenbak leegmaken", "maak de prullenbak leeg" })
+            {
+                Antwoord a = Functies.Begrijp(zin);
+                Assert.Equal("Ik maak de prullenbak leeg. Daarna zijn die bestanden echt weg.", a.Tekst);
+                Assert.True(a.MoetVragen);
+            }
+            Assert.Equal("Het lukte niet om de prullenbak leeg te maken.", Functies.Begrijp("prullenbak leegmaken").Doe());
+        }
+
+        [Fact]
+        public void LaatsteDownloadEnPrinten()
+        {
+            string map = ProgrammasEnMappen.DownloadsMap();
+            bool nieuweMap = !Directory.Exists(map);
+            Directory.CreateDirectory(map);
+            string naam = "maatje-proef-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string download = Path.Combine(map, naam + ".pdf");
+            string tweede = Path.Combine(Path.GetTempPath(), naam + "-map");
+            try
+            {
+                File.WriteAllText(download, "x");
+                File.SetLastWriteTime(download, DateTime.Now.AddSeconds(30));
+                Assert.Equal("Je laatste download is " + naam + ".pdf, van vandaag om " + File.GetLastWriteTime(download).ToString("HH:mm") + ". Ik open de verkenner bij dit bestand.",
+                    TestHulp.Zeg("laatste download"));
+
+                // Printen: gevonden, maar Mono kent geen printopdracht voor dit soort bestand.
+                Assert.Equal("Dit soort bestand kan ik niet zelf printen. Open het bestand, en druk dan op Ctrl en P.", TestHulp.Zeg("print " + naam + ".pdf"));
+                Assert.Equal("Ik kan het bestand bestaat-niet-" + naam + ".docx niet vinden. Zeg de hele plek, bijvoorbeeld: print documenten\\brief.docx.",
+                    TestHulp.Zeg("print bestaat-niet-" + naam + ".docx"));
+                // Twee bestanden met dezelfde naam: zeg de hele plek.
+                string bureaublad = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                Directory.CreateDirectory(bureaublad);
+                tweede = Path.Combine(bureaublad, naam + ".pdf");
+                File.WriteAllText(tweede, "y");
+                Assert.StartsWith("Ik vond meer bestanden die zo heten: ", TestHulp.Zeg("print " + naam + ".pdf"));
+            }
+            finally
+            {
+                File.Delete(download);
+                if (File.Exists(tweede)) File.Delete(tweede);
+                if (nieuweMap) Directory.Delete(map);
+            }
+        }
+
+        [Fact]
+        public void ZonderPrintersOpentMaatjePrintersEnScanners()
+        {
+            Antwoord a = Functies.Begrijp("welke printers heb ik");
+            Assert.Equal("Ik zie geen printers. Ik open Printers en scanners, daar kun je er een toevoegen.", a.Tekst);
+            Assert.NotNull(a.Doe);
+            Assert.Equal("Ik zie geen printers. Ik open Printers en scanners, daar kun je er een toevoegen.", TestHulp.Zeg("kies standaardprinter"));
+            // Zonder lijst is een los nummer geen keuze van een printer.
+            Assert.DoesNotContain("standaardprinter", TestHulp.Zeg("2") ?? "");
+        }
+    }
+}
