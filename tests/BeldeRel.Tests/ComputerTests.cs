@@ -128,6 +128,8 @@ namespace BeldeRel.Tests
             string naam = "maatje-proef-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string download = Path.Combine(map, naam + ".pdf");
             string tweede = Path.Combine(Path.GetTempPath(), naam + "-map");
+            string bureaublad = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            bool nieuwBureaublad = false;
             try
             {
                 File.WriteAllText(download, "x");
@@ -140,7 +142,7 @@ namespace BeldeRel.Tests
                 Assert.Equal("Ik kan het bestand bestaat-niet-" + naam + ".docx niet vinden. Zeg de hele plek, bijvoorbeeld: print documenten\\brief.docx.",
                     TestHulp.Zeg("print bestaat-niet-" + naam + ".docx"));
                 // Twee bestanden met dezelfde naam: zeg de hele plek.
-                string bureaublad = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                nieuwBureaublad = !Directory.Exists(bureaublad);
                 Directory.CreateDirectory(bureaublad);
                 tweede = Path.Combine(bureaublad, naam + ".pdf");
                 File.WriteAllText(tweede, "y");
@@ -151,6 +153,7 @@ namespace BeldeRel.Tests
                 File.Delete(download);
                 if (File.Exists(tweede)) File.Delete(tweede);
                 if (nieuweMap) Directory.Delete(map);
+                if (nieuwBureaublad) Directory.Delete(bureaublad);
             }
         }
 
