@@ -48,9 +48,9 @@ namespace BeldeRel.Tests
             Assert.Equal("Er staat geen taalmodel op je computer.", TestHulp.Zeg("taalmodel verwijderen"));
             Assert.Null(Assistent.VraagEenmalig("Zeg hallo."));
 
-            Vraag v = new Vraag("wat is de zin van het leven") { Origineel = "wat is de zin van het leven" };
+            Vraag v = new Vraag("waarom is de lucht blauw") { Origineel = "waarom is de lucht blauw" };
             Assert.Null(Assistent.AlsVangnet(v, false));
-            Assert.StartsWith("Dat snap ik", TestHulp.Zeg("wat is de zin van het leven"));
+            Assert.StartsWith("Dat snap ik", TestHulp.Zeg("waarom is de lucht blauw"));
             Assert.Contains("daarvoor is eerst een taalmodel nodig", TestHulp.Zeg("quiz over vogels"));
         }
 
@@ -84,7 +84,7 @@ namespace BeldeRel.Tests
                 Assert.StartsWith("De assistent gebruikt het kleine taalmodel (Qwen2.5 1,5B)", TestHulp.Zeg("welk taalmodel"));
                 Assert.Null(Assistent.VraagEenmalig("Zeg hallo."));
 
-                Antwoord a = Functies.Begrijp("wat is de zin van het leven");
+                Antwoord a = Functies.Begrijp("waarom is de lucht blauw");
                 Assert.Equal("De assistent denkt na. Ik zeg het antwoord als het klaar is.", a.Doe());
                 for (int i = 0; i < 300 && meldingen.Count == 0; i++) Thread.Sleep(100);
                 Assert.Equal(new[] { "Het lukte de assistent niet om te antwoorden. Zeg assistent controleren." }, meldingen);
