@@ -68,6 +68,8 @@ namespace BeldeRel.Tests
         [Fact]
         public void MaatjeStartMetWindowsAanEnUit()
         {
+            // Mono bewaart het register in de thuismap: begin zonder eerdere vermelding.
+            Hulpjes.ZetStartMetWindows(false);
             Assert.Equal("Klaar! Maatje start voortaan vanzelf met Windows.", Ja("start met windows aan"));
             Assert.True(Hulpjes.StartMetWindows());
             Ja("start met windows uit");
