@@ -46,6 +46,16 @@ namespace BeldeRel
             }
         }
 
+        /// <summary>
+        /// Iets opzoeken op internet: met een venster op de achtergrond (eerst zegt Maatje bezig, de uitkomst
+        /// komt als hij er is); zonder venster (zelftests) wordt erop gewacht.
+        /// </summary>
+        public static Antwoord Opzoeken(string bezig, Func<string> werk)
+        {
+            if (Hulpjes.UiContext == null) return Antwoord.Info(werk());
+            return Antwoord.Actie(bezig, () => { Hulpjes.InAchtergrond(werk); return ""; }, false);
+        }
+
         /// <summary>Leest JSON: een Dictionary voor een object, object[] voor een rij, anders de waarde zelf.</summary>
         public static object Json(string tekst)
         {

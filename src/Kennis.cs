@@ -47,7 +47,7 @@ namespace BeldeRel
         public static Antwoord AlsKennisvraag(Vraag v)
         {
             string onderwerp = Onderwerp(v.Origineel, true);
-            return onderwerp == null ? null : Antwoord.Info(Zoek(onderwerp));
+            return onderwerp == null ? null : Gids.Opzoeken(Engels.T("Ik zoek het op.", "Looking it up."), () => Zoek(onderwerp));
         }
 
         static Antwoord Wiki(Vraag v)
@@ -55,11 +55,11 @@ namespace BeldeRel
             if (IsVerder(v))
             {
                 if (titel == null) return Antwoord.Info(Engels.T("Waarover? Vraag eerst bijvoorbeeld: wat is een vulkaan.", "About what? First ask, for example: what is a volcano."));
-                return Antwoord.Info(Verder());
+                return Gids.Opzoeken(Engels.T("Ik zoek het op.", "Looking it up."), Verder);
             }
             string onderwerp = Onderwerp(v.Origineel, true);
             // Via the English keys this is also reached for sentences that are no knowledge question.
-            return onderwerp == null ? null : Antwoord.Info(Zoek(onderwerp));
+            return onderwerp == null ? null : Gids.Opzoeken(Engels.T("Ik zoek het op.", "Looking it up."), () => Zoek(onderwerp));
         }
 
         /// <summary>

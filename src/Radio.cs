@@ -297,14 +297,7 @@ namespace BeldeRel
             if (z == null) return Antwoord.Info(Engels.T("De radio staat niet aan. Vraag bijvoorbeeld: wat hoor ik nu op radio 2.", "The radio isn't on. Ask, for example: what's playing on radio 2."));
             bool liedje = Regex.IsMatch(v.T, @"\bliedje|\bnummer\b|\bzingt\b") || Regex.IsMatch(v.Engels, @"\bsong\b|\bsings\b");
             Zender zender = z;
-            return Opzoeken(Engels.T("Ik kijk in de radiogids wat er nu op " + z.Naam + " is.", "Checking the radio guide for " + z.Naam + "."), () => NuOp(zender, liedje));
-        }
-
-        // Met een venster zoek ik op de achtergrond en zeg ik het als het er is; zonder venster (zelftests) wacht ik erop.
-        static Antwoord Opzoeken(string bezig, Func<string> werk)
-        {
-            if (Hulpjes.UiContext == null) return Antwoord.Info(werk());
-            return Antwoord.Actie(bezig, () => { Hulpjes.InAchtergrond(werk); return ""; }, false);
+            return Gids.Opzoeken(Engels.T("Ik kijk in de radiogids wat er nu op " + z.Naam + " is.", "Checking the radio guide for " + z.Naam + "."), () => NuOp(zender, liedje));
         }
 
         static string NuOp(Zender z, bool liedje)
@@ -362,7 +355,7 @@ namespace BeldeRel
                 return Antwoord.Info(Engels.T("Wat wil je terugluisteren? Zeg bijvoorbeeld: luister Spraakmakers van vanochtend terug.",
                                               "What do you want to listen to again? Say, for example: play Spraakmakers from this morning again."));
             string zoek = z != null ? z.Naam : wat;
-            return Opzoeken(Engels.T("Ik zoek " + zoek + " in de radiogids.", "Looking for " + zoek + " in the radio guide."), () => ZoekTerug(zoek, z, gisteren, uur, van, tot));
+            return Gids.Opzoeken(Engels.T("Ik zoek " + zoek + " in de radiogids.", "Looking for " + zoek + " in the radio guide."), () => ZoekTerug(zoek, z, gisteren, uur, van, tot));
         }
 
         static string ZoekTerug(string zoek, Zender z, bool gisteren, int uur, int van, int tot)

@@ -92,14 +92,7 @@ namespace BeldeRel
             Soort soort = SoortVraag(v, club);
             if (soort == Soort.Volgende && club == null)
                 return Antwoord.Info(Engels.T("Van welke club? Zeg bijvoorbeeld: wanneer speelt Feyenoord.", "Which club? Say, for example: when does Feyenoord play."));
-            return Opzoeken(Engels.T("Ik zoek het voetbal op.", "Looking up the football."), () => Tekst(soort, club));
-        }
-
-        // Met een venster zoek ik op de achtergrond en zeg ik het als het er is; zonder venster (zelftests) wacht ik erop.
-        static Antwoord Opzoeken(string bezig, Func<string> werk)
-        {
-            if (Hulpjes.UiContext == null) return Antwoord.Info(werk());
-            return Antwoord.Actie(bezig, () => { Hulpjes.InAchtergrond(werk); return ""; }, false);
+            return Gids.Opzoeken(Engels.T("Ik zoek het voetbal op.", "Looking up the football."), () => Tekst(soort, club));
         }
 
         static string Tekst(Soort soort, string club)
