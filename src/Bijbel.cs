@@ -314,12 +314,7 @@ namespace BeldeRel
 
         static void Controleer<T>(StringBuilder sb, ref int fouten, string wat, T uitkomst, T moet)
         {
-            if (Equals(uitkomst, moet)) sb.Append("GOED  ").Append(wat).Append(": ").Append(uitkomst).Append("\r\n");
-            else
-            {
-                fouten++;
-                sb.Append("FOUT  ").Append(wat).Append(": ").Append(uitkomst).Append("   (moet zijn: ").Append(moet).Append(")\r\n");
-            }
+            Mail.Controleer(sb, ref fouten, wat, Convert.ToString(uitkomst), Convert.ToString(moet));
         }
     }
 }

@@ -347,43 +347,34 @@ namespace BeldeRel
         {
             var sb = new StringBuilder();
             int fouten = 0;
-            Controleer(sb, ref fouten, "wat is een vulkaan", Onderwerp("wat is een vulkaan?", true), "vulkaan");
-            Controleer(sb, ref fouten, "wie was Rembrandt", Onderwerp("Wie was Rembrandt", true), "Rembrandt");
-            Controleer(sb, ref fouten, "tell me about London", Onderwerp("tell me about London", false), "London");
-            Controleer(sb, ref fouten, "Vincent van Gogh op wikipedia", Onderwerp("Vincent van Gogh op wikipedia", false), "Vincent van Gogh");
-            Controleer(sb, ref fouten, "wat is een vulkaan (zonder vraag)", Onderwerp("wat is een vulkaan", false), null);
-            Controleer(sb, ref fouten, "wat is mijn ip adres", Onderwerp("wat is mijn ip adres", true), null);
-            Controleer(sb, ref fouten, "geluid harder", Onderwerp("geluid harder", true), null);
-            Controleer(sb, ref fouten, "titel", Titel("vincent van gogh"), "Vincent_van_gogh");
-            Controleer(sb, ref fouten, "plaats \"in Utrecht?\"", SchonePlaats("in Utrecht?"), "Utrecht");
-            Controleer(sb, ref fouten, "plaats \"voor Den Haag morgen\"", SchonePlaats("voor Den Haag morgen"), "Den Haag");
-            Controleer(sb, ref fouten, "plaats leeg", SchonePlaats(null), "");
-            Controleer(sb, ref fouten, "buienradar", BuienradarAdres("Den Haag", "NL", "2747373"), "https://www.buienradar.nl/weer/den-haag/nl/2747373");
+            Mail.Controleer(sb, ref fouten, "wat is een vulkaan", Onderwerp("wat is een vulkaan?", true), "vulkaan");
+            Mail.Controleer(sb, ref fouten, "wie was Rembrandt", Onderwerp("Wie was Rembrandt", true), "Rembrandt");
+            Mail.Controleer(sb, ref fouten, "tell me about London", Onderwerp("tell me about London", false), "London");
+            Mail.Controleer(sb, ref fouten, "Vincent van Gogh op wikipedia", Onderwerp("Vincent van Gogh op wikipedia", false), "Vincent van Gogh");
+            Mail.Controleer(sb, ref fouten, "wat is een vulkaan (zonder vraag)", Onderwerp("wat is een vulkaan", false), null);
+            Mail.Controleer(sb, ref fouten, "wat is mijn ip adres", Onderwerp("wat is mijn ip adres", true), null);
+            Mail.Controleer(sb, ref fouten, "geluid harder", Onderwerp("geluid harder", true), null);
+            Mail.Controleer(sb, ref fouten, "titel", Titel("vincent van gogh"), "Vincent_van_gogh");
+            Mail.Controleer(sb, ref fouten, "plaats \"in Utrecht?\"", SchonePlaats("in Utrecht?"), "Utrecht");
+            Mail.Controleer(sb, ref fouten, "plaats \"voor Den Haag morgen\"", SchonePlaats("voor Den Haag morgen"), "Den Haag");
+            Mail.Controleer(sb, ref fouten, "plaats leeg", SchonePlaats(null), "");
+            Mail.Controleer(sb, ref fouten, "buienradar", BuienradarAdres("Den Haag", "NL", "2747373"), "https://www.buienradar.nl/weer/den-haag/nl/2747373");
 
             string gevonden;
             string tekst = Samenvatting(Gids.Json("{\"type\":\"standard\",\"title\":\"Vulkaan\",\"extract\":\"Een vulkaan is een opening in de aardkorst.\"}"), "vulkaan", out gevonden);
-            Controleer(sb, ref fouten, "samenvatting", tekst.StartsWith("Een vulkaan is een opening in de aardkorst.") ? gevonden : tekst, "Vulkaan");
+            Mail.Controleer(sb, ref fouten, "samenvatting", tekst.StartsWith("Een vulkaan is een opening in de aardkorst.") ? gevonden : tekst, "Vulkaan");
             Samenvatting(Gids.Json("{\"type\":\"disambiguation\",\"title\":\"Mercurius\",\"extract\":\"Mercurius kan verwijzen naar:\"}"), "Mercurius", out gevonden);
-            Controleer(sb, ref fouten, "doorverwijspagina", gevonden, null);
+            Mail.Controleer(sb, ref fouten, "doorverwijspagina", gevonden, null);
             string rest = Hoofdstukken("Inleiding.\n\n== Ontstaan ==\nMagma stijgt op.\n\n== Zie ook ==\nBerg");
-            Controleer(sb, ref fouten, "na de inleiding", rest, "Ontstaan. Magma stijgt op.");
+            Mail.Controleer(sb, ref fouten, "na de inleiding", rest, "Ontstaan. Magma stijgt op.");
             string lang = new string('a', 400) + ". " + new string('b', 700) + ".";
             string stuk = Stuk(ref lang);
-            Controleer(sb, ref fouten, "stuk tot een zin", stuk.Length + "/" + lang.Length, "401/701");
+            Mail.Controleer(sb, ref fouten, "stuk tot een zin", stuk.Length + "/" + lang.Length, "401/701");
 
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
             File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
             return fouten == 0 ? 0 : 1;
         }
 
-        static void Controleer(StringBuilder sb, ref int fouten, string wat, string uitkomst, string moet)
-        {
-            if (uitkomst == moet) sb.Append("GOED  ").Append(wat).Append(": ").Append(uitkomst ?? "(geen)").Append("\r\n");
-            else
-            {
-                fouten++;
-                sb.Append("FOUT  ").Append(wat).Append(": ").Append(uitkomst ?? "(geen)").Append("   (moet zijn: ").Append(moet ?? "(geen)").Append(")\r\n");
-            }
-        }
     }
 }

@@ -1554,7 +1554,8 @@ namespace BeldeRel
             return fout != 0 ? 1 : 0;
         }
 
-        private static void Controleer(StringBuilder sb, ref int fouten, string wat, string uitkomst, string moet)
+        /// <summary>Een regel van een zelftest: GOED of FOUT (met wat het moet zijn). Ook de zelftests van andere onderdelen gebruiken hem.</summary>
+        internal static void Controleer(StringBuilder sb, ref int fouten, string wat, string uitkomst, string moet)
         {
             bool goed = uitkomst == moet;
             if (!goed) fouten++;

@@ -461,24 +461,24 @@ namespace BeldeRel
             for (int i = 0; i < zinnen.GetLength(0); i++)
             {
                 Zender z = ZenderUitZin(new Vraag(zinnen[i, 0]));
-                Controleer(sb, ref fouten, "zender uit \"" + zinnen[i, 0] + "\"", z == null ? "" : z.Naam, zinnen[i, 1]);
+                Mail.Controleer(sb, ref fouten, "zender uit \"" + zinnen[i, 0] + "\"", z == null ? "" : z.Naam, zinnen[i, 1]);
             }
             Zender g = Vind("wat hoor ik nu op radio 10", false);
-            Controleer(sb, ref fouten, "zender in een zin", g == null ? "" : g.Naam, "Radio 10");
+            Mail.Controleer(sb, ref fouten, "zender in een zin", g == null ? "" : g.Naam, "Radio 10");
             g = VanId("radio2");
-            Controleer(sb, ref fouten, "zender bij id radio2", g == null ? "" : g.Naam, "NPO Radio 2");
+            Mail.Controleer(sb, ref fouten, "zender bij id radio2", g == null ? "" : g.Naam, "NPO Radio 2");
 
             // Het lijstbestand: alle zenders komen terug, een tijdelijke zender niet.
             List<Zender> lijst = Zenders();
             var met = new List<Zender>(lijst);
             met.Insert(0, new Zender { Naam = "Proefaflevering", Url = "https://example.org/a.mp3", Tijdelijk = true });
-            Controleer(sb, ref fouten, "lijst bewaren", Bewaar(met) ? "ja" : "nee", "ja");
+            Mail.Controleer(sb, ref fouten, "lijst bewaren", Bewaar(met) ? "ja" : "nee", "ja");
             List<string[]> terug = Hulpjes.LeesLijst(Bestand);
-            Controleer(sb, ref fouten, "zenders in het lijstbestand", terug.Count.ToString(), lijst.Count.ToString());
-            Controleer(sb, ref fouten, "tijdelijke zender niet bewaard", terug.Exists(r => r[0] == "Proefaflevering") ? "wel" : "niet", "niet");
+            Mail.Controleer(sb, ref fouten, "zenders in het lijstbestand", terug.Count.ToString(), lijst.Count.ToString());
+            Mail.Controleer(sb, ref fouten, "tijdelijke zender niet bewaard", terug.Exists(r => r[0] == "Proefaflevering") ? "wel" : "niet", "niet");
             int zonderMp3 = 0;
             foreach (Zender z in lijst) if (!z.Url.StartsWith("http") || z.Woorden.Length == 0) zonderMp3++;
-            Controleer(sb, ref fouten, "zenders zonder adres of woorden", zonderMp3.ToString(), "0");
+            Mail.Controleer(sb, ref fouten, "zenders zonder adres of woorden", zonderMp3.ToString(), "0");
             sb.Append(lijst.Count).Append(" zenders, bovenaan: ").Append(lijst[0].Naam).Append("\r\n");
 
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
@@ -486,14 +486,6 @@ namespace BeldeRel
             return fouten == 0 ? 0 : 1;
         }
 
-        static void Controleer(StringBuilder sb, ref int fouten, string wat, string is_, string moet)
-        {
-            bool goed = is_ == moet;
-            if (!goed) fouten++;
-            sb.Append(goed ? "GOED  " : "FOUT  ").Append(wat).Append(": ").Append(is_.Length == 0 ? "(geen)" : is_);
-            if (!goed) sb.Append(" (moet: ").Append(moet.Length == 0 ? "(geen)" : moet).Append(")");
-            sb.Append("\r\n");
-        }
 
         /// <summary>Zet per zender de mp3 om zonder geluid en meldt beeldjes, samplerate, kanalen en piek, of de fout.</summary>
         public static int TestOmzetten(string uitvoer, string[] ids) { return TestSpelers(uitvoer, ids, true); }

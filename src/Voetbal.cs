@@ -258,43 +258,35 @@ namespace BeldeRel
             {
                 Vraag v = new Vraag(zinnen[i, 0]);
                 bool h = Herken(v);
-                Controleer(sb, ref fouten, "herkend \"" + zinnen[i, 0] + "\"", h ? "ja" : "nee", zinnen[i, 1]);
+                Mail.Controleer(sb, ref fouten, "herkend \"" + zinnen[i, 0] + "\"", h ? "ja" : "nee", zinnen[i, 1]);
                 if (!h) continue;
                 string club = Club(v.T);
-                Controleer(sb, ref fouten, "club in \"" + zinnen[i, 0] + "\"", club ?? "", zinnen[i, 2]);
-                Controleer(sb, ref fouten, "soort vraag \"" + zinnen[i, 0] + "\"", SoortVraag(v, club).ToString(), zinnen[i, 3]);
+                Mail.Controleer(sb, ref fouten, "club in \"" + zinnen[i, 0] + "\"", club ?? "", zinnen[i, 2]);
+                Mail.Controleer(sb, ref fouten, "soort vraag \"" + zinnen[i, 0] + "\"", SoortVraag(v, club).ToString(), zinnen[i, 3]);
             }
-            Controleer(sb, ref fouten, "PSV Eindhoven hoort bij PSV", Van("PSV Eindhoven", "PSV") ? "ja" : "nee", "ja");
-            Controleer(sb, ref fouten, "seizoen op 1 maart 2026", Seizoen(new DateTime(2026, 3, 1)), "2025-2026");
-            Controleer(sb, ref fouten, "weekend vanaf woensdag 7 januari 2026", Weekend(new DateTime(2026, 1, 7))[0].ToString("yyyy-MM-dd"), "2026-01-09");
-            Controleer(sb, ref fouten, "weekend op zondag 11 januari 2026", Weekend(new DateTime(2026, 1, 11))[0].ToString("yyyy-MM-dd"), "2026-01-09");
+            Mail.Controleer(sb, ref fouten, "PSV Eindhoven hoort bij PSV", Van("PSV Eindhoven", "PSV") ? "ja" : "nee", "ja");
+            Mail.Controleer(sb, ref fouten, "seizoen op 1 maart 2026", Seizoen(new DateTime(2026, 3, 1)), "2025-2026");
+            Mail.Controleer(sb, ref fouten, "weekend vanaf woensdag 7 januari 2026", Weekend(new DateTime(2026, 1, 7))[0].ToString("yyyy-MM-dd"), "2026-01-09");
+            Mail.Controleer(sb, ref fouten, "weekend op zondag 11 januari 2026", Weekend(new DateTime(2026, 1, 11))[0].ToString("yyyy-MM-dd"), "2026-01-09");
 
             // Een antwoord zoals TheSportsDB het geeft (tijden in UTC).
             List<Wedstrijd> w = Wedstrijden(Gids.Json("{\"events\":[{\"strHomeTeam\":\"Ajax\",\"strAwayTeam\":\"PSV Eindhoven\",\"intHomeScore\":\"2\",\"intAwayScore\":\"1\",\"dateEvent\":\"2026-01-10\",\"strTime\":\"19:00:00\"},"
                 + "{\"strHomeTeam\":\"Feyenoord\",\"strAwayTeam\":\"AZ Alkmaar\",\"intHomeScore\":null,\"intAwayScore\":null,\"dateEvent\":\"2026-01-09\",\"strTime\":\"18:45:00\"}]}"));
-            Controleer(sb, ref fouten, "wedstrijden gelezen", w.Count.ToString(), "2");
+            Mail.Controleer(sb, ref fouten, "wedstrijden gelezen", w.Count.ToString(), "2");
             if (w.Count == 2)
             {
-                Controleer(sb, ref fouten, "vroegste eerst", w[0].Thuis, "Feyenoord");
-                Controleer(sb, ref fouten, "nog niet gespeeld", w[0].Gespeeld ? "ja" : "nee", "nee");
-                Controleer(sb, ref fouten, "uitslag", w[1].Thuis + " - " + w[1].Uit + " " + w[1].ThuisGoals + "-" + w[1].UitGoals, "Ajax - PSV Eindhoven 2-1");
-                Controleer(sb, ref fouten, "tijd uit UTC", w[1].Tijd.ToUniversalTime().ToString("yyyy-MM-dd HH:mm"), "2026-01-10 19:00");
+                Mail.Controleer(sb, ref fouten, "vroegste eerst", w[0].Thuis, "Feyenoord");
+                Mail.Controleer(sb, ref fouten, "nog niet gespeeld", w[0].Gespeeld ? "ja" : "nee", "nee");
+                Mail.Controleer(sb, ref fouten, "uitslag", w[1].Thuis + " - " + w[1].Uit + " " + w[1].ThuisGoals + "-" + w[1].UitGoals, "Ajax - PSV Eindhoven 2-1");
+                Mail.Controleer(sb, ref fouten, "tijd uit UTC", w[1].Tijd.ToUniversalTime().ToString("yyyy-MM-dd HH:mm"), "2026-01-10 19:00");
             }
             string stand = StandTekst(Gids.Json("{\"table\":[{\"intRank\":\"1\",\"strTeam\":\"PSV Eindhoven\",\"intPoints\":\"40\",\"intPlayed\":\"16\"},{\"intRank\":\"2\",\"strTeam\":\"Feyenoord\",\"intPoints\":\"35\",\"intPlayed\":\"16\"}]}"), "Feyenoord");
-            Controleer(sb, ref fouten, "stand van een club", stand.StartsWith(Engels.T("Feyenoord staat 2e", "Feyenoord is number 2")) ? "ja" : "nee", "ja");
+            Mail.Controleer(sb, ref fouten, "stand van een club", stand.StartsWith(Engels.T("Feyenoord staat 2e", "Feyenoord is number 2")) ? "ja" : "nee", "ja");
 
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
             File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
             return fouten == 0 ? 0 : 1;
         }
 
-        static void Controleer(StringBuilder sb, ref int fouten, string wat, string is_, string moet)
-        {
-            bool goed = is_ == moet;
-            if (!goed) fouten++;
-            sb.Append(goed ? "GOED  " : "FOUT  ").Append(wat).Append(": ").Append(is_.Length == 0 ? "(geen)" : is_);
-            if (!goed) sb.Append(" (moet: ").Append(moet.Length == 0 ? "(geen)" : moet).Append(")");
-            sb.Append("\r\n");
-        }
     }
 }

@@ -437,7 +437,7 @@ namespace BeldeRel
                     Plaats p; string naam;
                     TimeZoneInfo z = Zoek((string)r[0], out p, out naam) ? Zone(p) : null;
                     string is_ = z == null ? "(niet gevonden)" : z.GetUtcOffset(winter).TotalHours + " / " + z.GetUtcOffset(zomer).TotalHours;
-                    Controleer(sb, ref fouten, "tijdzone " + r[0] + " (winter / zomer)", is_, r[1] + " / " + r[2]);
+                    Mail.Controleer(sb, ref fouten, "tijdzone " + r[0] + " (winter / zomer)", is_, r[1] + " / " + r[2]);
                 }
 
                 // Zomertijd in bekende jaren (Nederland en, op het zuidelijk halfrond, Sydney).
@@ -453,16 +453,16 @@ namespace BeldeRel
                 pakket[0] = 0x1C; pakket[1] = 2;
                 SchrijfNtpTijd(pakket, 32, t1.AddSeconds(10.6));
                 SchrijfNtpTijd(pakket, 40, t1.AddSeconds(10.6));
-                Controleer(sb, ref fouten, "tijdserver-antwoord lezen", LeesPakket(pakket, t1, t1.AddSeconds(0.2)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture), "10.500");
-                Controleer(sb, ref fouten, "NTP-tijd na 2036", LeesNtpTijd(Schrijf(new DateTime(2040, 1, 1, 0, 0, 0, DateTimeKind.Utc)), 0).ToString("yyyy-MM-dd HH:mm:ss"), "2040-01-01 00:00:00");
+                Mail.Controleer(sb, ref fouten, "tijdserver-antwoord lezen", LeesPakket(pakket, t1, t1.AddSeconds(0.2)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture), "10.500");
+                Mail.Controleer(sb, ref fouten, "NTP-tijd na 2036", LeesNtpTijd(Schrijf(new DateTime(2040, 1, 1, 0, 0, 0, DateTimeKind.Utc)), 0).ToString("yyyy-MM-dd HH:mm:ss"), "2040-01-01 00:00:00");
 
                 // De landenlijst: alle werelddelen goed gespeld.
                 var goed = new List<string> { "Europa", "Afrika", "Azië", "Noord-Amerika", "Zuid-Amerika", "Oceanië" };
                 Laad();
                 int verkeerd = landen.FindAll(p => !goed.Contains(p.Werelddeel)).Count;
-                Controleer(sb, ref fouten, "landen met een onbekend werelddeel (van " + landen.Count + ")", verkeerd.ToString(), "0");
+                Mail.Controleer(sb, ref fouten, "landen met een onbekend werelddeel (van " + landen.Count + ")", verkeerd.ToString(), "0");
                 int zonderZone = landen.FindAll(p => Zone(p) == null).Count + steden.FindAll(p => Zone(p) == null).Count;
-                Controleer(sb, ref fouten, "plaatsen zonder tijdzone op deze computer", zonderZone.ToString(), "0");
+                Mail.Controleer(sb, ref fouten, "plaatsen zonder tijdzone op deze computer", zonderZone.ToString(), "0");
             }
             catch (Exception e) { fouten++; sb.Append("FOUT  ").Append(e).Append("\r\n"); }
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
@@ -481,16 +481,8 @@ namespace BeldeRel
         {
             var delen = new List<string>();
             foreach (Overgang o in l) delen.Add(o.OpDeKlok.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) + (o.Zomer ? " zomer" : " winter"));
-            Controleer(sb, ref fouten, wat, string.Join(", ", delen.ToArray()), moet);
+            Mail.Controleer(sb, ref fouten, wat, string.Join(", ", delen.ToArray()), moet);
         }
 
-        private static void Controleer(StringBuilder sb, ref int fouten, string wat, string is_, string moet)
-        {
-            bool goed = is_ == moet;
-            if (!goed) fouten++;
-            sb.Append(goed ? "GOED  " : "FOUT  ").Append(wat).Append(": ").Append(is_);
-            if (!goed) sb.Append(" (moet: ").Append(moet).Append(")");
-            sb.Append("\r\n");
-        }
     }
 }
