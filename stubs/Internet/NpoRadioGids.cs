@@ -1,0 +1,37 @@
+// VERVANGER (stand-in), geen deel van Maatje zelf.
+// Speelt de uitzendlijsten van de NPO-radiozenders: www.nporadio1.nl/api/broadcasts en die van Radio 2, 3FM,
+// Klassiek en Radio 5 ({"data":[{startdatetime, stopdatetime, title, presenters, broadcaster}]}), voor vandaag
+// en morgen, uit het dagrooster in Data/radiogids.txt (een programma loopt tot het volgende begint).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace BeldeRel.Vervanger
+{
+    public class NpoRadioGids : Dienst
+    {
+        static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+        public override string[] Hosts { get { return new[] { "www.nporadio1.nl", "www.nporadio2.nl", "www.npo3fm.nl", "www.npoklassiek.nl", "www.nporadio5.nl" }; } }
+
+        public override Uitkomst Beantwoord(Verzoek v)
+        {
+            if (v.Pad != "/api/broadcasts") return null;
+            // host|begin|titel|presentatoren|omroep
+            var rooster = Gegevens("radiogids.txt").FindAll(r => r[0] == v.Host);
+            rooster.Sort((a, b) => string.CompareOrdinal(a[1], b[1]));
+            var uit = new List<object>();
+            for (int dag = 0; dag < 2; dag++)
+                for (int i = 0; i < rooster.Count; i++)
+                {
+                    DateTime d = DateTime.Today.AddDays(dag);
+                    DateTime begin = d + TimeSpan.Parse(rooster[i][1], Inv);
+                    DateTime eind = i + 1 < rooster.Count ? d + TimeSpan.Parse(rooster[i + 1][1], Inv) : d.AddDays(1);
+                    uit.Add(new Dictionary<string, object> {
+                        { "startdatetime", begin.ToString("yyyy-MM-dd'T'HH:mm:ss", Inv) }, { "stopdatetime", eind.ToString("yyyy-MM-dd'T'HH:mm:ss", Inv) },
+                        { "title", rooster[i][2] }, { "presenters", rooster[i][3] }, { "broadcaster", rooster[i][4] } });
+                }
+            return Uitkomst.Json(new Dictionary<string, object> { { "data", uit } });
+        }
+    }
+}
