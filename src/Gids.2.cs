@@ -1,18 +1,688 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace BeldeRel
 {
-    // De tv- en radiogids zelf (G19-G22) en de herinneringen. Nog niet ingevuld (eigen stap).
+    // De tv- en radiogids zelf (G19-G22) en de herinneringen.
+    // De tv-gids komt van NPO Start (npo.nl/start/api/domain/guide-channels en guide-channel), de radiogids uit
+    // de uitzendlijsten van de NPO-radiozenders (www.nporadio1.nl/api/broadcasts en zo verder).
     internal static partial class Gids
     {
-        public static void Registreer() { }
-        public static int Test(string uitvoer) { return 1; }
-        public static List<Uitzending> ZoekPrecies(string titel, int dagen) { return new List<Uitzending>(); }
-        public static List<Uitzending> Zoek(string wat, int dagen, bool radio, out bool meer) { meer = false; return new List<Uitzending>(); }
-        public static string MaakHerinneringVoorProgramma(string naam) { return null; }
-        public static bool BewaarHerinnering(DateTime moment, string tekst) { return false; }
-        public static List<string> KomendeHerinneringen() { return new List<string>(); }
-        public static string VerwijderHerinnering(string zoek) { return null; }
+        private const string Groep = "Geluid en media";
+        private const string NpoApi = "https://npo.nl/start/api/domain/";
+        private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+        // Naam, adres van de uitzendlijst, en hoe mensen de zender noemen (een regex op de genormaliseerde zin)
+        private static readonly string[,] RadioZenders =
+        {
+            { "NPO Radio 1", "https://www.nporadio1.nl/api/broadcasts", @"\bradio\s?(?:1|een)\b" },
+            { "NPO Radio 2", "https://www.nporadio2.nl/api/broadcasts", @"\bradio\s?(?:2|twee)\b" },
+            { "NPO 3FM", "https://www.npo3fm.nl/api/broadcasts", @"\b3\s?fm\b|\bradio\s?(?:3|drie)\b" },
+            { "NPO Klassiek", "https://www.npoklassiek.nl/api/broadcasts", @"\bklassiek\b|\bradio\s?(?:4|vier)\b" },
+            { "NPO Radio 5", "https://www.nporadio5.nl/api/broadcasts", @"\bradio\s?(?:5|vijf)\b" }
+        };
+
+        // Wat al is opgehaald, met het moment van ophalen: zo haalt niet elke vraag de hele gids opnieuw.
+        private static readonly object slot = new object();
+        private static readonly Dictionary<string, KeyValuePair<DateTime, List<Uitzending>>> opgehaald = new Dictionary<string, KeyValuePair<DateTime, List<Uitzending>>>();
+        private static List<string[]> tvZenders;
+        private static DateTime tvZendersGehaald = DateTime.MinValue;
+        // De beschrijving per uitzending (Id), voor "meer over nummer 2"
+        private static readonly Dictionary<string, string> beschrijving = new Dictionary<string, string>();
+        // De titels die de gids kent (genormaliseerd), zodat "wanneer is boer zoekt vrouw" herkend wordt
+        private static readonly HashSet<string> bekendeTitels = new HashSet<string>();
+        // De laatst getoonde genummerde lijst
+        private static List<Uitzending> laatsteLijst;
+
+        // De herinneringen: moment (yyyy-MM-dd HH:mm), tekst, soort ("tv" of leeg), zender, begin van het programma
+        private static string herinneringBestand = "gidsherinneringen.txt";
+        private static readonly object herinneringSlot = new object();
+
+        public static void Registreer()
+        {
+            Functies.Speciaal("G19", Groep, "Tv-gids",
+                "wat is er nu op tv, wat is er vanavond op NPO 1, wanneer is het journaal op tv, op welke zender is Boer zoekt vrouw, meer over nummer 2",
+                4, HerkenTv, DoeTv);
+            Functies.Speciaal("G20", Groep, "Radiogids",
+                "radiogids, wat is er nu op radio 2, wat is er vanavond op radio 1, wie presenteert er nu op 3FM",
+                4, HerkenRadio, DoeRadio);
+            Functies.Speciaal("G21", Groep, "Tv kijken op internet",
+                "kijk NPO 1, kijk NPO 3 live",
+                4, HerkenKijk, DoeKijk);
+            Functies.Speciaal("G22", Groep, "Tv-herinneringen",
+                "herinner mij aan Boer zoekt vrouw, mijn tv-herinneringen, verwijder tv-herinneringen",
+                4, HerkenHerinnering, DoeHerinnering);
+        }
+
+        // ---------------------------------------------------------------- herkennen
+
+        private static readonly Regex Wanneer = new Regex(
+            @"^(?:en\s+)?(?:wanneer\s+(?:is|komt|begint|zie\s+ik)|hoe\s+laat\s+(?:is|komt|begint)|op\s+welke\s+zender\s+(?:is|komt|zit)|welke\s+zender\s+(?:heeft|is|zendt)|waar\s+kan\s+ik)\s+(?:er\s+)?(.+?)(?:\s+(?:op\s+(?:de\s+)?(?:tv|televisie)|op\s+npo\s?\d|te\s+zien|uitgezonden|op|kijken|zien))*$");
+
+        private static bool HerkenTv(Vraag v)
+        {
+            string t = v.T;
+            if (Regex.IsMatch(t, @"\bradio|\b3\s?fm\b|\bherinner")) return false;
+            if (laatsteLijst != null && Regex.IsMatch(t, @"^(?:vertel\s+)?meer\s+over\s+(?:nummer\s+)?\d+$")) return true;
+            if (Regex.IsMatch(t, @"\btv\s?gids\b|\btelevisiegids\b|\bop\s+(?:de\s+)?(?:tv|televisie)\b|\bwat\s+is\s+er\s+(?:nu\s+|vanavond\s+|vandaag\s+|morgen\s+|straks\s+)*op\s+npo\s?[123]\b|\bwelke\s+zender\b")) return true;
+            if (Regex.IsMatch(v.Engels, @"\btv guide\b|\bon (?:tv|television)\b|\bwhich channel\b|\bwhat'?s on npo\b")) return true;
+            // "Wanneer is het journaal": alleen als het om iets uit de tv-gids gaat, want "wanneer is ..." vragen
+            // ook andere functies (feestdagen, afspraken).
+            Match m = Wanneer.Match(t);
+            if (!m.Success) return false;
+            string wat = ZonderLidwoord(m.Groups[1].Value);
+            if (Regex.IsMatch(wat, @"\bjournaal\b")) return true;
+            lock (slot) return bekendeTitels.Contains(wat);
+        }
+
+        private static bool HerkenRadio(Vraag v)
+        {
+            string t = v.T;
+            if (Regex.IsMatch(t, @"\bherinner|\bpodcast")) return false;
+            return Regex.IsMatch(t, @"\bradiogids\b|\bradio\s?programma|\bwat\s+is\s+er\s+(?:nu\s+|vanavond\s+|vandaag\s+|morgen\s+|straks\s+)*op\s+(?:de\s+)?(?:radio|npo\s+radio|npo\s+3\s?fm|3\s?fm|npo\s+klassiek)\b|\bwie\s+(?:presenteert|presenteren|praat|is\s+er)\b.*\b(?:radio|3\s?fm|klassiek)\b")
+                || Regex.IsMatch(v.Engels, @"\bradio (?:guide|schedule)\b|\bwhat'?s on (?:the )?radio\b|\bwho'?s presenting\b");
+        }
+
+        private static bool HerkenKijk(Vraag v)
+        {
+            return Regex.IsMatch(v.T, @"^(?:ik\s+wil\s+)?(?:kijk|bekijk|kijken|zet|open|start)\s+(?:naar\s+)?(?:npo\s?[123]|tv|televisie)(?:\s+(?:live|aan|op|kijken|op\s+internet))*$")
+                || Regex.IsMatch(v.Engels, @"^(?:watch|open|put on)\s+(?:npo\s?[123]|tv|television)\b");
+        }
+
+        private static bool HerkenHerinnering(Vraag v)
+        {
+            return Regex.IsMatch(v.T, @"\btv\s?herinnering(?:en)?\b|\bherinnering(?:en)?\s+(?:voor|van)\s+(?:de\s+)?tv\b")
+                || Regex.IsMatch(v.Engels, @"\btv reminders?\b");
+        }
+
+        private static string ZonderLidwoord(string s)
+        {
+            return Regex.Replace(Hulpjes.Normaliseer(s), @"^(?:het|de|een|the)\s+", "");
+        }
+
+        /// <summary>"NPO 1" uit "npo1"/"npo 1", of null.</summary>
+        private static string TvZenderUit(string t)
+        {
+            Match m = Regex.Match(t, @"\bnpo\s?([123])\b");
+            return m.Success ? "NPO " + m.Groups[1].Value : null;
+        }
+
+        private static int RadioVolgorde(string zender)
+        {
+            for (int i = 0; i < RadioZenders.GetLength(0); i++) if (RadioZenders[i, 0] == zender) return i;
+            return RadioZenders.GetLength(0);
+        }
+
+        private static string RadioZenderUit(string t)
+        {
+            for (int i = 0; i < RadioZenders.GetLength(0); i++)
+                if (Regex.IsMatch(t, RadioZenders[i, 2])) return RadioZenders[i, 0];
+            return null;
+        }
+
+        // ---------------------------------------------------------------- G19 tv-gids
+
+        private static Antwoord DoeTv(Vraag v)
+        {
+            string t = v.T;
+            Match nr = Regex.Match(t, @"^(?:vertel\s+)?meer\s+over\s+(?:nummer\s+)?(\d+)$");
+            if (nr.Success && laatsteLijst != null) return Antwoord.Info(MeerOver(int.Parse(nr.Groups[1].Value)));
+
+            Match m = Wanneer.Match(t);
+            if (m.Success)
+            {
+                string wat = m.Groups[1].Value;
+                return Achtergrond(() => WanneerTekst(wat));
+            }
+            string zender = TvZenderUit(t);
+            string wanneer = Regex.IsMatch(t, @"\bvanavond\b") || v.Engels.Contains("tonight") ? "vanavond"
+                : Regex.IsMatch(t, @"\bmorgenavond\b") ? "morgenavond"
+                : Regex.IsMatch(t, @"\bmorgen\b") || v.Engels.Contains("tomorrow") ? "morgen"
+                : Regex.IsMatch(t, @"\bvandaag\b") || v.Engels.Contains("today") ? "vandaag" : "nu";
+            return Achtergrond(() => GidsTekst(false, zender, wanneer));
+        }
+
+        /// <summary>Doet het ophalen op de achtergrond en zegt het antwoord als het er is.</summary>
+        private static Antwoord Achtergrond(Func<string> werk)
+        {
+            return Antwoord.Nu(() =>
+            {
+                Hulpjes.InAchtergrond(() =>
+                {
+                    try { return werk(); }
+                    catch (Exception ex)
+                    {
+                        laatsteFout = "Gids: " + ex.Message;
+                        return Engels.T("Het lukte niet om de gids op te halen. Is er internet?", "I couldn't get the guide. Is there internet?");
+                    }
+                });
+                return Engels.T("Ik kijk in de gids.", "I'm checking the guide.");
+            });
+        }
+
+        /// <summary>
+        /// Wat er op tv of de radio is: "nu" (en wat daarna komt), "vandaag", "vanavond" (vanaf 18 uur),
+        /// "morgen" of "morgenavond"; voor één zender of voor alle.
+        /// </summary>
+        private static string GidsTekst(bool radio, string zender, string wanneer)
+        {
+            DateTime nu = DateTime.Now, vandaag = DateTime.Today;
+            List<Uitzending> alles = radio ? RadioGids() : Tv(wanneer.StartsWith("morgen") ? 2 : 1);
+            if (zender != null) alles = alles.FindAll(u => u.Zender == zender);
+            string waar = zender ?? (radio ? Engels.T("de radio", "the radio") : Engels.T("tv", "TV"));
+            var lijst = new List<Uitzending>();
+            string kop;
+            if (wanneer == "nu")
+            {
+                // Per zender wat er nu is, en bij één zender ook wat daarna komt
+                var zenders = new List<string>();
+                foreach (Uitzending u in alles) if (!zenders.Contains(u.Zender)) zenders.Add(u.Zender);
+                // Op de volgorde van de zenders: NPO 1, 2, 3, en op de radio Radio 1, 2, 3FM, Klassiek, 5
+                zenders.Sort((a, b) => radio ? RadioVolgorde(a).CompareTo(RadioVolgorde(b)) : string.CompareOrdinal(a, b));
+                foreach (string z in zenders)
+                {
+                    List<Uitzending> van = alles.FindAll(u => u.Zender == z);
+                    int i = van.FindIndex(u => u.Begin <= nu && u.Eind > nu);
+                    if (i < 0) continue;
+                    lijst.Add(van[i]);
+                    if (zender != null) for (int k = i + 1; k < van.Count && k <= i + 3; k++) lijst.Add(van[k]);
+                }
+                kop = Engels.T("Nu op " + waar + ":", "Now on " + waar + ":");
+            }
+            else
+            {
+                DateTime van = wanneer == "vanavond" ? vandaag.AddHours(18) : wanneer == "morgen" ? vandaag.AddDays(1)
+                    : wanneer == "morgenavond" ? vandaag.AddDays(1).AddHours(18) : vandaag;
+                DateTime tot = wanneer.StartsWith("morgen") ? vandaag.AddDays(2) : vandaag.AddDays(1);
+                lijst = alles.FindAll(u => u.Eind > van && u.Eind > nu && u.Begin < tot);
+                string dag = wanneer == "vanavond" ? Engels.T("vanavond", "tonight") : wanneer == "morgen" ? Engels.T("morgen", "tomorrow")
+                    : wanneer == "morgenavond" ? Engels.T("morgenavond", "tomorrow evening") : Engels.T("vandaag", "today");
+                kop = Engels.Aan ? "On " + waar + " " + dag + ":" : "Op " + waar + " " + dag + ":";
+            }
+            if (lijst.Count == 0)
+                return Engels.T("Ik vind niets in de gids voor " + waar + ".", "I can't find anything in the guide for " + waar + ".");
+            return kop + Lijst(lijst, zender == null) + (radio
+                ? Engels.T("\r\nMeer weten? Zeg bijvoorbeeld: meer over nummer 1.", "\r\nMore? Say, for example: more about number 1.")
+                : Engels.T("\r\nMeer weten? Zeg bijvoorbeeld: meer over nummer 1. Kijken? Zeg bijvoorbeeld: kijk NPO 1.", "\r\nMore? Say, for example: more about number 1. Watch? Say, for example: watch NPO 1."));
+        }
+
+        /// <summary>Een genummerde lijst: "1. NPO 1, 18:00 tot 18:15: Journaal, met X." Onthoudt hem voor "meer over nummer".</summary>
+        private static string Lijst(List<Uitzending> lijst, bool metZender)
+        {
+            laatsteLijst = lijst;
+            var sb = new StringBuilder();
+            for (int i = 0; i < lijst.Count; i++)
+            {
+                Uitzending u = lijst[i];
+                sb.Append("\r\n").Append(i + 1).Append(". ");
+                if (metZender) sb.Append(u.Zender).Append(", ");
+                if (u.Begin.Date != DateTime.Today) sb.Append(Engels.T("morgen ", "tomorrow "));
+                sb.Append(TijdTekst(u.Begin)).Append(Engels.T(" tot ", " to ")).Append(TijdTekst(u.Eind)).Append(": ").Append(u.Titel);
+                if (u.Presentator.Length > 0) sb.Append(Engels.T(", met ", ", with ")).Append(u.Presentator);
+                sb.Append(".");
+            }
+            return sb.ToString();
+        }
+
+        private static string MeerOver(int nummer)
+        {
+            List<Uitzending> lijst = laatsteLijst;
+            if (nummer < 1 || nummer > lijst.Count) return Engels.T("Dat nummer staat niet in de lijst.", "That number isn't on the list.");
+            Uitzending u = lijst[nummer - 1];
+            string uitleg;
+            lock (slot) beschrijving.TryGetValue(u.Id, out uitleg);
+            var sb = new StringBuilder();
+            sb.Append(u.Titel).Append(Engels.T(", op " + u.Zender + " ", ", on " + u.Zender + " ")).Append(WanneerTekstVoor(u.Begin))
+              .Append(Engels.T(" tot " + TijdTekst(u.Eind) + ".", " until " + TijdTekst(u.Eind) + "."));
+            if (u.Presentator.Length > 0) sb.Append(Engels.T(" Presentatie: " + u.Presentator + ".", " Presented by " + u.Presentator + "."));
+            if (!string.IsNullOrEmpty(uitleg)) sb.Append(" ").Append(uitleg.Trim());
+            if (!u.Radio) sb.Append(Engels.T(" Kijken? Zeg: kijk " + u.Zender + ".", " Watch? Say: watch " + u.Zender + "."));
+            return sb.ToString();
+        }
+
+        private static string WanneerTekst(string wat)
+        {
+            bool meer;
+            List<Uitzending> lijst = Zoek(wat, 8, false, out meer);
+            string naam = ZonderLidwoord(wat);
+            if (lijst.Count == 0)
+                return Engels.T("Ik kan " + wat + " niet vinden in de tv-gids van de komende week.", "I can't find " + wat + " in this week's TV guide.");
+            Uitzending eerste = lijst[0];
+            string zin = eerste.Begin <= DateTime.Now
+                ? Engels.T(eerste.Titel + " is nu op " + eerste.Zender + ", tot " + TijdTekst(eerste.Eind) + ".", eerste.Titel + " is on " + eerste.Zender + " now, until " + TijdTekst(eerste.Eind) + ".")
+                : Engels.T(eerste.Titel + " is " + WanneerTekstVoor(eerste.Begin) + " op " + eerste.Zender + ".", eerste.Titel + " is on " + eerste.Zender + " " + WanneerTekstVoor(eerste.Begin) + ".");
+            if (lijst.Count > 1)
+            {
+                zin += Engels.T(" Alle keren:", " All times:") + Lijst(lijst, true);
+                if (meer) zin += Engels.T("\r\nEn daarna nog vaker.", "\r\nAnd more after that.");
+            }
+            else laatsteLijst = lijst;
+            return zin + Engels.T("\r\nEen herinnering? Zeg: herinner mij aan " + naam + ".", "\r\nA reminder? Say: remind me about " + naam + ".");
+        }
+
+        // ---------------------------------------------------------------- G20 radiogids
+
+        private static Antwoord DoeRadio(Vraag v)
+        {
+            string t = v.T;
+            string zender = RadioZenderUit(t);
+            string wanneer = Regex.IsMatch(t, @"\bvanavond\b") || v.Engels.Contains("tonight") ? "vanavond"
+                : Regex.IsMatch(t, @"\bvandaag\b") ? "vandaag" : "nu";
+            return Achtergrond(() => GidsTekst(true, zender, wanneer));
+        }
+
+        // ---------------------------------------------------------------- G21 live kijken
+
+        private static Antwoord DoeKijk(Vraag v)
+        {
+            string zender = TvZenderUit(v.T);
+            if (zender == null)
+                return Antwoord.Info(Engels.T("Welke zender wil je kijken? Zeg bijvoorbeeld: kijk NPO 1.", "Which channel? Say, for example: watch NPO 1."));
+            string kanaal = zender.Replace(" ", "");
+            return Antwoord.Nu(() => BrowserFuncties.OpenInFirefox("https://npo.nl/start/live?channel=" + kanaal, Engels.T(zender + " live", zender + " live")));
+        }
+
+        // ---------------------------------------------------------------- G22 tv-herinneringen
+
+        private static Antwoord DoeHerinnering(Vraag v)
+        {
+            var tv = new List<string>();
+            foreach (string[] r in Herinneringen()) if (r[2] == "tv") tv.Add(Regel(r));
+            if (Regex.IsMatch(v.T, @"\b(?:verwijder|verwijderen|wis|wissen|weg|haal)\b") || Regex.IsMatch(v.Engels, @"\b(?:delete|remove|clear)\b"))
+            {
+                if (tv.Count == 0) return Antwoord.Info(Engels.T("Je hebt geen tv-herinneringen.", "You have no TV reminders."));
+                return Antwoord.EerstVragen(Engels.T(tv.Count == 1 ? "Ik verwijder je tv-herinnering: " + tv[0] + "." : "Ik verwijder je " + tv.Count + " tv-herinneringen.",
+                    tv.Count == 1 ? "I'll delete your TV reminder: " + tv[0] + "." : "I'll delete your " + tv.Count + " TV reminders."), () =>
+                {
+                    lock (herinneringSlot)
+                    {
+                        List<string[]> l = Herinneringen();
+                        l.RemoveAll(r => r[2] == "tv");
+                        return Hulpjes.SchrijfLijst(herinneringBestand, l) ? Engels.T("De tv-herinneringen zijn weg.", "The TV reminders are gone.") : Engels.T("Het lukte niet.", "That didn't work.");
+                    }
+                });
+            }
+            if (tv.Count == 0)
+                return Antwoord.Info(Engels.T("Je hebt geen tv-herinneringen. Maak er een, bijvoorbeeld: herinner mij aan Boer zoekt vrouw.",
+                    "You have no TV reminders. Make one, for example: remind me about Boer zoekt vrouw."));
+            return Antwoord.Info(Engels.T(tv.Count == 1 ? "Je hebt 1 tv-herinnering: " : "Je hebt " + tv.Count + " tv-herinneringen:\r\n- ",
+                tv.Count == 1 ? "You have 1 TV reminder: " : "You have " + tv.Count + " TV reminders:\r\n- ") + string.Join("\r\n- ", tv.ToArray()) + "."
+                + Engels.T("\r\nVerwijderen? Zeg: verwijder tv-herinneringen.", "\r\nDelete them? Say: delete TV reminders."));
+        }
+
+        // ---------------------------------------------------------------- de gids ophalen en lezen
+
+        private static DateTime Unix(object o)
+        {
+            long s = Convert.ToInt64(o, Inv);
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(s).ToLocalTime();
+        }
+
+        /// <summary>"NPO1" wordt "NPO 1", "NPO1 Extra" wordt "NPO 1 Extra".</summary>
+        private static string ZenderNaam(string titel)
+        {
+            return Regex.Replace(titel ?? "", @"^NPO\s?(\d)", "NPO $1");
+        }
+
+        /// <summary>Leest een dag van één zender uit guide-channel van NPO Start (een rij uitzendingen).</summary>
+        internal static List<Uitzending> LeesTv(string json, string zender, string zenderId)
+        {
+            var lijst = new List<Uitzending>();
+            foreach (object p in Rij(Json(json), null))
+            {
+                string titel = Tekst(p, "title");
+                if (titel.Length == 0) titel = Tekst(p, "mainTitle");
+                if (titel.Length == 0 || Veld(p, "programStart") == null || Veld(p, "programEnd") == null) continue;
+                var u = new Uitzending { Begin = Unix(Veld(p, "programStart")), Eind = Unix(Veld(p, "programEnd")), Zender = zender, ZenderId = zenderId,
+                    Titel = titel.Trim(), Id = Tekst(p, "guid"), Pagina = "https://npo.nl/start/live?channel=" + zender.Replace(" ", "") };
+                string uitleg = Tekst(p, "synopsis");
+                lock (slot)
+                {
+                    if (u.Id.Length > 0 && uitleg.Length > 0) beschrijving[u.Id] = uitleg;
+                    bekendeTitels.Add(ZonderLidwoord(u.Titel));
+                }
+                lijst.Add(u);
+            }
+            lijst.Sort((a, b) => a.Begin.CompareTo(b.Begin));
+            return lijst;
+        }
+
+        /// <summary>Leest de uitzendlijst van een NPO-radiozender ({"data":[{startdatetime, stopdatetime, title, presenters}]}).</summary>
+        internal static List<Uitzending> LeesRadio(string json, string zender, string adres)
+        {
+            var lijst = new List<Uitzending>();
+            foreach (object p in Rij(Json(json), "data"))
+            {
+                DateTime b, e;
+                if (!DateTime.TryParse(Tekst(p, "startdatetime"), Inv, DateTimeStyles.None, out b)
+                    || !DateTime.TryParse(Tekst(p, "stopdatetime"), Inv, DateTimeStyles.None, out e) || Tekst(p, "title").Length == 0) continue;
+                var u = new Uitzending { Begin = b, Eind = e, Radio = true, Zender = zender, ZenderId = adres, Titel = Tekst(p, "title").Trim(),
+                    Presentator = Tekst(p, "presenters").Trim(), Id = zender + " " + b.ToString("yyyy-MM-dd HH:mm", Inv),
+                    Pagina = new Uri(adres).GetLeftPart(UriPartial.Authority) };
+                lijst.Add(u);
+            }
+            lijst.Sort((a, b) => a.Begin.CompareTo(b.Begin));
+            return lijst;
+        }
+
+        /// <summary>Haalt een adres op en leest het, of geeft wat er minder dan "geldig" geleden al was opgehaald.</summary>
+        private static List<Uitzending> Gehaald(string url, TimeSpan geldig, Func<string, List<Uitzending>> lees)
+        {
+            KeyValuePair<DateTime, List<Uitzending>> w;
+            lock (slot)
+                if (opgehaald.TryGetValue(url, out w) && DateTime.Now - w.Key < geldig) return w.Value;
+            List<Uitzending> lijst = lees(Haal(url));
+            lock (slot) opgehaald[url] = new KeyValuePair<DateTime, List<Uitzending>>(DateTime.Now, lijst);
+            return lijst;
+        }
+
+        /// <summary>De tv-zenders van NPO Start: guid, naam ("NPO 1").</summary>
+        private static List<string[]> TvZenders()
+        {
+            lock (slot) if (tvZenders != null && DateTime.Now - tvZendersGehaald < TimeSpan.FromDays(1)) return tvZenders;
+            var l = new List<string[]>();
+            foreach (object z in Rij(Json(Haal(NpoApi + "guide-channels")), null))
+                if (Tekst(z, "guid").Length > 0) l.Add(new[] { Tekst(z, "guid"), ZenderNaam(Tekst(z, "title")) });
+            lock (slot) { tvZenders = l; tvZendersGehaald = DateTime.Now; }
+            return l;
+        }
+
+        /// <summary>
+        /// De tv-uitzendingen van vandaag en de dagen erna (dagen = hoeveel dagen, vandaag meegeteld) die nog niet
+        /// voorbij zijn, ook die nu lopen; op begintijd. Gooit een fout als de gids niet te halen is.
+        /// </summary>
+        private static List<Uitzending> Tv(int dagen)
+        {
+            var alles = new List<Uitzending>();
+            DateTime nu = DateTime.Now;
+            foreach (string[] z in TvZenders())
+            {
+                string guid = z[0], naam = z[1];
+                // Na middernacht kan er nog iets van de dag ervoor lopen
+                for (int d = nu.Hour < 6 ? -1 : 0; d < Math.Max(1, dagen); d++)
+                {
+                    string url = NpoApi + "guide-channel?guid=" + Uri.EscapeDataString(guid) + "&date=" + DateTime.Today.AddDays(d).ToString("dd-MM-yyyy", Inv);
+                    List<Uitzending> dag = Gehaald(url, TimeSpan.FromHours(1), j => LeesTv(j, naam, guid));
+                    // Verder vooruit dan de gids gaat: stoppen
+                    if (dag.Count == 0 && d > 0) break;
+                    alles.AddRange(dag);
+                }
+            }
+            return Komend(alles, nu);
+        }
+
+        /// <summary>Wat nog niet voorbij is (ook wat nu loopt), zonder dubbele, op begintijd.</summary>
+        internal static List<Uitzending> Komend(List<Uitzending> alles, DateTime nu)
+        {
+            var uit = new List<Uitzending>();
+            var gezien = new HashSet<string>();
+            foreach (Uitzending u in alles)
+                if (u.Eind > nu && gezien.Add(u.Zender + "|" + u.Begin.Ticks + "|" + u.Titel)) uit.Add(u);
+            // Stabiel sorteren: bij dezelfde begintijd blijft de volgorde van de zenders
+            var volgorde = new List<KeyValuePair<int, Uitzending>>();
+            for (int i = 0; i < uit.Count; i++) volgorde.Add(new KeyValuePair<int, Uitzending>(i, uit[i]));
+            volgorde.Sort((a, b) => a.Value.Begin != b.Value.Begin ? a.Value.Begin.CompareTo(b.Value.Begin) : a.Key.CompareTo(b.Key));
+            return volgorde.ConvertAll(k => k.Value);
+        }
+
+        /// <summary>Wat de NPO-radiozenders vandaag (en morgen) uitzenden en nog niet voorbij is.</summary>
+        private static List<Uitzending> RadioGids()
+        {
+            var alles = new List<Uitzending>();
+            Exception fout = null;
+            for (int i = 0; i < RadioZenders.GetLength(0); i++)
+            {
+                string naam = RadioZenders[i, 0], adres = RadioZenders[i, 1];
+                try { alles.AddRange(Gehaald(adres, TimeSpan.FromMinutes(10), j => LeesRadio(j, naam, adres))); }
+                catch (Exception ex) { fout = ex; }
+            }
+            // Alleen als geen enkele zender te halen was, is er geen internet
+            if (alles.Count == 0 && fout != null) throw fout;
+            return Komend(alles, DateTime.Now);
+        }
+
+        // ---------------------------------------------------------------- zoeken
+
+        /// <summary>Of de titel precies deze is (hoofdletters, leestekens en accenten tellen niet).</summary>
+        internal static bool IsPrecies(string titel, string gezocht)
+        {
+            return Hulpjes.Normaliseer(titel) == Hulpjes.Normaliseer(gezocht);
+        }
+
+        /// <summary>
+        /// Of de titel past bij een losse zoekvraag: elk woord van de vraag (zonder lidwoorden en "tv") is het begin
+        /// van een woord in de titel. "intocht sinterklaas" past bij "De intocht van Sinterklaas", "journaal" bij
+        /// "Journaal" maar niet bij "Jeugdjournaal".
+        /// </summary>
+        internal static bool PastBij(string titel, string wat)
+        {
+            string t = " " + Hulpjes.Normaliseer(titel);
+            int woorden = 0;
+            foreach (string w in Hulpjes.Normaliseer(wat).Split(' '))
+            {
+                if (w.Length == 0 || Regex.IsMatch(w, @"^(?:het|de|een|van|op|tv|the|of|on)$")) continue;
+                woorden++;
+                if (!t.Contains(" " + w)) return false;
+            }
+            return woorden > 0;
+        }
+
+        /// <summary>
+        /// De tv-uitzendingen met precies deze titel in de komende dagen (vandaag meegeteld), ook die nu loopt,
+        /// op begintijd. Gooit een fout als de gids niet te halen is.
+        /// </summary>
+        public static List<Uitzending> ZoekPrecies(string titel, int dagen)
+        {
+            return Tv(dagen).FindAll(u => IsPrecies(u.Titel, titel));
+        }
+
+        /// <summary>
+        /// Zoekt los (zie PastBij) in de gids van de komende dagen, op begintijd, ook wat nu loopt.
+        /// radio: in de radiogids zoeken in plaats van de tv-gids (de radiogids gaat niet verder dan morgen).
+        /// meer: waar als er meer dan tien gevonden zijn; dan komen alleen de eerste tien terug.
+        /// Gooit een fout als de gids niet te halen is.
+        /// </summary>
+        public static List<Uitzending> Zoek(string wat, int dagen, bool radio, out bool meer)
+        {
+            List<Uitzending> lijst = (radio ? RadioGids() : Tv(dagen)).FindAll(u => PastBij(u.Titel, wat));
+            meer = lijst.Count > 10;
+            if (meer) lijst.RemoveRange(10, lijst.Count - 10);
+            return lijst;
+        }
+
+        // ---------------------------------------------------------------- herinneringen
+
+        private static List<string[]> Herinneringen()
+        {
+            List<string[]> l = Hulpjes.LeesLijst(herinneringBestand).FindAll(r => r.Length >= 5);
+            l.Sort((a, b) => string.CompareOrdinal(a[0], b[0]));
+            return l;
+        }
+
+        private static DateTime Moment(string s)
+        {
+            DateTime d;
+            return DateTime.TryParseExact(s, "yyyy-MM-dd HH:mm", Inv, DateTimeStyles.None, out d) ? d : DateTime.MinValue;
+        }
+
+        /// <summary>Een herinnering als leesbare regel, zonder punt aan het eind.</summary>
+        private static string Regel(string[] r)
+        {
+            if (r[2] == "tv")
+                return Engels.T(r[1] + " op " + r[3] + ", " + WanneerTekstVoor(Moment(r[4])) + " (tv)", r[1] + " on " + r[3] + ", " + WanneerTekstVoor(Moment(r[4])) + " (TV)");
+            return WanneerTekstVoor(Moment(r[0])) + ": " + r[1];
+        }
+
+        /// <summary>Bewaart een herinnering (van H28) voor dat moment. Onwaar als het bewaren niet lukte.</summary>
+        public static bool BewaarHerinnering(DateTime moment, string tekst)
+        {
+            return Bewaar(new[] { moment.ToString("yyyy-MM-dd HH:mm", Inv), tekst ?? "", "", "", "" });
+        }
+
+        private static bool Bewaar(string[] rij)
+        {
+            lock (herinneringSlot)
+            {
+                List<string[]> l = Herinneringen();
+                l.Add(rij);
+                return Hulpjes.SchrijfLijst(herinneringBestand, l);
+            }
+        }
+
+        /// <summary>
+        /// Staat het programma in de tv-gids van de komende week, dan komt er een herinnering vijf minuten voor
+        /// de eerste uitzending die nog moet beginnen, en de bevestiging terug. Anders (of zonder gids) null.
+        /// </summary>
+        public static string MaakHerinneringVoorProgramma(string naam)
+        {
+            string gezocht = ZonderLidwoord(naam);
+            if (gezocht.Length < 3) return null;
+            List<Uitzending> lijst;
+            try { lijst = Tv(8); }
+            catch (Exception ex) { laatsteFout = "Gids: " + ex.Message; return null; }
+            Uitzending u = lijst.Find(x => x.Begin > DateTime.Now && (" " + ZonderLidwoord(x.Titel) + " ").Contains(" " + gezocht + " "));
+            if (u == null) return null;
+            if (!Bewaar(new[] { u.Begin.AddMinutes(-5).ToString("yyyy-MM-dd HH:mm", Inv), u.Titel, "tv", u.Zender, u.Begin.ToString("yyyy-MM-dd HH:mm", Inv) }))
+                return Engels.T("Het lukte niet om de herinnering te bewaren.", "I couldn't save the reminder.");
+            return Engels.T("Klaar! " + u.Titel + " is " + WanneerTekstVoor(u.Begin) + " op " + u.Zender + ". Ik herinner je er vijf minuten van tevoren aan. Dat werkt als Maatje aan staat.",
+                "Done! " + u.Titel + " is on " + u.Zender + " " + WanneerTekstVoor(u.Begin) + ". I'll remind you five minutes before. This works while Maatje is running.");
+        }
+
+        /// <summary>De herinneringen die nog komen, als leesbare regels zonder punt, de eerste eerst.</summary>
+        public static List<string> KomendeHerinneringen()
+        {
+            var uit = new List<string>();
+            foreach (string[] r in Herinneringen()) uit.Add(Regel(r));
+            return uit;
+        }
+
+        /// <summary>Verwijdert de eerste herinnering waarvan de regel "zoek" bevat. Geeft die regel terug, of null.</summary>
+        public static string VerwijderHerinnering(string zoek)
+        {
+            string z = Hulpjes.Normaliseer(zoek);
+            lock (herinneringSlot)
+            {
+                List<string[]> l = Herinneringen();
+                int i = l.FindIndex(r => Hulpjes.Normaliseer(Regel(r)).Contains(z));
+                if (i < 0 || z.Length == 0) return null;
+                string regel = Regel(l[i]);
+                l.RemoveAt(i);
+                return Hulpjes.SchrijfLijst(herinneringBestand, l) ? regel : null;
+            }
+        }
+
+        /// <summary>
+        /// De herinneringen die aan de beurt zijn, als zin om te zeggen, of null. Ze gaan daarbij uit de lijst.
+        /// De minuuttimer van het hoofdvenster roept dit aan.
+        /// </summary>
+        public static string Controleer()
+        {
+            DateTime nu = DateTime.Now;
+            var zinnen = new List<string>();
+            lock (herinneringSlot)
+            {
+                List<string[]> l = Herinneringen();
+                List<string[]> nuAan = l.FindAll(r => Moment(r[0]) <= nu);
+                if (nuAan.Count == 0) return null;
+                foreach (string[] r in nuAan)
+                {
+                    if (r[2] == "tv")
+                    {
+                        DateTime begin = Moment(r[4]);
+                        zinnen.Add((begin > nu
+                            ? Engels.T("Om " + TijdTekst(begin) + " uur begint " + r[1] + " op " + r[3] + ".", r[1] + " starts at " + TijdTekst(begin) + " on " + r[3] + ".")
+                            : Engels.T(r[1] + " is om " + TijdTekst(begin) + " uur begonnen op " + r[3] + ".", r[1] + " started at " + TijdTekst(begin) + " on " + r[3] + "."))
+                            + Engels.T(" Kijken? Zeg: kijk " + r[3] + ".", " Watch? Say: watch " + r[3] + "."));
+                    }
+                    else zinnen.Add(Engels.T("Herinnering: " + r[1] + ".", "Reminder: " + r[1] + "."));
+                }
+                l.RemoveAll(r => Moment(r[0]) <= nu);
+                Hulpjes.SchrijfLijst(herinneringBestand, l);
+            }
+            return string.Join(" ", zinnen.ToArray());
+        }
+
+        // ---------------------------------------------------------------- zelftest
+
+        /// <summary>Zelftest van de regels van de gids: een gidsantwoord lezen, precies en los zoeken, de herinneringen.</summary>
+        public static int Test(string uitvoer)
+        {
+            var sb = new StringBuilder();
+            int fouten = 0;
+            DateTime vandaag = DateTime.Today;
+            Func<DateTime, long> unix = d => (long)(d.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+
+            // Een dag van NPO 3 zoals guide-channel hem geeft, niet op volgorde
+            string json = "[{\"guid\":\"b\",\"title\":\"Het Sinterklaasjournaal\",\"synopsis\":\"Sint\",\"programStart\":" + unix(vandaag.AddHours(17.75)) + ",\"programEnd\":" + unix(vandaag.AddHours(18)) + "},"
+                + "{\"guid\":\"a\",\"title\":\"De intocht van Sinterklaas\",\"programStart\":" + unix(vandaag.AddHours(12)) + ",\"programEnd\":" + unix(vandaag.AddHours(14)) + "},"
+                + "{\"guid\":\"c\",\"mainTitle\":\"Jeugdjournaal\",\"programStart\":" + unix(vandaag.AddHours(18)) + ",\"programEnd\":" + unix(vandaag.AddHours(18.25)) + "},"
+                + "{\"guid\":\"d\",\"title\":\"Sinterklaasjournaal: Extra\",\"programStart\":" + unix(vandaag.AddHours(18.25)) + ",\"programEnd\":" + unix(vandaag.AddHours(19)) + "},"
+                + "{\"guid\":\"e\",\"title\":\"\",\"programStart\":" + unix(vandaag.AddHours(19)) + "}]";
+            List<Uitzending> dag = LeesTv(json, "NPO 3", "x");
+            Klopt(sb, ref fouten, "tv-gids lezen: aantal", dag.Count.ToString(), "4");
+            Klopt(sb, ref fouten, "tv-gids lezen: op begintijd", dag.Count > 0 ? dag[0].Titel + " " + dag[0].Begin.ToString("HH:mm") : "", "De intocht van Sinterklaas 12:00");
+            Klopt(sb, ref fouten, "tv-gids lezen: mainTitle", dag.Count > 2 ? dag[2].Titel : "", "Jeugdjournaal");
+            Klopt(sb, ref fouten, "zendernaam", ZenderNaam("NPO1") + "|" + ZenderNaam("NPO2 Extra"), "NPO 1|NPO 2 Extra");
+
+            List<Uitzending> radio = LeesRadio("{\"data\":[{\"startdatetime\":\"" + vandaag.AddHours(14).ToString("yyyy-MM-dd'T'HH:mm:ss") + "\",\"stopdatetime\":\""
+                + vandaag.AddHours(19).ToString("yyyy-MM-dd'T'HH:mm:ss") + "\",\"title\":\"Eva\",\"presenters\":\"Eva Koreman\"}]}", "NPO 3FM", "https://www.npo3fm.nl/api/broadcasts");
+            Klopt(sb, ref fouten, "radiogids lezen", radio.Count == 1 ? radio[0].Titel + ", " + radio[0].Presentator + ", " + radio[0].Eind.ToString("HH:mm") + ", " + radio[0].Radio : "", "Eva, Eva Koreman, 19:00, True");
+
+            // Wat nu loopt blijft erin, wat voorbij is niet
+            List<Uitzending> komend = Komend(dag, vandaag.AddHours(17.9));
+            Klopt(sb, ref fouten, "lopende uitzending telt mee", komend.Count > 0 ? komend[0].Titel : "", "Het Sinterklaasjournaal");
+            Klopt(sb, ref fouten, "voorbije valt af", komend.Count.ToString(), "3");
+
+            Klopt(sb, ref fouten, "precies zoeken", dag.FindAll(u => IsPrecies(u.Titel, "het sinterklaasjournaal")).Count.ToString(), "1");
+            Klopt(sb, ref fouten, "los zoeken: intocht sinterklaas", dag.FindAll(u => PastBij(u.Titel, "intocht sinterklaas")).Count.ToString(), "1");
+            Klopt(sb, ref fouten, "los zoeken: journaal niet in Jeugdjournaal", dag.FindAll(u => PastBij(u.Titel, "het journaal")).Count.ToString(), "0");
+            Klopt(sb, ref fouten, "los zoeken: sinterklaasjournaal", dag.FindAll(u => PastBij(u.Titel, "sinterklaasjournaal")).Count.ToString(), "2");
+            Klopt(sb, ref fouten, "zin: wanneer is het journaal op tv", Wanneer.Match("wanneer is het journaal op tv").Groups[1].Value, "het journaal");
+            Klopt(sb, ref fouten, "zin: op welke zender is boer zoekt vrouw", Wanneer.Match("op welke zender is boer zoekt vrouw").Groups[1].Value, "boer zoekt vrouw");
+
+            // De herinneringen, in een eigen bestand zodat die van de gebruiker blijven staan
+            string echt = herinneringBestand;
+            herinneringBestand = "gidsherinneringen-zelftest.txt";
+            try
+            {
+                File.Delete(Path.Combine(Hulpjes.MaatjeMap(), herinneringBestand));
+                BewaarHerinnering(DateTime.Now.AddDays(1), "de tandarts");
+                Bewaar(new[] { DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm", Inv), "Journaal", "tv", "NPO 1", DateTime.Now.AddMinutes(4).ToString("yyyy-MM-dd HH:mm", Inv) });
+                Klopt(sb, ref fouten, "herinneringen: aantal", KomendeHerinneringen().Count.ToString(), "2");
+                Klopt(sb, ref fouten, "herinneringen: eerste regel", KomendeHerinneringen()[0], Engels.T("Journaal op NPO 1, ", "Journaal on NPO 1, ") + WanneerTekstVoor(Moment(DateTime.Now.AddMinutes(4).ToString("yyyy-MM-dd HH:mm", Inv))) + Engels.T(" (tv)", " (TV)"));
+                string zeg = Controleer();
+                Klopt(sb, ref fouten, "herinnering aan de beurt", zeg != null && zeg.Contains("Journaal") ? "ja" : "nee: " + zeg, "ja");
+                Klopt(sb, ref fouten, "gezegde herinnering weg", KomendeHerinneringen().Count.ToString(), "1");
+                Klopt(sb, ref fouten, "niets meer aan de beurt", Controleer() ?? "null", "null");
+                Klopt(sb, ref fouten, "verwijderen", VerwijderHerinnering("tandarts") != null && KomendeHerinneringen().Count == 0 ? "weg" : "niet weg", "weg");
+                Klopt(sb, ref fouten, "verwijderen van wat er niet is", VerwijderHerinnering("tandarts") ?? "null", "null");
+            }
+            finally
+            {
+                try { File.Delete(Path.Combine(Hulpjes.MaatjeMap(), herinneringBestand)); } catch { }
+                herinneringBestand = echt;
+            }
+
+            // Ter informatie: de echte gids (telt niet als fout, want er is niet altijd internet)
+            try { int tv = Tv(1).Count, op = RadioGids().Count; sb.Append("Gids nu: ").Append(tv).Append(" tv-uitzendingen, ").Append(op).Append(" op de radio.\r\n"); }
+            catch (Exception ex) { sb.Append("Gids nu: niet te halen (").Append(ex.Message).Append(").\r\n"); }
+
+            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
+            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
+            return fouten == 0 ? 0 : 1;
+        }
+
+        private static void Klopt(StringBuilder sb, ref int fouten, string wat, string is_, string moet)
+        {
+            bool goed = is_ == moet;
+            if (!goed) fouten++;
+            sb.Append(goed ? "GOED  " : "FOUT  ").Append(wat).Append(": ").Append(is_);
+            if (!goed) sb.Append(" (moet: ").Append(moet).Append(")");
+            sb.Append("\r\n");
+        }
     }
 }

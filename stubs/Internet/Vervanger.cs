@@ -53,7 +53,7 @@ namespace BeldeRel.Vervanger
         protected static List<string[]> Gegevens(string bestand)
         {
             var l = new List<string[]>();
-            string pad = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Data", bestand);
+            string pad = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), "Data", bestand); // CodeBase: xunit draait een schaduwkopie zonder Data/
             foreach (string r in File.ReadAllLines(pad, Encoding.UTF8))
                 if (r.Trim().Length > 0 && !r.StartsWith("#")) l.Add(r.Split('|'));
             return l;

@@ -1,0 +1,86 @@
+using System;
+using System.Net;
+using Xunit;
+
+namespace BeldeRel.Tests
+{
+    // Pollen (I29), podcasts (G27) en het Sinterklaasjournaal (G23) met de internetvervanger, en zonder internet.
+    public class InternetDienstenTests
+    {
+        [Fact]
+        public void PollenEnLuchtVoorWoonplaatsEnGenoemdePlaats()
+        {
+            TestHulp.Internet();
+            string[] namen = { "woonplaats", "woonplaatslat", "woonplaatslon" };
+            string[] oud = new string[3];
+            for (int i = 0; i < 3; i++) oud[i] = Hulpjes.Instelling(namen[i], "\0");
+            try
+            {
+                Hulpjes.ZetInstelling("woonplaats", "Utrecht");
+                Hulpjes.ZetInstelling("woonplaatslat", "52.09083");
+                Hulpjes.ZetInstelling("woonplaatslon", "5.12222");
+                string pollen = Achtergrond.Melding("is er veel pollen vandaag");
+                Assert.Matches(@"^(?:Er is vandaag in Utrecht weinig pollen|Pollen vandaag in Utrecht: )", pollen);
+                Assert.StartsWith("De luchtkwaliteit is vandaag in Groningen ", Achtergrond.Melding("hoe is de lucht in Groningen"));
+                Assert.Equal("Ik kan Atlantis niet vinden.", Achtergrond.Melding("pollen in Atlantis"));
+            }
+            finally { for (int i = 0; i < 3; i++) Hulpjes.ZetInstelling(namen[i], oud[i] == "\0" ? null : oud[i]); }
+        }
+
+        [Fact]
+        public void PodcastZoekenEnDeNieuwsteAfleveringSpelen()
+        {
+            TestHulp.Internet();
+            string lijst = Achtergrond.Melding("zoek podcasts over voetbal");
+            Assert.StartsWith("Podcasts over voetbal:\r\n1. NOS Voetbalpodcast, van NOS.\r\n2. De Kleedkamer, van BNNVARA.", lijst);
+            Hulpjes.LaatsteAntwoord = lijst;
+            // Radio.Speel krijgt de aflevering; hier is te zien welke: de nieuwste, met duur en titel
+            string speel = Achtergrond.Melding("speel nummer 1");
+            Assert.StartsWith("Ik speel NOS Voetbalpodcast, de aflevering van " + DateTime.Today.ToString("d MMMM yyyy", new System.Globalization.CultureInfo("nl-NL"))
+                + ", 62 minuten: Oranje naar het WK.", speel);
+            Assert.Contains(", 46 minuten: De strijd om de titel.", Functies.Begrijp("vorige aflevering").Doe());
+        }
+
+        [Fact]
+        public void SinterklaasNieuwsEnUitzendingenUitDeGids()
+        {
+            TestHulp.Internet();
+            string nieuws = Achtergrond.Melding("wat gebeurde er in het sinterklaasjournaal");
+            Assert.DoesNotContain("internet", nieuws);
+            DateTime vandaag = DateTime.Today;
+            if (Sinterklaas.InSeizoen(vandaag) || Sinterklaas.InSeizoen(vandaag.AddDays(-1)))
+                Assert.Contains("Sinterklaasjournaal", nieuws.Substring(nieuws.IndexOf("\r\n") + 2));
+            else Assert.StartsWith("Op ", nieuws);
+
+            // De uitzendingen van de komende 15 dagen: alleen als het seizoen erin valt, en dan op NPO 3
+            bool seizoen = false;
+            for (int d = 0; d < 15; d++) seizoen |= Sinterklaas.InSeizoen(vandaag.AddDays(d));
+            var journaals = Gids.ZoekPrecies("Het Sinterklaasjournaal", 15);
+            Assert.Equal(seizoen, journaals.Count > 0);
+            foreach (Uitzending u in journaals) Assert.Equal("NPO 3 17:45", u.Zender + " " + u.Begin.ToString("HH:mm"));
+            if (seizoen)
+                Assert.Contains("op NPO 3", Achtergrond.Melding("wanneer begint het sinterklaasjournaal") ?? "");
+        }
+
+        [Fact]
+        public void ZonderInternetDeEigenAntwoorden()
+        {
+            TestHulp.GeenInternet();
+            // De gids onthoudt wat hij kort geleden ophaalde (en zegt dat dan ook zonder internet): vergeten
+            var f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            var opgehaald = (System.Collections.IDictionary)typeof(Gids).GetField("opgehaald", f).GetValue(null);
+            lock (typeof(Gids).GetField("slot", f).GetValue(null)) { opgehaald.Clear(); typeof(Gids).GetField("tvZenders", f).SetValue(null, null); }
+            try
+            {
+                Assert.Equal("Het lukte niet om de plaats op te zoeken. Is er internet?", Achtergrond.Melding("is er veel pollen in Utrecht"));
+                Assert.Equal("Het lukte niet om de podcast op te halen. Is er internet?", Achtergrond.Melding("zoek podcasts over voetbal"));
+                Assert.Equal("Het lukte niet om het nieuws over het Sinterklaasjournaal op te halen. Is er internet?", Achtergrond.Melding("wat gebeurde er in het sinterklaasjournaal"));
+                Assert.Equal("Het lukte niet om de gids op te halen. Is er internet?", Achtergrond.Melding("wat is er nu op tv"));
+                Assert.Equal("Het lukte niet om de gids op te halen. Is er internet?", Achtergrond.Melding("wanneer is het journaal"));
+                Assert.StartsWith("Wanneer moet ik je herinneren aan het journaal?", Achtergrond.Melding("herinner mij aan het journaal"));
+                Assert.Throws<WebException>(() => Gids.ZoekPrecies("Het Sinterklaasjournaal", 15));
+            }
+            finally { TestHulp.Internet(); }
+        }
+    }
+}
