@@ -481,14 +481,14 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Zoekt los (zie PastBij) in de gids van de komende dagen, op begintijd, ook wat nu loopt.
+        /// Zoekt los (zie PastBij) op titel of zender in de gids van de komende dagen, op begintijd, ook wat nu loopt.
         /// radio: in de radiogids zoeken in plaats van de tv-gids (de radiogids gaat niet verder dan morgen).
         /// meer: waar als er meer dan tien gevonden zijn; dan komen alleen de eerste tien terug.
         /// Gooit een fout als de gids niet te halen is.
         /// </summary>
         public static List<Uitzending> Zoek(string wat, int dagen, bool radio, out bool meer)
         {
-            List<Uitzending> lijst = (radio ? RadioGids() : Tv(dagen)).FindAll(u => PastBij(u.Titel, wat));
+            List<Uitzending> lijst = (radio ? RadioGids() : Tv(dagen)).FindAll(u => PastBij(u.Titel, wat) || PastBij(u.Zender, wat));
             meer = lijst.Count > 10;
             if (meer) lijst.RemoveRange(10, lijst.Count - 10);
             return lijst;
@@ -623,26 +623,26 @@ namespace BeldeRel
                 + "{\"guid\":\"d\",\"title\":\"Sinterklaasjournaal: Extra\",\"programStart\":" + unix(vandaag.AddHours(18.25)) + ",\"programEnd\":" + unix(vandaag.AddHours(19)) + "},"
                 + "{\"guid\":\"e\",\"title\":\"\",\"programStart\":" + unix(vandaag.AddHours(19)) + "}]";
             List<Uitzending> dag = LeesTv(json, "NPO 3", "x");
-            Klopt(sb, ref fouten, "tv-gids lezen: aantal", dag.Count.ToString(), "4");
-            Klopt(sb, ref fouten, "tv-gids lezen: op begintijd", dag.Count > 0 ? dag[0].Titel + " " + dag[0].Begin.ToString("HH:mm") : "", "De intocht van Sinterklaas 12:00");
-            Klopt(sb, ref fouten, "tv-gids lezen: mainTitle", dag.Count > 2 ? dag[2].Titel : "", "Jeugdjournaal");
-            Klopt(sb, ref fouten, "zendernaam", ZenderNaam("NPO1") + "|" + ZenderNaam("NPO2 Extra"), "NPO 1|NPO 2 Extra");
+            Mail.Controleer(sb, ref fouten, "tv-gids lezen: aantal", dag.Count.ToString(), "4");
+            Mail.Controleer(sb, ref fouten, "tv-gids lezen: op begintijd", dag.Count > 0 ? dag[0].Titel + " " + dag[0].Begin.ToString("HH:mm") : "", "De intocht van Sinterklaas 12:00");
+            Mail.Controleer(sb, ref fouten, "tv-gids lezen: mainTitle", dag.Count > 2 ? dag[2].Titel : "", "Jeugdjournaal");
+            Mail.Controleer(sb, ref fouten, "zendernaam", ZenderNaam("NPO1") + "|" + ZenderNaam("NPO2 Extra"), "NPO 1|NPO 2 Extra");
 
             List<Uitzending> radio = LeesRadio("{\"data\":[{\"startdatetime\":\"" + vandaag.AddHours(14).ToString("yyyy-MM-dd'T'HH:mm:ss") + "\",\"stopdatetime\":\""
                 + vandaag.AddHours(19).ToString("yyyy-MM-dd'T'HH:mm:ss") + "\",\"title\":\"Eva\",\"presenters\":\"Eva Koreman\"}]}", "NPO 3FM", "https://www.npo3fm.nl/api/broadcasts");
-            Klopt(sb, ref fouten, "radiogids lezen", radio.Count == 1 ? radio[0].Titel + ", " + radio[0].Presentator + ", " + radio[0].Eind.ToString("HH:mm") + ", " + radio[0].Radio : "", "Eva, Eva Koreman, 19:00, True");
+            Mail.Controleer(sb, ref fouten, "radiogids lezen", radio.Count == 1 ? radio[0].Titel + ", " + radio[0].Presentator + ", " + radio[0].Eind.ToString("HH:mm") + ", " + radio[0].Radio : "", "Eva, Eva Koreman, 19:00, True");
 
             // Wat nu loopt blijft erin, wat voorbij is niet
             List<Uitzending> komend = Komend(dag, vandaag.AddHours(17.9));
-            Klopt(sb, ref fouten, "lopende uitzending telt mee", komend.Count > 0 ? komend[0].Titel : "", "Het Sinterklaasjournaal");
-            Klopt(sb, ref fouten, "voorbije valt af", komend.Count.ToString(), "3");
+            Mail.Controleer(sb, ref fouten, "lopende uitzending telt mee", komend.Count > 0 ? komend[0].Titel : "", "Het Sinterklaasjournaal");
+            Mail.Controleer(sb, ref fouten, "voorbije valt af", komend.Count.ToString(), "3");
 
-            Klopt(sb, ref fouten, "precies zoeken", dag.FindAll(u => IsPrecies(u.Titel, "het sinterklaasjournaal")).Count.ToString(), "1");
-            Klopt(sb, ref fouten, "los zoeken: intocht sinterklaas", dag.FindAll(u => PastBij(u.Titel, "intocht sinterklaas")).Count.ToString(), "1");
-            Klopt(sb, ref fouten, "los zoeken: journaal niet in Jeugdjournaal", dag.FindAll(u => PastBij(u.Titel, "het journaal")).Count.ToString(), "0");
-            Klopt(sb, ref fouten, "los zoeken: sinterklaasjournaal", dag.FindAll(u => PastBij(u.Titel, "sinterklaasjournaal")).Count.ToString(), "2");
-            Klopt(sb, ref fouten, "zin: wanneer is het journaal op tv", Wanneer.Match("wanneer is het journaal op tv").Groups[1].Value, "het journaal");
-            Klopt(sb, ref fouten, "zin: op welke zender is boer zoekt vrouw", Wanneer.Match("op welke zender is boer zoekt vrouw").Groups[1].Value, "boer zoekt vrouw");
+            Mail.Controleer(sb, ref fouten, "precies zoeken", dag.FindAll(u => IsPrecies(u.Titel, "het sinterklaasjournaal")).Count.ToString(), "1");
+            Mail.Controleer(sb, ref fouten, "los zoeken: intocht sinterklaas", dag.FindAll(u => PastBij(u.Titel, "intocht sinterklaas")).Count.ToString(), "1");
+            Mail.Controleer(sb, ref fouten, "los zoeken: journaal niet in Jeugdjournaal", dag.FindAll(u => PastBij(u.Titel, "het journaal")).Count.ToString(), "0");
+            Mail.Controleer(sb, ref fouten, "los zoeken: sinterklaasjournaal", dag.FindAll(u => PastBij(u.Titel, "sinterklaasjournaal")).Count.ToString(), "2");
+            Mail.Controleer(sb, ref fouten, "zin: wanneer is het journaal op tv", Wanneer.Match("wanneer is het journaal op tv").Groups[1].Value, "het journaal");
+            Mail.Controleer(sb, ref fouten, "zin: op welke zender is boer zoekt vrouw", Wanneer.Match("op welke zender is boer zoekt vrouw").Groups[1].Value, "boer zoekt vrouw");
 
             // De herinneringen, in een eigen bestand zodat die van de gebruiker blijven staan
             string echt = herinneringBestand;
@@ -652,14 +652,14 @@ namespace BeldeRel
                 File.Delete(Path.Combine(Hulpjes.MaatjeMap(), herinneringBestand));
                 BewaarHerinnering(DateTime.Now.AddDays(1), "de tandarts");
                 Bewaar(new[] { DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm", Inv), "Journaal", "tv", "NPO 1", DateTime.Now.AddMinutes(4).ToString("yyyy-MM-dd HH:mm", Inv) });
-                Klopt(sb, ref fouten, "herinneringen: aantal", KomendeHerinneringen().Count.ToString(), "2");
-                Klopt(sb, ref fouten, "herinneringen: eerste regel", KomendeHerinneringen()[0], Engels.T("Journaal op NPO 1, ", "Journaal on NPO 1, ") + WanneerTekstVoor(Moment(DateTime.Now.AddMinutes(4).ToString("yyyy-MM-dd HH:mm", Inv))) + Engels.T(" (tv)", " (TV)"));
+                Mail.Controleer(sb, ref fouten, "herinneringen: aantal", KomendeHerinneringen().Count.ToString(), "2");
+                Mail.Controleer(sb, ref fouten, "herinneringen: eerste regel", KomendeHerinneringen()[0], Engels.T("Journaal op NPO 1, ", "Journaal on NPO 1, ") + WanneerTekstVoor(Moment(DateTime.Now.AddMinutes(4).ToString("yyyy-MM-dd HH:mm", Inv))) + Engels.T(" (tv)", " (TV)"));
                 string zeg = Controleer();
-                Klopt(sb, ref fouten, "herinnering aan de beurt", zeg != null && zeg.Contains("Journaal") ? "ja" : "nee: " + zeg, "ja");
-                Klopt(sb, ref fouten, "gezegde herinnering weg", KomendeHerinneringen().Count.ToString(), "1");
-                Klopt(sb, ref fouten, "niets meer aan de beurt", Controleer() ?? "null", "null");
-                Klopt(sb, ref fouten, "verwijderen", VerwijderHerinnering("tandarts") != null && KomendeHerinneringen().Count == 0 ? "weg" : "niet weg", "weg");
-                Klopt(sb, ref fouten, "verwijderen van wat er niet is", VerwijderHerinnering("tandarts") ?? "null", "null");
+                Mail.Controleer(sb, ref fouten, "herinnering aan de beurt", zeg != null && zeg.Contains("Journaal") ? "ja" : "nee: " + zeg, "ja");
+                Mail.Controleer(sb, ref fouten, "gezegde herinnering weg", KomendeHerinneringen().Count.ToString(), "1");
+                Mail.Controleer(sb, ref fouten, "niets meer aan de beurt", Controleer() ?? "null", "null");
+                Mail.Controleer(sb, ref fouten, "verwijderen", VerwijderHerinnering("tandarts") != null && KomendeHerinneringen().Count == 0 ? "weg" : "niet weg", "weg");
+                Mail.Controleer(sb, ref fouten, "verwijderen van wat er niet is", VerwijderHerinnering("tandarts") ?? "null", "null");
             }
             finally
             {
@@ -674,15 +674,6 @@ namespace BeldeRel
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
             File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
             return fouten == 0 ? 0 : 1;
-        }
-
-        private static void Klopt(StringBuilder sb, ref int fouten, string wat, string is_, string moet)
-        {
-            bool goed = is_ == moet;
-            if (!goed) fouten++;
-            sb.Append(goed ? "GOED  " : "FOUT  ").Append(wat).Append(": ").Append(is_);
-            if (!goed) sb.Append(" (moet: ").Append(moet).Append(")");
-            sb.Append("\r\n");
         }
     }
 }

@@ -42,7 +42,8 @@ namespace BeldeRel.Tests
                 Assert.Equal("De radio staat nu op " + (procent + 20) + " procent.", TestHulp.Zeg("radio harder"));
 
                 Assert.Equal("NPO Radio 2 is live: daarin kun je niet spoelen.", TestHulp.Zeg("spoel 10 minuten vooruit"));
-                Assert.Contains("NPO Radio 2", TestHulp.Zeg("wat hoor ik nu op radio 2"));
+                // Wat er nu op de zender is, komt uit de radiogids van de vervanger.
+                Assert.StartsWith("Op NPO Radio 2 is nu ", TestHulp.Zeg("wat hoor ik nu op radio 2"));
 
                 Antwoord uit = Functies.Begrijp("radio uit");
                 Assert.Equal("De radio is uit.", uit.Tekst);
