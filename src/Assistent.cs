@@ -111,32 +111,18 @@ namespace BeldeRel
                 try
                 {
                     Directory.CreateDirectory(Map(m));
-                    string url = Adressen[m.Id];
                     // Net als Gids.Haal: met MAATJE_INTERNET komt het van de vervanger op deze computer.
-                    string omleiding = Environment.GetEnvironmentVariable("MAATJE_INTERNET");
-                    if (!string.IsNullOrEmpty(omleiding)) { Uri u = new Uri(url); url = omleiding.TrimEnd('/') + "/" + u.Host + u.PathAndQuery; }
-                    HttpWebRequest verzoek = (HttpWebRequest)WebRequest.Create(url);
+                    HttpWebRequest verzoek = (HttpWebRequest)WebRequest.Create(Gids.Adres(Adressen[m.Id]));
                     verzoek.UserAgent = "BeldeRel";
                     verzoek.Timeout = 30000;
                     verzoek.ReadWriteTimeout = 60000;
                     using (cts.Token.Register(() => { try { verzoek.Abort(); } catch { } }))
                     using (HttpWebResponse antwoord = (HttpWebResponse)verzoek.GetResponse())
                     using (Stream bron = antwoord.GetResponseStream())
-                    using (FileStream uit = File.Create(deel))
                     {
                         if (antwoord.ContentLength > 0) Interlocked.Exchange(ref totaal, antwoord.ContentLength);
-                        byte[] buffer = new byte[1 << 16];
-                        int n;
-                        while ((n = bron.Read(buffer, 0, buffer.Length)) > 0)
-                        {
-                            cts.Token.ThrowIfCancellationRequested();
-                            uit.Write(buffer, 0, n);
-                            Interlocked.Add(ref binnen, n);
-                        }
+                        Spraakmodellen.Bewaar(bron, deel, doel, cts.Token, n => Interlocked.Add(ref binnen, n));
                     }
-                    cts.Token.ThrowIfCancellationRequested();
-                    if (File.Exists(doel)) File.Delete(doel);
-                    File.Move(deel, doel);
                     bericht = Engels.T("Het taalmodel is binnen. De assistent is klaar. Vraag maar iets, bijvoorbeeld: assistent, leg uit wat een router is.",
                                        "The language model is ready. The assistant can help now. Ask something, for example: assistant, explain what a router is.");
                 }

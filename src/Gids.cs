@@ -24,13 +24,7 @@ namespace BeldeRel
         /// </summary>
         public static string Haal(string url)
         {
-            string omleiding = Environment.GetEnvironmentVariable("MAATJE_INTERNET");
-            if (!string.IsNullOrEmpty(omleiding))
-            {
-                Uri u = new Uri(url);
-                url = omleiding.TrimEnd('/') + "/" + u.Host + u.PathAndQuery;
-            }
-            var verzoek = (HttpWebRequest)WebRequest.Create(url);
+            var verzoek = (HttpWebRequest)WebRequest.Create(Adres(url));
             verzoek.UserAgent = "BeldeRel";
             verzoek.Timeout = 15000;
             verzoek.ReadWriteTimeout = 30000;
@@ -54,6 +48,15 @@ namespace BeldeRel
         {
             if (Hulpjes.UiContext == null) return Antwoord.Info(werk());
             return Antwoord.Actie(bezig, () => { Hulpjes.InAchtergrond(werk); return ""; }, false);
+        }
+
+        /// <summary>Het adres om op te halen: met MAATJE_INTERNET wordt https://host/pad?q $MAATJE_INTERNET/host/pad?q.</summary>
+        public static string Adres(string url)
+        {
+            string omleiding = Environment.GetEnvironmentVariable("MAATJE_INTERNET");
+            if (string.IsNullOrEmpty(omleiding)) return url;
+            Uri u = new Uri(url);
+            return omleiding.TrimEnd('/') + "/" + u.Host + u.PathAndQuery;
         }
 
         /// <summary>Leest JSON: een Dictionary voor een object, object[] voor een rij, anders de waarde zelf.</summary>

@@ -237,7 +237,7 @@ namespace BeldeRel
             if (oud != null) oud.Stop();
             nieuw.Vanaf = vanaf;
             nieuw.Volume = volume;
-            nieuw.Start(Adres(z.Url));
+            nieuw.Start(Gids.Adres(z.Url));
             // Lukt het niet (de zender antwoordt niet, of Windows kan de mp3 niet omzetten), dan zeg ik dat.
             Hulpjes.InAchtergrond(() =>
             {
@@ -245,15 +245,6 @@ namespace BeldeRel
                 if (nieuw.Fout.Length == 0 || speler != nieuw) return null;
                 return Engels.T("Het lukte niet om " + z.Naam + " te laten horen: " + nieuw.Fout, "I couldn't play " + z.Naam + ": " + nieuw.Fout);
             });
-        }
-
-        /// <summary>Zoals Gids.Haal: met MAATJE_INTERNET gaat ook de radio naar de vervanger op deze computer.</summary>
-        static string Adres(string url)
-        {
-            string omleiding = Environment.GetEnvironmentVariable("MAATJE_INTERNET");
-            if (string.IsNullOrEmpty(omleiding)) return url;
-            Uri u = new Uri(url);
-            return omleiding.TrimEnd('/') + "/" + u.Host + u.PathAndQuery;
         }
 
         // Stopt de radio en ook een podcast: die spelen allebei hier.
@@ -502,7 +493,7 @@ namespace BeldeRel
                 Zender z = VanId(id);
                 if (z == null) { fouten++; sb.Append("FOUT  ").Append(id).Append(": die zender ken ik niet\r\n"); continue; }
                 RadioSpeler s = new RadioSpeler(zonderGeluid);
-                s.Start(Adres(z.Url));
+                s.Start(Gids.Adres(z.Url));
                 // Een paar seconden laten lopen (langer als hij nog aan het verbinden is).
                 for (int i = 0; i < 200 && s.Bezig && (s.Frames == 0 || i < 50); i++) Thread.Sleep(100);
                 bool goed = s.Frames > 0;

@@ -75,6 +75,29 @@ namespace BeldeRel
         }
 
         /// <summary>
+        /// Schrijft een download eerst naar een tijdelijk bestand (deel) en zet het pas op zijn plek (doel) als alles
+        /// binnen is. Na elk stuk hoort erbij hoeveel bytes er binnen zijn; stoppen kan tussen de stukken door.
+        /// Ook de assistent bewaart zijn taalmodel zo.
+        /// </summary>
+        internal static void Bewaar(Stream bron, string deel, string doel, CancellationToken stop, Action<int> erbij)
+        {
+            using (FileStream uit = File.Create(deel))
+            {
+                byte[] buffer = new byte[1 << 16];
+                int n;
+                while ((n = bron.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    stop.ThrowIfCancellationRequested();
+                    uit.Write(buffer, 0, n);
+                    erbij(n);
+                }
+            }
+            stop.ThrowIfCancellationRequested();
+            if (File.Exists(doel)) File.Delete(doel);
+            File.Move(deel, doel);
+        }
+
+        /// <summary>
         /// Begint het downloaden op de achtergrond en komt meteen terug. Het bestand komt eerst onder een
         /// tijdelijke naam binnen en krijgt pas aan het eind zijn echte naam, zodat Pad nooit een half model ziet.
         /// </summary>
@@ -99,20 +122,7 @@ namespace BeldeRel
                 {
                     Directory.CreateDirectory(Map());
                     using (Stream bron = WhisperGgmlDownloader.Default.GetGgmlModelAsync(m.Soort, m.Verkleining, cts.Token).GetAwaiter().GetResult())
-                    using (FileStream uit = File.Create(deel))
-                    {
-                        byte[] buffer = new byte[1 << 16];
-                        int n;
-                        while ((n = bron.Read(buffer, 0, buffer.Length)) > 0)
-                        {
-                            cts.Token.ThrowIfCancellationRequested();
-                            uit.Write(buffer, 0, n);
-                            Interlocked.Add(ref binnen, n);
-                        }
-                    }
-                    cts.Token.ThrowIfCancellationRequested();
-                    if (File.Exists(doel)) File.Delete(doel);
-                    File.Move(deel, doel);
+                        Bewaar(bron, deel, doel, cts.Token, n => Interlocked.Add(ref binnen, n));
                     bericht = Engels.T("Het spraakmodel is binnen. Nu versta ik je zelf, ook zonder internet. Druk op F2 en zeg wat je wilt.",
                                        "The speech model is ready. Now I can understand you myself, without internet. Press F2 and say what you want.");
                 }
