@@ -97,6 +97,22 @@ namespace BeldeRel.Tests
         }
 
         [Fact]
+        public void HandleidingWijzigingenEnDeBackuplijst()
+        {
+            string geopend = null;
+            Hulpjes.OpenTekst = welk => geopend = welk;
+            try
+            {
+                Assert.Equal("De handleiding is weer dicht. Je vindt hem ook in het menu Help.", Functies.Begrijp("handleiding").Doe());
+                Assert.Equal("handleiding", geopend);
+                Functies.Begrijp("wat is er nieuw").Doe();
+                Assert.Equal("wijzigingen", geopend);
+            }
+            finally { Hulpjes.OpenTekst = null; }
+            Assert.StartsWith("In de back-up zitten deze mappen: Documenten, Bureaublad, Afbeeldingen.", TestHulp.Zeg("welke mappen zitten in de backup"));
+        }
+
+        [Fact]
         public void TaalEnMakkelijkeTaalWisselen()
         {
             try
