@@ -62,18 +62,22 @@ namespace BeldeRel.Tests
         }
 
         [Fact]
-        public void WoonplaatsZonderInternetBlijftOnveranderdEnWordtGenoemd()
+        public void WoonplaatsOpzoekenBewarenEnNoemen()
         {
-            // No geocoding stand-in is in this branch yet: only the path without internet is tested.
-            TestHulp.GeenInternet();
             Met(new[] { "taal", "woonplaats", "woonplaatslat", "woonplaatslon" }, new[] { "nl", null, null, null }, () =>
             {
                 Assert.Equal("Ik weet je woonplaats nog niet. Zeg bijvoorbeeld: mijn woonplaats is Groningen.", TestHulp.Zeg("wat is mijn woonplaats"));
+                // Zonder internet blijft alles zoals het was.
+                TestHulp.GeenInternet();
                 Assert.Equal("Het lukte niet om Utrecht op te zoeken. Is er internet?", TestHulp.Zeg("mijn woonplaats is Utrecht?"));
                 Assert.Null(Hulpjes.Instelling("woonplaats", null));
-                Hulpjes.ZetInstelling("woonplaats", "Utrecht");
+
+                TestHulp.Internet();
+                Assert.Equal("Klaar. Je woonplaats is nu Utrecht.", TestHulp.Zeg("mijn woonplaats is Utrecht"));
+                Assert.StartsWith("52.", Hulpjes.Instelling("woonplaatslat"));
+                Assert.StartsWith("5.", Hulpjes.Instelling("woonplaatslon"));
                 Assert.Equal("Je woonplaats is Utrecht.", TestHulp.Zeg("wat is mijn woonplaats"));
-                // A misheard home town is set right.
+                // Een verkeerd verstane plaats wordt verbeterd.
                 Assert.Equal("Utrecht", Kennis.SchonePlaats("in Utreht?"));
             });
         }
