@@ -1317,7 +1317,8 @@ namespace BeldeRel
                 {
                     // Pings a public address with a 3-second timeout. When the ping fails, the
                     // answer tells "network but no internet" apart from "no network at all".
-                    var stuur = ping.Send("1.1.1.1", 3000);
+                    // MAATJE_PING_ADRES points it elsewhere (tests), like MAATJE_SNELHEID_SERVER.
+                    var stuur = ping.Send(Environment.GetEnvironmentVariable("MAATJE_PING_ADRES") ?? "1.1.1.1", 3000);
                     if (stuur != null && stuur.Status == IPStatus.Success)
                         return string.Format("Je internet werkt! Het antwoord kwam binnen {0} milliseconden.", stuur.RoundtripTime);
                 }
