@@ -9,20 +9,15 @@ namespace BeldeRel.Tests
     // De assistent (Z24-Z28) zonder taalmodel, met een kapot taalmodel, en --test-assistent.
     public class AssistentTests : IDisposable
     {
-        private readonly string taal = Hulpjes.Instelling("taal", null), makkelijk = Hulpjes.Instelling("makkelijk", null);
         private readonly string map = Path.Combine(Path.GetTempPath(), "assistenttest-" + Guid.NewGuid().ToString("N"));
 
         public AssistentTests()
         {
-            Hulpjes.ZetInstelling("taal", "nl");
-            Hulpjes.ZetInstelling("makkelijk", "uit");
             Directory.CreateDirectory(map);
         }
 
         public void Dispose()
         {
-            Hulpjes.ZetInstelling("taal", taal);
-            Hulpjes.ZetInstelling("makkelijk", makkelijk);
             try { Directory.Delete(map, true); } catch { }
         }
 

@@ -7,19 +7,11 @@ namespace BeldeRel.Tests
     // Bijbel: voorlezen, de vertaling kiezen en gewone taal (H19-H21).
     public class BijbelTests
     {
-        private static void Met(string[] namen, string[] waarden, Action doe)
-        {
-            var oud = new string[namen.Length];
-            for (int i = 0; i < namen.Length; i++) { oud[i] = Hulpjes.Instelling(namen[i], null); Hulpjes.ZetInstelling(namen[i], waarden[i]); }
-            try { doe(); }
-            finally { for (int i = 0; i < namen.Length; i++) Hulpjes.ZetInstelling(namen[i], oud[i]); }
-        }
-
         [Fact]
         public void LeestVersVolgendVersPsalmEnVolgendHoofdstuk()
         {
             TestHulp.Internet();
-            Met(new[] { "taal", "bijbelvertaling", "bijbelgewonetaal" }, new[] { "nl", "statenvertaling", null }, () =>
+            TestHulp.Met(new[] { "taal", "bijbelvertaling", "bijbelgewonetaal" }, new[] { "nl", "statenvertaling", null }, () =>
             {
                 Assert.Equal("Johannes 3:16. Want alzo lief heeft God de wereld gehad, dat Hij Zijn eniggeboren Zoon gegeven heeft, opdat een iegelijk die in Hem gelooft, niet verderve, maar het eeuwige leven hebbe.",
                     TestHulp.Zeg("lees johannes 3 vers 16"));
@@ -36,7 +28,7 @@ namespace BeldeRel.Tests
         public void LeesVerderGaatNaarWatHetLaatstIsVoorgelezen()
         {
             TestHulp.Internet();
-            Met(new[] { "taal", "bijbelvertaling", "bijbelgewonetaal" }, new[] { "nl", "statenvertaling", null }, () =>
+            TestHulp.Met(new[] { "taal", "bijbelvertaling", "bijbelgewonetaal" }, new[] { "nl", "statenvertaling", null }, () =>
             {
                 TestHulp.Zeg("lees johannes 3 vers 1");
                 Assert.StartsWith("Een vulkaan", TestHulp.Zeg("wat is een vulkaan"));
@@ -50,7 +42,7 @@ namespace BeldeRel.Tests
         public void VertalingKiezenEnNoemen()
         {
             TestHulp.Internet();
-            Met(new[] { "taal", "bijbelvertaling", "bijbelgewonetaal" }, new[] { "nl", null, null }, () =>
+            TestHulp.Met(new[] { "taal", "bijbelvertaling", "bijbelgewonetaal" }, new[] { "nl", null, null }, () =>
             {
                 Assert.StartsWith("Ik lees voor uit de Statenvertaling.", TestHulp.Zeg("welke bijbelvertaling"));
                 Assert.Equal("Klaar. Ik lees de bijbel nu voor uit de King James.", TestHulp.Zeg("gebruik de king james"));
@@ -64,7 +56,7 @@ namespace BeldeRel.Tests
         public void GewoneTaalVraagtEenTaalmodelEnZonderInternetEenMelding()
         {
             TestHulp.GeenInternet();
-            Met(new[] { "taal", "bijbelvertaling", "bijbelgewonetaal" }, new[] { "nl", "statenvertaling", null }, () =>
+            TestHulp.Met(new[] { "taal", "bijbelvertaling", "bijbelgewonetaal" }, new[] { "nl", "statenvertaling", null }, () =>
             {
                 Assert.Contains("daarvoor is eerst een taalmodel nodig (zeg: taalmodel downloaden)", TestHulp.Zeg("lees de bijbel vanaf nu in gewone taal"));
                 Assert.Null(Hulpjes.Instelling("bijbelgewonetaal", null));

@@ -7,20 +7,11 @@ namespace BeldeRel.Tests
     // Kennis: kennisvragen uit Wikipedia, de woonplaats, het weerbericht en het nieuws (I26, I27, I10, I11).
     public class KennisTests
     {
-        /// <summary>Zet instellingen tijdelijk op een waarde (null = weg) en geeft ze daarna terug.</summary>
-        private static void Met(string[] namen, string[] waarden, Action doe)
-        {
-            var oud = new string[namen.Length];
-            for (int i = 0; i < namen.Length; i++) { oud[i] = Hulpjes.Instelling(namen[i], null); Hulpjes.ZetInstelling(namen[i], waarden[i]); }
-            try { doe(); }
-            finally { for (int i = 0; i < namen.Length; i++) Hulpjes.ZetInstelling(namen[i], oud[i]); }
-        }
-
         [Fact]
         public void KennisvraagLeestDeSamenvattingEnVertelMeerLeestVerder()
         {
             TestHulp.Internet();
-            Met(new[] { "taal" }, new[] { "nl" }, () =>
+            TestHulp.Met(new[] { "taal" }, new[] { "nl" }, () =>
             {
                 Assert.StartsWith("Een vulkaan is een plek in de aardkorst", TestHulp.Zeg("wat is een vulkaan"));
                 string meer = TestHulp.Zeg("vertel meer");
@@ -37,7 +28,7 @@ namespace BeldeRel.Tests
         public void InHetEngelsKomtHetArtikelUitDeEngelseWikipedia()
         {
             TestHulp.Internet();
-            Met(new[] { "taal" }, new[] { "en" }, () =>
+            TestHulp.Met(new[] { "taal" }, new[] { "en" }, () =>
             {
                 Assert.StartsWith("A volcano is a place in the crust of the earth", TestHulp.Zeg("what is a volcano"));
                 Assert.StartsWith("Rembrandt van Rijn was a Dutch painter", TestHulp.Zeg("who was Rembrandt"));
@@ -50,7 +41,7 @@ namespace BeldeRel.Tests
             Assert.Null(Kennis.AlsKennisvraag(new Vraag("ga eens lekker zitten") { Origineel = "ga eens lekker zitten" }));
             Assert.Null(Kennis.AlsKennisvraag(new Vraag("wat is mijn ip adres") { Origineel = "wat is mijn ip adres" }));
             TestHulp.Internet();
-            Met(new[] { "taal" }, new[] { "nl" }, () =>
+            TestHulp.Met(new[] { "taal" }, new[] { "nl" }, () =>
             {
                 Assert.Equal("Ik kan op Wikipedia niets vinden over flibbergast.", TestHulp.Zeg("wat is een flibbergast"));
                 Assert.StartsWith("Mercurius kan verschillende dingen betekenen.", TestHulp.Zeg("wat is mercurius"));
@@ -64,7 +55,7 @@ namespace BeldeRel.Tests
         [Fact]
         public void WoonplaatsOpzoekenBewarenEnNoemen()
         {
-            Met(new[] { "taal", "woonplaats", "woonplaatslat", "woonplaatslon" }, new[] { "nl", null, null, null }, () =>
+            TestHulp.Met(new[] { "taal", "woonplaats", "woonplaatslat", "woonplaatslon" }, new[] { "nl", null, null, null }, () =>
             {
                 Assert.Equal("Ik weet je woonplaats nog niet. Zeg bijvoorbeeld: mijn woonplaats is Groningen.", TestHulp.Zeg("wat is mijn woonplaats"));
                 // Zonder internet blijft alles zoals het was.
@@ -86,7 +77,7 @@ namespace BeldeRel.Tests
         public void WeerberichtEnNieuwsOpenenDeBrowser()
         {
             TestHulp.GeenInternet();
-            Met(new[] { "taal", "woonplaats" }, new[] { "nl", null }, () =>
+            TestHulp.Met(new[] { "taal", "woonplaats" }, new[] { "nl", null }, () =>
             {
                 foreach (string zin in new[] { "weerbericht", "weer in Londen", "gaat het morgen regenen" })
                 {

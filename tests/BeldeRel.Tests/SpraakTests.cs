@@ -9,20 +9,15 @@ namespace BeldeRel.Tests
     // Spraak: WAV-bestanden lezen, het ruisfilter, de foutweg van --test-uitschrijven en Z17-Z19.
     public class SpraakTests : IDisposable
     {
-        private readonly string taal = Hulpjes.Instelling("taal", null), makkelijk = Hulpjes.Instelling("makkelijk", null);
         private readonly string map = Path.Combine(Path.GetTempPath(), "spraaktest-" + Guid.NewGuid().ToString("N"));
 
         public SpraakTests()
         {
-            Hulpjes.ZetInstelling("taal", "nl");
-            Hulpjes.ZetInstelling("makkelijk", "uit");
             Directory.CreateDirectory(map);
         }
 
         public void Dispose()
         {
-            Hulpjes.ZetInstelling("taal", taal);
-            Hulpjes.ZetInstelling("makkelijk", makkelijk);
             try { Directory.Delete(map, true); } catch { }
         }
 

@@ -87,6 +87,15 @@ namespace BeldeRel.Tests
             using (Process p = Process.Start(psi)) { p.WaitForExit(); return p.ExitCode; }
         }
 
+        /// <summary>Zet instellingen tijdelijk op een waarde (null = weg) en geeft ze daarna terug.</summary>
+        public static void Met(string[] namen, string[] waarden, Action doe)
+        {
+            var oud = new string[namen.Length];
+            for (int i = 0; i < namen.Length; i++) { oud[i] = Hulpjes.Instelling(namen[i], null); Hulpjes.ZetInstelling(namen[i], waarden[i]); }
+            try { doe(); }
+            finally { for (int i = 0; i < namen.Length; i++) Hulpjes.ZetInstelling(namen[i], oud[i]); }
+        }
+
         /// <summary>De tekst van Maatje's antwoord, zoals --test-begrijp hem schrijft.</summary>
         public static string Zeg(string zin)
         {
