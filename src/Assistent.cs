@@ -306,7 +306,7 @@ namespace BeldeRel
                                 "The assistant uses " + Naam(m) + " (" + Spraakmodellen.Grootte(m.Grootte) + "). It's on your computer and works without internet. Ask something, for example: assistant, explain what a router is.");
             Taalmodel k = Keuze(new Vraag(""));
             return Engels.T("Er staat nog geen taalmodel op je computer, dus de assistent werkt nog niet. Voor deze computer past " + Naam(k) + " (" + Spraakmodellen.Grootte(k.Grootte) + "). Zeg: taalmodel downloaden.",
-                            "There's no language model on your computer yet, so the assistant doesn't work yet. " + Naam(k) + " (" + Spraakmodellen.Grootte(k.Grootte) + ") suits this computer. Say: download language model.");
+                            "There's no language model on your computer yet, so the assistant doesn't work yet. " + k.Name.Substring(0, 1).ToUpperInvariant() + k.Name.Substring(1) + " (" + Spraakmodellen.Grootte(k.Grootte) + ") suits this computer. Say: download language model.");
         }
 
         static string Controle()

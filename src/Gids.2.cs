@@ -171,7 +171,7 @@ namespace BeldeRel
         private static string GidsTekst(bool radio, string zender, string wanneer)
         {
             DateTime nu = DateTime.Now, vandaag = DateTime.Today;
-            List<Uitzending> alles = radio ? RadioGids() : Tv(wanneer.StartsWith("morgen") ? 2 : 1);
+            List<Uitzending> alles = radio ? RadioGids(false) : Tv(wanneer.StartsWith("morgen") ? 2 : 1);
             if (zender != null) alles = alles.FindAll(u => u.Zender == zender);
             string waar = zender ?? (radio ? Engels.T("de radio", "the radio") : Engels.T("tv", "TV"));
             var lijst = new List<Uitzending>();
@@ -220,7 +220,8 @@ namespace BeldeRel
                 Uitzending u = lijst[i];
                 sb.Append("\r\n").Append(i + 1).Append(". ");
                 if (metZender) sb.Append(u.Zender).Append(", ");
-                if (u.Begin.Date != DateTime.Today) sb.Append(Engels.T("morgen ", "tomorrow "));
+                if (u.Begin.Date == DateTime.Today.AddDays(1)) sb.Append(Engels.T("morgen ", "tomorrow "));
+                else if (u.Begin.Date != DateTime.Today) sb.Append(u.Begin.ToString("dddd ", Engels.Aan ? Engels.EN : new CultureInfo("nl-NL")));
                 sb.Append(TijdTekst(u.Begin)).Append(Engels.T(" tot ", " to ")).Append(TijdTekst(u.Eind)).Append(": ").Append(u.Titel);
                 if (u.Presentator.Length > 0) sb.Append(Engels.T(", met ", ", with ")).Append(u.Presentator);
                 sb.Append(".");
@@ -429,8 +430,8 @@ namespace BeldeRel
             return volgorde.ConvertAll(k => k.Value);
         }
 
-        /// <summary>Wat de NPO-radiozenders vandaag (en morgen) uitzenden en nog niet voorbij is.</summary>
-        private static List<Uitzending> RadioGids()
+        /// <summary>Wat de NPO-radiozenders vandaag (en morgen) uitzenden en nog niet voorbij is; met ookVoorbij ook wat al geweest is.</summary>
+        private static List<Uitzending> RadioGids(bool ookVoorbij)
         {
             var alles = new List<Uitzending>();
             Exception fout = null;
@@ -442,7 +443,7 @@ namespace BeldeRel
             }
             // Alleen als geen enkele zender te halen was, is er geen internet
             if (alles.Count == 0 && fout != null) throw fout;
-            return Komend(alles, DateTime.Now);
+            return Komend(alles, ookVoorbij ? DateTime.MinValue : DateTime.Now);
         }
 
         // ---------------------------------------------------------------- zoeken
@@ -482,13 +483,14 @@ namespace BeldeRel
 
         /// <summary>
         /// Zoekt los (zie PastBij) op titel of zender in de gids van de komende dagen, op begintijd, ook wat nu loopt.
-        /// radio: in de radiogids zoeken in plaats van de tv-gids (de radiogids gaat niet verder dan morgen).
+        /// radio: in de radiogids zoeken in plaats van de tv-gids (de radiogids gaat niet verder dan morgen);
+        /// dagen kleiner dan 0 geeft daar ook wat al voorbij is (om terug te luisteren).
         /// meer: waar als er meer dan tien gevonden zijn; dan komen alleen de eerste tien terug.
         /// Gooit een fout als de gids niet te halen is.
         /// </summary>
         public static List<Uitzending> Zoek(string wat, int dagen, bool radio, out bool meer)
         {
-            List<Uitzending> lijst = (radio ? RadioGids() : Tv(dagen)).FindAll(u => PastBij(u.Titel, wat) || PastBij(u.Zender, wat));
+            List<Uitzending> lijst = (radio ? RadioGids(dagen < 0) : Tv(dagen)).FindAll(u => PastBij(u.Titel, wat) || PastBij(u.Zender, wat));
             meer = lijst.Count > 10;
             if (meer) lijst.RemoveRange(10, lijst.Count - 10);
             return lijst;
@@ -668,7 +670,7 @@ namespace BeldeRel
             }
 
             // Ter informatie: de echte gids (telt niet als fout, want er is niet altijd internet)
-            try { int tv = Tv(1).Count, op = RadioGids().Count; sb.Append("Gids nu: ").Append(tv).Append(" tv-uitzendingen, ").Append(op).Append(" op de radio.\r\n"); }
+            try { int tv = Tv(1).Count, op = RadioGids(false).Count; sb.Append("Gids nu: ").Append(tv).Append(" tv-uitzendingen, ").Append(op).Append(" op de radio.\r\n"); }
             catch (Exception ex) { sb.Append("Gids nu: niet te halen (").Append(ex.Message).Append(").\r\n"); }
 
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");

@@ -320,6 +320,7 @@ namespace BeldeRel
         static bool IsNieuws(Vraag v)
         {
             if (Regex.IsMatch(v.T, @"\b(?:radio|zender|podcasts?|sinterklaas\w*|mail|e mail|luister|speel|terugluisteren|tv|televisie)\b")) return false;
+            if (Regex.IsMatch(v.Engels, @"\b(?:radio|station|podcasts?|listen|play|tv|television)\b")) return false;
             return Regex.IsMatch(v.T, @"\bnieuws\b|\bsportnieuws\b|\bnieuwsberichten\b|^(?:nieuws)?bericht \d+$|^nos$")
                 || Regex.IsMatch(v.Engels, @"\bnews\b|\bheadlines\b|^story \d+$");
         }

@@ -30,7 +30,7 @@ namespace BeldeRel.Tests
             Assert.Equal("Deze computer heeft geen batterij. Hij werkt gewoon op stroom uit het stopcontact.", TestHulp.Zeg("batterij"));
             Assert.Matches(@"^Op schijf \S+ is nog \d+ gigabyte vrij, van de \d+ gigabyte\. Dat is (?:genoeg\.|weinig\. Typ schijf opruimen of prullenbak leegmaken, dan komt er ruimte bij\.)$",
                 TestHulp.Zeg("hoeveel ruimte heb ik nog"));
-            Assert.Matches(@"^Je computer heet " + Regex.Escape(Environment.MachineName) + @"\. Het werkgeheugen is \d+ gigabyte\.$", TestHulp.Zeg("wat voor computer heb ik"));
+            Assert.Matches(@"^Je computer heet " + Regex.Escape(Environment.MachineName) + @"\. Het werkgeheugen is \d+ gigabyte\. $", TestHulp.Zeg("wat voor computer heb ik"));
             Assert.Matches(@"^De computer staat al \d+ (?:dagen?|uur|minuten?)(?: en \d+ (?:uur|minuten?))? aan\.", TestHulp.Zeg("hoe lang staat de computer aan"));
             string druk = TestHulp.Zeg("de computer is traag");
             Assert.Matches(@"^Het werkgeheugen is voor \d+ procent in gebruik\. Dat is (?:prima|best druk|erg vol)\..* Het programma dat het meeste gebruikt is: .+, met \d+ megabyte\.$", druk);
@@ -58,6 +58,7 @@ namespace BeldeRel.Tests
             Assert.Equal("This computer has no battery. It runs on mains power.", Engels.Vertaal(TestHulp.Zeg("battery")));
             Assert.Matches(@"^Drive \S+ has \d+ GB free out of \d+ GB\. That's (?:enough|low)", Engels.Vertaal(TestHulp.Zeg("how much disk space do i have")));
             Assert.Matches(@"^The computer has been on for \d+ (?:days?|hours?|minutes?)", Engels.Vertaal(TestHulp.Zeg("how long has the computer been on")));
+            Assert.Matches(@"^Your computer is called .+\. Memory: \d+ GB\.", Engels.Vertaal(TestHulp.Zeg("what computer do i have")));
             Assert.Equal("Ik zorg dat de computer na 30 minuten in slaapstand gaat.", TestHulp.Zeg("sleep 30 minutes"));
             Assert.Equal("I'll shut down the computer. Save your work first! It shuts down in 5 seconds.", Engels.Vertaal(TestHulp.Zeg("shut down")));
             // "which printers do i have" wordt via het eerste Nederlandse voorbeeld van C26 begrepen.

@@ -20,7 +20,11 @@ namespace BeldeRel.Tests
             Assert.Contains(" tot 0:00: Avondfilm.", avond);
             Assert.DoesNotContain("NPO 2", avond);
 
-            Assert.Matches(@"^Journaal is (?:nu op NPO 1, tot \d+:\d\d|(?:vandaag|morgen) om \d+:\d\d op NPO 1)\. Alle keren:", Achtergrond.Melding("wanneer is het journaal"));
+            string journaal = Achtergrond.Melding("wanneer is het journaal");
+            Assert.Matches(@"^Journaal is (?:nu op NPO 1, tot \d+:\d\d|(?:vandaag|morgen) om \d+:\d\d op NPO 1)\. Alle keren:", journaal);
+            // Later dan morgen staat de dag ervoor, niet "morgen".
+            string overmorgen = DateTime.Today.AddDays(2).ToString("dddd", new System.Globalization.CultureInfo("nl-NL"));
+            Assert.Contains("NPO 1, " + overmorgen + " ", journaal);
             Assert.Matches(@"^Boer zoekt vrouw is (?:nu op NPO 1|.+ om 20:30 op NPO 1)", Achtergrond.Melding("op welke zender is boer zoekt vrouw"));
             // "Wanneer is ..." over iets dat niet in de gids staat, blijft voor de andere functies
             Assert.Contains("Paasdag", TestHulp.Zeg("wanneer is pasen"));

@@ -92,6 +92,8 @@ namespace BeldeRel.Tests
                     Assert.Equal("Ik open het nieuws van de NOS in je browser.", a.Doe());
                 }
             });
+            // Het radionieuws is voor de radio, ook in het Engels.
+            TestHulp.Met(new[] { "taal" }, new[] { "en" }, () => Assert.StartsWith("You're listening to the latest NOS news", Functies.Begrijp("radio news").Tekst));
         }
 
         [Fact]

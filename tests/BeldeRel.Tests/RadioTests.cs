@@ -44,6 +44,8 @@ namespace BeldeRel.Tests
                 Assert.Equal("NPO Radio 2 is live: daarin kun je niet spoelen.", TestHulp.Zeg("spoel 10 minuten vooruit"));
                 // Wat er nu op de zender is, komt uit de radiogids van de vervanger.
                 Assert.StartsWith("Op NPO Radio 2 is nu ", TestHulp.Zeg("wat hoor ik nu op radio 2"));
+                // Terugluisteren vindt ook wat vandaag al voorbij is.
+                Assert.Equal("Ik open de pagina waar je Nachtwacht (NPO Radio 2, vandaag om 0:00) terugluistert.", TestHulp.Zeg("luister Nachtwacht terug"));
 
                 Antwoord uit = Functies.Begrijp("radio uit");
                 Assert.Equal("De radio is uit.", uit.Tekst);
