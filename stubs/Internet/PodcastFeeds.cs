@@ -1,6 +1,6 @@
 // VERVANGER (stand-in), geen deel van Maatje zelf.
 // Speelt de RSS-feeds van podcasts op podcast.npo.nl/feed/<naam>.xml: de afleveringen uit Data/afleveringen.txt,
-// met datums terug vanaf vandaag. De enclosure-adressen wijzen naar de vervanger zelf (/podcast.npo.nl/audio/...),
+// met datums terug vanaf vandaag. De enclosure-adressen zijn https://podcast.npo.nl/audio/... (met MAATJE_INTERNET komen die ook hier),
 // die daar een leeg geluidsbestand geeft: de vervanger kan alleen tekst terugsturen.
 using System;
 using System.Globalization;
@@ -20,7 +20,8 @@ namespace BeldeRel.Vervanger
             string feed = "https://podcast.npo.nl" + v.Pad, naam = null, slug = v.Pad.Substring(6, v.Pad.Length - 10);
             foreach (string[] r in Gegevens("podcasts.txt")) if (r[4] == feed) naam = r[1];
             if (naam == null) return null;
-            string zelf = "http://" + (v.Koppen["Host"] ?? "127.0.0.1") + "/podcast.npo.nl/audio/";
+            // Het echte adres, zoals een echte feed het geeft; Maatje stuurt het met MAATJE_INTERNET zelf naar de vervanger.
+            string zelf = "https://podcast.npo.nl/audio/";
             var sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<rss version=\"2.0\" xmlns:itunes=\"http://www.itunes.com/dtds/podcast-1.0.dtd\"><channel>");
             sb.Append("<title>").Append(SecurityElement.Escape(naam)).Append("</title>");
             foreach (string[] r in Gegevens("afleveringen.txt"))

@@ -35,10 +35,16 @@ namespace BeldeRel.Tests
             Assert.StartsWith("Podcasts over voetbal:\r\n1. NOS Voetbalpodcast, van NOS.\r\n2. De Kleedkamer, van BNNVARA.", lijst);
             Hulpjes.LaatsteAntwoord = lijst;
             // Radio.Speel krijgt de aflevering; hier is te zien welke: de nieuwste, met duur en titel
-            string speel = Achtergrond.Melding("speel nummer 1");
-            Assert.StartsWith("Ik speel NOS Voetbalpodcast, de aflevering van " + DateTime.Today.ToString("d MMMM yyyy", new System.Globalization.CultureInfo("nl-NL"))
-                + ", 62 minuten: Oranje naar het WK.", speel);
-            Assert.Contains(", 46 minuten: De strijd om de titel.", Functies.Begrijp("vorige aflevering").Doe());
+            try
+            {
+                string speel = Achtergrond.Melding("speel nummer 1", t => t.StartsWith("Ik speel"));
+                Assert.StartsWith("Ik speel NOS Voetbalpodcast, de aflevering van " + DateTime.Today.ToString("d MMMM yyyy", new System.Globalization.CultureInfo("nl-NL"))
+                    + ", 62 minuten: Oranje naar het WK.", speel);
+                Assert.Equal("NOS Voetbalpodcast: Oranje naar het WK", Radio.Huidig.Naam);
+                Assert.Contains(", 46 minuten: De strijd om de titel.", Functies.Begrijp("vorige aflevering").Doe());
+            }
+            // Radio uit: dan meldt de speler ook later geen fout meer in een andere test.
+            finally { Functies.Begrijp("radio uit").Doe(); }
         }
 
         [Fact]
