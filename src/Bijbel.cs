@@ -73,8 +73,7 @@ namespace BeldeRel
         /// <summary>"Lees verder" na een stuk uit de bijbel, als Maatje het laatst uit de bijbel las (niet een mail of een artikel).</summary>
         static bool IsVerder(Vraag v)
         {
-            return verzen != null && (DateTime.Now - LaatstTijd).TotalMinutes < 30 && LaatstTijd > Mail.LeesTijd && LaatstTijd > Kennis.WikiTijd
-                && (Regex.IsMatch(v.T, @"^(?:lees verder|ga verder|verder lezen|verder|en verder|lees de rest|de rest)$") || Regex.IsMatch(v.Engels, @"^(?:read on|continue)$"));
+            return verzen != null && Mail.LeesVerderVoor(LaatstTijd, v);
         }
 
         static Antwoord Lezen(Vraag v)

@@ -93,8 +93,7 @@ namespace BeldeRel
         {
             string t = v.T, e = v.Engels;
             if (Regex.IsMatch(t, @"^(?:vertel(?: me| mij| eens)? meer(?: erover| daarover)?|meer vertellen)$") || Regex.IsMatch(e, @"^tell me more$")) return true;
-            return titel != null && (DateTime.Now - WikiTijd).TotalMinutes < 30 && WikiTijd > Mail.LeesTijd && WikiTijd > Bijbel.LaatstTijd
-                && (Regex.IsMatch(t, @"^(?:lees verder|ga verder|verder lezen|verder|en verder|lees de rest|de rest)$") || Regex.IsMatch(e, @"^(?:read on|continue)$"));
+            return titel != null && Mail.LeesVerderVoor(WikiTijd, v);
         }
 
         /// <summary>De samenvatting van het artikel uit Wikipedia (Nederlands of Engels, naar de taal).</summary>

@@ -26,6 +26,18 @@ namespace BeldeRel
         private static DateTime lijstTijd;
         private static MailBericht huidig;
         public static DateTime LeesTijd;          // voor "lees verder" na een lange mail
+
+        /// <summary>
+        /// "Lees verder" voor een ander onderdeel dat voorleest (Wikipedia, de bijbel): alleen als dat binnen een half
+        /// uur het laatst voorlas, later dan de mail en de andere. tijd is wanneer dat onderdeel het laatst voorlas.
+        /// </summary>
+        internal static bool LeesVerderVoor(DateTime tijd, Vraag v)
+        {
+            int nietEerder = 0;
+            foreach (DateTime d in new[] { LeesTijd, Kennis.WikiTijd, Bijbel.LaatstTijd }) if (d >= tijd) nietEerder++;
+            return nietEerder == 1 && (DateTime.Now - tijd).TotalMinutes < 30
+                && (Regex.IsMatch(v.T, @"^(?:lees verder|ga verder|verder lezen|verder|en verder|lees de rest|de rest)$") || Regex.IsMatch(v.Engels, @"^(?:read on|continue)$"));
+        }
         private static string leesRest;
         private static MailBron bron;             // welke bron de huidige lijst gaf
 
