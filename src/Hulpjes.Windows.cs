@@ -539,30 +539,9 @@ namespace BeldeRel
         {
             try
             {
-                // Dezelfde lezing van "netsh wlan show interfaces" als InternetFuncties.VerbondenMet:
-                // een naam-regel begint een nieuwe adapter, zodat status en SSID van dezelfde komen.
-                string uit;
-                Draai("netsh.exe", "wlan show interfaces", out uit);
-                bool verbonden = false;
-                string ssid = null;
-                foreach (string regel in (uit ?? "").Split('\n'))
-                {
-                    Match m = Regex.Match(regel.Trim(), @"^([^:]+?)\s*:\s*(.*)$");
-                    if (!m.Success) continue;
-                    string sleutel = m.Groups[1].Value.Trim().ToLowerInvariant();
-                    string waarde = m.Groups[2].Value.Trim();
-                    if (sleutel == "name" || sleutel == "naam")
-                    {
-                        if (verbonden) break;
-                        ssid = null;
-                    }
-                    else if (sleutel == "state" || sleutel == "status" || sleutel == "staat")
-                    {
-                        string s = waarde.ToLowerInvariant();
-                        verbonden = s == "connected" || s == "verbonden";
-                    }
-                    else if (sleutel == "ssid") ssid = waarde;
-                }
+                System.Collections.Generic.List<string> netwerken = InternetFuncties.VerbondenNetwerken();
+                bool verbonden = netwerken.Count > 0;
+                string ssid = verbonden ? netwerken[0] : null;
                 if (verbonden && !string.IsNullOrEmpty(ssid))
                     return "Je bent verbonden met het wifi-netwerk " + ssid + ". Typ wifi instellingen om het wifi-scherm te openen.";
                 if (verbonden || Verbinding(NetworkInterfaceType.Wireless80211))

@@ -1245,11 +1245,23 @@ namespace BeldeRel
         /// </summary>
         private static bool VerbondenMet(string naam)
         {
+            // The SSID comparison is exact and case-sensitive, unlike the name search in
+            // WifiVerbinden.
+            return VerbondenNetwerken().Contains(naam);
+        }
+
+        /// <summary>
+        /// De wifi-netwerken (SSID) waarmee een adapter verbonden is, volgens "netsh wlan show interfaces";
+        /// "" voor een verbonden adapter zonder SSID. Een naam-regel begint een nieuwe adapter.
+        /// </summary>
+        internal static List<string> VerbondenNetwerken()
+        {
             string uit;
             Hulpjes.Draai("netsh.exe", "wlan show interfaces", out uit);
+            var netwerken = new List<string>();
             bool verbonden = false;
             string ssid = null;
-            foreach (var regel in (uit ?? "").Split('\n'))
+            foreach (var regel in ((uit ?? "") + "\nname:").Split('\n'))
             {
                 var m = Regex.Match(regel.Trim(), @"^([^:]+?)\s*:\s*(.*)$");
                 if (!m.Success)
@@ -1258,6 +1270,7 @@ namespace BeldeRel
                 var waarde = m.Groups[2].Value.Trim();
                 if (sleutel == "name" || sleutel == "naam")
                 {
+                    if (verbonden) netwerken.Add(ssid ?? "");
                     verbonden = false;
                     ssid = null;
                 }
@@ -1268,12 +1281,8 @@ namespace BeldeRel
                 }
                 else if (sleutel == "ssid")
                     ssid = waarde;
-                // The SSID comparison is exact and case-sensitive, unlike the name search in
-                // WifiVerbinden.
-                if (verbonden && ssid != null && ssid == naam)
-                    return true;
             }
-            return false;
+            return netwerken;
         }
 
         private static string IpTekst()
