@@ -97,6 +97,22 @@ namespace BeldeRel.Tests
         }
 
         [Fact]
+        public void CtrlEnPlusMaaktDeLettersGroter()
+        {
+            TestHulp.Met(new[] { "letters" }, new[] { "14" }, () =>
+            {
+                using (var v = Open())
+                {
+                    // The keys as the window gets them; Mono never fires the menu shortcuts.
+                    typeof(HoofdVenster).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(v, new object[] { new Message(), Keys.Control | Keys.Oemplus });
+                    Assert.Equal("16", Hulpjes.Instelling("letters", null));
+                    Assert.Equal(16, (int)Math.Round(v.Font.SizeInPoints));
+                }
+            });
+        }
+
+        [Fact]
         public void WachtwoordKomtNietInHetGesprekEnGaatNaarBegrijp()
         {
             string smtp = Hulpjes.Instelling("mailsmtp", null);
