@@ -121,14 +121,13 @@ namespace BeldeRel
                     return Engels.T("Dat is geen client-id van Google. Die eindigt op .apps.googleusercontent.com. Zeg nog eens koppel google agenda.",
                                     "That isn't a Google client ID. It ends in .apps.googleusercontent.com. Say link google calendar again.");
                 Hulpjes.ZetInstelling("googleclientid", c);
-                Hulpjes.ZetInstelling("googleclientgeheim", geheim.Text.Trim());
-                return GoogleAgenda.Koppel();
+                return GoogleAgenda.Koppel(geheim.Text.Trim());
             }
         }
     }
 
     // Google Agenda (de hoofdagenda van het account) via Google's Calendar API, na inloggen
-    // in de browser. De sleutels staan versleuteld in de gegevensmap, zoals het mailwachtwoord.
+    // in de browser. De sleutels en het clientgeheim staan versleuteld in de gegevensmap, zoals het mailwachtwoord.
     internal class GoogleAgenda : AgendaBron
     {
         const string Bestand = "google-agenda.dat";
@@ -138,11 +137,11 @@ namespace BeldeRel
         const string Bereik = "https://www.googleapis.com/auth/calendar.events";
         static readonly object Slot = new object();
 
-        /// <summary>Opent het inlogadres van Google; de tests halen het zelf op.</summary>
-        internal static Action<string> OpenInBrowser = Hulpjes.Open;
+        /// <summary>Opent het inlogadres van Google en zegt of dat lukte; de tests halen het zelf op.</summary>
+        internal static Func<string, bool> OpenInBrowser = u => Hulpjes.Start(u);
 
         public static string ClientId { get { return Hulpjes.Instelling("googleclientid", ""); } }
-        public static string ClientGeheim { get { return Hulpjes.Instelling("googleclientgeheim", ""); } }
+        public static string ClientGeheim { get { string[] d = LeesBestand(); return d != null ? d[3] : ""; } }
         public static bool Gekoppeld { get { return LeesSleutels() != null; } }
 
         public override string Sleutel { get { return "google"; } }
@@ -160,10 +159,13 @@ namespace BeldeRel
         // Inloggen zoals Google dat wil voor programma's op de pc: de browser opent Google's inlogpagina,
         // Google stuurt de browser terug naar een adres op 127.0.0.1 waar Maatje luistert, met een code
         // die (met PKCE) wordt geruild voor sleutels. Het wachten gebeurt op de achtergrond.
-        public static string Koppel()
+        public static string Koppel(string geheim = null)
         {
             if (ClientId.Length == 0)
                 return Engels.T("Er is nog geen client-id van Google. Zeg koppel google agenda.", "There's no Google client ID yet. Say link google calendar.");
+            // A secret from the window replaces the saved one. The window only comes without a valid
+            // client id, so the old keys are of no use any more.
+            if (geheim != null) BewaarSleutels("", "", DateTime.UtcNow, geheim);
             string verifier = Willekeurig(32);
             string challenge;
             using (SHA256 sha = SHA256.Create()) challenge = Base64Url(sha.ComputeHash(Encoding.ASCII.GetBytes(verifier)));
@@ -187,12 +189,16 @@ namespace BeldeRel
             string url = AuthAdres + "?client_id=" + Uri.EscapeDataString(ClientId) + "&redirect_uri=" + Uri.EscapeDataString(terug)
                 + "&response_type=code&scope=" + Uri.EscapeDataString(Bereik) + "&code_challenge=" + challenge
                 + "&code_challenge_method=S256&state=" + staat + "&access_type=offline&prompt=consent";
+            if (!OpenInBrowser(url))
+            {
+                luisteraar.Close();
+                return Engels.T("Het lukte niet om je browser te openen.", "Couldn't open your browser.");
+            }
             Hulpjes.InAchtergrond(delegate
             {
                 try { return WachtOpGoogle(luisteraar, staat, verifier, terug); }
                 finally { try { luisteraar.Close(); } catch { } }
             });
-            OpenInBrowser(url);
             return Engels.T("Ik open Google in je browser. Log daar in en geef Maatje toegang tot je agenda. Ik zeg het als het gelukt is.",
                             "Opening Google in your browser. Sign in there and give Maatje access to your calendar. I'll tell you when it's done.");
         }
@@ -237,17 +243,24 @@ namespace BeldeRel
                             "Done! Google Calendar is linked. For example, say: add to my google calendar: hairdresser friday at 3 pm.");
         }
 
+        // The client secret stays, so linking again works without the window.
         public static void Ontkoppel()
         {
-            lock (Slot) { try { File.Delete(Pad()); } catch { } }
+            lock (Slot) { try { BewaarSleutels("", "", DateTime.UtcNow); } catch { } }
         }
 
         // ---------------------------------------------------------------- sleutels
 
         static string Pad() { return Path.Combine(Hulpjes.MaatjeMap(), Bestand); }
 
-        // Toegangssleutel, vernieuwsleutel en wanneer de eerste verloopt; null als er niets (leesbaars) is.
+        // Toegangssleutel, vernieuwsleutel, wanneer de eerste verloopt en het clientgeheim; null als er geen sleutels zijn.
         static string[] LeesSleutels()
+        {
+            string[] d = LeesBestand();
+            return d != null && (d[0].Length > 0 || d[1].Length > 0) ? d : null;
+        }
+
+        static string[] LeesBestand()
         {
             lock (Slot)
             {
@@ -256,17 +269,18 @@ namespace BeldeRel
                     if (!File.Exists(Pad())) return null;
                     string s = Encoding.UTF8.GetString(ProtectedData.Unprotect(File.ReadAllBytes(Pad()), null, DataProtectionScope.CurrentUser));
                     string[] d = s.Split('\n');
-                    return d.Length == 3 && (d[0].Length > 0 || d[1].Length > 0) ? d : null;
+                    return d.Length == 4 ? d : null;
                 }
                 catch { return null; }
             }
         }
 
-        static void BewaarSleutels(string toegang, string vernieuw, DateTime verloopt)
+        // Without geheim, the saved client secret stays.
+        static void BewaarSleutels(string toegang, string vernieuw, DateTime verloopt, string geheim = null)
         {
             lock (Slot)
             {
-                string tekst = toegang + "\n" + vernieuw + "\n" + verloopt.ToUniversalTime().Ticks;
+                string tekst = toegang + "\n" + vernieuw + "\n" + verloopt.ToUniversalTime().Ticks + "\n" + (geheim ?? ClientGeheim);
                 File.WriteAllBytes(Pad(), ProtectedData.Protect(Encoding.UTF8.GetBytes(tekst), null, DataProtectionScope.CurrentUser));
             }
         }
@@ -313,18 +327,11 @@ namespace BeldeRel
             return Engels.T("Google Agenda wil dat je opnieuw inlogt. Zeg koppel google agenda.", "Google Calendar wants you to sign in again. Say link google calendar.");
         }
 
-        // Stuurt een verzoek naar Google en geeft de tekst van het antwoord. Net als Gids.Haal gaat
-        // https://host/pad met MAATJE_INTERNET naar $MAATJE_INTERNET/host/pad. Met sleutel gaat er
-        // een Bearer-sleutel mee en is de inhoud JSON, anders een formulier.
+        // Stuurt een verzoek naar Google (via Gids.Adres) en geeft de tekst van het antwoord. Met
+        // sleutel gaat er een Bearer-sleutel mee en is de inhoud JSON, anders een formulier.
         static string Stuur(string methode, string url, string inhoud, string sleutel)
         {
-            string omleiding = Environment.GetEnvironmentVariable("MAATJE_INTERNET");
-            if (!string.IsNullOrEmpty(omleiding))
-            {
-                Uri u = new Uri(url);
-                url = omleiding.TrimEnd('/') + "/" + u.Host + u.PathAndQuery;
-            }
-            HttpWebRequest verzoek = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest verzoek = (HttpWebRequest)WebRequest.Create(Gids.Adres(url));
             verzoek.Method = methode;
             verzoek.UserAgent = "BeldeRel";
             verzoek.Timeout = 15000;
@@ -362,7 +369,7 @@ namespace BeldeRel
         }
 
         // Een afspraak als JSON voor Google: begin en eind met tijd, of als datum voor een hele dag.
-        static string AlsJson(Afspraak a)
+        static string AlsJson(Afspraak a, bool nieuw)
         {
             var d = new Dictionary<string, object>();
             d["summary"] = a.Onderwerp ?? "";
@@ -377,6 +384,9 @@ namespace BeldeRel
                 d["start"] = new Dictionary<string, object> { { "dateTime", Rfc3339(DateTime.SpecifyKind(a.Start, DateTimeKind.Local)) } };
                 d["end"] = new Dictionary<string, object> { { "dateTime", Rfc3339(DateTime.SpecifyKind(a.Eind, DateTimeKind.Local)) } };
             }
+            // A new one gets the reminder Maatje promises, as OutlookAgenda sets it: 15 minutes before, or for
+            // an all-day item 720 minutes before its midnight start, which is noon the day before.
+            if (nieuw) d["reminders"] = new Dictionary<string, object> { { "useDefault", false }, { "overrides", new[] { new Dictionary<string, object> { { "method", "popup" }, { "minutes", a.HeleDag ? 720 : 15 } } } } };
             return new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(d);
         }
 
@@ -422,7 +432,7 @@ namespace BeldeRel
 
         public override void Maak(Afspraak a)
         {
-            object j = Gids.Json(Stuur("POST", Afspraken, AlsJson(a), Toegang()));
+            object j = Gids.Json(Stuur("POST", Afspraken, AlsJson(a, true), Toegang()));
             a.Id = Gids.Tekst(j, "id");
             a.Item = a.Id;
             a.Bron = this;
@@ -435,7 +445,7 @@ namespace BeldeRel
 
         public override void Bewaar(Afspraak a)
         {
-            Stuur("PATCH", Afspraken + "/" + Uri.EscapeDataString(a.Id), AlsJson(a), Toegang());
+            Stuur("PATCH", Afspraken + "/" + Uri.EscapeDataString(a.Id), AlsJson(a, false), Toegang());
         }
     }
 }

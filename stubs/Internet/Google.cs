@@ -6,7 +6,8 @@
 // - oauth2.googleapis.com/token: ruilt een code (met de juiste code_verifier) of een vernieuwsleutel
 //   voor een toegangssleutel.
 // - www.googleapis.com/calendar/v3/calendars/primary/events: lijst (timeMin/timeMax), maken, bijwerken
-//   (PATCH) en weggooien van afspraken, in het geheugen, alleen met een geldige Bearer-sleutel.
+//   (PATCH) en weggooien van afspraken (met alles wat er gestuurd is, zoals reminders), in het geheugen,
+//   alleen met een geldige Bearer-sleutel.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -25,8 +26,8 @@ namespace BeldeRel.Vervanger
         private static readonly Dictionary<string, string[]> codes = new Dictionary<string, string[]>();
         private static readonly HashSet<string> toegang = new HashSet<string>();
         private static readonly HashSet<string> vernieuw = new HashSet<string>();
-        // De afspraken van de ene agenda, op id.
-        private static readonly Dictionary<string, Dictionary<string, object>> afspraken = new Dictionary<string, Dictionary<string, object>>();
+        // De afspraken van de ene agenda, op id, met alles wat er gestuurd is (de tests kijken erin).
+        public static readonly Dictionary<string, Dictionary<string, object>> afspraken = new Dictionary<string, Dictionary<string, object>>();
 
         private const string Pad = "/calendar/v3/calendars/primary/events";
 

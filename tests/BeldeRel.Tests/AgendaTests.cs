@@ -24,7 +24,7 @@ namespace BeldeRel.Tests
         public void Dispose()
         {
             GoogleAgenda.Ontkoppel();
-            GoogleAgenda.OpenInBrowser = Hulpjes.Open;
+            GoogleAgenda.OpenInBrowser = u => Hulpjes.Start(u);
             Hulpjes.Melder = null;
             Hulpjes.SchrijfLijst("agenda.txt", oudeAgenda);
             Hulpjes.ZetInstelling("standaardagenda", oudeStandaard);
@@ -75,8 +75,10 @@ namespace BeldeRel.Tests
         {
             string internet = TestHulp.Internet();
             Hulpjes.ZetInstelling("googleclientid", "123-proef.apps.googleusercontent.com");
+            GoogleAgenda.OpenInBrowser = u => false;
+            Assert.Equal("Het lukte niet om je browser te openen.", Doe("koppel google agenda"));
             string adres = null;
-            GoogleAgenda.OpenInBrowser = u => adres = u;
+            GoogleAgenda.OpenInBrowser = u => { adres = u; return true; };
             var klaar = new ManualResetEventSlim();
             string melding = null;
             Hulpjes.Melder = t => { melding = t; klaar.Set(); };
@@ -98,6 +100,7 @@ namespace BeldeRel.Tests
             DateTime vrijdag = Vrijdag();
             Assert.Equal("Klaar! Kapper staat in Google Agenda.",
                 Doe("zet in mijn google agenda: kapper vrijdag om 15 uur", "Ik zet in Google Agenda: Kapper, " + DagNaam(vrijdag) + " van 15:00 tot 16:00. Je krijgt 15 minuten van tevoren een herinnering."));
+            Assert.Contains("\"reminders\":{\"useDefault\":false,\"overrides\":[{\"method\":\"popup\",\"minutes\":15}]}", new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(Vervanger.Google.afspraken));
             Assert.Equal("Ik lees je afspraken uit: je eigen agenda in Maatje en Google Agenda. Nieuwe afspraken zet ik in je eigen agenda in Maatje.", Doe("welke agenda's gebruik je"));
             Assert.Empty(Agendas.Eigen.Lees(DateTime.Today, DateTime.Today.AddDays(8)));
             Assert.Contains("van 15:00 tot 16:00: Kapper (Google Agenda)", Doe("wat staat er vrijdag in mijn agenda"));
