@@ -61,7 +61,8 @@ namespace BeldeRel
         /// <summary>De club die genoemd wordt (ook met een kleine tikfout), of null.</summary>
         static string Club(string tekst)
         {
-            string t = " " + Hulpjes.Normaliseer(tekst) + " ";
+            // A word after "in", "naar" and the like is a town, not a club: "hoe staat het weer in utrecht".
+            string t = " " + Regex.Replace(Hulpjes.Normaliseer(tekst), @"\b(?:in|naar|bij|rond|uit|to|near|around)\s+\S+", "") + " ";
             for (int i = 0; i < Clubs.GetLength(0); i++)
                 foreach (string w in Clubs[i, 1].Split(';'))
                     if (t.Contains(" " + w + " ")) return Clubs[i, 0];
@@ -89,6 +90,10 @@ namespace BeldeRel
         static Antwoord Doe(Vraag v)
         {
             string club = Club(v.T) ?? Club(v.Engels);
+            // A club Maatje doesn't know ("voetbal uitslag Barcelona") gets the answer for a club outside the table.
+            Match onbekend = Regex.Match(v.Ruw, @"\b(?i:uitslag\w*|stand|speelt|van|results?|standings|of)\s+(\p{Lu}\w+)\W*$");
+            if (club == null && onbekend.Success && Array.IndexOf(Vraagwoorden, onbekend.Groups[1].Value.ToLowerInvariant()) < 0)
+                return Antwoord.Info(Engels.T(onbekend.Groups[1].Value + " staat niet in de stand van de eredivisie.", onbekend.Groups[1].Value + " isn't in the Eredivisie table."));
             Soort soort = SoortVraag(v, club);
             if (soort == Soort.Volgende && club == null)
                 return Antwoord.Info(Engels.T("Van welke club? Zeg bijvoorbeeld: wanneer speelt Feyenoord.", "Which club? Say, for example: when does Feyenoord play."));
