@@ -67,7 +67,10 @@ namespace BeldeRel
             if (Regex.IsMatch(n, @"^(?:(?:lees|ga naar|read)\s+(?:het\s+|the\s+)?)?(?:volgend|volgende|next)\s+(?:vers|hoofdstuk|verse|chapter)$")) return true;
             if (IsVerder(v)) return true;
             int b, h, vs;
-            return Verwijzing(n, out b, out h, out vs) && (Regex.IsMatch(n, @"^(?:lees|read|zoek)\b|\b(?:vers|verse|bijbel|bible|voor|voorlezen)\b") || b == 19);
+            bool gevonden = Verwijzing(n, out b, out h, out vs);
+            // Lezen asks what to read for "lees de bijbel" and for a book it doesn't know ("lees harry 3"); "lees mail 2" stays with the mail.
+            if (!gevonden && Regex.IsMatch(n, @"^(?:lees|read)\b") && (h > 0 && !Regex.IsMatch(n, @"\b(?:e ?mail|mail|bericht|nummer|message|number)\b") || Regex.IsMatch(n, @"\b(?:bijbel|bible)\b"))) return true;
+            return gevonden && (Regex.IsMatch(n, @"^(?:lees|read|zoek)\b|\b(?:vers|verse|bijbel|bible|voor|voorlezen)\b") || b == 19);
         }
 
         /// <summary>"Lees verder" na een stuk uit de bijbel, als Maatje het laatst uit de bijbel las (niet een mail of een artikel).</summary>
@@ -96,7 +99,7 @@ namespace BeldeRel
             }
             int b, h, vs;
             if (!Verwijzing(n, out b, out h, out vs))
-                return Regex.IsMatch(n, @"\b(?:bijbel|bible)\b")
+                return Regex.IsMatch(n, @"\b(?:bijbel|bible)\b") || h > 0
                     ? Antwoord.Info(Engels.T("Wat wil je lezen? Zeg bijvoorbeeld: lees psalm 23, of: lees johannes 3 vers 16.", "What do you want to read? Say, for example: read psalm 23, or: read john 3 verse 16."))
                     : null;
             return Voorlezen(b, h, vs, 0);
@@ -114,9 +117,10 @@ namespace BeldeRel
             z = Regex.Replace(z, @" (?:derde|3e|third|3rd) ", " 3 ").Trim();
             Match m = Regex.Match(z, @"^(?:(?:lees|read|zoek)\s+)?(?:(?:me|mij|voor|uit|de|het|the|boek|book|of|bijbel|bible)\s+)*((?:[123]\s+)?[a-z]+(?:\s+[a-z]+){0,3}?)\s+(?:hoofdstuk\s+|chapter\s+)?(\d{1,3})(?:\s+(?:vers\s+|verse\s+)?(\d{1,3}))?(?:\s+(?:voor|uit de bijbel|from the bible))?$");
             if (!m.Success) return false;
+            // The chapter is also given for a book it doesn't know ("lees harry 3").
+            hoofdstukNr = int.Parse(m.Groups[2].Value);
             boekNr = BoekNummer(m.Groups[1].Value);
             if (boekNr == 0) return false;
-            hoofdstukNr = int.Parse(m.Groups[2].Value);
             versNr = m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 0;
             return hoofdstukNr > 0;
         }
@@ -147,6 +151,8 @@ namespace BeldeRel
         static Antwoord Voorlezen(int b, int h, int vers, int vanaf)
         {
             string code = Vertaalcode();
+            // A failed lookup puts back the verses of the place read last, so "lees verder" goes on there.
+            var vorige = verzen; string vorigeSleutel = opgehaald;
             try { Haal(code, b, h); }
             catch (WebException ex)
             {
@@ -156,7 +162,7 @@ namespace BeldeRel
                 return Antwoord.Info(Engels.T("Het lukte niet om de bijbeltekst op te halen. Is er internet?", "I couldn't get the Bible text. Is there internet?"));
             }
             catch { return Antwoord.Info(Engels.T("Het lukte niet om de bijbeltekst op te halen. Is er internet?", "I couldn't get the Bible text. Is there internet?")); }
-            if (verzen.Count == 0) return Antwoord.Info(Engels.T(BoekNaam(b) + " heeft geen hoofdstuk " + h + ".", BoekNaam(b) + " has no chapter " + h + "."));
+            if (verzen.Count == 0) { verzen = vorige; opgehaald = vorigeSleutel; return Antwoord.Info(Engels.T(BoekNaam(b) + " heeft geen hoofdstuk " + h + ".", BoekNaam(b) + " has no chapter " + h + ".")); }
 
             var sb = new StringBuilder();
             int laatste = 0;
@@ -164,7 +170,7 @@ namespace BeldeRel
             {
                 string tekst = null;
                 foreach (var kv in verzen) if (kv.Key == vers) tekst = kv.Value;
-                if (tekst == null) return Antwoord.Info(Engels.T(BoekNaam(b) + " " + h + " heeft geen vers " + vers + ".", BoekNaam(b) + " " + h + " has no verse " + vers + "."));
+                if (tekst == null) { verzen = vorige; opgehaald = vorigeSleutel; return Antwoord.Info(Engels.T(BoekNaam(b) + " " + h + " heeft geen vers " + vers + ".", BoekNaam(b) + " " + h + " has no verse " + vers + ".")); }
                 sb.Append(tekst);
                 laatste = vers;
             }
