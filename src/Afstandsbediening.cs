@@ -40,7 +40,8 @@ namespace BeldeRel
             Functies.Speciaal("C31", Groep, "Naar een eigen computer gaan", "ga naar de computer Beneden", 2,
                 v => ComputerTreffer(v) != null, v => NaarComputer(ComputerTreffer(v)));
             Functies.Speciaal("C32", Groep, "Wie kan ik helpen en wie helpt mij", "wie kan ik helpen", 2,
-                v => Regex.IsMatch(v.T, @"^(?:wie (?:kan|mag) ik helpen|wie (?:kan|mag|mogen|kunnen) (?:mij|me) helpen|wie mag (?:er )?meekijken|welke (?:eigen )?computers(?: heb ik)?|lijst (?:voor )?hulp op afstand)$"),
+                v => Regex.IsMatch(v.T, @"^(?:wie (?:kan|mag) ik helpen|wie (?:kan|mag|mogen|kunnen) (?:mij|me) helpen|wie mag (?:er )?meekijken|welke (?:eigen )?computers(?: heb ik)?|lijst (?:voor )?hulp op afstand)$")
+                    || Regex.IsMatch(v.Engels, @"^(?:who (?:can|may) i help|who (?:can|may) help me|who may watch|which (?:of my )?(?:own )?computers(?: do i have)?|list (?:for )?remote help)$"),
                 v => Antwoord.Info(LijstTekst()));
         }
 
@@ -78,27 +79,36 @@ namespace BeldeRel
         /// </summary>
         private static string HelpTreffer(Vraag v)
         {
-            Match m = Regex.Match(v.T, @"^(?:help|hulp geven aan|kijk mee bij|meekijken bij|neem de computer over van)\s+(.+?)(\s+op afstand|\s+met (?:zijn|haar|de) computer)?$");
-            if (!m.Success) return null;
-            string naam = m.Groups[1].Value;
-            if (!m.Groups[2].Success && !Regex.IsMatch(m.Value, @"^(?:hulp geven aan|kijk mee bij|meekijken bij|neem de computer over van)\b") && Zoek(naam) == null) return null;
-            return naam;
+            // The Dutch text, then the English one ("help Marie remotely").
+            foreach (string t in new[] { v.T, v.Engels })
+            {
+                Match m = Regex.Match(t, @"^(?:help|hulp geven aan|kijk mee bij|meekijken bij|neem de computer over van|give help to|take over the computer of)\s+(.+?)(\s+op afstand|\s+met (?:zijn|haar|de) computer|\s+remotely|\s+on (?:his|her|their|the) computer)?$");
+                if (m.Success && (m.Groups[2].Success || !m.Value.StartsWith("help ") || Zoek(m.Groups[1].Value) != null)) return m.Groups[1].Value;
+            }
+            return null;
         }
 
         /// <summary>De naam uit "laat Jaap meekijken" of "laat Jaap mij helpen".</summary>
         private static string LaatTreffer(Vraag v)
         {
-            Match m = Regex.Match(v.T, @"^(?:laat|mag)\s+(.+?)\s+(?:meekijken|mij helpen|me helpen|helpen op afstand|op afstand helpen)$");
-            if (m.Success) return m.Groups[1].Value;
-            m = Regex.Match(v.T, @"^(?:hulp vragen aan|vraag hulp aan)\s+(.+?)(?:\s+op afstand)?$");
-            return m.Success ? m.Groups[1].Value : null;
+            foreach (string t in new[] { v.T, v.Engels })
+            {
+                Match m = Regex.Match(t, @"^(?:laat|mag|let|may)\s+(.+?)\s+(?:meekijken|mij helpen|me helpen|helpen op afstand|op afstand helpen|watch|help me|help me remotely)$");
+                if (!m.Success) m = Regex.Match(t, @"^(?:hulp vragen aan|vraag hulp aan|ask help from|ask for help from)\s+(.+?)(?:\s+op afstand|\s+remotely)?$");
+                if (m.Success) return m.Groups[1].Value;
+            }
+            return null;
         }
 
         /// <summary>De naam uit "ga naar de computer Beneden".</summary>
         private static string ComputerTreffer(Vraag v)
         {
-            Match m = Regex.Match(v.T, @"^(?:ga naar|verbind met|verbinden met|maak verbinding met)\s+(?:de |mijn )?computer\s+(.+)$");
-            return m.Success ? m.Groups[1].Value : null;
+            foreach (string t in new[] { v.T, v.Engels })
+            {
+                Match m = Regex.Match(t, @"^(?:ga naar|verbind met|verbinden met|maak verbinding met|go to|connect to|connect with)\s+(?:de |mijn |the |my )?computer\s+(.+)$");
+                if (m.Success) return m.Groups[1].Value;
+            }
+            return null;
         }
 
         // ---------------------------------------------------------------- doen
