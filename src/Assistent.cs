@@ -410,8 +410,10 @@ namespace BeldeRel
                 v => Antwoord.Info(v.Bevat("controle", "controleer", "controleren", "werkt niet", "doet het niet") || v.Engels.Contains("check") || v.Engels.Contains("not work") ? Controle() : Uitleg()));
 
             // ---------------------------------------------------------------- taalmodel verwijderen
-            Functies.Voeg("Z28", Groep, "Taalmodel verwijderen", "taalmodel verwijderen",
-                Functies.W("taalmodel verwijderen", "verwijder+taalmodel", "taalmodel+weggooien", "assistent verwijderen", "verwijder+assistent"),
+            // A Speciaal before F07 (voorrang 6), which takes "gooi het taalmodel weg" as a file for the recycle bin.
+            Functies.Speciaal("Z28", Groep, "Taalmodel verwijderen", "taalmodel verwijderen", 5,
+                v => Regex.IsMatch(v.T, @"\btaalmodel\b") && Regex.IsMatch(v.T, @"\b(?:verwijder\w*|weggooien|gooi)\b")
+                    || Regex.IsMatch(v.T + " " + v.Engels, @"\b(?:verwijder|gooi|delete|remove)\s+(?:de |mijn |the |my )?(?:assistent|assistant|language model)\b|\bassistent\s+(?:verwijderen|weggooien)\b"),
                 v =>
                 {
                     List<Taalmodel> weg = new List<Taalmodel>();
