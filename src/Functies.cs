@@ -325,8 +325,9 @@ namespace BeldeRel
                 return MakkelijkeTaal.Hulp();
             // Wordt er naar een groep gevraagd?
             int groep = -1;
+            // The longest group word wins, so "help configuratiescherm" is not the group Scherm.
             for (int i = 0; i < GroepWoorden.Length; i++)
-                if (v.T.Contains(GroepWoorden[i]) || (v.Engels.Length > 0 && v.Engels.Contains(EngelseGroepWoorden[i]))) { groep = i; break; }
+                if ((v.T.Contains(GroepWoorden[i]) || (v.Engels.Length > 0 && v.Engels.Contains(EngelseGroepWoorden[i]))) && (groep < 0 || GroepWoorden[i].Length > GroepWoorden[groep].Length)) groep = i;
             StringBuilder sb = new StringBuilder();
             if (groep < 0)
             {
