@@ -72,8 +72,6 @@ namespace BeldeRel
             return map;
         }
 
-        private static string InstellingenBestand { get { return Path.Combine(MaatjeMap(), "instellingen.txt"); } }
-
         private static Dictionary<string, string> Instellingen()
         {
             if (instellingen != null) return instellingen;
@@ -276,9 +274,9 @@ namespace BeldeRel
                 using (Process p = Process.Start(psi))
                 {
                     var fout = p.StandardError.ReadToEndAsync();
-                    string uit = p.StandardOutput.ReadToEnd();
-                    if (!p.WaitForExit(120000)) { try { p.Kill(); } catch { } uitvoer = uit; return false; }
-                    uitvoer = uit + fout.Result;
+                    var uit = p.StandardOutput.ReadToEndAsync();
+                    if (!p.WaitForExit(120000)) { try { p.Kill(); } catch { } return false; }
+                    uitvoer = uit.Result + fout.Result;
                     return p.ExitCode == 0;
                 }
             }

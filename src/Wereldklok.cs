@@ -39,7 +39,6 @@ namespace BeldeRel
         private class Plaats
         {
             public string Naam, Werelddeel, Engels, WindowsId, TzId;
-            public List<string> Namen = new List<string>();
         }
 
         private static List<Plaats> landen, steden;
