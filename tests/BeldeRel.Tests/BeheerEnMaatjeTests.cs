@@ -68,12 +68,19 @@ namespace BeldeRel.Tests
         [Fact]
         public void MaatjeStartMetWindowsAanEnUit()
         {
-            // Mono bewaart het register in de thuismap: begin zonder eerdere vermelding.
+            // Begin zonder eerdere vermelding en zet een vermelding die er was daarna terug.
+            const string run = @"Software\Microsoft\Windows\CurrentVersion\Run";
+            object oud;
+            using (RegistryKey k = Registry.CurrentUser.CreateSubKey(run)) oud = k.GetValue("Maatje");
             Hulpjes.ZetStartMetWindows(false);
-            Assert.Equal("Klaar! Maatje start voortaan vanzelf met Windows.", Ja("start met windows aan"));
-            Assert.True(Hulpjes.StartMetWindows());
-            Ja("start met windows uit");
-            Assert.False(Hulpjes.StartMetWindows());
+            try
+            {
+                Assert.Equal("Klaar! Maatje start voortaan vanzelf met Windows.", Ja("start met windows aan"));
+                Assert.True(Hulpjes.StartMetWindows());
+                Ja("start met windows uit");
+                Assert.False(Hulpjes.StartMetWindows());
+            }
+            finally { if (oud != null) using (RegistryKey k = Registry.CurrentUser.CreateSubKey(run)) k.SetValue("Maatje", oud); }
         }
 
         [Fact]

@@ -19,13 +19,17 @@ namespace BeldeRel.Tests
     {
         private static Vervanger.Server server;
 
-        /// <summary>Elke testrun krijgt een eigen, lege map voor Maatje's instellingen en lijsten (MaatjeMap).</summary>
+        /// <summary>
+        /// Elke testrun krijgt een eigen, lege map voor Maatje's instellingen en lijsten (MaatjeMap).
+        /// Zijn eigen HOME krijgt hij van BeldeRel.Tests.csproj; hier wordt die map gemaakt.
+        /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void EigenInstellingenMap()
         {
             string map = Path.Combine(Path.GetTempPath(), "maatje-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(map);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", map);
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
         }
 
         /// <summary>Start (eenmalig) de internetvervanger en wijst Maatje erheen met MAATJE_INTERNET.</summary>
