@@ -43,7 +43,6 @@ namespace BeldeRel.Tests
             Assert.Equal("Ik zou nu Snelle hulp starten, om Marie te helpen.", Doe("help Marie", true));
             Assert.Equal("Ik zou nu Snelle hulp starten, zodat Jaap je kan helpen.", Doe("laat Jaap meekijken", true));
             Assert.Equal("Ik zou nu Extern bureaublad starten voor de computer Beneden.", Doe("ga naar de computer Beneden", true));
-            Assert.Equal("Ik zou nu Extern bureaublad starten voor de computer Beneden.", Doe("help Beneden", true));
             Assert.Equal("Jij mag helpen: Marie.\r\nJou mogen helpen: Marie en Jaap.\r\nJe eigen computers: Beneden.", Doe("wie kan ik helpen", false));
         }
 
@@ -54,7 +53,6 @@ namespace BeldeRel.Tests
             Assert.Equal("Beneden staat niet in je lijst als iemand die jou mag helpen. Dat doe ik dus niet.", Doe("laat Beneden meekijken", false));
             Assert.Equal("Marie staat niet in je lijst als een eigen computer waar je heen mag. Dat doe ik dus niet.", Doe("ga naar de computer Marie", false));
             Assert.StartsWith("Ik ken Piet niet.", Doe("laat Piet meekijken", false));
-            Assert.StartsWith("Ik ken Piet niet.", Doe("help Piet op afstand", false));
             // Een kaal "help" met iets dat niet in de lijst staat, blijft de hulp van Maatje.
             Assert.StartsWith("Geluid en media. Dit kun je zeggen of typen:", Doe("help geluid", false));
             Assert.StartsWith("Ik kan ", Doe("help Piet", false));

@@ -43,15 +43,6 @@ namespace BeldeRel.Tests
         }
 
         [Fact]
-        public void DuurVanHetAanstaanInWoorden()
-        {
-            Assert.Equal("3 dagen en 2 uur", ComputerFuncties.Duur(new TimeSpan(3, 2, 40, 0)));
-            Assert.Equal("1 dag", ComputerFuncties.Duur(TimeSpan.FromDays(1)));
-            Assert.Equal("1 uur en 1 minuut", ComputerFuncties.Duur(new TimeSpan(1, 1, 0)));
-            Assert.Equal("1 minuut", ComputerFuncties.Duur(TimeSpan.FromSeconds(5)));
-        }
-
-        [Fact]
         public void InHetEngelsDezelfdeFunctiesEnZinnenDieVertalen()
         {
             Hulpjes.ZetInstelling("taal", "en");

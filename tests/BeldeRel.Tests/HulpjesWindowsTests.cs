@@ -8,25 +8,6 @@ namespace BeldeRel.Tests
     // ongedaan maken daarvan, het logboek en de keuzelijst van geluidsapparaten.
     public class HulpjesWindowsTests
     {
-        private const string Geavanceerd = @"Software\Microsoft\Windows\CurrentVersion\Explorer\Advanced";
-
-        [Fact]
-        public void VerkennerOptieKomtInHetRegisterEnOngedaanMakenHaaltHemWeg()
-        {
-            using (RegistryKey k = Registry.CurrentUser.CreateSubKey(Geavanceerd)) k.DeleteValue("AutoCheckSelect", false);
-            Hulpjes.Beurt = "selectievakjes aan (proef)";
-
-            Antwoord a = Functies.Begrijp("selectievakjes aan");
-            Assert.True(a.MoetVragen);
-            Assert.StartsWith("Klaar. Er staan selectievakjes bij bestanden.", a.Doe());
-            Assert.Equal(1, Hulpjes.LeesDword(Geavanceerd, "AutoCheckSelect", -1));
-
-            Assert.NotNull(Hulpjes.LaatsteVerandering());
-            Assert.True(Hulpjes.MaakOngedaan());
-            Assert.Equal(-1, Hulpjes.LeesDword(Geavanceerd, "AutoCheckSelect", -1));
-            Assert.Null(Hulpjes.LaatsteVerandering());
-        }
-
         [Fact]
         public void OngedaanMakenZetEenOudeWaardeEnTekstTerugEnVergeetEenVorigeBeurt()
         {

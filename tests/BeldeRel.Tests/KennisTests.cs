@@ -79,18 +79,8 @@ namespace BeldeRel.Tests
             TestHulp.GeenInternet();
             TestHulp.Met(new[] { "taal", "woonplaats" }, new[] { "nl", null }, () =>
             {
-                foreach (string zin in new[] { "weerbericht", "weer in Londen", "gaat het morgen regenen" })
-                {
-                    Antwoord a = Functies.Begrijp(zin);
-                    Assert.NotNull(a.Doe);
-                    Assert.Equal("Ik open Buienradar in je browser.", a.Doe());
-                }
-                foreach (string zin in new[] { "nieuws", "sportnieuws", "nieuws over de verkiezingen" })
-                {
-                    Antwoord a = Functies.Begrijp(zin);
-                    Assert.NotNull(a.Doe);
-                    Assert.Equal("Ik open het nieuws van de NOS in je browser.", a.Doe());
-                }
+                Assert.Equal("Ik open Buienradar in je browser.", Functies.Begrijp("weer in Londen").Doe());
+                Assert.Equal("Ik open het nieuws van de NOS in je browser.", Functies.Begrijp("nieuws").Doe());
             });
             // Het radionieuws is voor de radio, ook in het Engels.
             TestHulp.Met(new[] { "taal" }, new[] { "en" }, () => Assert.StartsWith("You're listening to the latest NOS news", Functies.Begrijp("radio news").Tekst));

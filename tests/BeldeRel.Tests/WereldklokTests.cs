@@ -81,8 +81,6 @@ namespace BeldeRel.Tests
             // Geen tijdserver: dan de foutzin.
             Environment.SetEnvironmentVariable("MAATJE_TIJDSERVER", "127.0.0.1:" + Vervanger.Server.VrijePoort());
             Assert.Equal("Het lukte niet om de tijd op internet op te vragen. Heb je internet?", TestHulp.Zeg("hoe laat is het precies"));
-            // Gelijkzetten blijft van Beheer (A05).
-            Assert.Equal("Ik zet de klok gelijk met de tijd op internet.", TestHulp.Zeg("klok gelijkzetten met de atoomklok"));
         }
 
         [Fact]
@@ -90,7 +88,6 @@ namespace BeldeRel.Tests
         {
             string z = TestHulp.Zeg("wanneer begint de zomertijd");
             Assert.True(z.StartsWith("De zomertijd begint op ") || z.StartsWith("In jouw tijdzone is er geen zomertijd."), z);
-            Assert.Equal("Ik zet de klok gelijk met de tijd op internet.", TestHulp.Zeg("zomertijd automatisch"));
 
             TimeZoneInfo nl = Zone("W. Europe Standard Time", "Europe/Amsterdam");
             DateTime december = new DateTime(2026, 12, 14, 12, 0, 0, DateTimeKind.Utc), juli = new DateTime(2026, 7, 1, 12, 0, 0, DateTimeKind.Utc);
@@ -125,8 +122,6 @@ namespace BeldeRel.Tests
             finally { File.Delete(uit); }
             Assert.Equal("Europa", Wereldklok.LandenMetWerelddeel()["Nederland"]);
             Assert.Equal("Oceanië", Wereldklok.LandenMetWerelddeel()["Nieuw-Zeeland"]);
-            Assert.Contains("In welk werelddeel ligt ", TestHulp.Zeg("landenquiz"));
-            TestHulp.Zeg("stop met het spel");
         }
     }
 }

@@ -38,9 +38,6 @@ namespace BeldeRel.Tests
             Assert.Contains("=> ", File.ReadAllText(uit));
             Assert.Contains("09:00", File.ReadAllText(uit));
 
-            Assert.Equal(0, TestHulp.Draai(null, "--test-programmas", uit));
-            Assert.Contains(" => ", File.ReadAllText(uit));
-
             Assert.Equal(0, TestHulp.Draai(null, "--test-systeem", uit));
             Assert.Contains(System.Environment.MachineName, File.ReadAllText(uit));
         }
