@@ -155,30 +155,31 @@ namespace BeldeRel
 
         /// <summary>
         /// Laat het model antwoorden op een gesprek (rol "user"/"assistant" en de tekst). Eén tegelijk;
-        /// het model blijft geladen. Gooit een fout als het niet lukt.
+        /// het model blijft geladen. Past het gesprek niet meer, dan gaan de oudste vragen en antwoorden uit berichten.
+        /// Gooit een fout als het niet lukt.
         /// </summary>
         static string LaatAntwoorden(string pad, List<KeyValuePair<string, string>> berichten, CancellationToken stop)
         {
-            if (!File.Exists(pad)) throw new FileNotFoundException("Het taalmodel staat niet op deze computer: " + pad, pad);
             lock (modelSlot)
             {
-                if (geladenPad != pad)
+                Laad(pad);
+                InferenceParams keuzes = new InferenceParams { MaxTokens = 800, SamplingPipeline = new DefaultSamplingPipeline { Temperature = 0.6f } };
+                string opdracht;
+                // The oldest question and answer go out of the conversation until it leaves room for the answer in the context.
+                while (true)
                 {
-                    Ontlaad();
-                    instellingen = new ModelParams(pad) { ContextSize = 4096, GpuLayerCount = 0 };
-                    gewichten = LLamaWeights.LoadFromFile(instellingen);
-                    geladenPad = pad;
+                    LLamaTemplate sjabloon = new LLamaTemplate(gewichten, false);
+                    sjabloon.Add("system", Engels.T(
+                        "Je bent de assistent van Maatje, een hulpprogramma voor mensen die computers moeilijk vinden. Antwoord in het Nederlands, kort en in eenvoudige taal.",
+                        "You are the assistant of Maatje, a helper program for people who find computers hard. Answer in English, briefly and in simple words."));
+                    foreach (KeyValuePair<string, string> b in berichten) sjabloon.Add(b.Key, b.Value);
+                    sjabloon.AddAssistant = true;
+                    opdracht = Encoding.UTF8.GetString(sjabloon.Apply().ToArray());
+                    if (berichten.Count < 3 || gewichten.Tokenize(opdracht, true, true, Encoding.UTF8).Length + keuzes.MaxTokens < instellingen.ContextSize) break;
+                    berichten.RemoveRange(0, 2);
                 }
-                LLamaTemplate sjabloon = new LLamaTemplate(gewichten, false);
-                sjabloon.Add("system", Engels.T(
-                    "Je bent de assistent van Maatje, een hulpprogramma voor mensen die computers moeilijk vinden. Antwoord in het Nederlands, kort en in eenvoudige taal.",
-                    "You are the assistant of Maatje, a helper program for people who find computers hard. Answer in English, briefly and in simple words."));
-                foreach (KeyValuePair<string, string> b in berichten) sjabloon.Add(b.Key, b.Value);
-                sjabloon.AddAssistant = true;
-                string opdracht = Encoding.UTF8.GetString(sjabloon.Apply().ToArray());
 
                 StatelessExecutor uitvoerder = new StatelessExecutor(gewichten, instellingen) { ApplyTemplate = false };
-                InferenceParams keuzes = new InferenceParams { MaxTokens = 800, SamplingPipeline = new DefaultSamplingPipeline { Temperature = 0.6f } };
                 StringBuilder tekst = new StringBuilder();
                 var stukken = uitvoerder.InferAsync(opdracht, keuzes, stop).GetAsyncEnumerator(stop);
                 try
@@ -188,6 +189,22 @@ namespace BeldeRel
                 finally { stukken.DisposeAsync().AsTask().GetAwaiter().GetResult(); }
                 stop.ThrowIfCancellationRequested();
                 return tekst.ToString().Trim();
+            }
+        }
+
+        /// <summary>Laadt het taalmodel als het nog niet geladen is. Gooit een fout als het niet lukt.</summary>
+        static void Laad(string pad)
+        {
+            if (!File.Exists(pad)) throw new FileNotFoundException("Het taalmodel staat niet op deze computer: " + pad, pad);
+            // Already loaded: no need to wait for an answer that is being made.
+            if (geladenPad == pad) return;
+            lock (modelSlot)
+            {
+                if (geladenPad == pad) return;
+                Ontlaad();
+                instellingen = new ModelParams(pad) { ContextSize = 4096, GpuLayerCount = 0 };
+                gewichten = LLamaWeights.LoadFromFile(instellingen);
+                geladenPad = pad;
             }
         }
 
@@ -206,6 +223,13 @@ namespace BeldeRel
         {
             try { NativeApi.llama_max_devices(); return null; }
             catch (Exception e) { SpraakLog.Schrijf("Assistent", "LLamaSharp start niet: " + e.Message); return e.Message; }
+        }
+
+        /// <summary>Laadt het taalmodel zoals bij een vraag; false als dat niet lukt.</summary>
+        static bool Laadt(Taalmodel m)
+        {
+            try { Laad(Pad(m)); return true; }
+            catch (Exception e) { SpraakLog.Schrijf("Assistent", "Het taalmodel start niet: " + e.Message); return false; }
         }
 
         /// <summary>
@@ -262,7 +286,11 @@ namespace BeldeRel
                 lock (gesprekSlot)
                 {
                     // Een vraag zonder antwoord gaat uit het gesprek, zodat "maak het korter" op het vorige antwoord slaat.
-                    if (antwoord != null && !cts.IsCancellationRequested) gesprek.Add(new KeyValuePair<string, string>("assistant", antwoord));
+                    if (antwoord != null && !cts.IsCancellationRequested)
+                    {
+                        gesprek.RemoveRange(0, gesprek.Count - berichten.Count);
+                        gesprek.Add(new KeyValuePair<string, string>("assistant", antwoord));
+                    }
                     else if (gesprek.Count > 0 && gesprek[gesprek.Count - 1].Value == vraag) gesprek.RemoveAt(gesprek.Count - 1);
                     if (denken == cts) denken = null;
                 }
@@ -314,7 +342,10 @@ namespace BeldeRel
             StringBuilder tekst = new StringBuilder(Engels.T("Ik heb de assistent gecontroleerd:", "I checked the assistant:"));
             Taalmodel m = InGebruik();
             tekst.Append("\r\n- ").Append(m != null
-                ? Engels.T("Taalmodel: " + Naam(m) + " staat op je computer. Goed.", "Language model: " + Naam(m) + " is on your computer. Good.")
+                ? Laadt(m)
+                    ? Engels.T("Taalmodel: " + Naam(m) + " staat op je computer. Goed.", "Language model: " + Naam(m) + " is on your computer. Good.")
+                    : Engels.T("Taalmodel: " + Naam(m) + " staat op je computer, maar start niet. Zeg taalmodel verwijderen en daarna taalmodel downloaden.",
+                               "Language model: " + Naam(m) + " is on your computer, but doesn't start. Say delete language model, then download language model.")
                 : Bezig
                     ? Engels.T("Taalmodel: ik ben het aan het downloaden, " + Procent + " procent is binnen.", "Language model: I'm downloading it, " + Procent + " percent done.")
                     : Engels.T("Taalmodel: staat er niet. Zeg taalmodel downloaden.", "Language model: not there. Say download language model."));

@@ -83,6 +83,7 @@ namespace BeldeRel.Tests
                 Assert.Equal("De assistent denkt na. Ik zeg het antwoord als het klaar is.", a.Doe());
                 for (int i = 0; i < 300 && meldingen.Count == 0; i++) Thread.Sleep(100);
                 Assert.Equal(new[] { "Het lukte de assistent niet om te antwoorden. Zeg assistent controleren." }, meldingen);
+                Assert.Contains("- Taalmodel: het kleine taalmodel (Qwen2.5 1,5B) staat op je computer, maar start niet.", TestHulp.Zeg("assistent controleren"));
 
                 a = Functies.Begrijp("taalmodel verwijderen");
                 Assert.True(a.AltijdVragen);
