@@ -9,18 +9,16 @@ using System.Web.Script.Serialization;
 namespace BeldeRel
 {
     /// <summary>
-    /// De tv- en radiogids, en de hulpjes om iets van internet te halen en JSON te lezen
-    /// (die gebruiken ook Lucht, Podcasts en Sinterklaas).
+    /// The TV and radio guide, and the helpers to fetch from the internet and read JSON
+    /// (also used by Lucht, Podcasts and Sinterklaas).
     /// </summary>
     internal static partial class Gids
     {
-        /// <summary>De laatste fout bij het ophalen, voor de zelftests.</summary>
         public static string laatsteFout = "";
 
         /// <summary>
-        /// Haalt een adres op en geeft de tekst terug (zonder BOM). Gooit een fout als het niet lukt.
-        /// Met de omgevingsinstelling MAATJE_INTERNET wordt https://host/pad?q opgehaald als
-        /// $MAATJE_INTERNET/host/pad?q, zodat één vervanger op deze computer alle diensten kan spelen.
+        /// The text without BOM; throws when it fails. With MAATJE_INTERNET set, https://host/path?q is
+        /// fetched as $MAATJE_INTERNET/host/path?q, so one stand-in on this computer can play every service.
         /// </summary>
         public static string Haal(string url)
         {
@@ -41,8 +39,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Iets opzoeken op internet: met een venster op de achtergrond (eerst zegt Maatje bezig, de uitkomst
-        /// komt als hij er is); zonder venster (zelftests) wordt erop gewacht.
+        /// With a window in the background (Maatje first says bezig, the result follows when ready);
+        /// without a window (self-tests) it waits for the result.
         /// </summary>
         public static Antwoord Opzoeken(string bezig, Func<string> werk)
         {
@@ -50,7 +48,6 @@ namespace BeldeRel
             return Antwoord.Actie(bezig, () => { Hulpjes.InAchtergrond(werk); return ""; }, false);
         }
 
-        /// <summary>Het adres om op te halen: met MAATJE_INTERNET wordt https://host/pad?q $MAATJE_INTERNET/host/pad?q.</summary>
         public static string Adres(string url)
         {
             string omleiding = Environment.GetEnvironmentVariable("MAATJE_INTERNET");
@@ -59,13 +56,12 @@ namespace BeldeRel
             return omleiding.TrimEnd('/') + "/" + u.Host + u.PathAndQuery;
         }
 
-        /// <summary>Leest JSON: een Dictionary voor een object, object[] voor een rij, anders de waarde zelf.</summary>
+        /// <summary>A Dictionary for an object, object[] for an array, otherwise the value itself.</summary>
         public static object Json(string tekst)
         {
             return new JavaScriptSerializer { MaxJsonLength = int.MaxValue, RecursionLimit = 1000 }.DeserializeObject(tekst);
         }
 
-        /// <summary>Een veld van een JSON-object, of null.</summary>
         public static object Veld(object bron, string sleutel)
         {
             var d = bron as IDictionary<string, object>;
@@ -73,25 +69,21 @@ namespace BeldeRel
             return d != null && sleutel != null && d.TryGetValue(sleutel, out w) ? w : null;
         }
 
-        /// <summary>Een rij uit een JSON-object (sleutel null: de bron zelf). Geen rij: een lege rij.</summary>
         public static object[] Rij(object bron, string sleutel)
         {
             return (sleutel == null ? bron : Veld(bron, sleutel)) as object[] ?? new object[0];
         }
 
-        /// <summary>Een veld als tekst (getallen zonder taalinstelling); nooit null.</summary>
         public static string Tekst(object bron, string sleutel)
         {
             return Convert.ToString(Veld(bron, sleutel), CultureInfo.InvariantCulture) ?? "";
         }
 
-        /// <summary>Een tijd: "18:00", in het Engels "6:00 PM".</summary>
         public static string TijdTekst(DateTime t)
         {
             return Engels.Aan ? t.ToString("h:mm tt", Engels.EN) : t.ToString("H:mm", CultureInfo.InvariantCulture);
         }
 
-        /// <summary>Wanneer iets is: "vandaag om 20:30", "morgen om 9:00", "op vrijdag 12 december om 18:00".</summary>
         public static string WanneerTekstVoor(DateTime t)
         {
             int dagen = (t.Date - DateTime.Today).Days;

@@ -15,15 +15,13 @@ using Microsoft.Win32;
 namespace BeldeRel
 {
     /// <summary>
-    /// De Windows-hulpjes: register, systeeminstellingen, geluid, scherm, toetsen en klembord.
-    /// Wat iets verandert, onthoudt zelf hoe het terug kan (Onthoud). Buiten Windows lukt niets,
-    /// maar niets gooit een fout: dan komt de waarde "niet beschikbaar" of onwaar terug.
+    /// Each change remembers how to undo itself (Onthoud). Outside Windows nothing works, but
+    /// nothing throws either: the value "not available" or false comes back.
     /// </summary>
     internal static partial class Hulpjes
     {
-        // ---------------------------------------------------------------- register
+        // ---------------------------------------------------------------- registry
 
-        /// <summary>Een DWORD uit HKEY_CURRENT_USER, of standaard als die er niet is.</summary>
         public static int LeesDword(string sleutel, string waarde, int standaard)
         {
             try
@@ -37,7 +35,6 @@ namespace BeldeRel
             catch { return standaard; }
         }
 
-        /// <summary>Zet een DWORD in HKEY_CURRENT_USER (de sleutel wordt gemaakt als hij er niet is), met een stap om terug te zetten.</summary>
         public static bool ZetDword(string sleutel, string waarde, int data)
         {
             Action terug;
@@ -46,7 +43,6 @@ namespace BeldeRel
             return true;
         }
 
-        /// <summary>Zet een tekst (REG_SZ) in HKEY_CURRENT_USER, met een stap om terug te zetten.</summary>
         public static bool ZetTekst(string sleutel, string waarde, string tekst)
         {
             Action terug;
@@ -55,10 +51,7 @@ namespace BeldeRel
             return true;
         }
 
-        /// <summary>
-        /// Schrijft een registerwaarde. terug zet de oude waarde (of het ontbreken ervan) terug;
-        /// het is null als er niets veranderde.
-        /// </summary>
+        /// <summary>terug restores the old value (or its absence); it is null when nothing changed.</summary>
         private static bool ZetWaarde(string sleutel, string waarde, object data, RegistryValueKind soort, out Action terug)
         {
             terug = null;
@@ -85,7 +78,7 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        // ---------------------------------------------------------------- systeeminstellingen (SystemParametersInfo)
+        // ---------------------------------------------------------------- system settings (SystemParametersInfo)
 
         private const uint SPIF_UPDATEINIFILE = 0x01, SPIF_SENDCHANGE = 0x02;
 
@@ -98,7 +91,6 @@ namespace BeldeRel
         [DllImport("user32.dll")]
         private static extern uint GetDoubleClickTime();
 
-        /// <summary>Een aan/uit-instelling van Windows (SPI_GET...), of standaardJa als Windows hem niet gaf.</summary>
         public static bool LeesBool(uint actie, bool standaardJa)
         {
             try
@@ -109,7 +101,6 @@ namespace BeldeRel
             catch { return standaardJa; }
         }
 
-        /// <summary>Een getal-instelling van Windows (SPI_GET...), of standaard als Windows hem niet gaf.</summary>
         public static int LeesGetal(uint actie, int standaard)
         {
             try
@@ -120,25 +111,21 @@ namespace BeldeRel
             catch { return standaard; }
         }
 
-        /// <summary>Zet een aan/uit-instelling (SPI_SET..., waarde in pvParam).</summary>
         public static bool ZetBool(uint actie, bool waarde)
         {
             return ZetSpi(actie, waarde ? 1 : 0, false);
         }
 
-        /// <summary>Zet een getal-instelling met de waarde in uiParam (zoals dubbelkliksnelheid en muissporen).</summary>
         public static bool ZetGetalParam(uint actie, int waarde)
         {
             return ZetSpi(actie, waarde, true);
         }
 
-        /// <summary>Zet een getal-instelling met de waarde in pvParam (zoals de muissnelheid).</summary>
         public static bool ZetGetalPv(uint actie, int waarde)
         {
             return ZetSpi(actie, waarde, false);
         }
 
-        /// <summary>Zet een instelling, bewaart hem voor de gebruiker en onthoudt de oude waarde om terug te zetten.</summary>
         private static bool ZetSpi(uint actie, int waarde, bool inParam)
         {
             try
@@ -160,8 +147,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// De huidige waarde bij een SPI_SET-code: meestal leest de code ervoor hem (SET = GET + 1);
-        /// muissporen lezen met de code erna, de dubbelkliktijd heeft een eigen functie.
+        /// The current value for an SPI_SET code: usually the code before reads it (SET = GET + 1);
+        /// mouse trails read with the code after, double-click time has its own function.
         /// </summary>
         private static bool LeesOud(uint actie, out int oud)
         {
@@ -175,12 +162,11 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        // ---------------------------------------------------------------- met Windows starten
+        // ---------------------------------------------------------------- start with Windows
 
         private const string StartSleutel = @"Software\Microsoft\Windows\CurrentVersion\Run";
         private const string StartNaam = "Maatje";
 
-        /// <summary>Waar als Maatje vanzelf start wanneer de gebruiker zich aanmeldt.</summary>
         public static bool StartMetWindows()
         {
             try
@@ -191,10 +177,7 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        /// <summary>
-        /// Laat Maatje wel of niet met Windows starten. Het programma krijgt dan --klein mee:
-        /// het venster start klein onderin de taakbalk.
-        /// </summary>
+        /// <summary>Started with Windows, Maatje gets --klein: the window starts minimized in the taskbar.</summary>
         public static bool ZetStartMetWindows(bool aan)
         {
             try
@@ -212,7 +195,7 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        // ---------------------------------------------------------------- Windows laten weten dat er iets veranderde
+        // ---------------------------------------------------------------- tell Windows that something changed
 
         [DllImport("shell32.dll")]
         private static extern void SHChangeNotify(int gebeurtenis, uint vlaggen, IntPtr a, IntPtr b);
@@ -222,14 +205,12 @@ namespace BeldeRel
 
         private const uint WM_SETTINGCHANGE = 0x001A, SMTO_ABORTIFHUNG = 0x0002;
 
-        /// <summary>Zegt de verkenner en de andere vensters dat de instellingen veranderd zijn.</summary>
         public static void VerversVerkenner()
         {
             try { SHChangeNotify(0x08000000 /* SHCNE_ASSOCCHANGED */, 0 /* SHCNF_IDLIST */, IntPtr.Zero, IntPtr.Zero); } catch { }
             Omroepen("ShellState");
         }
 
-        /// <summary>Zegt alle vensters dat de kleuren (thema, doorzichtigheid) veranderd zijn.</summary>
         public static void MeldInstellingGewijzigd()
         {
             Omroepen("ImmersiveColorSet");
@@ -245,9 +226,8 @@ namespace BeldeRel
             catch { }
         }
 
-        // ---------------------------------------------------------------- geluid (Core Audio)
+        // ---------------------------------------------------------------- sound (Core Audio)
 
-        /// <summary>Het volume van het standaard afspeelapparaat in procenten, of -1 als dat niet te lezen is.</summary>
         public static int HuidigVolume()
         {
             try { return LeesVolume(); }
@@ -260,7 +240,6 @@ namespace BeldeRel
             return Geluidsapparaten.StandaardVolume().GetMasterVolumeLevelScalar(out niveau) == 0 ? (int)Math.Round(niveau * 100) : -1;
         }
 
-        /// <summary>Waar als het geluid gedempt is; onwaar ook als dat niet te lezen is.</summary>
         public static bool IsGedempt()
         {
             try { return LeesGedempt(); }
@@ -273,7 +252,6 @@ namespace BeldeRel
             return Geluidsapparaten.StandaardVolume().GetMute(out stil) == 0 && stil;
         }
 
-        /// <summary>Zet het volume (0 tot 100) en onthoudt het oude.</summary>
         public static bool ZetVolume(int procent)
         {
             try { return ZetVolumeCom(Math.Max(0, Math.Min(100, procent))); }
@@ -292,7 +270,6 @@ namespace BeldeRel
             return true;
         }
 
-        /// <summary>Zet het geluid uit (dempen) of weer aan, en onthoudt hoe het stond.</summary>
         public static bool ZetDempen(bool dempen)
         {
             try { return ZetDempenCom(dempen); }
@@ -311,15 +288,14 @@ namespace BeldeRel
             return true;
         }
 
-        /// <summary>Drukt een mediatoets in (afspelen/pauze 179, volgende 176, vorige 177, stop 178).</summary>
+        /// <summary>Play/pause 179, next 176, previous 177, stop 178.</summary>
         public static void MediaToets(byte toets)
         {
             Toetsen(toets);
         }
 
-        // ---------------------------------------------------------------- scherm
+        // ---------------------------------------------------------------- screen
 
-        /// <summary>De helderheid van het ingebouwde scherm (WMI), of -1 als Windows die niet kan regelen (zoals bij losse beeldschermen).</summary>
         public static int HuidigeHelderheid()
         {
             try { return LeesHelderheid(); }
@@ -335,7 +311,6 @@ namespace BeldeRel
             return -1;
         }
 
-        /// <summary>Zet de helderheid (0 tot 100) en onthoudt de oude.</summary>
         public static bool ZetHelderheid(int procent)
         {
             try
@@ -368,7 +343,6 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        /// <summary>Zet Windows en de apps in de donkere of lichte modus; ongedaan maken zet beide terug.</summary>
         public static bool ZetThema(bool donker)
         {
             const string sleutel = @"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize";
@@ -387,7 +361,6 @@ namespace BeldeRel
             return a && s;
         }
 
-        /// <summary>Maakt een foto van alle schermen en bewaart die als PNG in de map Afbeeldingen.</summary>
         public static string MaakSchermafbeelding()
         {
             try
@@ -408,7 +381,7 @@ namespace BeldeRel
             catch { return "Het lukte niet om een schermafbeelding te maken."; }
         }
 
-        // ---------------------------------------------------------------- toetsen en klembord
+        // ---------------------------------------------------------------- keys and clipboard
 
         private const uint KEYEVENTF_EXTENDEDKEY = 0x0001, KEYEVENTF_KEYUP = 0x0002;
 
@@ -419,7 +392,7 @@ namespace BeldeRel
             public InvoerUnie U;
         }
 
-        /// <summary>De unie bevat ook de muisvariant, anders klopt de grootte niet en weigert SendInput alles.</summary>
+        /// <summary>The union also holds the mouse variant, or its size is wrong and SendInput refuses everything.</summary>
         [StructLayout(LayoutKind.Explicit)]
         private struct InvoerUnie
         {
@@ -452,7 +425,7 @@ namespace BeldeRel
         [DllImport("user32.dll")]
         private static extern uint MapVirtualKey(uint code, uint soort);
 
-        /// <summary>Toetsen die Windows als "uitgebreid" wil: Windows-toetsen, pijlen, Home/End, media en volume.</summary>
+        /// <summary>Keys Windows wants as "extended": Windows keys, arrows, Home/End, media and volume.</summary>
         private static bool Uitgebreid(byte vk)
         {
             return vk == 0x5B || vk == 0x5C || vk == 0x5D || (vk >= 0x21 && vk <= 0x2E) || vk == 0x6F || vk == 0x90
@@ -460,8 +433,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Drukt de toetsen samen in: allemaal omlaag in deze volgorde, dan omhoog in omgekeerde
-        /// volgorde (een enkele toets is een tik). Via SendInput, anders met keybd_event.
+        /// Presses the keys together: all down in this order, then up in reverse order (a single key
+        /// is a tap). Through SendInput, otherwise keybd_event.
         /// </summary>
         public static void Toetsen(params byte[] toetsen)
         {
@@ -504,7 +477,6 @@ namespace BeldeRel
             return k;
         }
 
-        /// <summary>Zet een tekst op het klembord (op een STA-draad, met een paar pogingen). Onwaar als het niet lukte.</summary>
         public static bool NaarKlembord(string tekst)
         {
             if (string.IsNullOrEmpty(tekst)) return false;
@@ -525,7 +497,7 @@ namespace BeldeRel
         {
             try
             {
-                // Houdt een ander programma het klembord even vast, dan probeert Windows het 5 keer opnieuw.
+                // If another program holds the clipboard for a moment, Windows retries 5 times.
                 Clipboard.SetDataObject(tekst, true, 5, 100);
                 return true;
             }
@@ -534,7 +506,6 @@ namespace BeldeRel
 
         // ---------------------------------------------------------------- wifi
 
-        /// <summary>Met welk wifi-netwerk de computer verbonden is, of dat hij via een kabel (of niet) verbonden is.</summary>
         public static string WifiTekst()
         {
             try
@@ -553,7 +524,6 @@ namespace BeldeRel
             return "Ik zie geen internetverbinding. Typ wifi instellingen, dan open ik het wifi-scherm voor je.";
         }
 
-        /// <summary>Waar als een netwerkkaart van deze soort aan staat en een gateway heeft (dus naar buiten kan).</summary>
         private static bool Verbinding(NetworkInterfaceType soort)
         {
             try

@@ -9,20 +9,18 @@ using System.Threading;
 namespace BeldeRel
 {
     /// <summary>
-    /// Kleine hulpjes die overal gebruikt worden: tekst vergelijken, instellingen en lijsten
-    /// bewaren, programma's starten en werk op de achtergrond doen. De Windows-hulpjes
-    /// (geluid, scherm, register, toetsen) staan in Hulpjes.Windows.cs.
+    /// Small helpers used everywhere. The Windows ones (sound, screen, registry, keys) are in
+    /// Hulpjes.Windows.cs.
     /// </summary>
     internal static partial class Hulpjes
     {
-        // ---------------------------------------------------------------- tekst
+        // ---------------------------------------------------------------- text
 
-        /// <summary>Kleine letters zonder accenten en leestekens, met enkele spaties.</summary>
         public static string Normaliseer(string tekst) { return MediaPlayer.Schoon(tekst); }
 
         /// <summary>
-        /// De bewerkingsafstand tussen a en b. Is die groter dan max, dan komt er max + 1 terug,
-        /// zonder de hele tabel uit te rekenen voor woorden die in lengte al te ver uit elkaar liggen.
+        /// The edit distance between a and b, or max + 1 when it is larger than max (without
+        /// computing it when the lengths alone already differ too much).
         /// </summary>
         public static int Afstand(string a, string b, int max)
         {
@@ -31,17 +29,14 @@ namespace BeldeRel
             return d <= max ? d : max + 1;
         }
 
-        /// <summary>Waar als een van de woorden ergens in t staat (ook als deel van een woord).</summary>
         public static bool Bevat(string t, params string[] woorden)
         {
             foreach (string w in woorden) if (t.Contains(w)) return true;
             return false;
         }
 
-        /// <summary>Waar als w als heel woord in t staat.</summary>
         public static bool Woord(string t, string w) { return (" " + t + " ").Contains(" " + w + " "); }
 
-        /// <summary>Het eerste getal in de tekst, of -1 als er geen getal in staat.</summary>
         public static int ZoekGetal(string t)
         {
             Match m = Regex.Match(t ?? "", "[0-9]+");
@@ -50,7 +45,6 @@ namespace BeldeRel
             return int.TryParse(m.Value, out g) ? g : int.MaxValue;
         }
 
-        /// <summary>De laatste regels van een uitvoer, achter elkaar als één zin.</summary>
         public static string LaatsteRegels(string tekst, int aantal)
         {
             var regels = new List<string>();
@@ -59,12 +53,11 @@ namespace BeldeRel
             return string.Join(" ", regels.GetRange(Math.Max(0, regels.Count - aantal), Math.Min(aantal, regels.Count)).ToArray());
         }
 
-        // ---------------------------------------------------------------- instellingen en lijsten
+        // ---------------------------------------------------------------- settings and lists
 
         private static readonly object instellingSlot = new object();
         private static Dictionary<string, string> instellingen;
 
-        /// <summary>De map waarin Maatje zijn instellingen en lijsten bewaart. Wordt gemaakt als hij er niet is.</summary>
         public static string MaatjeMap()
         {
             string map = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BeldeRel");
@@ -82,7 +75,7 @@ namespace BeldeRel
             return d;
         }
 
-        /// <summary>Een bewaarde instelling, of standaard als die nooit bewaard is. Een leeg bewaarde waarde blijft leeg.</summary>
+        /// <summary>The default only when the setting was never saved; a value saved empty stays empty.</summary>
         public static string Instelling(string naam, string standaard = "")
         {
             lock (instellingSlot)
@@ -92,7 +85,6 @@ namespace BeldeRel
             }
         }
 
-        /// <summary>Bewaart een instelling meteen. Null wist hem.</summary>
         public static void ZetInstelling(string naam, string waarde)
         {
             lock (instellingSlot)
@@ -126,7 +118,7 @@ namespace BeldeRel
             return sb.ToString();
         }
 
-        /// <summary>Een lijst uit MaatjeMap(): een rij per regel, velden gescheiden door tabs. Geen bestand: een lege lijst.</summary>
+        /// <summary>A list in MaatjeMap(): a row per line, fields separated by tabs. No file: an empty list.</summary>
         public static List<string[]> LeesLijst(string bestand)
         {
             var lijst = new List<string[]>();
@@ -146,7 +138,6 @@ namespace BeldeRel
             return lijst;
         }
 
-        /// <summary>Schrijft een lijst in MaatjeMap() (eerst naar een tijdelijk bestand). Onwaar als het niet lukte.</summary>
         public static bool SchrijfLijst(string bestand, List<string[]> lijst)
         {
             try
@@ -162,7 +153,6 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        /// <summary>Een lijst uit MaatjeMap() met velden gescheiden door een streep (|).</summary>
         public static List<string[]> LeesLijstMetStreep(string bestand)
         {
             var lijst = new List<string[]>();
@@ -177,17 +167,16 @@ namespace BeldeRel
             return lijst;
         }
 
-        // ---------------------------------------------------------------- ongedaan maken
+        // ---------------------------------------------------------------- undo
 
         private static readonly List<Action> terugStappen = new List<Action>();
         private static string terugWat;
         private static string terugBeurt;
         private static bool bezigMetTerug;
 
-        /// <summary>De vraag waarbij de volgende stappen horen. Het venster zet hem bij elke beurt.</summary>
         public static string Beurt = "";
 
-        /// <summary>Onthoudt hoe een verandering terug kan. Stappen uit dezelfde beurt horen bij elkaar.</summary>
+        /// <summary>Remembers how to undo a change. Steps from the same turn are undone together.</summary>
         public static void Onthoud(Action terug)
         {
             lock (terugStappen)
@@ -198,7 +187,6 @@ namespace BeldeRel
             }
         }
 
-        /// <summary>Wat het laatst veranderd is, of null als er niets ongedaan te maken is.</summary>
         public static string LaatsteVerandering()
         {
             lock (terugStappen)
@@ -208,7 +196,6 @@ namespace BeldeRel
             }
         }
 
-        /// <summary>Zet de laatste verandering terug, nieuwste stap eerst. Waar als alles lukte.</summary>
         public static bool MaakOngedaan()
         {
             List<Action> stappen;
@@ -230,9 +217,8 @@ namespace BeldeRel
             return goed;
         }
 
-        // ---------------------------------------------------------------- programma's
+        // ---------------------------------------------------------------- programs
 
-        /// <summary>Start een programma, bestand of adres met Windows' shell. Onwaar als het niet lukte.</summary>
         public static bool Start(string bestand, string argumenten = "")
         {
             if (string.IsNullOrEmpty(bestand)) return false;
@@ -245,7 +231,6 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        /// <summary>Opent een adres, bestand of map met het standaardprogramma.</summary>
         public static void Open(string adres) { Start(adres); }
 
         public static bool Draai(string programma, string argumenten)
@@ -254,7 +239,7 @@ namespace BeldeRel
             return Draai(programma, argumenten, out uitvoer);
         }
 
-        /// <summary>Draait een opdrachtregelprogramma verborgen en wacht (hoogstens 2 minuten). Waar bij afsluitcode 0.</summary>
+        /// <summary>Runs a command-line program hidden and waits at most 2 minutes. True on exit code 0.</summary>
         public static bool Draai(string programma, string argumenten, out string uitvoer)
         {
             uitvoer = "";
@@ -283,7 +268,6 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        /// <summary>Waar als er een proces met deze naam (zonder .exe) draait.</summary>
         public static bool Draait(string proces)
         {
             try
@@ -295,7 +279,6 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        /// <summary>Stopt alle processen met deze naam.</summary>
         public static void Stop(string proces)
         {
             try
@@ -310,8 +293,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Draait een cmd-opdracht als beheerder (Windows vraagt toestemming) en wacht tot hij klaar is.
-        /// De uitvoer gaat via een tijdelijk bestand, want een verhoogd proces kan niet omgeleid worden.
+        /// Runs a cmd command as administrator (Windows asks for consent) and waits for it. The output
+        /// goes through a temporary file, as an elevated process can't be redirected.
         /// </summary>
         public static BeheerUitkomst AlsBeheerder(string opdracht)
         {
@@ -332,7 +315,7 @@ namespace BeldeRel
                 if (File.Exists(bestand))
                 {
                     byte[] b = File.ReadAllBytes(bestand);
-                    // sfc schrijft UTF-16: dan staan er nullen tussen de letters.
+                    // sfc writes UTF-16: then there are zero bytes between the letters.
                     bool utf16 = b.Length > 1 && (b[1] == 0 || (b[0] == 0xFF && b[1] == 0xFE));
                     u.Uitvoer = utf16 ? Encoding.Unicode.GetString(b) : Encoding.Default.GetString(b);
                 }
@@ -343,7 +326,6 @@ namespace BeldeRel
             return u;
         }
 
-        /// <summary>Zet een tekst in Kladblok, met de titel als bestandsnaam.</summary>
         public static bool InKladblok(string titel, string tekst)
         {
             try
@@ -358,7 +340,6 @@ namespace BeldeRel
             catch { return false; }
         }
 
-        /// <summary>Zet de tijd voor slaapstand of scherm uit (powercfg, aan het stopcontact en op de batterij). 0 = nooit.</summary>
         public static bool Powercfg(string instelling, int minuten)
         {
             bool ac = Draai("powercfg.exe", "/change " + instelling + "-ac " + minuten);
@@ -366,17 +347,12 @@ namespace BeldeRel
             return ac;
         }
 
-        // ---------------------------------------------------------------- venster en achtergrond
+        // ---------------------------------------------------------------- window and background
 
-        /// <summary>De synchronisatie van het venster (null zonder venster).</summary>
         public static SynchronizationContext UiContext;
-        /// <summary>Laat Maatje iets zeggen uit zichzelf (gezet door het venster).</summary>
         public static Action<string> Melder;
-        /// <summary>Zegt een tekst letterlijk, zonder vertalen of makkelijker maken (gezet door het venster).</summary>
         public static Action<string> LetterlijkMelder;
-        /// <summary>Het venster waar de gebruiker was voordat Maatje naar voren kwam.</summary>
         public static IntPtr VorigVenster = IntPtr.Zero;
-        /// <summary>Het laatste dat Maatje zei.</summary>
         public static string LaatsteAntwoord = "";
         public static Action Ververs;
         public static Action<string> OpenTekst;
@@ -384,7 +360,6 @@ namespace BeldeRel
         public static Func<bool> SneltoetsWeg;
         public static Func<string> SneltoetsTekst;
 
-        /// <summary>Doet werk op de achtergrond en zegt de uitkomst als het klaar is.</summary>
         public static void InAchtergrond(Func<string> werk)
         {
             var t = new Thread(() =>
@@ -399,10 +374,8 @@ namespace BeldeRel
             t.Start();
         }
 
-        /// <summary>Zegt een tekst uit een andere thread via het venster.</summary>
         public static void MeldVanuitAchtergrond(string tekst) { Meld(Melder, tekst); }
 
-        /// <summary>Zegt een tekst uit een andere thread letterlijk, zonder vertaling of makkelijke taal.</summary>
         public static void MeldLetterlijkVanuitAchtergrond(string tekst) { Meld(LetterlijkMelder, tekst); }
 
         private static void Meld(Action<string> melder, string tekst)

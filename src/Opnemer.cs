@@ -8,13 +8,13 @@ using System.Threading;
 namespace BeldeRel
 {
     /// <summary>
-    /// Neemt de microfoon op (winmm, 16 kHz mono) in een tijdelijk WAV-bestand en laat Whisper het uitschrijven,
-    /// met de plaatsen als hint. Voor F2, de spreekknop en "praten" in het venster.
+    /// Records the microphone (winmm, 16 kHz mono) into a temporary WAV file and has Whisper transcribe it,
+    /// with the places as a hint. For F2, the speak button and "praten" in the window.
     /// </summary>
     internal static class Opnemer
     {
         const int Snelheid = 16000;
-        // Hoogstens zo lang luisteren, en zo lang stilte na het praten betekent: klaar.
+        // Listen at most this long; this much silence after speaking means done.
         const int MaxSeconden = 30;
         const int StilteMs = 1500;
         const float StilteGrens = 0.02f;
@@ -23,20 +23,18 @@ namespace BeldeRel
         static volatile bool luistert;
         static volatile bool stoppen;
 
-        /// <summary>Maatje neemt nu op.</summary>
         public static bool Luistert { get { return luistert; } }
 
-        /// <summary>Hoeveel opnameapparaten Windows kent (0 zonder microfoon of buiten Windows).</summary>
         public static int Microfoons()
         {
             try { return (int)waveInGetNumDevs(); } catch { return 0; }
         }
 
         /// <summary>
-        /// Begint te luisteren en komt meteen terug. De opname stopt na stilte, na 30 seconden of met Stop();
-        /// dan schrijft Whisper hem uit op de achtergrond. klaar krijgt de tekst (op de thread van het venster
-        /// als Hulpjes.UiContext gezet is), of "" als er niets verstaan werd of het misging.
-        /// False als er geen spraakmodel is, er al geluisterd wordt of de microfoon niet opent.
+        /// Returns at once. Recording stops after silence, after 30 seconds or on Stop(); Whisper then
+        /// transcribes in the background. klaar gets the text (on the window's thread when Hulpjes.UiContext
+        /// is set), or "" when nothing was understood or it failed. False when there is no speech model,
+        /// it is already listening or the microphone won't open.
         /// </summary>
         public static bool Luister(Action<string> klaar)
         {
@@ -85,10 +83,10 @@ namespace BeldeRel
             return true;
         }
 
-        /// <summary>Stopt met luisteren; wat er al is opgenomen wordt uitgeschreven.</summary>
+        /// <summary>What has been recorded so far is still transcribed.</summary>
         public static void Stop() { stoppen = true; }
 
-        // Neemt op met een paar buffers van 100 ms tot Stop, stilte of de maximale duur.
+        // Records with a few 100 ms buffers until Stop, silence or the maximum length.
         static byte[] Neem(IntPtr apparaat)
         {
             const int Buffers = 4, BufferBytes = Snelheid * 2 / 10;
@@ -118,7 +116,7 @@ namespace BeldeRel
                     int n = (int)k.Opgenomen;
                     Marshal.Copy(k.Data, stuk, 0, n);
                     opname.Write(stuk, 0, n);
-                    // Het luidste monster van dit stuk zegt of er gepraat wordt.
+                    // The loudest sample of this chunk tells whether someone is speaking.
                     float piek = 0;
                     for (int i = 0; i + 1 < n; i += 2) piek = Math.Max(piek, Math.Abs(BitConverter.ToInt16(stuk, i) / 32768f));
                     if (piek >= StilteGrens) { gepraat = true; stilte = 0; }
@@ -151,7 +149,7 @@ namespace BeldeRel
             return opname.ToArray();
         }
 
-        // Een WAV-bestand met PCM 16 bit, 16 kHz mono.
+        // A WAV file with 16-bit PCM, 16 kHz mono.
         static void SchrijfWav(string pad, byte[] pcm)
         {
             using (BinaryWriter w = new BinaryWriter(File.Create(pad)))

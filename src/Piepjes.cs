@@ -6,12 +6,11 @@ using System.Threading;
 
 namespace BeldeRel
 {
-    /// <summary>Een kort geluidje bij de spelletjes: omhoog bij goed, omlaag bij fout.</summary>
+    /// <summary>A short sound in the games: rising when right, falling when wrong.</summary>
     static class Piepjes
     {
         private static byte[] goedGeluid, foutGeluid;
 
-        /// <summary>Speelt het geluidje op de achtergrond; het antwoord wacht er niet op. Gooit nooit een fout.</summary>
         public static void Speel(bool goed)
         {
             try
@@ -34,7 +33,7 @@ namespace BeldeRel
             catch { }
         }
 
-        /// <summary>Een WAV (16 bit, mono) met de tonen na elkaar, elk even lang, zacht in- en uitgefaded tegen klikjes.</summary>
+        /// <summary>A WAV (16 bit, mono) of the tones one after another, each faded in and out against clicks.</summary>
         private static byte[] Maak(double[] tonen, double seconden)
         {
             const int frequentie = 22050;

@@ -6,7 +6,7 @@ namespace BeldeRel
     {
         private partial class Meting
         {
-            // De vliegveldcodes waarmee de testserver zegt waar hij staat.
+            // The airport codes by which the test server says where it is.
             private static readonly Dictionary<string, string> Steden = new Dictionary<string, string>
             {
                 { "AMS", "Amsterdam" }, { "RTM", "Rotterdam" }, { "EIN", "Eindhoven" }, { "BRU", "Brussel" },
@@ -17,7 +17,7 @@ namespace BeldeRel
                 { "MXP", "Milaan" }, { "DUB", "Dublin" }, { "ARN", "Stockholm" }, { "OSL", "Oslo" }
             };
 
-            /// <summary>De stad bij de vliegveldcode van de testserver; een onbekende code blijft zoals hij is.</summary>
+            /// <summary>The city for the test server's airport code; an unknown code stays as it is.</summary>
             private static string Plaats(string code)
             {
                 string stad;

@@ -5,8 +5,8 @@ using System.Text;
 namespace BeldeRel
 {
     /// <summary>
-    /// Een logboek voor fouten die de gebruiker niet ziet (spraak, radio, zoeken), in MaatjeMap().
-    /// Wordt het te groot, dan gaat het naar spraaklog.oud.txt en begint een nieuw.
+    /// A log of errors the user doesn't see (speech, radio, search), in MaatjeMap(). When it grows
+    /// too big it moves to spraaklog.oud.txt and a new one starts.
     /// </summary>
     static class SpraakLog
     {
@@ -15,7 +15,6 @@ namespace BeldeRel
 
         private static string Bestand { get { return Path.Combine(Hulpjes.MaatjeMap(), "spraaklog.txt"); } }
 
-        /// <summary>Schrijft een regel met tijd en onderdeel. Gooit nooit een fout.</summary>
         public static void Schrijf(string onderdeel, string tekst)
         {
             try

@@ -8,21 +8,20 @@ using Whisper.net.Ggml;
 
 namespace BeldeRel
 {
-    /// <summary>Een Whisper-spraakmodel uit de lijst.</summary>
     class Spraakmodel
     {
         public string Naam = "";
         public long Grootte;
-        // Welk model en welke verkleining Whisper.net downloadt, en onder welke naam het bestand staat.
+        // Which model and quantization Whisper.net downloads, and the file name it is kept under.
         public GgmlType Soort;
         public QuantizationType Verkleining;
         public string Bestand = "";
     }
 
-    // De spraakmodellen van Whisper: welke er zijn, welke op deze computer staat, en het downloaden.
+    // Whisper's speech models: which there are, which is on this computer, and downloading.
     internal static class Spraakmodellen
     {
-        // De volle versie eerst: die wordt gebruikt als beide er staan.
+        // The full version first: it is used when both are there.
         static readonly Spraakmodel[] Lijst =
         {
             new Spraakmodel { Naam = "large-v3-turbo", Grootte = 1624555275L, Soort = GgmlType.LargeV3Turbo, Verkleining = QuantizationType.NoQuantization, Bestand = "ggml-large-v3-turbo.bin" },
@@ -34,16 +33,12 @@ namespace BeldeRel
         static volatile bool bezig;
         static long binnen, totaal = 1;
 
-        /// <summary>Er loopt een download.</summary>
         public static bool Bezig { get { return bezig; } }
 
-        /// <summary>Hoeveel procent van de download binnen is (0 zonder download).</summary>
         public static int Procent { get { return bezig ? (int)Math.Min(99, Interlocked.Read(ref binnen) * 100 / Math.Max(1, totaal)) : 0; } }
 
-        /// <summary>De map met de spraakmodellen.</summary>
         static string Map() { return Path.Combine(Hulpjes.MaatjeMap(), "spraakmodellen"); }
 
-        /// <summary>Het model dat Maatje gebruikt als je praat, of null als er geen op de computer staat.</summary>
         public static Spraakmodel InGebruik()
         {
             foreach (Spraakmodel m in Lijst) if (Pad(m) != null) return m;
@@ -56,7 +51,7 @@ namespace BeldeRel
             return null;
         }
 
-        /// <summary>Het volledige pad als het model helemaal binnen is, anders null.</summary>
+        /// <summary>The full path when the model is completely downloaded, otherwise null.</summary>
         public static string Pad(Spraakmodel m)
         {
             if (m == null) return null;
@@ -65,7 +60,6 @@ namespace BeldeRel
             catch { return null; }
         }
 
-        /// <summary>Een grootte zoals mensen hem lezen: "1,5 GB" of "547 MB".</summary>
         public static string Grootte(long bytes)
         {
             System.Globalization.CultureInfo c = System.Globalization.CultureInfo.GetCultureInfo(Engels.Aan ? "en-US" : "nl-NL");
@@ -75,9 +69,9 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Schrijft een download eerst naar een tijdelijk bestand (deel) en zet het pas op zijn plek (doel) als alles
-        /// binnen is. Na elk stuk hoort erbij hoeveel bytes er binnen zijn; stoppen kan tussen de stukken door.
-        /// Ook de assistent bewaart zijn taalmodel zo.
+        /// Writes a download to a temporary file (deel) and moves it into place (doel) only when it is all in.
+        /// erbij hears how many bytes came in after each chunk; stopping works between chunks.
+        /// The assistant saves its language model this way too.
         /// </summary>
         internal static void Bewaar(Stream bron, string deel, string doel, CancellationToken stop, Action<int> erbij)
         {
@@ -98,8 +92,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Begint het downloaden op de achtergrond en komt meteen terug. Het bestand komt eerst onder een
-        /// tijdelijke naam binnen en krijgt pas aan het eind zijn echte naam, zodat Pad nooit een half model ziet.
+        /// Downloads in the background and returns at once. The file gets its real name only at the end,
+        /// so Pad never sees half a model.
         /// </summary>
         public static void Download(Spraakmodel m, Action<string> melder)
         {
@@ -129,7 +123,7 @@ namespace BeldeRel
                 catch (Exception e)
                 {
                     try { File.Delete(deel); } catch { }
-                    // Gestopt op verzoek: daar is al iets over gezegd.
+                    // Stopped on request: that has already been said.
                     if (!cts.IsCancellationRequested)
                     {
                         SpraakLog.Schrijf("Spraak", "Downloaden van " + m.Naam + ": " + e.Message);
@@ -147,13 +141,11 @@ namespace BeldeRel
             t.Start();
         }
 
-        /// <summary>Stopt een lopende download; het halve bestand wordt weggegooid. Zonder download doet het niets.</summary>
         public static void Stop()
         {
             lock (slot) { if (stopper != null) stopper.Cancel(); }
         }
 
-        /// <summary>Welk spraakmodel Maatje gebruikt, of hoe ver de download is.</summary>
         public static string Uitleg()
         {
             if (Bezig)
@@ -167,7 +159,6 @@ namespace BeldeRel
                             "There's no speech model on your computer yet. When you speak, I use Windows voice typing. Want me to understand you myself, without internet? Then say: download speech model.");
         }
 
-        /// <summary>Een overzicht van de eigen spraakherkenning: model, het programma van Whisper en de microfoon.</summary>
         public static string Controle()
         {
             StringBuilder tekst = new StringBuilder(Engels.T("Ik heb de spraakherkenning van Maatje gecontroleerd:", "I checked Maatje's own speech recognition:"));
@@ -193,16 +184,16 @@ namespace BeldeRel
         }
     }
 
-    // Schrijft spraak uit met Whisper.
+    // Transcribes speech with Whisper.
     internal static class Herkenner
     {
         static readonly object slot = new object();
-        // Een model laden duurt lang: elk pad wordt maar één keer geladen.
+        // Loading a model takes long: each path is loaded only once.
         static readonly Dictionary<string, WhisperFactory> geladen = new Dictionary<string, WhisperFactory>();
 
         /// <summary>
-        /// De tekst van alle stukjes die Whisper hoort. taal "nl"/"en", of "auto" (of leeg) om de taal te laten raden;
-        /// hint (mag null zijn) gaat als voorafgaande tekst mee. Gooit een fout als het niet lukt.
+        /// taal "nl"/"en", or "auto" (or empty) to detect the language; hint (may be null) goes along as
+        /// preceding text. Throws when it fails.
         /// </summary>
         public static string Uitschrijven(string modelPad, float[] samples, string taal, string hint)
         {
@@ -217,7 +208,7 @@ namespace BeldeRel
                 if (geladen.TryGetValue(sleutel, out fabriek)) bouwer = fabriek.CreateBuilder();
                 else
                 {
-                    // Whisper laadt het model pas bij CreateBuilder; een model dat niet laadt, wordt niet bewaard.
+                    // Whisper loads the model only at CreateBuilder; a model that doesn't load is not kept.
                     fabriek = WhisperFactory.FromPath(sleutel);
                     try { bouwer = fabriek.CreateBuilder(); }
                     catch { fabriek.Dispose(); throw; }
@@ -232,7 +223,7 @@ namespace BeldeRel
             }
         }
 
-        /// <summary>Null als het programma van Whisper op deze computer start, anders de fout.</summary>
+        /// <summary>Null when Whisper's runtime starts on this computer, otherwise the error.</summary>
         public static string Werkt()
         {
             try { WhisperFactory.GetRuntimeInfo(); return null; }
@@ -240,13 +231,12 @@ namespace BeldeRel
         }
     }
 
-    // Leest een WAV-bestand als 16 kHz mono.
+    // Reads a WAV file as 16 kHz mono.
     internal static class WavLezer
     {
         /// <summary>
-        /// Een RIFF/WAVE-bestand (PCM 16 bit of float 32 bit, mono of meer kanalen) als 16 kHz mono in [-1, 1].
-        /// Kanalen worden gemiddeld, een andere snelheid wordt omgerekend, onbekende stukken overgeslagen.
-        /// Gooit een fout als het geen WAV-bestand is dat ik kan lezen.
+        /// PCM 16 bit or float 32 bit, any number of channels, as 16 kHz mono in [-1, 1]. Channels are averaged,
+        /// other rates resampled, unknown chunks skipped. Throws when it isn't a WAV file it can read.
         /// </summary>
         public static float[] Lees16kMono(string pad)
         {
@@ -263,7 +253,7 @@ namespace BeldeRel
                     string naam = Encoding.ASCII.GetString(r.ReadBytes(4));
                     long grootte = r.ReadUInt32();
                     long begin = r.BaseStream.Position;
-                    // Een opname die nog liep kan een te grote lengte hebben: neem wat er is.
+                    // A recording that was still running can state too large a length: take what is there.
                     grootte = Math.Min(grootte, lengte - begin);
                     if (naam == "fmt ")
                     {
@@ -273,7 +263,7 @@ namespace BeldeRel
                         r.ReadUInt32();
                         r.ReadUInt16();
                         bits = r.ReadUInt16();
-                        // WAVE_FORMAT_EXTENSIBLE: de echte soort staat vooraan in de SubFormat-GUID.
+                        // WAVE_FORMAT_EXTENSIBLE: the real format is at the start of the SubFormat GUID.
                         if (soort == 0xFFFE && grootte >= 26) { r.ReadBytes(8); soort = r.ReadUInt16(); }
                     }
                     else if (naam == "data")
@@ -282,14 +272,14 @@ namespace BeldeRel
                         float[] mono = LeesMonsters(r.ReadBytes((int)grootte), soort, kanalen, bits);
                         return NaarZestienK(mono, snelheid);
                     }
-                    // Stukken hebben een even lengte: een oneven stuk heeft een opvulbyte.
+                    // Chunks have an even length: an odd one has a padding byte.
                     r.BaseStream.Position = begin + grootte + (grootte & 1);
                 }
                 throw new InvalidDataException("Het WAV-bestand heeft geen geluid: " + pad);
             }
         }
 
-        // De monsters van alle kanalen, gemiddeld tot één kanaal.
+        // The samples of all channels, averaged into one channel.
         static float[] LeesMonsters(byte[] data, int soort, int kanalen, int bits)
         {
             int breedte;
@@ -311,7 +301,7 @@ namespace BeldeRel
             return uit;
         }
 
-        // Rekent om naar 16 kHz door lineair tussen de monsters te schatten.
+        // Resamples to 16 kHz by linear interpolation between samples.
         static float[] NaarZestienK(float[] bron, int snelheid)
         {
             if (snelheid == 16000 || bron.Length == 0) return bron;
@@ -330,12 +320,12 @@ namespace BeldeRel
         }
     }
 
-    // Een licht ruisfilter dat spraak heel laat.
+    // A light noise filter that leaves speech intact.
     internal static class Ruisfilter
     {
         /// <summary>
-        /// Haalt de gelijkspanning weg (het gemiddelde) en het gebrom onder ongeveer 80 Hz. Geeft evenveel
-        /// monsters terug als erin gaan (16 kHz); nooit null.
+        /// Removes the DC offset (the mean) and the hum below about 80 Hz. Returns as many samples as go
+        /// in (16 kHz); never null.
         /// </summary>
         public static float[] Toepassen(float[] monster)
         {
@@ -344,7 +334,7 @@ namespace BeldeRel
             foreach (float m in monster) gemiddeld += m;
             gemiddeld /= monster.Length;
 
-            // Hoogdoorlaat van de eerste orde bij 80 Hz: y[n] = a * (y[n-1] + x[n] - x[n-1]).
+            // First-order high-pass at 80 Hz: y[n] = a * (y[n-1] + x[n] - x[n-1]).
             double rc = 1.0 / (2 * Math.PI * 80), dt = 1.0 / 16000;
             double a = rc / (rc + dt);
             float[] uit = new float[monster.Length];
