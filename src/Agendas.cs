@@ -12,16 +12,16 @@ using System.Windows.Forms;
 
 namespace BeldeRel
 {
-    // De agenda's: eigen, Outlook en Google. Welke meedoen, welke een zin noemt,
-    // en alle afspraken samen op volgorde.
+    // The calendars: Maatje's own, Outlook and Google. Which take part, which one a sentence names,
+    // and all appointments together in order.
     internal static class Agendas
     {
         public static readonly AgendaBron Eigen = new EigenAgenda();
         public static readonly AgendaBron Outlook = new OutlookAgenda();
         public static readonly AgendaBron Google = new GoogleAgenda();
 
-        // De agenda waar nieuwe afspraken in gaan: de bewaarde keuze als die agenda meedoet,
-        // anders Outlook classic als die er is, anders de eigen agenda.
+        // Where new appointments go: the saved choice if that calendar takes part, else Outlook
+        // classic if present, else the own calendar.
         public static string StandaardSleutel
         {
             get
@@ -35,7 +35,7 @@ namespace BeldeRel
 
         public static bool MeerDanEen { get { return Actief().Count > 1; } }
 
-        // Welke agenda een zin noemt: "google", "outlook", "eigen", "alle", of null.
+        // Which calendar a sentence names: "google", "outlook", "eigen", "alle", or null.
         public static string Genoemd(string ruw)
         {
             foreach (Match m in Regex.Matches(ruw ?? "", @"\b(?:(mijn|de|m'n|alle|al\s+mijn|beide|my|the|all)\s+)?(?:(eigen|google|outlook|maatje|maatjes|own)[\s-]*)?(?:agenda|kalender|calendar)(?:'s|s)?\b", RegexOptions.IgnoreCase))
@@ -48,7 +48,7 @@ namespace BeldeRel
             return null;
         }
 
-        // De agenda's die meedoen: de eigen altijd, Outlook classic als die er is, Google als hij gekoppeld is.
+        // The own calendar always, Outlook classic if present, Google if linked.
         public static List<AgendaBron> Actief()
         {
             List<AgendaBron> uit = new List<AgendaBron> { Eigen };
@@ -64,23 +64,23 @@ namespace BeldeRel
             return null;
         }
 
-        // Waar een nieuwe afspraak in gaat: "alle" is elke agenda die meedoet, anders de genoemde.
+        // "alle" is every calendar that takes part, otherwise the one named.
         public static List<AgendaBron> Doel(string wie)
         {
             if (wie == "alle") return Actief();
             return new List<AgendaBron> { Bron(wie) ?? Bron(StandaardSleutel) };
         }
 
-        // Alle afspraken uit de agenda's die meedoen, op begintijd. Lukt een agenda niet, dan komt
-        // dat als zin in fouten en gaan de andere gewoon door.
+        // All appointments of the calendars that take part, by start time. A calendar that fails
+        // adds a sentence to fouten, and the others carry on.
         public static List<Afspraak> Lees(DateTime van, DateTime tot, List<string> fouten)
         {
             List<Afspraak> alles = new List<Afspraak>();
             foreach (AgendaBron b in Actief())
             {
                 try { alles.AddRange(b.Lees(van, tot)); }
-                // Een bron die niet klaar is, geeft zijn reden als InvalidOperationException. Een
-                // WebException erft daar ook van, maar zijn tekst is niet voor de gebruiker.
+                // A source that isn't ready gives its reason as an InvalidOperationException. A
+                // WebException derives from it too, but its text is not for the user.
                 catch (Exception ex)
                 {
                     fouten.Add(ex.GetType() == typeof(InvalidOperationException) ? ex.Message : Engels.T("Ik kon " + b.Naam + " niet lezen.", "I couldn't read " + b.Naam + "."));
@@ -89,8 +89,7 @@ namespace BeldeRel
             return alles.OrderBy(a => a.Start).ToList();
         }
 
-        // Een klein venster om de client-id van Google in te vullen; daarna wordt er gekoppeld.
-        // Null als de gebruiker annuleert.
+        // A small window to fill in Google's client id, then linking starts. Null if the user cancels.
         public static string KoppelVenster(Form eigenaar)
         {
             using (Form f = new Form())
@@ -126,8 +125,8 @@ namespace BeldeRel
         }
     }
 
-    // Google Agenda (de hoofdagenda van het account) via Google's Calendar API, na inloggen
-    // in de browser. De sleutels en het clientgeheim staan versleuteld in de gegevensmap, zoals het mailwachtwoord.
+    // Google Calendar (the account's primary calendar) through Google's Calendar API, after signing in
+    // in the browser. The tokens and the client secret are kept encrypted in the data folder, like the mail password.
     internal class GoogleAgenda : AgendaBron
     {
         const string Bestand = "google-agenda.dat";
@@ -137,7 +136,7 @@ namespace BeldeRel
         const string Bereik = "https://www.googleapis.com/auth/calendar.events";
         static readonly object Slot = new object();
 
-        /// <summary>Opent het inlogadres van Google en zegt of dat lukte; de tests halen het zelf op.</summary>
+        /// <summary>Opens Google's sign-in address and says whether that worked; the tests fetch it themselves.</summary>
         internal static Func<string, bool> OpenInBrowser = u => Hulpjes.Start(u);
 
         public static string ClientId { get { return Hulpjes.Instelling("googleclientid", ""); } }
@@ -154,11 +153,11 @@ namespace BeldeRel
             return fout == null;
         }
 
-        // ---------------------------------------------------------------- koppelen
+        // ---------------------------------------------------------------- linking
 
-        // Inloggen zoals Google dat wil voor programma's op de pc: de browser opent Google's inlogpagina,
-        // Google stuurt de browser terug naar een adres op 127.0.0.1 waar Maatje luistert, met een code
-        // die (met PKCE) wordt geruild voor sleutels. Het wachten gebeurt op de achtergrond.
+        // Signing in the way Google wants for desktop programs: the browser opens Google's sign-in page,
+        // Google sends the browser back to an address on 127.0.0.1 where Maatje listens, with a code
+        // that is exchanged (with PKCE) for tokens. The waiting happens in the background.
         public static string Koppel(string geheim = null)
         {
             if (ClientId.Length == 0)
@@ -249,11 +248,11 @@ namespace BeldeRel
             lock (Slot) { try { BewaarSleutels("", "", DateTime.UtcNow); } catch { } }
         }
 
-        // ---------------------------------------------------------------- sleutels
+        // ---------------------------------------------------------------- tokens
 
         static string Pad() { return Path.Combine(Hulpjes.MaatjeMap(), Bestand); }
 
-        // Toegangssleutel, vernieuwsleutel, wanneer de eerste verloopt en het clientgeheim; null als er geen sleutels zijn.
+        // Access token, refresh token, when the first expires, and the client secret; null without tokens.
         static string[] LeesSleutels()
         {
             string[] d = LeesBestand();
@@ -292,7 +291,7 @@ namespace BeldeRel
             return DateTime.UtcNow.AddSeconds(s - 60);
         }
 
-        // Een geldige toegangssleutel; een verlopen sleutel wordt met de vernieuwsleutel vervangen.
+        // A valid access token; an expired one is replaced using the refresh token.
         static string Toegang()
         {
             string[] d = LeesSleutels();
@@ -309,7 +308,7 @@ namespace BeldeRel
             }
             catch (WebException ex)
             {
-                // 400 of 401: Google kent de vernieuwsleutel niet meer (ingetrokken of verlopen).
+                // 400 or 401: Google no longer knows the refresh token (revoked or expired).
                 HttpWebResponse r = ex.Response as HttpWebResponse;
                 if (r != null && ((int)r.StatusCode == 400 || (int)r.StatusCode == 401)) throw new InvalidOperationException(Opnieuw());
                 throw;
@@ -327,8 +326,8 @@ namespace BeldeRel
             return Engels.T("Google Agenda wil dat je opnieuw inlogt. Zeg koppel google agenda.", "Google Calendar wants you to sign in again. Say link google calendar.");
         }
 
-        // Stuurt een verzoek naar Google (via Gids.Adres) en geeft de tekst van het antwoord. Met
-        // sleutel gaat er een Bearer-sleutel mee en is de inhoud JSON, anders een formulier.
+        // Sends a request to Google (through Gids.Adres) and returns the answer's text. With sleutel
+        // a Bearer token goes along and the body is JSON, otherwise a form.
         static string Stuur(string methode, string url, string inhoud, string sleutel)
         {
             HttpWebRequest verzoek = (HttpWebRequest)WebRequest.Create(Gids.Adres(url));
@@ -361,14 +360,14 @@ namespace BeldeRel
             return Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
 
-        // ---------------------------------------------------------------- afspraken
+        // ---------------------------------------------------------------- appointments
 
         static string Rfc3339(DateTime t)
         {
             return t.ToString("yyyy-MM-dd'T'HH:mm:ssK", System.Globalization.CultureInfo.InvariantCulture).Replace("Z", "+00:00");
         }
 
-        // Een afspraak als JSON voor Google: begin en eind met tijd, of als datum voor een hele dag.
+        // Start and end with a time, or as a date for an all-day appointment.
         static string AlsJson(Afspraak a, bool nieuw)
         {
             var d = new Dictionary<string, object>();

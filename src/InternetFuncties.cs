@@ -1239,9 +1239,7 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Reads "netsh wlan show interfaces" in English or Dutch. A "name" line starts a new
-        /// interface block and resets the state, so a connected state on one adapter is never
-        /// paired with the SSID of another.
+        /// Whether an adapter is connected to the wifi network naam (by SSID, as read by VerbondenNetwerken).
         /// </summary>
         private static bool VerbondenMet(string naam)
         {
@@ -1251,8 +1249,10 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// De wifi-netwerken (SSID) waarmee een adapter verbonden is, volgens "netsh wlan show interfaces";
-        /// "" voor een verbonden adapter zonder SSID. Een naam-regel begint een nieuwe adapter.
+        /// The SSIDs of the connected adapters ("" for one without an SSID), read from "netsh wlan
+        /// show interfaces" in English or Dutch. A "name" line starts a new interface block and
+        /// resets the state, so a connected state on one adapter is never paired with the SSID of
+        /// another.
         /// </summary>
         internal static List<string> VerbondenNetwerken()
         {

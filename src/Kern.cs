@@ -42,8 +42,8 @@ namespace BeldeRel
         public volatile bool Bezig, Klinkt;     // en: het toestel speelt / je hoort al muziek
         public long Frames;                      // en: hoevelijk rondjes zijn omgezet
         public int Piek, SampleRate, Kanalen;
-        public int Kbps;                         // de bitrate van het eerste beeldje, om tijd in bytes om te rekenen
-        public long Vanaf;                       // zoveel bytes verder beginnen (spoelen); 0 als de zender dat niet toestaat
+        public int Kbps;                         // the first frame's bitrate, to convert time into bytes
+        public long Vanaf;                       // start this many bytes further on (seeking); 0 if the station doesn't allow it
         readonly bool zonderGeluid;             // zelftest: geen uitgang openen
         volatile bool stoppen;
         Stream bron;
@@ -119,7 +119,7 @@ namespace BeldeRel
                 req.Timeout = 15000;
                 req.ReadWriteTimeout = 30000;
                 req.UserAgent = "BeldeRel";
-                // Spoelen: alleen een zender die 206 (een deel) antwoordt, begint echt verderop.
+                // Seeking: only a station that answers 206 (partial content) really starts further on.
                 if (vanaf > 0) req.AddRange(vanaf);
                 HttpWebResponse antwoord = (HttpWebResponse)req.GetResponse();
                 vanafGelukt = vanaf > 0 && antwoord.StatusCode == HttpStatusCode.PartialContent;

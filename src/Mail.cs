@@ -28,8 +28,8 @@ namespace BeldeRel
         public static DateTime LeesTijd;          // voor "lees verder" na een lange mail
 
         /// <summary>
-        /// "Lees verder" voor een ander onderdeel dat voorleest (Wikipedia, de bijbel): alleen als dat binnen een half
-        /// uur het laatst voorlas, later dan de mail en de andere. tijd is wanneer dat onderdeel het laatst voorlas.
+        /// "Lees verder" for another part that reads aloud (Wikipedia, the Bible): only if that part read last,
+        /// within half an hour and after the mail and the others. tijd is when that part last read aloud.
         /// </summary>
         internal static bool LeesVerderVoor(DateTime tijd, Vraag v)
         {
@@ -1566,7 +1566,7 @@ namespace BeldeRel
             return fout != 0 ? 1 : 0;
         }
 
-        /// <summary>Een regel van een zelftest: GOED of FOUT (met wat het moet zijn). Ook de zelftests van andere onderdelen gebruiken hem.</summary>
+        /// <summary>One line of a self-test: GOED, or FOUT with what it should be. Other parts' self-tests use it too.</summary>
         internal static void Controleer(StringBuilder sb, ref int fouten, string wat, string uitkomst, string moet)
         {
             bool goed = uitkomst == moet;

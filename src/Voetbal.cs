@@ -8,17 +8,17 @@ using System.Text.RegularExpressions;
 namespace BeldeRel
 {
     /// <summary>
-    /// Voetbal (I28): de stand van de eredivisie, de laatste uitslag en de volgende wedstrijd van een club,
-    /// de wedstrijden van vandaag en van dit weekend. De gegevens komen van TheSportsDB (gratis sleutel 3).
+    /// Football (I28): the Eredivisie table, a club's last result and next match, and the matches of today
+    /// and this weekend. The data comes from TheSportsDB (free key 3).
     /// </summary>
     internal static class Voetbal
     {
         const string Groep = "Internet en verbindingen";
         const string Api = "https://www.thesportsdb.com/api/v1/json/3/";
-        const string Competitie = "4337";                 // de eredivisie bij TheSportsDB
+        const string Competitie = "4337";                 // the Eredivisie at TheSportsDB
         const string CompetitieNaam = "Dutch_Eredivisie";
 
-        // Clubs: hoe Maatje ze noemt, en de woorden waaraan je ze herkent (ook in de namen van TheSportsDB).
+        // Clubs: how Maatje names them, and the words that identify them (also in TheSportsDB's names).
         static readonly string[,] Clubs =
         {
             { "Ajax", "ajax" }, { "PSV", "psv" }, { "Feyenoord", "feyenoord" }, { "AZ", "az;alkmaar" },
@@ -29,7 +29,7 @@ namespace BeldeRel
             { "FC Volendam", "volendam" }, { "Vitesse", "vitesse" }
         };
 
-        // Woorden van de vraag zelf: die zijn nooit een club met een tikfout.
+        // Words of the question itself: never taken for a misspelled club.
         static readonly string[] Vraagwoorden = { "stand", "staat", "uitslag", "uitslagen", "wanneer", "speelt", "spelen", "gespeeld", "wedstrijd",
             "wedstrijden", "vandaag", "weekend", "voetbal", "eredivisie", "volgende", "laatste", "tegen", "welke", "gewonnen", "verloren", "score" };
 
@@ -58,7 +58,7 @@ namespace BeldeRel
             return Club(v.T) != null && Regex.IsMatch(v.T + " " + v.Engels, @"\b(?:uitslag\w*|stand|staat|speelt|spelen|gespeeld|wedstrijd\w*|gewonnen|verloren|score|result|play|match|table)\b");
         }
 
-        /// <summary>De club die genoemd wordt (ook met een kleine tikfout), of null.</summary>
+        /// <summary>The club named (also with a small typo), or null.</summary>
         static string Club(string tekst)
         {
             // A word after "in", "naar" and the like is a town, not a club: "hoe staat het weer in utrecht".
@@ -116,14 +116,14 @@ namespace BeldeRel
             catch { return Engels.T("Het lukte niet om het voetbal op te halen. Is er internet?", "I couldn't get the football results. Is there internet?"); }
         }
 
-        /// <summary>Het seizoen van de eredivisie, zoals 2025-2026: een nieuw seizoen begint in juli.</summary>
+        /// <summary>The Eredivisie season, such as 2025-2026: a new season starts in July.</summary>
         static string Seizoen(DateTime d)
         {
             int begin = d.Month >= 7 ? d.Year : d.Year - 1;
             return begin + "-" + (begin + 1);
         }
 
-        /// <summary>Vrijdag tot en met zondag van dit weekend (of het komende, van maandag tot en met donderdag).</summary>
+        /// <summary>Friday to Sunday of this weekend (or of the coming one, from Monday to Thursday).</summary>
         static DateTime[] Weekend(DateTime vandaag)
         {
             int totVrijdag = ((int)DayOfWeek.Friday - (int)vandaag.DayOfWeek + 7) % 7;
@@ -133,7 +133,7 @@ namespace BeldeRel
             return new DateTime[] { vrijdag, vrijdag.AddDays(1), vrijdag.AddDays(2) };
         }
 
-        // ---------------------------------------------------------------- de antwoorden van TheSportsDB lezen
+        // ---------------------------------------------------------------- reading TheSportsDB's answers
 
         static List<Wedstrijd> Wedstrijden(object json)
         {
@@ -144,7 +144,7 @@ namespace BeldeRel
                 int g;
                 if (int.TryParse(Gids.Tekst(e, "intHomeScore"), out g)) w.ThuisGoals = g;
                 if (int.TryParse(Gids.Tekst(e, "intAwayScore"), out g)) w.UitGoals = g;
-                // De tijden van TheSportsDB zijn in UTC.
+                // TheSportsDB's times are in UTC.
                 DateTime d;
                 string tijd = Gids.Tekst(e, "strTime");
                 if (!DateTime.TryParseExact(Gids.Tekst(e, "dateEvent") + " " + (tijd.Length >= 5 ? tijd.Substring(0, 5) : "00:00"), "yyyy-MM-dd HH:mm",
@@ -156,7 +156,7 @@ namespace BeldeRel
             return lijst;
         }
 
-        // Hoort een ploegnaam van TheSportsDB ("PSV Eindhoven") bij de club ("PSV")?
+        // Does a TheSportsDB team name ("PSV Eindhoven") belong to the club ("PSV")?
         static bool Van(string ploeg, string club)
         {
             return club == null || Club(ploeg) == club;
@@ -221,7 +221,7 @@ namespace BeldeRel
                             club + " plays " + (thuis ? "at home" : "away") + " against " + tegen + " " + Gids.WanneerTekstVoor(w.Tijd) + ".");
         }
 
-        // De wedstrijden van een paar dagen: een vraag per dag.
+        // The matches of a few days: one request per day.
         static string DagenTekst(DateTime[] dagen, string club)
         {
             var alle = new List<Wedstrijd>();
@@ -237,7 +237,7 @@ namespace BeldeRel
             return sb.ToString();
         }
 
-        // "zaterdag 12 oktober" / "Saturday, October 12"; vandaag en gisteren bij naam.
+        // "zaterdag 12 oktober" / "Saturday, October 12"; today and yesterday by name.
         static string DagTekst(DateTime t)
         {
             int dagen = (t.Date - DateTime.Today).Days;
@@ -246,7 +246,7 @@ namespace BeldeRel
             return Engels.Aan ? t.ToString("dddd, MMMM d", Engels.EN) : t.ToString("dddd d MMMM", new CultureInfo("nl-NL"));
         }
 
-        // ---------------------------------------------------------------- zelftest
+        // ---------------------------------------------------------------- self-test
 
         public static int Test(string uitvoer)
         {
@@ -274,7 +274,7 @@ namespace BeldeRel
             Mail.Controleer(sb, ref fouten, "weekend vanaf woensdag 7 januari 2026", Weekend(new DateTime(2026, 1, 7))[0].ToString("yyyy-MM-dd"), "2026-01-09");
             Mail.Controleer(sb, ref fouten, "weekend op zondag 11 januari 2026", Weekend(new DateTime(2026, 1, 11))[0].ToString("yyyy-MM-dd"), "2026-01-09");
 
-            // Een antwoord zoals TheSportsDB het geeft (tijden in UTC).
+            // An answer as TheSportsDB gives it (times in UTC).
             List<Wedstrijd> w = Wedstrijden(Gids.Json("{\"events\":[{\"strHomeTeam\":\"Ajax\",\"strAwayTeam\":\"PSV Eindhoven\",\"intHomeScore\":\"2\",\"intAwayScore\":\"1\",\"dateEvent\":\"2026-01-10\",\"strTime\":\"19:00:00\"},"
                 + "{\"strHomeTeam\":\"Feyenoord\",\"strAwayTeam\":\"AZ Alkmaar\",\"intHomeScore\":null,\"intAwayScore\":null,\"dateEvent\":\"2026-01-09\",\"strTime\":\"18:45:00\"}]}"));
             Mail.Controleer(sb, ref fouten, "wedstrijden gelezen", w.Count.ToString(), "2");

@@ -10,8 +10,8 @@ using System.Text.RegularExpressions;
 namespace BeldeRel
 {
     /// <summary>
-    /// Wereldklok (H23), atoomklok (H24) en zomertijd (H25), en het gelijkzetten van de klok voor Beheer (A05).
-    /// De tijdzones komen van Windows (TimeZoneInfo); de landenlijst staat in Teksten/landen.txt.
+    /// World clock (H23), atomic clock (H24) and summer time (H25), and syncing the clock for Beheer (A05).
+    /// The time zones come from Windows (TimeZoneInfo); the country list is in Teksten/landen.txt.
     /// </summary>
     internal static class Wereldklok
     {
@@ -19,12 +19,12 @@ namespace BeldeRel
 
         private static readonly CultureInfo NL = new CultureInfo("nl-NL");
 
-        // Met MAATJE_TIJDSERVER (host of host:poort) kan een andere tijdserver gekozen worden.
+        // MAATJE_TIJDSERVER (host or host:port) picks another time server.
         private const string Tijdserver = "pool.ntp.org";
 
         public static void Registreer()
         {
-            // Speciaal, zodat een kaal "hoe laat is het" van H01 blijft en "staat mijn klok goed" niet bij H02 komt.
+            // Speciaal, so a bare "hoe laat is het" stays with H01 and "staat mijn klok goed" doesn't go to H02.
             Functies.Speciaal("H23", Groep, "Hoe laat is het ergens anders", "hoe laat is het in New York, hoe laat is het in Japan, tijdsverschil met Bali, wereldklok", 3,
                 v => WereldTreffer(v) != null, WereldklokAntwoord);
             Functies.Speciaal("H24", Groep, "Staat mijn klok goed", "staat mijn klok goed, hoe laat is het precies, atoomklok", 3,
@@ -33,19 +33,19 @@ namespace BeldeRel
                 IsZomertijdVraag, v => Antwoord.Info(Zomertijd(v, TimeZoneInfo.Local, DateTime.UtcNow)));
         }
 
-        // ---------------------------------------------------------------- de landenlijst
+        // ---------------------------------------------------------------- the country list
 
-        /// <summary>Een land, of een stad of streek met een eigen tijdzone.</summary>
+        /// <summary>A country, or a city or region with its own time zone.</summary>
         private class Plaats
         {
             public string Naam, Werelddeel, Engels, WindowsId, TzId;
         }
 
         private static List<Plaats> landen, steden;
-        // Elke genormaliseerde naam (land, Engelse naam, stad) met de plaats en de naam zoals hij geschreven wordt.
+        // Every normalized name (country, English name, city) with its place and the name as it is written.
         private static Dictionary<string, KeyValuePair<Plaats, string>> namen;
 
-        /// <summary>Leest Teksten/landen.txt (ingebakken in het programma), één keer.</summary>
+        /// <summary>Reads Teksten/landen.txt (embedded in the program), once.</summary>
         private static void Laad()
         {
             if (namen != null) return;
@@ -77,7 +77,7 @@ namespace BeldeRel
                         andere.AddRange(f[3].Split(','));
                         s.Add(p);
                     }
-                    // Een stad gaat voor een land met dezelfde naam niet verloren: de eerste blijft.
+                    // A city doesn't replace a country of the same name: the first one stays.
                     VoegNaamToe(n, p, p.Naam);
                     foreach (string a in andere) if (a.Trim().Length > 0) VoegNaamToe(n, p, a.Trim());
                 }
@@ -91,7 +91,6 @@ namespace BeldeRel
             if (k.Length > 0 && !n.ContainsKey(k)) n[k] = new KeyValuePair<Plaats, string>(p, naam);
         }
 
-        /// <summary>De landen met hun werelddeel ("Europa", "Afrika", "Azië", "Noord-Amerika", "Zuid-Amerika", "Oceanië").</summary>
         public static Dictionary<string, string> LandenMetWerelddeel()
         {
             Laad();
@@ -100,7 +99,6 @@ namespace BeldeRel
             return d;
         }
 
-        /// <summary>Een land of stad op naam ("New York", "japan", "de Verenigde Staten"), of null.</summary>
         private static bool Zoek(string tekst, out Plaats plaats, out string naam)
         {
             Laad();
@@ -111,7 +109,6 @@ namespace BeldeRel
             return false;
         }
 
-        /// <summary>De tijdzone van een plaats: de Windows-naam, en zonder Windows (Mono) de naam uit de tz-database.</summary>
         private static TimeZoneInfo Zone(Plaats p)
         {
             try { return TimeZoneInfo.FindSystemTimeZoneById(p.WindowsId); } catch { }
@@ -119,9 +116,9 @@ namespace BeldeRel
             return null;
         }
 
-        // ---------------------------------------------------------------- H23 wereldklok
+        // ---------------------------------------------------------------- H23 world clock
 
-        /// <summary>De plaats uit "hoe laat is het in New York" of "tijdsverschil met Bali"; "" voor de wereldklok zelf; null als het geen vraag voor mij is.</summary>
+        /// <summary>The place from "hoe laat is het in New York" or "tijdsverschil met Bali"; "" for the world clock itself; null if the question isn't for H23.</summary>
         private static string WereldTreffer(Vraag v)
         {
             if (v.Engels.Length > 0)
@@ -174,7 +171,7 @@ namespace BeldeRel
             return d > 0 ? Engels.T(" (morgen)", " (tomorrow)") : d < 0 ? Engels.T(" (gisteren)", " (yesterday)") : "";
         }
 
-        /// <summary>"In New York is het nu 04:36. Dat is 6 uur vroeger dan hier."</summary>
+        /// <summary>Such as "In New York is het nu 04:36. Dat is 6 uur vroeger dan hier."</summary>
         internal static string TijdDaar(string naam, TimeZoneInfo daar, TimeZoneInfo hier, DateTime utc)
         {
             DateTime tDaar = TimeZoneInfo.ConvertTimeFromUtc(utc, daar), tHier = TimeZoneInfo.ConvertTimeFromUtc(utc, hier);
@@ -187,17 +184,16 @@ namespace BeldeRel
             return Engels.T("In " + naam + " is het nu " + Tijd(tDaar) + Dag(tDaar, tHier) + ". ", "In " + naam + " it's now " + Tijd(tDaar) + Dag(tDaar, tHier) + ". ") + verschil;
         }
 
-        // ---------------------------------------------------------------- H24 atoomklok
+        // ---------------------------------------------------------------- H24 atomic clock
 
         private static bool IsAtoomklokVraag(Vraag v)
         {
-            // Gelijkzetten is van Beheer (A05).
+            // Syncing the clock belongs to Beheer (A05).
             if (Regex.IsMatch(v.T, @"\b(?:gelijk ?zetten|goed ?zetten|zet|synchron\w*|instellen)\b")) return false;
             if (v.Engels.Length > 0 && Regex.IsMatch(v.Engels, @"\b(?:is my clock right|exact time|atomic clock|what time is it exactly)\b")) return true;
             return Regex.IsMatch(v.T, @"\b(?:staat|loopt|is) (?:mijn|de) (?:klok|tijd) (?:wel )?(?:goed|gelijk|juist|precies|voor|achter)\b|\bhoe laat is het precies\b|\b(?:precieze|exacte|juiste) tijd\b|^(?:de )?atoomklok$|\bvolgens de atoomklok\b");
         }
 
-        /// <summary>De tijdserver: MAATJE_TIJDSERVER (host of host:poort), anders de openbare pool; poort 123.</summary>
         private static void Server(out string host, out int poort)
         {
             string s = Environment.GetEnvironmentVariable("MAATJE_TIJDSERVER");
@@ -208,7 +204,7 @@ namespace BeldeRel
             if (i > 0 && s.IndexOf(':') == i && int.TryParse(s.Substring(i + 1), out p)) { host = s.Substring(0, i); poort = p; }
         }
 
-        /// <summary>Vraagt de tijd aan een tijdserver (SNTP, UDP) en geeft hoeveel de klok van deze computer ernaast zit (positief: de klok loopt achter).</summary>
+        /// <summary>Asks a time server for the time (SNTP, UDP) and returns how far this computer's clock is off (positive: the clock is slow).</summary>
         internal static TimeSpan VraagVerschil()
         {
             string host; int poort;
@@ -219,7 +215,7 @@ namespace BeldeRel
                 udp.Client.SendTimeout = 3000;
                 udp.Connect(host, poort);
                 byte[] vraag = new byte[48];
-                vraag[0] = 0x1B; // geen schrikkelseconde-waarschuwing, versie 3, modus 3 (client)
+                vraag[0] = 0x1B; // no leap second warning, version 3, mode 3 (client)
                 DateTime t1 = DateTime.UtcNow;
                 SchrijfNtpTijd(vraag, 40, t1);
                 udp.Send(vraag, vraag.Length);
@@ -231,7 +227,7 @@ namespace BeldeRel
         }
 
         private static readonly DateTime Tijdperk0 = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        // Na 7 februari 2036 begint de secondeteller van NTP opnieuw bij 0.
+        // After 7 February 2036 the NTP seconds counter starts again at 0.
         private static readonly DateTime Tijdperk1 = new DateTime(2036, 2, 7, 6, 28, 16, DateTimeKind.Utc);
 
         internal static DateTime LeesNtpTijd(byte[] b, int i)
@@ -252,13 +248,13 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Leest het antwoord van de tijdserver: ontvangen (T2) en verstuurd (T3), met onze eigen tijden van versturen (T1)
-        /// en ontvangen (T4). Het verschil is ((T2 - T1) + (T3 - T4)) / 2.
+        /// Reads the time server's answer: received (T2) and sent (T3), with our own times of sending (T1)
+        /// and receiving (T4). The offset is ((T2 - T1) + (T3 - T4)) / 2.
         /// </summary>
         internal static TimeSpan LeesPakket(byte[] pakket, DateTime t1, DateTime t4)
         {
             if (pakket == null || pakket.Length < 48) throw new InvalidDataException("Te kort antwoord van de tijdserver.");
-            // Modus 4 is een antwoord van een server; laag 0 is een weigering ("kiss of death").
+            // Mode 4 is a server's answer; stratum 0 is a refusal ("kiss of death").
             if ((pakket[0] & 7) != 4 || pakket[1] == 0) throw new InvalidDataException("Geen bruikbaar antwoord van de tijdserver.");
             DateTime t2 = LeesNtpTijd(pakket, 32), t3 = LeesNtpTijd(pakket, 40);
             return TimeSpan.FromTicks(((t2 - t1).Ticks + (t3 - t4).Ticks) / 2);
@@ -287,36 +283,36 @@ namespace BeldeRel
             string tijd = Engels.T("Het is nu precies " + precies.ToString("HH:mm:ss", NL) + ".", "It's now exactly " + precies.ToString("h:mm:ss tt", Engels.EN) + ".");
             if (Math.Abs(verschil.TotalSeconds) < 1)
                 return tijd + Engels.T(" Je klok staat goed: hij scheelt minder dan een seconde met de atoomklok.", " Your clock is right: it's less than a second off the atomic clock.");
-            // Positief verschil: de echte tijd is later, dus deze klok loopt achter.
+            // A positive offset: the real time is later, so this clock is slow.
             return tijd + (verschil.Ticks > 0
                 ? Engels.T(" Je klok loopt " + Duur(verschil) + " achter.", " Your clock is " + Duur(verschil) + " slow.")
                 : Engels.T(" Je klok loopt " + Duur(verschil) + " voor.", " Your clock is " + Duur(verschil) + " fast."))
                 + Engels.T(" Zeg klok gelijkzetten, dan zet ik hem goed.", " Say sync the clock, and I'll set it right.");
         }
 
-        // ---------------------------------------------------------------- H25 zomertijd
+        // ---------------------------------------------------------------- H25 summer time
 
         private static bool IsZomertijdVraag(Vraag v)
         {
-            // Zomertijd automatisch laten gaan is van Beheer (A05), de tijdzone instellen van H02.
+            // Automatic summer time belongs to Beheer (A05), setting the time zone to H02.
             if (Regex.IsMatch(v.T, @"\b(?:automatisch|instellen|gelijk|tijdzone)\b")) return false;
             if (v.Engels.Length > 0 && Regex.IsMatch(v.Engels, @"\b(?:summer time|winter time|daylight saving|clocks? go (?:back|forward))\b")) return true;
             return Regex.IsMatch(v.T, @"\b(?:zomertijd|wintertijd)\b|^wanneer (?:gaat|gaan|moet|moeten) de klok(?:ken)? (?:\w+ )*(?:vooruit|terug|achteruit)\b");
         }
 
-        /// <summary>Een overgang van de klok: het moment (UTC) en de verschuiving ervoor en erna.</summary>
+        /// <summary>A clock change: the moment (UTC) and the offset before and after it.</summary>
         internal class Overgang
         {
             public DateTime Utc;
             public TimeSpan Voor, Na;
             public bool Zomer { get { return Na > Voor; } }
-            /// <summary>De tijd op de klok vlak voor de overgang (bijvoorbeeld 02:00 als de klok naar 03:00 springt).</summary>
+            /// <summary>The time on the clock just before the change (such as 02:00 when the clock jumps to 03:00).</summary>
             public DateTime OpDeKlok { get { return Utc + Voor; } }
         }
 
         /// <summary>
-        /// De overgangen in een jaar, volgens de regels van de tijdzone (GetUtcOffset past de aanpassingsregels toe,
-        /// bij Windows en bij Mono). Eerst per dag, dan tot op de minuut.
+        /// The changes in a year, by the time zone's rules (GetUtcOffset applies the adjustment rules, on
+        /// Windows and on Mono). First per day, then down to the minute.
         /// </summary>
         internal static List<Overgang> Overgangen(TimeZoneInfo zone, int jaar)
         {
@@ -373,7 +369,6 @@ namespace BeldeRel
                 "Winter time starts on " + Moment(o) + ". Then the clock goes back " + Stap(o) + ".");
         }
 
-        /// <summary>Het antwoord op een zomertijdvraag voor een tijdzone op een moment (UTC).</summary>
         internal static string Zomertijd(Vraag v, TimeZoneInfo zone, DateTime utc)
         {
             if (!zone.SupportsDaylightSavingTime || Volgende(zone, utc, true) == null)
@@ -399,16 +394,16 @@ namespace BeldeRel
             return Begin(Volgende(zone, utc, true));
         }
 
-        // ---------------------------------------------------------------- klok gelijkzetten (Beheer A05)
+        // ---------------------------------------------------------------- syncing the clock (Beheer A05)
 
-        /// <summary>Zet de klok gelijk met de tijd op internet (w32tm), als beheerder, zoals de klussen van Beheer.</summary>
+        /// <summary>Syncs the clock with internet time (w32tm), as administrator, like Beheer's jobs.</summary>
         public static Antwoord KlokGelijkZetten()
         {
             return Antwoord.EerstVragen("Ik zet de klok gelijk met de tijd op internet.", () =>
             {
                 Hulpjes.InAchtergrond(() =>
                 {
-                    // De tijdservice moet draaien; "net start" klaagt als hij al draait, daarom telt alleen w32tm.
+                    // The time service must run; "net start" complains when it already runs, so only w32tm counts.
                     BeheerUitkomst u = Hulpjes.AlsBeheerder("sc config w32time start= auto & net start w32time & w32tm /resync /force");
                     if (u.Geweigerd) return "Je hebt geen toestemming gegeven, dus ik heb niets veranderd.";
                     if (u.Mislukt) return "Het lukte niet om dit te starten.";
@@ -420,7 +415,7 @@ namespace BeldeRel
             });
         }
 
-        // ---------------------------------------------------------------- zelfcontrole
+        // ---------------------------------------------------------------- self-test
 
         public static int Test(string uitvoer)
         {
@@ -428,7 +423,7 @@ namespace BeldeRel
             int fouten = 0;
             try
             {
-                // Tijdzones van een paar plaatsen, in de winter en in de zomer van 2026.
+                // Time zones of a few places, in the winter and the summer of 2026.
                 DateTime winter = new DateTime(2026, 1, 15, 12, 0, 0, DateTimeKind.Utc), zomer = new DateTime(2026, 7, 15, 12, 0, 0, DateTimeKind.Utc);
                 foreach (var r in new[] { new object[] { "New York", -5.0, -4.0 }, new object[] { "Japan", 9.0, 9.0 }, new object[] { "Bali", 8.0, 8.0 },
                     new object[] { "Nederland", 1.0, 2.0 }, new object[] { "Sydney", 11.0, 10.0 }, new object[] { "Londen", 0.0, 1.0 } })
@@ -439,14 +434,14 @@ namespace BeldeRel
                     Mail.Controleer(sb, ref fouten, "tijdzone " + r[0] + " (winter / zomer)", is_, r[1] + " / " + r[2]);
                 }
 
-                // Zomertijd in bekende jaren (Nederland en, op het zuidelijk halfrond, Sydney).
+                // Summer time in known years (the Netherlands and, in the southern hemisphere, Sydney).
                 Plaats nl, syd; string x;
                 Zoek("Nederland", out nl, out x); Zoek("Sydney", out syd, out x);
                 Controleer(sb, ref fouten, "zomertijd Nederland 2026", Overgangen(Zone(nl), 2026), "2026-03-29 02:00 zomer, 2026-10-25 03:00 winter");
                 Controleer(sb, ref fouten, "zomertijd Nederland 2027", Overgangen(Zone(nl), 2027), "2027-03-28 02:00 zomer, 2027-10-31 03:00 winter");
                 Controleer(sb, ref fouten, "zomertijd Sydney 2026", Overgangen(Zone(syd), 2026), "2026-04-05 03:00 winter, 2026-10-04 02:00 zomer");
 
-                // Het lezen van een antwoord van een tijdserver: de server loopt 10,5 seconden voor en het pakket doet er 0,2 seconden over.
+                // Reading a time server's answer: the server is 10.5 seconds fast and the packet takes 0.2 seconds.
                 DateTime t1 = new DateTime(2026, 5, 1, 12, 0, 0, DateTimeKind.Utc);
                 byte[] pakket = new byte[48];
                 pakket[0] = 0x1C; pakket[1] = 2;
@@ -455,7 +450,7 @@ namespace BeldeRel
                 Mail.Controleer(sb, ref fouten, "tijdserver-antwoord lezen", LeesPakket(pakket, t1, t1.AddSeconds(0.2)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture), "10.500");
                 Mail.Controleer(sb, ref fouten, "NTP-tijd na 2036", LeesNtpTijd(Schrijf(new DateTime(2040, 1, 1, 0, 0, 0, DateTimeKind.Utc)), 0).ToString("yyyy-MM-dd HH:mm:ss"), "2040-01-01 00:00:00");
 
-                // De landenlijst: alle werelddelen goed gespeld.
+                // The country list: every continent spelled right.
                 var goed = new List<string> { "Europa", "Afrika", "Azië", "Noord-Amerika", "Zuid-Amerika", "Oceanië" };
                 Laad();
                 int verkeerd = landen.FindAll(p => !goed.Contains(p.Werelddeel)).Count;

@@ -1,15 +1,15 @@
 #!/usr/bin/env bash
-# VERVANGER (testservers), geen deel van Maatje zelf.
-# Zet echte mailservers op deze computer op voor de mailtests (E01-E11), alleen op 127.0.0.1:
-# - dovecot-imapd: IMAP met TLS op poort 993 (ssl = required), gebruikers met het hele adres als naam,
-#   een Maildir met een paar mails (een met bijlage, een met een onderwerp met ü);
-# - tests/mail/smtp.py (python3-aiosmtpd): SMTP op poort 587 met verplichte STARTTLS en AUTH, bewaart wat binnenkomt;
-# - een test-CA die het certificaat (localhost, imap/smtp.maatje.test) tekent, vertrouwd door Mono
-#   (update-ca-certificates met ca-certificates-mono, en cert-sync);
-# - /etc/hosts: imap.maatje.test en smtp.maatje.test op 127.0.0.1; imap.nergens.test op 127.0.0.2, waar niets
-#   luistert (een server die niet te bereiken is, zonder een DNS-server te vragen).
-# Gebruik (als root): tests/mail/opzetten.sh [map]   (standaard /tmp/maatje-mail; de tests lezen MAATJE_MAIL of die map)
-# Gebruikers: piet@maatje.test met wachtwoord Geheim-123; ontvangen mail staat in <map>/ontvangen.
+# VERVANGER (stand-in test servers), not part of Maatje itself.
+# Sets up real mail servers on this computer for the mail tests (E01-E11), only on 127.0.0.1:
+# - dovecot-imapd: IMAP with TLS on port 993 (ssl = required), users named by their whole address,
+#   a Maildir with a few mails (one with an attachment, one with a subject with ü);
+# - tests/mail/smtp.py (python3-aiosmtpd): SMTP on port 587 with required STARTTLS and AUTH, keeps what comes in;
+# - a test CA that signs the certificate (localhost, imap/smtp.maatje.test), trusted by Mono
+#   (update-ca-certificates with ca-certificates-mono, and cert-sync);
+# - /etc/hosts: imap.maatje.test and smtp.maatje.test on 127.0.0.1; imap.nergens.test on 127.0.0.2, where nothing
+#   listens (a server that can't be reached, without asking a DNS server).
+# Usage (as root): tests/mail/opzetten.sh [folder]   (default /tmp/maatje-mail; the tests read MAATJE_MAIL or that folder)
+# Users: piet@maatje.test with password Geheim-123; received mail is in <folder>/ontvangen.
 set -euo pipefail
 hier="$(cd "$(dirname "$0")" && pwd)"
 map="${1:-${MAATJE_MAIL:-/tmp/maatje-mail}}"
@@ -20,14 +20,14 @@ if ! command -v dovecot >/dev/null || ! /usr/bin/python3 -c "import aiosmtpd" 2>
     apt-get install -y -qq dovecot-imapd python3-aiosmtpd openssl ca-certificates-mono >/dev/null
 fi
 
-# Oude servers van een vorige keer stoppen (alleen die van deze map).
+# Stop the servers of a previous run (only those of this folder).
 [ -f "$map/dovecot/run/master.pid" ] && kill "$(cat "$map/dovecot/run/master.pid")" 2>/dev/null || true
 [ -f "$map/smtp.pid" ] && kill "$(cat "$map/smtp.pid")" 2>/dev/null || true
 sleep 1
 rm -rf "$map"
 mkdir -p "$map/dovecot/run" "$map/ontvangen"
 
-# ---- certificaten
+# ---- certificates
 openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Maatje Test CA" \
     -keyout "$map/ca.key" -out "$map/ca.crt" 2>/dev/null
 openssl req -newkey rsa:2048 -nodes -subj "/CN=localhost" -keyout "$map/server.key" -out "$map/server.csr" 2>/dev/null
@@ -39,11 +39,11 @@ update-ca-certificates >/dev/null 2>&1 || true
 cert-sync --quiet /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1 || true
 chmod 755 "$map"; chmod 644 "$map/server.crt"; chmod 640 "$map/server.key"
 
-# ---- namen
+# ---- names
 grep -q "imap.maatje.test" /etc/hosts || echo "127.0.0.1 imap.maatje.test smtp.maatje.test" >> /etc/hosts
 grep -q "imap.nergens.test" /etc/hosts || echo "127.0.0.2 imap.nergens.test smtp.nergens.test" >> /etc/hosts
 
-# ---- gebruikers en mail (de mail is van de gebruiker "mail")
+# ---- users and mail (the mail belongs to the user "mail")
 echo "piet@maatje.test:Geheim-123" > "$map/gebruikers"
 chmod 644 "$map/gebruikers"
 echo "piet@maatje.test:{PLAIN}Geheim-123:8:8::$map/post/piet" > "$map/dovecot/users"
@@ -51,12 +51,12 @@ md="$map/post/piet/Maildir"
 mkdir -p "$md/new" "$md/cur" "$md/tmp"
 datum() { LC_ALL=C date -R -d "$1"; }
 nr=0
-leg() {  # leg <new|cur> <vlaggen> <tekst>
+leg() {  # leg <new|cur> <flags> <text>
     nr=$((nr + 1))
     local naam="$(( $(date +%s) - 1000 + nr )).M${nr}P$$.maatje"
     if [ "$1" = cur ]; then naam="$naam:2,$2"; fi
     printf "%s" "$3" | sed 's/$/\r/' > "$md/$1/$naam"
-    # De ontvangstdatum (INTERNALDATE) is de tijd van het bestand: die van de Date-regel.
+    # The received date (INTERNALDATE) is the file's time: that of the Date line.
     touch -d "$(sed -n 's/^Date: //p' "$md/$1/$naam" | tr -d '\r')" "$md/$1/$naam"
 }
 leg cur S "From: Belastingdienst <info@belastingdienst.nl>
@@ -113,7 +113,7 @@ Het einde van het verhaal.
 "
 chown -R 8:8 "$map/post"
 
-# ---- dovecot, met een eigen instellingenbestand
+# ---- dovecot, with its own configuration file
 cat > "$map/dovecot/dovecot.conf" <<CONF
 base_dir = $map/dovecot/run
 protocols = imap

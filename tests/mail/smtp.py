@@ -1,9 +1,9 @@
 #!/usr/bin/python3
-# VERVANGER (test-server), geen deel van Maatje zelf.
-# Een SMTP-server op 127.0.0.1:587 voor de mailtests (Debian's python3-aiosmtpd): STARTTLS is verplicht,
-# daarna AUTH (PLAIN of LOGIN) met de gebruikers uit <map>/gebruikers (adres:wachtwoord per regel).
-# Elke ontvangen mail komt als .eml in <map>/ontvangen, met een regel X-Maatje-Aan met de ontvangers.
-# Gebruik: /usr/bin/python3 smtp.py <map>   (opgestart door opzetten.sh)
+# VERVANGER (stand-in test server), not part of Maatje itself.
+# An SMTP server on 127.0.0.1:587 for the mail tests (Debian's python3-aiosmtpd): STARTTLS is required,
+# then AUTH (PLAIN or LOGIN) with the users from <folder>/gebruikers (address:password per line).
+# Every received mail goes as .eml into <folder>/ontvangen, with an X-Maatje-Aan line listing the recipients.
+# Usage: /usr/bin/python3 smtp.py <folder>   (started by opzetten.sh)
 import os, ssl, sys, time, uuid
 from aiosmtpd.controller import Controller
 from aiosmtpd.smtp import AuthResult
@@ -39,7 +39,7 @@ class Bewaar:
         return "250 OK"
 
 ctx = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
-# Mono's TLS-client biedt alleen oudere handtekeningen (SHA-1) aan; OpenSSL 3 weigert die standaard.
+# Mono's TLS client only offers older signatures (SHA-1); OpenSSL 3 refuses those by default.
 ctx.set_ciphers("DEFAULT:@SECLEVEL=0")
 ctx.load_cert_chain(os.path.join(map_, "server.crt"), os.path.join(map_, "server.key"))
 c = Controller(Bewaar(), hostname="127.0.0.1", port=587, tls_context=ctx, require_starttls=True,
