@@ -1,7 +1,7 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt getBible versie 2 (api.getbible.net) voor Bijbel: /v2/<vertaling>/<boeknummer>/<hoofdstuk>.json geeft het
-// hoofdstuk met verses[].verse/.text, zoals de echte dienst. De verzen staan in Data/Bijbel.txt (een paar hoofdstukken
-// uit de Statenvertaling en de King James, beide vrij van rechten); een hoofdstuk zonder verzen geeft 404.
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays getBible version 2 (api.getbible.net) for Bijbel: /v2/<translation>/<book number>/<chapter>.json gives the
+// chapter with verses[].verse/.text, like the real service. The verses are in Data/Bijbel.txt (a few chapters
+// from the Statenvertaling and the King James, both free of copyright); a chapter without verses gives 404.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
@@ -21,7 +21,7 @@ namespace BeldeRel.Vervanger
             var verzen = new List<object>();
             foreach (string[] r in Gegevens("Bijbel.txt"))
             {
-                // V|code|naam|taalcode|taal  en  T|code|boeknummer|boeknaam|hoofdstuk|vers|tekst
+                // V|code|name|language code|language  and  T|code|book number|book name|chapter|verse|text
                 if (r[0] == "V" && r[1] == code) vertaling = r;
                 if (r[0] == "T" && r[1] == code && r[2] == boek && r[4] == hoofdstuk)
                 {

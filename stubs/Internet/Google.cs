@@ -1,13 +1,13 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt Google's inloggen voor programma's op de pc (OAuth 2.0 met PKCE) en Google Agenda (Calendar API v3,
-// alleen de hoofdagenda "primary"). Een gewone nabootsing van een inlogdienst: niets echts van Google.
-// - accounts.google.com/o/oauth2/v2/auth: "logt meteen in" en stuurt de browser (met een meta-refresh,
-//   of een test die de pagina zelf leest) door naar redirect_uri?code=...&state=...
-// - oauth2.googleapis.com/token: ruilt een code (met de juiste code_verifier) of een vernieuwsleutel
-//   voor een toegangssleutel.
-// - www.googleapis.com/calendar/v3/calendars/primary/events: lijst (timeMin/timeMax), maken, bijwerken
-//   (PATCH) en weggooien van afspraken (met alles wat er gestuurd is, zoals reminders), in het geheugen,
-//   alleen met een geldige Bearer-sleutel.
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays Google's sign-in for programs on the PC (OAuth 2.0 with PKCE) and Google Calendar (Calendar API v3,
+// only the main calendar "primary"). A plain imitation of a sign-in service: nothing real from Google.
+// - accounts.google.com/o/oauth2/v2/auth: "signs in at once" and sends the browser (with a meta refresh,
+//   or a test that reads the page itself) on to redirect_uri?code=...&state=...
+// - oauth2.googleapis.com/token: exchanges a code (with the right code_verifier) or a refresh token
+//   for an access token.
+// - www.googleapis.com/calendar/v3/calendars/primary/events: listing (timeMin/timeMax), creating, updating
+//   (PATCH) and deleting events (with everything that was sent, such as reminders), in memory,
+//   only with a valid Bearer token.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -26,7 +26,7 @@ namespace BeldeRel.Vervanger
         private static readonly Dictionary<string, string[]> codes = new Dictionary<string, string[]>();
         private static readonly HashSet<string> toegang = new HashSet<string>();
         private static readonly HashSet<string> vernieuw = new HashSet<string>();
-        // De afspraken van de ene agenda, op id, met alles wat er gestuurd is (de tests kijken erin).
+        // The events of the one calendar, by id, with everything that was sent (the tests look into it).
         public static readonly Dictionary<string, Dictionary<string, object>> afspraken = new Dictionary<string, Dictionary<string, object>>();
 
         private const string Pad = "/calendar/v3/calendars/primary/events";

@@ -1,6 +1,6 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt Google Nieuws RSS: news.google.com/rss/search?q=woorden+when:Nd geeft de koppen uit Data/nieuws.txt
-// waarin alle woorden staan en die niet ouder zijn dan N dagen; de tijden tellen terug vanaf nu.
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays Google News RSS: news.google.com/rss/search?q=words+when:Nd gives the headlines in Data/nieuws.txt
+// that contain all the words and are no older than N days; the times count back from now.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,7 +26,7 @@ namespace BeldeRel.Vervanger
             var sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<rss version=\"2.0\"><channel><title>Google Nieuws</title>");
             foreach (string[] r in Gegevens("nieuws.txt"))
             {
-                // uren geleden|kop|bron
+                // hours ago|headline|source
                 DateTime t = DateTime.Now.AddHours(-double.Parse(r[0], CultureInfo.InvariantCulture));
                 if (t < DateTime.Now.AddDays(-dagen)) continue;
                 bool alles = woorden.Count > 0;

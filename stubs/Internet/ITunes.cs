@@ -1,6 +1,6 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt de podcastzoeker van iTunes: itunes.apple.com/search (zoekt de woorden van term in naam, maker en
-// onderwerpen uit Data/podcasts.txt) en itunes.apple.com/lookup?id= (een podcast op nummer).
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays the iTunes podcast search: itunes.apple.com/search (looks for the words of term in the name, maker and
+// topics in Data/podcasts.txt) and itunes.apple.com/lookup?id= (a podcast by number).
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,7 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt de series-API van NPO Start (npo.nl/start/api/domain/...): search-collection-items (zoekt in
-// Data/npo-series.txt), series-seasons (een seizoen per jaar) en programs-by-season (een aflevering per dag
-// van het seizoen, tot en met vandaag; nieuwste eerst). Alleen het Sinterklaasjournaal heeft seizoenen.
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays NPO Start's series API (npo.nl/start/api/domain/...): search-collection-items (searches
+// Data/npo-series.txt), series-seasons (one season per year) and programs-by-season (one episode per day
+// of the season, up to and including today; newest first). Only the Sinterklaasjournaal has seasons.
 using System;
 using System.Collections.Generic;
 
@@ -53,7 +53,7 @@ namespace BeldeRel.Vervanger
                         { "guid", slug + "-" + d.ToString("yyyyMMdd") }, { "title", "Aflevering " + nr }, { "slug", slug + "-" + d.ToString("yyyyMMdd") },
                         { "firstBroadcastDate", t }, { "restrictions", new object[] {
                             new Dictionary<string, object> { { "subscriptionType", "premium" }, { "available", new Dictionary<string, object> { { "from", t } } } },
-                            // Gratis pas de volgende ochtend
+                            // Free only from the next morning
                             new Dictionary<string, object> { { "subscriptionType", "free" }, { "available", new Dictionary<string, object> { { "from", Unix(d.AddDays(1).AddHours(6)) } } } } } } });
                 }
                 return Uitkomst.Json(uit);

@@ -1,7 +1,7 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt open-meteo: geocoding-api.open-meteo.com/v1/search (een plaats zoeken op naam in Data/plaatsen.txt)
-// en air-quality-api.open-meteo.com/v1/air-quality (per uur pollen en luchtkwaliteit voor de gevraagde plek,
-// vanaf vandaag 0:00, uitgerekend uit de seizoenswaarden in Data/luchtkwaliteit.txt).
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays open-meteo: geocoding-api.open-meteo.com/v1/search (finding a place by name in Data/plaatsen.txt)
+// and air-quality-api.open-meteo.com/v1/air-quality (hourly pollen and air quality for the asked place,
+// from today 0:00, worked out from the seasonal values in Data/luchtkwaliteit.txt).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,7 +23,7 @@ namespace BeldeRel.Vervanger
 
         static string Schoon(string s) { return (s ?? "").Trim().ToLowerInvariant(); }
 
-        // Plaatsen waarvan de naam gelijk is aan de gezochte naam, of ermee begint; de grootste eerst
+        // Places whose name equals the searched name or starts with it; the largest first
         static Uitkomst Zoek(Verzoek v)
         {
             string naam = Schoon(v.Vraag["name"]);
@@ -45,13 +45,13 @@ namespace BeldeRel.Vervanger
                     { "country_code", r[3] }, { "population", long.Parse(r[4]) }, { "timezone", "Europe/Amsterdam" } });
             }
             var d = new Dictionary<string, object> { { "generationtime_ms", 0.5 } };
-            // Net als open-meteo: zonder treffers geen "results"
+            // Like open-meteo: no "results" without matches
             if (uit.Count > 0) d["results"] = uit;
             return Uitkomst.Json(d);
         }
 
-        // Per uur: de waarde van de maand, maal een dagkromme (pollen 's middags het hoogst), en een beetje
-        // verschil per plek; soorten die niet in het gegevensbestand staan krijgen null, zoals open-meteo.
+        // Per hour: the month's value, times a day curve (pollen highest in the afternoon), and a little
+        // difference per place; kinds not in the data file get null, like open-meteo.
         static Uitkomst Lucht(Verzoek v)
         {
             double lat = double.Parse(v.Vraag["latitude"], Inv), lon = double.Parse(v.Vraag["longitude"], Inv);
@@ -63,7 +63,7 @@ namespace BeldeRel.Vervanger
             DateTime begin = DateTime.Today;
             for (int i = 0; i < dagen * 24; i++) tijden.Add(begin.AddHours(i).ToString("yyyy-MM-dd'T'HH:mm", Inv));
             uur["time"] = tijden;
-            // Een vast getal per plek tussen 0,8 en 1,2
+            // A fixed number per place between 0.8 and 1.2
             double plek = 0.8 + 0.4 * (Math.Abs(Math.Sin(lat * 12.9898 + lon * 78.233)) % 1.0);
             foreach (string soort in (v.Vraag["hourly"] ?? "").Split(','))
             {
@@ -76,7 +76,7 @@ namespace BeldeRel.Vervanger
                     DateTime t = begin.AddHours(i);
                     double maand = double.Parse(r[t.Month], Inv);
                     bool pollen = soort.EndsWith("_pollen");
-                    // Pollen: het hoogst rond 14 uur; lucht: het slechtst in de spits (8 en 18 uur)
+                    // Pollen: highest around 14:00; air: worst in the rush hours (8:00 and 18:00)
                     double kromme = pollen ? 0.3 + 0.7 * Math.Max(0, Math.Cos((t.Hour - 14) / 24.0 * 2 * Math.PI))
                         : 0.7 + 0.3 * Math.Max(Math.Cos((t.Hour - 8) / 6.0 * Math.PI), Math.Cos((t.Hour - 18) / 6.0 * Math.PI));
                     rij.Add(Math.Round(maand * kromme * plek, 1));

@@ -1,7 +1,7 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt de RSS-feeds van podcasts op podcast.npo.nl/feed/<naam>.xml: de afleveringen uit Data/afleveringen.txt,
-// met datums terug vanaf vandaag. De enclosure-adressen zijn https://podcast.npo.nl/audio/... (met MAATJE_INTERNET komen die ook hier),
-// die daar een leeg geluidsbestand geeft: de vervanger kan alleen tekst terugsturen.
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays podcast RSS feeds at podcast.npo.nl/feed/<name>.xml: the episodes in Data/afleveringen.txt,
+// with dates counting back from today. The enclosure addresses are https://podcast.npo.nl/audio/... (with MAATJE_INTERNET
+// those come here too), which gives an empty sound file: the stand-in can only send back text.
 using System;
 using System.Globalization;
 using System.Security;
@@ -20,13 +20,13 @@ namespace BeldeRel.Vervanger
             string feed = "https://podcast.npo.nl" + v.Pad, naam = null, slug = v.Pad.Substring(6, v.Pad.Length - 10);
             foreach (string[] r in Gegevens("podcasts.txt")) if (r[4] == feed) naam = r[1];
             if (naam == null) return null;
-            // Het echte adres, zoals een echte feed het geeft; Maatje stuurt het met MAATJE_INTERNET zelf naar de vervanger.
+            // The real address, as a real feed gives it; with MAATJE_INTERNET Maatje itself sends it to the stand-in.
             string zelf = "https://podcast.npo.nl/audio/";
             var sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<rss version=\"2.0\" xmlns:itunes=\"http://www.itunes.com/dtds/podcast-1.0.dtd\"><channel>");
             sb.Append("<title>").Append(SecurityElement.Escape(naam)).Append("</title>");
             foreach (string[] r in Gegevens("afleveringen.txt"))
             {
-                // slug|nummer|titel|dagen geleden|duur (s)|uitleg
+                // slug|number|title|days ago|duration (s)|description
                 if (r[0] != slug) continue;
                 DateTime datum = DateTime.Today.AddDays(-int.Parse(r[3])).AddHours(6).ToUniversalTime();
                 sb.Append("<item><title>").Append(SecurityElement.Escape(r[2])).Append("</title>")

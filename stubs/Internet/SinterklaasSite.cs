@@ -1,7 +1,7 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt api.sinterklaasjournaal.nl/api/v1/text: de tekstpagina's van de site (Data/sinterklaas.txt), met de
-// datums van het seizoen ingevuld: de intocht op de eerste zaterdag vanaf 12 november (of de plaats en
-// datum uit het gegevensbestand), het journaal vanaf de maandag vijf dagen ervoor.
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays api.sinterklaasjournaal.nl/api/v1/text: the site's text pages (Data/sinterklaas.txt), with the
+// season's dates filled in: the arrival on the first Saturday from 12 November (in the place from the
+// data file), the journaal from the Monday five days before.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,12 +11,12 @@ namespace BeldeRel.Vervanger
     public class SinterklaasSite : Dienst
     {
         static readonly CultureInfo NL = new CultureInfo("nl-NL");
-        /// <summary>Hoe laat het Sinterklaasjournaal begint (ook in de tv-gids van de vervanger).</summary>
+        /// <summary>When the Sinterklaasjournaal starts (also in the stand-in's TV guide).</summary>
         public const string Tijd = "17:45";
 
         public override string[] Hosts { get { return new[] { "api.sinterklaasjournaal.nl" }; } }
 
-        /// <summary>Het jaar van het lopende of komende seizoen: na pakjesavond het volgende jaar.</summary>
+        /// <summary>The year of the current or coming season: after 5 December the next year.</summary>
         public static int SeizoenJaar()
         {
             DateTime nu = DateTime.Today;
@@ -32,7 +32,7 @@ namespace BeldeRel.Vervanger
 
         public static DateTime Begin(int jaar) { return Intocht(jaar).AddDays(-5); }
 
-        /// <summary>De plaats van de intocht in dat jaar uit het gegevensbestand (regel "plaats|jaar|naam").</summary>
+        /// <summary>That year's place of arrival from the data file (line "plaats|year|name").</summary>
         public static string Plaats(int jaar)
         {
             string p = "Harderwijk";

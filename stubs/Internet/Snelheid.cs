@@ -1,7 +1,7 @@
-// VERVANGER (stand-in) voor de snelheidstestserver (speed.cloudflare.com), geen deel van Maatje zelf.
-// Maatje wordt erheen gewezen met MAATJE_SNELHEID_SERVER=http://127.0.0.1:<poort>/speed.cloudflare.com/
-// /meta zegt waar de server staat (vliegveldcode uit Data/snelheid.txt), /__down?bytes=N stuurt N bytes,
-// /__up neemt wat er gestuurd wordt aan.
+// VERVANGER (stand-in) for the speed test server (speed.cloudflare.com), not part of Maatje itself.
+// Maatje is pointed at it with MAATJE_SNELHEID_SERVER=http://127.0.0.1:<port>/speed.cloudflare.com/
+// /meta says where the server is (airport code from Data/snelheid.txt), /__down?bytes=N sends N bytes,
+// /__up accepts what is sent.
 using System.Collections.Generic;
 
 namespace BeldeRel.Vervanger

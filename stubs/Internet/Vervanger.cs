@@ -1,10 +1,10 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Een kleine webserver op 127.0.0.1 die de internetdiensten speelt die Maatje gebruikt, zodat tests en
-// proefritten zonder internet kunnen. Maatje wordt erheen gewezen met MAATJE_INTERNET=http://127.0.0.1:<poort>:
-// dan wordt https://host/pad?q opgehaald als http://127.0.0.1:<poort>/host/pad?q.
-// Elke dienst is een klasse die van Dienst erft (een bestand per dienst); hij rekent zijn antwoord uit
-// het verzoek en de kleine gegevensbestanden in Data/ uit.
-// Starten: mono InternetVervanger.exe <poort>
+// VERVANGER (stand-in), not part of Maatje itself.
+// A small web server on 127.0.0.1 that plays the internet services Maatje uses, so that tests and
+// trial runs work without internet. Maatje is pointed at it with MAATJE_INTERNET=http://127.0.0.1:<port>:
+// then https://host/path?q is fetched as http://127.0.0.1:<port>/host/path?q.
+// Each service is a class that inherits from Dienst (one file per service); it works out its answer from
+// the request and the small data files in Data/.
+// Start: mono InternetVervanger.exe <port>
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -18,7 +18,6 @@ using System.Web.Script.Serialization;
 
 namespace BeldeRel.Vervanger
 {
-    /// <summary>Een verzoek aan de vervanger: host, pad, vraag en eventueel een inhoud.</summary>
     public class Verzoek
     {
         public string Methode = "GET";
@@ -29,13 +28,12 @@ namespace BeldeRel.Vervanger
         public NameValueCollection Koppen = new NameValueCollection();
     }
 
-    /// <summary>Een antwoord: statuscode, soort en tekst.</summary>
     public class Uitkomst
     {
         public int Code = 200;
         public string Soort = "application/json; charset=utf-8";
         public string Tekst = "";
-        /// <summary>Als dit 0 of meer is: zoveel nul-bytes in plaats van Tekst (voor de snelheidstest).</summary>
+        /// <summary>If 0 or more: that many zero bytes instead of Tekst (for the speed test).</summary>
         public long Nullen = -1;
         public NameValueCollection Koppen = new NameValueCollection();
 
@@ -44,15 +42,14 @@ namespace BeldeRel.Vervanger
         public static Uitkomst NietGevonden() { return new Uitkomst { Code = 404, Soort = "text/plain", Tekst = "niet gevonden" }; }
     }
 
-    /// <summary>Een nagespeelde dienst. Nieuwe diensten erven hiervan en worden vanzelf gevonden.</summary>
+    /// <summary>A played service. New services inherit from it and are found by themselves.</summary>
     public abstract class Dienst
     {
-        /// <summary>De hostnamen die deze dienst speelt.</summary>
         public abstract string[] Hosts { get; }
-        /// <summary>Het antwoord, of null als deze dienst het pad niet kent.</summary>
+        /// <summary>The answer, or null if this service doesn't know the path.</summary>
         public abstract Uitkomst Beantwoord(Verzoek v);
 
-        /// <summary>De regels van een gegevensbestand uit Data/ (lege regels en regels met # overgeslagen).</summary>
+        /// <summary>The lines of a data file in Data/ (empty lines and lines starting with # skipped).</summary>
         protected static List<string[]> Gegevens(string bestand)
         {
             var l = new List<string[]>();
@@ -81,7 +78,6 @@ namespace BeldeRel.Vervanger
             t2.Start();
         }
 
-        /// <summary>Een vrije poort op 127.0.0.1.</summary>
         public static int VrijePoort()
         {
             var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);

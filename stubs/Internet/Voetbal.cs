@@ -1,8 +1,8 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt TheSportsDB (www.thesportsdb.com, /api/v1/json/3/...) voor de eredivisie: de stand
-// (lookuptable.php), de laatste en de volgende wedstrijden (eventspastleague.php, eventsnextleague.php)
-// en de wedstrijden van een dag (eventsday.php). Alles komt uit Data/voetbal.txt, een klein seizoen met
-// data ten opzichte van vandaag; de stand wordt uit de gespeelde wedstrijden uitgerekend.
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays TheSportsDB (www.thesportsdb.com, /api/v1/json/3/...) for the Eredivisie: the table
+// (lookuptable.php), the last and the next matches (eventspastleague.php, eventsnextleague.php)
+// and a day's matches (eventsday.php). Everything comes from Data/voetbal.txt, a small season with
+// dates relative to today; the table is worked out from the matches played.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,7 +30,7 @@ namespace BeldeRel.Vervanger
                 case "eventspastleague.php":
                     {
                         List<Wedstrijd> l = alle.FindAll(w => w.Tijd < nu);
-                        l.Reverse();                                 // nieuwste eerst, de laatste 15
+                        l.Reverse();                                 // newest first, the last 15
                         return Gebeurtenissen(l.GetRange(0, Math.Min(15, l.Count)), nu);
                     }
                 case "eventsnextleague.php":
@@ -48,7 +48,7 @@ namespace BeldeRel.Vervanger
             return null;
         }
 
-        // Het seizoen uit het gegevensbestand, op volgorde van tijd.
+        // The season from the data file, in order of time.
         private static List<Wedstrijd> Seizoen()
         {
             DateTime vandaag = DateTime.Today;
@@ -65,7 +65,7 @@ namespace BeldeRel.Vervanger
             return l;
         }
 
-        // Zoals TheSportsDB: datum en tijd in UTC, de uitslag alleen als de wedstrijd gespeeld is.
+        // Like TheSportsDB: date and time in UTC, the score only once the match has been played.
         private static Uitkomst Gebeurtenissen(List<Wedstrijd> lijst, DateTime nu)
         {
             var rij = new List<object>();
@@ -88,10 +88,10 @@ namespace BeldeRel.Vervanger
             return Uitkomst.Json(new Dictionary<string, object> { { "events", rij.Count == 0 ? null : rij } });
         }
 
-        // De stand: 3 punten voor winst, 1 voor gelijk; dan doelsaldo, dan doelpunten voor.
+        // The table: 3 points for a win, 1 for a draw; then goal difference, then goals for.
         private static List<object> Stand(List<Wedstrijd> gespeeld)
         {
-            var ploegen = new Dictionary<string, int[]>();       // gespeeld, winst, gelijk, verlies, voor, tegen
+            var ploegen = new Dictionary<string, int[]>();       // played, won, drawn, lost, for, against
             foreach (Wedstrijd w in Seizoen())
                 foreach (string p in new[] { w.Thuis, w.Uit }) if (!ploegen.ContainsKey(p)) ploegen[p] = new int[6];
             foreach (Wedstrijd w in gespeeld)

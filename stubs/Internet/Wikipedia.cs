@@ -1,8 +1,8 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt Wikipedia (nl.wikipedia.org en en.wikipedia.org) voor Kennis: de samenvatting
-// /api/rest_v1/page/summary/<titel> en de platte tekst van een artikel via
-// /w/api.php?action=query&prop=extracts&titles=<titel> (formatversion=2). De artikelen staan in Data/Wikipedia.txt;
-// een titel wordt opgezocht op de titel of een andere naam, zonder op hoofdletters te letten.
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays Wikipedia (nl.wikipedia.org and en.wikipedia.org) for Kennis: the summary
+// /api/rest_v1/page/summary/<title> and the plain text of an article via
+// /w/api.php?action=query&prop=extracts&titles=<title> (formatversion=2). The articles are in Data/Wikipedia.txt;
+// a title is looked up by the title or another name, ignoring case.
 using System;
 using System.Collections.Generic;
 
@@ -38,7 +38,7 @@ namespace BeldeRel.Vervanger
             return null;
         }
 
-        /// <summary>De regel van een artikel: taal|soort|titel|andere namen|omschrijving|inleiding|vervolg.</summary>
+        /// <summary>An article's line: language|type|title|other names|description|introduction|rest.</summary>
         private static string[] Zoek(string taal, string titel)
         {
             string t = titel.Replace('_', ' ').Trim();

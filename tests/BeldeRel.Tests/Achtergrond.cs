@@ -4,12 +4,12 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    /// <summary>Vangt wat Maatje op de achtergrond zegt (Hulpjes.InAchtergrond), voor de internettests.</summary>
+    /// <summary>Catches what Maatje says in the background (Hulpjes.InAchtergrond), for the internet tests.</summary>
     internal static class Achtergrond
     {
         /// <summary>
-        /// Begrijpt de zin, doet het antwoord en wacht op wat er daarna op de achtergrond gezegd wordt
-        /// (met welke: op het eerste bericht dat daaraan voldoet; de speler kan tussendoor zijn fout melden).
+        /// Understands the sentence, does the answer and waits for what is said next in the background
+        /// (with welke: for the first message that matches it; the player may report its error in between).
         /// </summary>
         public static string Melding(string zin, Func<string, bool> welke = null)
         {

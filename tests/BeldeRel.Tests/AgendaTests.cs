@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // De agenda's achter P17-P26: de eigen agenda (zonder Outlook, zoals hier) en Google Agenda via de vervanger.
+    // The calendars behind P17-P26: Maatje's own calendar (without Outlook, as here) and Google Calendar via the stand-in.
     public class AgendaTests : IDisposable
     {
         private readonly List<string[]> oudeAgenda = Hulpjes.LeesLijst("agenda.txt");
@@ -31,7 +31,7 @@ namespace BeldeRel.Tests
             Hulpjes.ZetInstelling("googleclientid", oudeClient);
         }
 
-        // Wat Maatje zegt, en na "ja" wat hij doet.
+        // What Maatje says, and after "yes" what he does.
         private static string Doe(string zin, string voorstel = null)
         {
             Antwoord a = Functies.Begrijp(zin);
@@ -66,7 +66,7 @@ namespace BeldeRel.Tests
             Assert.Equal("Je hebt de komende 90 dagen geen afspraken.", Doe("wat is mijn volgende afspraak"));
             Assert.Equal("Ik lees je afspraken uit: je eigen agenda in Maatje. Nieuwe afspraken zet ik in je eigen agenda in Maatje. Google Agenda koppelen? Zeg koppel google agenda.",
                 Doe("welke agenda's gebruik je"));
-            // Google noemen zonder koppeling: Maatje zegt het en zet niets.
+            // Naming Google while it isn't linked: Maatje says so and adds nothing.
             Assert.Equal("Google Agenda is nog niet gekoppeld. Zeg eerst koppel google agenda.", Functies.Begrijp("zet in mijn google agenda: kapper vrijdag om 15 uur").Tekst);
         }
 
@@ -85,7 +85,7 @@ namespace BeldeRel.Tests
 
             Assert.StartsWith("Ik open Google in je browser.", Doe("koppel google agenda"));
             Assert.StartsWith("https://accounts.google.com/o/oauth2/v2/auth?", adres);
-            // De browser: Google's pagina (hier de vervanger) stuurt door naar Maatje op 127.0.0.1.
+            // The browser: Google's page (here the stand-in) redirects to Maatje on 127.0.0.1.
             using (var web = new WebClient())
             {
                 string pagina = web.DownloadString(internet + "/accounts.google.com" + new Uri(adres).PathAndQuery);
@@ -110,7 +110,7 @@ namespace BeldeRel.Tests
             Assert.Single(l);
             Assert.Equal(vrijdag.AddHours(16), l[0].Start);
 
-            // Google onbereikbaar: de eigen agenda wordt gelezen, Google's fout komt erachter.
+            // Google unreachable: Maatje's own calendar is read, with Google's error after it.
             TestHulp.GeenInternet();
             Assert.Equal("Je hebt vrijdag geen afspraken.\r\nLet op: Ik kon Google Agenda niet lezen.", Doe("wat staat er vrijdag in mijn agenda").Replace(DagNaam(vrijdag), "vrijdag"));
             TestHulp.Internet();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // De assistent (Z24-Z28) zonder taalmodel, met een kapot taalmodel, en --test-assistent.
+    // The assistant (Z24-Z28) without a language model, with a broken language model, and --test-assistent.
     public class AssistentTests : IDisposable
     {
         private readonly string map = Path.Combine(Path.GetTempPath(), "assistenttest-" + Guid.NewGuid().ToString("N"));
@@ -56,8 +56,8 @@ namespace BeldeRel.Tests
             Assert.Equal(1, Assistent.Test(new[] { "--test-assistent", uit, Path.Combine(map, "missing.gguf"), "hallo", "x" }));
             Assert.StartsWith("FOUT: System.IO.FileNotFoundException", File.ReadAllText(uit));
 
-            // Een bestand dat geen GGUF is. (Naast BeldeRel.exe weigert LLamaSharp het; naast de tests
-            // ontbreken de eigen bibliotheken van LLamaSharp, dan is het die fout.)
+            // A file that is no GGUF. (Next to BeldeRel.exe LLamaSharp refuses it; next to the tests
+            // LLamaSharp's own native libraries are missing, and the error is that.)
             string kapot = Path.Combine(map, "kapot.gguf");
             File.WriteAllBytes(kapot, new byte[4096]);
             Assert.Equal(1, Assistent.Test(new[] { "--test-assistent", uit, kapot, "hallo" }));

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Taken van Beheer, Browsers en Maatje zelf, door Functies.Begrijp zoals het venster het doet.
+    // Jobs of Beheer, Browsers and Maatje itself, through Functies.Begrijp as the window does it.
     public class BeheerEnMaatjeTests
     {
         private static string Ja(string zin)
@@ -24,7 +24,7 @@ namespace BeldeRel.Tests
             Hulpjes.Melder = t => { gemeld = t; klaar.Set(); };
             try
             {
-                // Zonder cmd.exe (zoals hier) lukt het starten niet.
+                // Without cmd.exe (as here) the start fails.
                 Assert.EndsWith("Windows vraagt zo om toestemming. Kies dan Ja.", Ja("naam van de computer veranderen in Keuken"));
                 Assert.True(klaar.WaitOne(10000));
                 Assert.Equal("Het lukte niet om dit te starten.", gemeld);
@@ -53,7 +53,7 @@ namespace BeldeRel.Tests
             string exe = Path.Combine(Path.GetDirectoryName(TestHulp.Waar("firefox")), "firefox");
             const string sleutel = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe";
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(sleutel)) k.SetValue("", exe);
-            // De browserlijst wordt eenmaal per run gemaakt: opnieuw laten zoeken.
+            // The browser list is made once per run: make it search again.
             var lijst = typeof(BrowserFuncties).GetField("browsers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             lijst.SetValue(null, null);
             try
@@ -68,7 +68,7 @@ namespace BeldeRel.Tests
         [Fact]
         public void MaatjeStartMetWindowsAanEnUit()
         {
-            // Begin zonder eerdere vermelding en zet een vermelding die er was daarna terug.
+            // Start without an earlier entry, and afterwards put back an entry that was there.
             const string run = @"Software\Microsoft\Windows\CurrentVersion\Run";
             object oud;
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(run)) oud = k.GetValue("Maatje");

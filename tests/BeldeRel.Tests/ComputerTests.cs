@@ -5,8 +5,8 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // De groep Computer (C01-C19, C21-C26): de zinnen uit de vertaaltabellen, met de waarden van deze computer.
-    // Afsluiten, vergrendelen en slaapstand worden hier nooit uitgevoerd: alleen de vraag wordt bekeken.
+    // The Computer group (C01-C19, C21-C26): the sentences from the translation tables, with this computer's values.
+    // Shutting down, locking and sleep are never carried out here: only the question is checked.
     public class ComputerTests : IDisposable
     {
         private readonly string makkelijk = Hulpjes.Instelling("makkelijk", null), taal = Hulpjes.Instelling("taal", null);
@@ -26,7 +26,7 @@ namespace BeldeRel.Tests
         [Fact]
         public void VragenOverDeComputerGevenDeTabelzinnenMetDeWaardenVanDezeComputer()
         {
-            // Mono kent geen batterijstatus: dan is er geen batterij.
+            // Mono knows no battery status: then there is no battery.
             Assert.Equal("Deze computer heeft geen batterij. Hij werkt gewoon op stroom uit het stopcontact.", TestHulp.Zeg("batterij"));
             Assert.Matches(@"^Op schijf \S+ is nog \d+ gigabyte vrij, van de \d+ gigabyte\. Dat is (?:genoeg\.|weinig\. Typ schijf opruimen of prullenbak leegmaken, dan komt er ruimte bij\.)$",
                 TestHulp.Zeg("hoeveel ruimte heb ik nog"));
@@ -35,7 +35,7 @@ namespace BeldeRel.Tests
             string druk = TestHulp.Zeg("de computer is traag");
             Assert.Matches(@"^Het werkgeheugen is voor \d+ procent in gebruik\. Dat is (?:prima|best druk|erg vol)\..* Het programma dat het meeste gebruikt is: .+, met \d+ megabyte\.$", druk);
             Assert.StartsWith("Het werkgeheugen is voor ", TestHulp.Zeg("hoe druk is de computer"));
-            // De buren houden hun zinnen: Systeem (C28), Zoeken (C20) en Beheer.
+            // The neighbours keep their sentences: Systeem (C28), Zoeken (C20) and Beheer.
             Assert.DoesNotMatch("^Je computer heet", TestHulp.Zeg("hoe heet mijn computer") ?? "");
             Assert.True(string.IsNullOrEmpty(TestHulp.Zeg("zoek de nieuwste download")));
             Assert.StartsWith("Ik maak de wachtrij van de printer leeg", TestHulp.Zeg("printer zit vast"));
@@ -52,7 +52,7 @@ namespace BeldeRel.Tests
             Assert.Matches(@"^Your computer is called .+\. Memory: \d+ GB\.", Engels.Vertaal(TestHulp.Zeg("what computer do i have")));
             Assert.Equal("Ik zorg dat de computer na 30 minuten in slaapstand gaat.", TestHulp.Zeg("sleep 30 minutes"));
             Assert.Equal("I'll shut down the computer. Save your work first! It shuts down in 5 seconds.", Engels.Vertaal(TestHulp.Zeg("shut down")));
-            // "which printers do i have" wordt via het eerste Nederlandse voorbeeld van C26 begrepen.
+            // "which printers do i have" is understood through the first Dutch example of C26.
             Assert.Equal("I don't see any printers. I'm opening Printers and scanners, where you can add one.", Engels.Vertaal(TestHulp.Zeg("which printers do i have")));
         }
 
@@ -78,7 +78,7 @@ namespace BeldeRel.Tests
             Assert.Equal("Ik zorg dat de computer na 120 minuten in slaapstand gaat.", TestHulp.Zeg("slaapstand na 2 uur"));
             Assert.Equal("Ik zorg dat de computer nooit vanzelf in slaapstand gaat.", TestHulp.Zeg("slaapstand nooit"));
             Assert.StartsWith("Na hoeveel minuten moet de computer in slaapstand gaan?", TestHulp.Zeg("slaapstand"));
-            // Zonder Windows kan Maatje de computer niet laten slapen, en vraagt dus ook niets.
+            // Without Windows Maatje can't put the computer to sleep, so it doesn't ask either.
             Assert.Equal("Deze computer kan niet zo in slaapstand. Druk op de aan/uit-knop, of zeg computer vergrendelen.", TestHulp.Zeg("slaapstand nu"));
 
             a = Functies.Begrijp("vergrendelen");
@@ -100,7 +100,7 @@ namespace BeldeRel.Tests
         [Fact]
         public void PrullenbakBekijkenEnLeegmaken()
         {
-            // Mono zegt niet hoeveel erin zit: dan zonder aantal.
+            // Mono doesn't say how much is in it: then without a count.
             Assert.Equal("Dit is de prullenbak. Typ prullenbak leegmaken om alles echt weg te gooien.", TestHulp.Zeg("prullenbak"));
             foreach (string zin in new[] { "prullenbak leegmaken", "maak de prullenbak leeg" })
             {
@@ -129,11 +129,11 @@ namespace BeldeRel.Tests
                 Assert.Equal("Je laatste download is " + naam + ".pdf, van vandaag om " + File.GetLastWriteTime(download).ToString("HH:mm") + ". Ik open de verkenner bij dit bestand.",
                     TestHulp.Zeg("laatste download"));
 
-                // Printen: gevonden, maar Mono kent geen printopdracht voor dit soort bestand.
+                // Printing: found, but Mono knows no print command for this kind of file.
                 Assert.Equal("Dit soort bestand kan ik niet zelf printen. Open het bestand, en druk dan op Ctrl en P.", TestHulp.Zeg("print " + naam + ".pdf"));
                 Assert.Equal("Ik kan het bestand bestaat-niet-" + naam + ".docx niet vinden. Zeg de hele plek, bijvoorbeeld: print documenten\\brief.docx.",
                     TestHulp.Zeg("print bestaat-niet-" + naam + ".docx"));
-                // Twee bestanden met dezelfde naam: zeg de hele plek.
+                // Two files with the same name: say the whole path.
                 nieuwBureaublad = !Directory.Exists(bureaublad);
                 Directory.CreateDirectory(bureaublad);
                 tweede = Path.Combine(bureaublad, naam + ".pdf");
@@ -156,7 +156,7 @@ namespace BeldeRel.Tests
             Assert.Equal("Ik zie geen printers. Ik open Printers en scanners, daar kun je er een toevoegen.", a.Tekst);
             Assert.NotNull(a.Doe);
             Assert.Equal("Ik zie geen printers. Ik open Printers en scanners, daar kun je er een toevoegen.", TestHulp.Zeg("kies standaardprinter"));
-            // Zonder lijst is een los nummer geen keuze van een printer.
+            // Without a list a bare number is no choice of printer.
             Assert.DoesNotContain("standaardprinter", TestHulp.Zeg("2") ?? "");
         }
     }

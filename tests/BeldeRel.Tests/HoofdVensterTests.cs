@@ -5,12 +5,12 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Het gesprek in het hoofdvenster, zoals een gebruiker het voert: typen, Enter, Ja en Nee.
+    // The conversation in the main window, as a user has it: typing, Enter, Ja and Nee.
     public class HoofdVensterTests
     {
         private static HoofdVenster Open()
         {
-            // Zonder nieuwe versie komt er bij het tonen geen venster "Wat is er nieuw" tussen.
+            // Without a new version no "Wat is er nieuw" window comes in between when it is shown.
             Hulpjes.ZetInstelling("versie", typeof(HoofdVenster).Assembly.GetName().Version.ToString());
             var v = new HoofdVenster();
             v.Show();
@@ -51,7 +51,7 @@ namespace BeldeRel.Tests
                     Typ(v, "   ");
                     Assert.Equal("Maatje: Je hebt nog niets getypt. Typ bijvoorbeeld: geluid harder.", LaatsteRegel(v));
 
-                    // Alles wat Maatje zegt gaat door de vertaling.
+                    // Everything Maatje says goes through the translation.
                     Hulpjes.ZetInstelling("taal", "en");
                     Typ(v, "");
                     Assert.Equal("Maatje: You haven't typed anything yet. For example, type: volume up.", LaatsteRegel(v));
@@ -77,12 +77,12 @@ namespace BeldeRel.Tests
                 Typ(v, "mijn opdrachten");
                 Assert.Contains("test", LaatsteRegel(v));
 
-                // Nee met de knop: er gebeurt niets.
+                // No with the button: nothing happens.
                 Typ(v, "verwijder opdracht test");
                 nee.PerformClick();
                 Assert.Equal("Maatje: Oké, ik doe niets.", LaatsteRegel(v));
 
-                // Iets anders dan ja of nee laat de vraag vallen; ja daarna doet hem niet meer.
+                // Anything other than yes or no drops the question; a yes after that no longer does it.
                 Typ(v, "verwijder opdracht test");
                 Typ(v, "hoe laat is het");
                 Assert.False(ja.Enabled);
@@ -126,11 +126,11 @@ namespace BeldeRel.Tests
                     Assert.Contains("Wat je typt zie je niet op het scherm", LaatsteRegel(v));
                     Assert.True(invoer.UseSystemPasswordChar);
 
-                    // Een leeg vak laat het wachtwoord nog open.
+                    // An empty box leaves the password still to be typed.
                     Typ(v, "");
                     Assert.True(invoer.UseSystemPasswordChar);
 
-                    // "stop" als wachtwoord: de mail stopt, zonder de server te proberen.
+                    // "stop" as the password: the mail stops, without trying the server.
                     Typ(v, "stop");
                     Assert.Equal("Maatje: Oké, ik koppel je mail niet.", LaatsteRegel(v));
                     Assert.DoesNotContain("Jij: stop", Gesprek(v));
@@ -149,7 +149,7 @@ namespace BeldeRel.Tests
                 using (var v = Open())
                 {
                     Typ(v, "maak opdracht test: geluid op 40");
-                    // Makkelijke taal pas na de vraag: in makkelijke taal mag ik geen opdrachten maken.
+                    // Easy language only after the question: in easy language I may not make commands.
                     Hulpjes.ZetInstelling("makkelijk", "aan");
                     string vertaald = MakkelijkeTaal.Maak("Typ help.");
                     Assert.NotEqual("Typ help.", vertaald);

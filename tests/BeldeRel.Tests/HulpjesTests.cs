@@ -3,7 +3,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // De regels van Hulpjes waar de functies op rusten: normaliseren, tikfouten, instellingen en lijsten.
+    // The rules of Hulpjes the functions rest on: normalising, typos, settings and lists.
     public class HulpjesTests
     {
         [Fact]

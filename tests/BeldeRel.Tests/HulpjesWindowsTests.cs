@@ -4,8 +4,8 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // De Windows-hulpjes die hier echt draaien: het register (Mono bewaart het in een bestand),
-    // ongedaan maken daarvan, het logboek en de keuzelijst van geluidsapparaten.
+    // The Windows helpers that really run here: the registry (Mono keeps it in a file),
+    // undoing changes to it, the log and the list of sound devices to choose from.
     public class HulpjesWindowsTests
     {
         [Fact]
@@ -28,7 +28,7 @@ namespace BeldeRel.Tests
                 Assert.Equal(5, Hulpjes.LeesDword(sleutel, "Getal", 0));
                 using (RegistryKey k = Registry.CurrentUser.OpenSubKey(sleutel))
                     Assert.Equal("oud", k.GetValue("Naam"));
-                // De stappen van de eerste beurt zijn vergeten: er is niets meer terug te zetten.
+                // The steps of the first turn are forgotten: there is nothing left to put back.
                 Assert.Null(Hulpjes.LaatsteVerandering());
             }
             finally { Registry.CurrentUser.DeleteSubKeyTree(@"Software\BeldeRel", false); }

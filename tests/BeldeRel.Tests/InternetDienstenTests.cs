@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Pollen (I29), podcasts (G27) en het Sinterklaasjournaal (G23) met de internetvervanger, en zonder internet.
+    // Pollen (I29), podcasts (G27) and the Sinterklaasjournaal (G23) with the internet stand-in, and without internet.
     public class InternetDienstenTests
     {
         [Fact]
@@ -34,7 +34,7 @@ namespace BeldeRel.Tests
             string lijst = Achtergrond.Melding("zoek podcasts over voetbal");
             Assert.StartsWith("Podcasts over voetbal:\r\n1. NOS Voetbalpodcast, van NOS.\r\n2. De Kleedkamer, van BNNVARA.", lijst);
             Hulpjes.LaatsteAntwoord = lijst;
-            // Radio.Speel krijgt de aflevering; hier is te zien welke: de nieuwste, met duur en titel
+            // Radio.Speel gets the episode; here you see which: the newest, with duration and title
             try
             {
                 string speel = Achtergrond.Melding("speel nummer 1", t => t.StartsWith("Ik speel"));
@@ -43,7 +43,7 @@ namespace BeldeRel.Tests
                 Assert.Equal("NOS Voetbalpodcast: Oranje naar het WK", Radio.Huidig.Naam);
                 Assert.Contains(", 46 minuten: De strijd om de titel.", Functies.Begrijp("vorige aflevering").Doe());
             }
-            // Radio uit: dan meldt de speler ook later geen fout meer in een andere test.
+            // Radio off: so the player doesn't report an error later in another test either.
             finally { Functies.Begrijp("radio uit").Doe(); }
         }
 
@@ -58,7 +58,7 @@ namespace BeldeRel.Tests
                 Assert.Contains("Sinterklaasjournaal", nieuws.Substring(nieuws.IndexOf("\r\n") + 2));
             else Assert.StartsWith("Op ", nieuws);
 
-            // De uitzendingen van de komende 15 dagen: alleen als het seizoen erin valt, en dan op NPO 3
+            // The broadcasts of the coming 15 days: only if the season falls in them, and then on NPO 3
             bool seizoen = false;
             for (int d = 0; d < 15; d++) seizoen |= Sinterklaas.InSeizoen(vandaag.AddDays(d));
             var journaals = Gids.ZoekPrecies("Het Sinterklaasjournaal", 15);
@@ -72,7 +72,7 @@ namespace BeldeRel.Tests
         public void ZonderInternetDeEigenAntwoorden()
         {
             TestHulp.GeenInternet();
-            // De gids onthoudt wat hij kort geleden ophaalde (en zegt dat dan ook zonder internet): vergeten
+            // The guide remembers what it fetched a short while ago (and says it even without internet): forget it
             var f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
             var opgehaald = (System.Collections.IDictionary)typeof(Gids).GetField("opgehaald", f).GetValue(null);
             lock (typeof(Gids).GetField("slot", f).GetValue(null)) { opgehaald.Clear(); typeof(Gids).GetField("tvZenders", f).SetValue(null, null); }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    /// <summary>Een test die alleen draait als de mailservers van tests/mail/opzetten.sh draaien.</summary>
+    /// <summary>A test that runs only when the mail servers of tests/mail/opzetten.sh are running.</summary>
     public sealed class MailServerFactAttribute : FactAttribute
     {
         public MailServerFactAttribute()
@@ -18,8 +18,8 @@ namespace BeldeRel.Tests
         }
     }
 
-    // E-mail (E01-E11) tegen echte servers op deze computer: dovecot (IMAPS 993) en aiosmtpd (SMTP 587, STARTTLS),
-    // opgezet door tests/mail/opzetten.sh. Alles gaat door Functies.Begrijp, zoals het venster het doet.
+    // E-mail (E01-E11) against real servers on this computer: dovecot (IMAPS 993) and aiosmtpd (SMTP 587, STARTTLS),
+    // set up by tests/mail/opzetten.sh. Everything goes through Functies.Begrijp, as the window does it.
     public class MailTests : IDisposable
     {
         private const string Adres = "piet@maatje.test", Wachtwoord = "Geheim-123";
@@ -34,7 +34,7 @@ namespace BeldeRel.Tests
             Hulpjes.ZetInstelling("mailaccounts", "");
             Hulpjes.Melder = t => { melding = t; gemeld.Release(); };
             Begrijp("stop");
-            // Gelezen mail van een vorige test weer ongelezen maken: in een Maildir is dat de S achter ":2,".
+            // Make mail read by an earlier test unread again: in a Maildir that is the S after ":2,".
             foreach (string f in Directory.GetFiles(Path.Combine(Map, "post/piet/Maildir/cur")))
                 if (File.ReadAllText(f).Contains("Message-ID: <verjaardag-1") || File.ReadAllText(f).Contains("Message-ID: <muenchen-1"))
                 {
@@ -54,7 +54,7 @@ namespace BeldeRel.Tests
 
         private static Antwoord Begrijp(string zin) { return Functies.Begrijp(zin); }
 
-        // Doet het antwoord (na "ja") en geeft wat Maatje daarna uit de achtergrond zegt.
+        // Does the answer (after "yes") and returns what Maatje then says from the background.
         private string Achtergrond(string zin)
         {
             Antwoord a = Begrijp(zin);
@@ -75,12 +75,12 @@ namespace BeldeRel.Tests
         [MailServerFact]
         public void KoppelenMetFoutenEnLezenZoekenEnBijlageOpslaan()
         {
-            // Onbekende server: Mail vraagt de server zelf; "stop" stopt.
+            // Unknown server: Mail asks for the server itself; "stop" stops.
             Begrijp("koppel mijn mail");
             Begrijp("jan@nergens.test");
             Assert.StartsWith("Ik kan de mailserver imap.nergens.test niet vinden. Wat is de server voor inkomende mail (IMAP)", Achtergrond("Wat-dan-ook"));
             Assert.Equal("Oké, ik stop ermee.", Begrijp("stop").Tekst);
-            // Verkeerd wachtwoord: niet gekoppeld.
+            // Wrong password: not linked.
             Begrijp("koppel mijn mail");
             Assert.True(Begrijp(Adres).Geheim);
             Assert.StartsWith("Het koppelen is mislukt.", Achtergrond("verkeerd"));
@@ -105,7 +105,7 @@ namespace BeldeRel.Tests
             Assert.Contains("1. Nieuw. Van Jürgen Müller", Achtergrond("zoek mail over käsekuchen"));
             Assert.Contains("Uw factuur", Achtergrond("zoek mail over factuur"));
 
-            // Nummer 4 uit de lijst heeft een bijlage: Maatje vraagt waar hij hem opslaat.
+            // Number 4 in the list has an attachment: Maatje asks where to save it.
             Achtergrond("lees mijn mail");
             string factuur = Achtergrond("lees nummer 4");
             Assert.Contains("Er zit een bijlage bij: factuur.pdf", factuur);

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Spraak: WAV-bestanden lezen, het ruisfilter, de foutweg van --test-uitschrijven en Z17-Z19.
+    // Speech: reading WAV files, the noise filter, the error path of --test-uitschrijven and Z17-Z19.
     public class SpraakTests : IDisposable
     {
         private readonly string map = Path.Combine(Path.GetTempPath(), "spraaktest-" + Guid.NewGuid().ToString("N"));
@@ -21,7 +21,7 @@ namespace BeldeRel.Tests
             try { Directory.Delete(map, true); } catch { }
         }
 
-        // Een WAV-bestand: soort 1 = PCM 16 bit, 3 = float 32 bit; extra = een onbekend stuk (oneven lang) voor de data.
+        // A WAV file: kind 1 = PCM 16 bit, 3 = float 32 bit; extra = an unknown chunk (of odd length) before the data.
         private string Wav(string naam, int soort, int kanalen, int snelheid, int frames, Func<int, int, float> monster, bool extra = false)
         {
             int bits = soort == 1 ? 16 : 32;
@@ -49,12 +49,12 @@ namespace BeldeRel.Tests
             Assert.Equal(1600, mono.Length);
             Assert.InRange(mono[800], 0.49f, 0.51f);
 
-            // Stereo 44,1 kHz: de kanalen worden gemiddeld en 4410 frames worden 1600 monsters.
+            // Stereo 44.1 kHz: the channels are averaged and 4410 frames become 1600 samples.
             float[] stereo = WavLezer.Lees16kMono(Wav("stereo.wav", 1, 2, 44100, 4410, (i, k) => k == 0 ? 0.5f : 0.25f));
             Assert.InRange(stereo.Length, 1599, 1601);
             Assert.InRange(stereo[1000], 0.37f, 0.38f);
 
-            // Float 32 bit met een onbekend stuk van oneven lengte voor de data.
+            // Float 32 bit with an unknown chunk of odd length before the data.
             float[] f = WavLezer.Lees16kMono(Wav("float.wav", 3, 1, 16000, 320, (i, k) => i % 2 == 0 ? -0.25f : 0.75f, true));
             Assert.Equal(320, f.Length);
             Assert.Equal(-0.25f, f[0]);
@@ -112,7 +112,7 @@ namespace BeldeRel.Tests
             Assert.StartsWith("Ik download large-v3-turbo voor spraakherkenning. Dat is 1,5 GB.", TestHulp.Zeg("groot spraakmodel downloaden"));
             Assert.Equal("Ik ben niets aan het downloaden.", TestHulp.Zeg("stop met downloaden"));
 
-            // Met het bestand op zijn plek is het model in gebruik en wordt er niets gedownload.
+            // With the file in its place the model is in use and nothing is downloaded.
             string pad = Path.Combine(Hulpjes.MaatjeMap(), "spraakmodellen", "ggml-large-v3-turbo-q5_0.bin");
             Directory.CreateDirectory(Path.GetDirectoryName(pad));
             File.WriteAllBytes(pad, new byte[16]);

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-// Instellingen, MAATJE_INTERNET en de functielijst zijn gedeeld: de tests draaien na elkaar.
+// Settings, MAATJE_INTERNET and the function list are shared: the tests run one after another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace System.Runtime.CompilerServices
@@ -14,14 +14,13 @@ namespace System.Runtime.CompilerServices
 
 namespace BeldeRel.Tests
 {
-    /// <summary>Gedeelde hulp voor de tests: de internetvervanger en Maatje's antwoord op een zin.</summary>
     internal static class TestHulp
     {
         private static Vervanger.Server server;
 
         /// <summary>
-        /// Elke testrun krijgt een eigen, lege map voor Maatje's instellingen en lijsten (MaatjeMap).
-        /// Zijn eigen HOME krijgt hij van BeldeRel.Tests.csproj; hier wordt die map gemaakt.
+        /// Each test run gets its own empty folder for Maatje's settings and lists (MaatjeMap).
+        /// Its own HOME comes from BeldeRel.Tests.csproj; that folder is created here.
         /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void EigenInstellingenMap()
@@ -32,7 +31,7 @@ namespace BeldeRel.Tests
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
         }
 
-        /// <summary>Start (eenmalig) de internetvervanger en wijst Maatje erheen met MAATJE_INTERNET.</summary>
+        /// <summary>Starts the internet stand-in (once) and points Maatje at it with MAATJE_INTERNET.</summary>
         public static string Internet()
         {
             if (server == null) server = new Vervanger.Server(Vervanger.Server.VrijePoort());
@@ -40,7 +39,7 @@ namespace BeldeRel.Tests
             return server.Adres;
         }
 
-        /// <summary>Zonder internet: MAATJE_INTERNET wijst naar een poort waar niets luistert.</summary>
+        /// <summary>No internet: MAATJE_INTERNET points at a port where nothing listens.</summary>
         public static void GeenInternet()
         {
             Environment.SetEnvironmentVariable("MAATJE_INTERNET", "http://127.0.0.1:" + Vervanger.Server.VrijePoort());
@@ -49,8 +48,8 @@ namespace BeldeRel.Tests
         private static string opnameMap;
 
         /// <summary>
-        /// Zet voor elk programma- of adresnaam een opnemer vooraan op PATH: Maatje's shell-start van die naam
-        /// schrijft dan "naam argumenten" in een logboek in plaats van een Windows-programma te openen.
+        /// Puts a recorder first on PATH for each program or address name: Maatje's shell start of that name
+        /// then writes "name arguments" to a log instead of opening a Windows program.
         /// </summary>
         public static void NeemStartsOp(params string[] namen)
         {
@@ -70,10 +69,10 @@ namespace BeldeRel.Tests
             File.Delete(Path.Combine(opnameMap, "starts.txt"));
         }
 
-        /// <summary>Het pad van de opnemer voor deze naam (na NeemStartsOp).</summary>
+        /// <summary>The path of the recorder for this name (after NeemStartsOp).</summary>
         public static string Waar(string naam) { return Path.Combine(opnameMap, naam); }
 
-        /// <summary>Wat er sinds NeemStartsOp gestart is, een regel per start (even gewacht op de opnemer).</summary>
+        /// <summary>What was started since NeemStartsOp, one line per start (after a short wait for the recorder).</summary>
         public static string Starts()
         {
             string log = Path.Combine(opnameMap, "starts.txt");
@@ -82,7 +81,7 @@ namespace BeldeRel.Tests
             return File.Exists(log) ? File.ReadAllText(log) : "";
         }
 
-        /// <summary>Draait BeldeRel.exe met Mono (zoals een gebruiker het start) en geeft de afsluitcode.</summary>
+        /// <summary>Runs BeldeRel.exe with Mono (as a user starts it) and returns the exit code.</summary>
         public static int Draai(string omgeving, params string[] argumenten)
         {
             var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BeldeRel.exe") + "\" " +
@@ -91,7 +90,7 @@ namespace BeldeRel.Tests
             using (Process p = Process.Start(psi)) { p.WaitForExit(); return p.ExitCode; }
         }
 
-        /// <summary>Zet instellingen tijdelijk op een waarde (null = weg) en geeft ze daarna terug.</summary>
+        /// <summary>Sets settings to a value for a while (null = removed) and puts them back afterwards.</summary>
         public static void Met(string[] namen, string[] waarden, Action doe)
         {
             var oud = new string[namen.Length];
@@ -100,7 +99,7 @@ namespace BeldeRel.Tests
             finally { for (int i = 0; i < namen.Length; i++) Hulpjes.ZetInstelling(namen[i], oud[i]); }
         }
 
-        /// <summary>De tekst van Maatje's antwoord, zoals --test-begrijp hem schrijft.</summary>
+        /// <summary>The text of Maatje's answer, as --test-begrijp writes it.</summary>
         public static string Zeg(string zin)
         {
             Antwoord a = Functies.Begrijp(zin);

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Voetbal (I28) met de vervanger van TheSportsDB: de vijf vragen, een tikfout, podcasts en geen internet.
+    // Football (I28) with the TheSportsDB stand-in: the five questions, a typo, podcasts and no internet.
     public class VoetbalTests
     {
         [Fact]
@@ -16,7 +16,7 @@ namespace BeldeRel.Tests
             Assert.StartsWith("Feyenoord speelt ", TestHulp.Zeg("wanneer speelt Feyenoord"));
             Assert.Contains("PSV Eindhoven - FC Utrecht", TestHulp.Zeg("welke wedstrijden zijn er vandaag"));
             Assert.Contains("Ajax - Feyenoord", TestHulp.Zeg("voetbal dit weekend"));
-            // Een kleine tikfout in de club.
+            // A small typo in the club.
             Assert.StartsWith("De laatste wedstrijd van Feyenoord: ", TestHulp.Zeg("uitslag Fayenoord"));
         }
 

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Wereldklok (H23), atoomklok (H24), zomertijd (H25) en het gelijkzetten van de klok (A05).
+    // World clock (H23), atomic clock (H24), summer time (H25) and syncing the clock (A05).
     public class WereldklokTests : IDisposable
     {
         private readonly string makkelijk = Hulpjes.Instelling("makkelijk", null), taal = Hulpjes.Instelling("taal", null);
@@ -42,7 +42,7 @@ namespace BeldeRel.Tests
             Assert.Matches(@"^De wereldklok\. Hier is het nu \d\d:\d\d\.\r\nLonden: ", TestHulp.Zeg("wereldklok"));
             Assert.StartsWith("Die plaats ken ik niet.", TestHulp.Zeg("hoe laat is het in Xyzland"));
             Assert.StartsWith("Het is ", TestHulp.Zeg("hoe laat is het"));
-            // Engels: de Engelse naam van het land, ook als het niet het voorbeeld is.
+            // English: the English name of the country, also when it isn't the example.
             Hulpjes.ZetInstelling("taal", "en");
             Assert.Matches(@"^In Germany it's now \d{1,2}:\d\d [AP]M", TestHulp.Zeg("what time is it in Germany"));
             Assert.StartsWith("In New York it's now ", TestHulp.Zeg("what time is it in New York"));
@@ -53,7 +53,7 @@ namespace BeldeRel.Tests
         {
             using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
-                // Een kleine tijdserver die 90 seconden voor loopt.
+                // A small time server that runs 90 seconds fast.
                 var t = new Thread(() =>
                 {
                     try
@@ -78,7 +78,7 @@ namespace BeldeRel.Tests
                     TestHulp.Zeg("staat mijn klok goed"));
                 Assert.StartsWith("Het is nu precies ", TestHulp.Zeg("atoomklok"));
             }
-            // Geen tijdserver: dan de foutzin.
+            // No time server: then the error sentence.
             Environment.SetEnvironmentVariable("MAATJE_TIJDSERVER", "127.0.0.1:" + Vervanger.Server.VrijePoort());
             Assert.Equal("Het lukte niet om de tijd op internet op te vragen. Heb je internet?", TestHulp.Zeg("hoe laat is het precies"));
         }
@@ -106,7 +106,7 @@ namespace BeldeRel.Tests
             Antwoord a = Functies.Begrijp("klok gelijkzetten");
             Assert.Equal("Ik zet de klok gelijk met de tijd op internet.", a.Tekst);
             Assert.True(a.MoetVragen);
-            // Zonder Windows lukt het starten niet; die uitkomst komt later uit de achtergrond.
+            // Without Windows the start fails; that outcome comes later from the background.
             Assert.Equal("Ik ben de klok aan het gelijkzetten. Windows vraagt zo om toestemming. Kies dan Ja.", a.Doe());
         }
 

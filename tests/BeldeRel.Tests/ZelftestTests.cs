@@ -3,7 +3,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // De zelftests van het programma, gestart zoals een gebruiker of ontwikkelaar ze start: mono BeldeRel.exe --test-...
+    // The program's self-tests, started as a user or developer starts them: mono BeldeRel.exe --test-...
     public class ZelftestTests
     {
         private static string Uit() { return Path.GetTempFileName(); }
