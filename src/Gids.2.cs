@@ -26,11 +26,7 @@ namespace BeldeRel
             { "NPO Radio 5", "https://www.nporadio5.nl/api/broadcasts", @"\bradio\s?(?:5|vijf)\b" }
         };
 
-        // Wat al is opgehaald, met het moment van ophalen: zo haalt niet elke vraag de hele gids opnieuw.
         private static readonly object slot = new object();
-        private static readonly Dictionary<string, KeyValuePair<DateTime, List<Uitzending>>> opgehaald = new Dictionary<string, KeyValuePair<DateTime, List<Uitzending>>>();
-        private static List<string[]> tvZenders;
-        private static DateTime tvZendersGehaald = DateTime.MinValue;
         // De beschrijving per uitzending (Id), voor "meer over nummer 2"
         private static readonly Dictionary<string, string> beschrijving = new Dictionary<string, string>();
         // De titels die de gids kent (genormaliseerd), zodat "wanneer is boer zoekt vrouw" herkend wordt
@@ -370,25 +366,12 @@ namespace BeldeRel
             return lijst;
         }
 
-        /// <summary>Haalt een adres op en leest het, of geeft wat er minder dan "geldig" geleden al was opgehaald.</summary>
-        private static List<Uitzending> Gehaald(string url, TimeSpan geldig, Func<string, List<Uitzending>> lees)
-        {
-            KeyValuePair<DateTime, List<Uitzending>> w;
-            lock (slot)
-                if (opgehaald.TryGetValue(url, out w) && DateTime.Now - w.Key < geldig) return w.Value;
-            List<Uitzending> lijst = lees(Haal(url));
-            lock (slot) opgehaald[url] = new KeyValuePair<DateTime, List<Uitzending>>(DateTime.Now, lijst);
-            return lijst;
-        }
-
         /// <summary>De tv-zenders van NPO Start: guid, naam ("NPO 1").</summary>
         private static List<string[]> TvZenders()
         {
-            lock (slot) if (tvZenders != null && DateTime.Now - tvZendersGehaald < TimeSpan.FromDays(1)) return tvZenders;
             var l = new List<string[]>();
             foreach (object z in Rij(Json(Haal(NpoApi + "guide-channels")), null))
                 if (Tekst(z, "guid").Length > 0) l.Add(new[] { Tekst(z, "guid"), ZenderNaam(Tekst(z, "title")) });
-            lock (slot) { tvZenders = l; tvZendersGehaald = DateTime.Now; }
             return l;
         }
 
@@ -407,7 +390,7 @@ namespace BeldeRel
                 for (int d = nu.Hour < 6 ? -1 : 0; d < Math.Max(1, dagen); d++)
                 {
                     string url = NpoApi + "guide-channel?guid=" + Uri.EscapeDataString(guid) + "&date=" + DateTime.Today.AddDays(d).ToString("dd-MM-yyyy", Inv);
-                    List<Uitzending> dag = Gehaald(url, TimeSpan.FromHours(1), j => LeesTv(j, naam, guid));
+                    List<Uitzending> dag = LeesTv(Haal(url), naam, guid);
                     // Verder vooruit dan de gids gaat: stoppen
                     if (dag.Count == 0 && d > 0) break;
                     alles.AddRange(dag);
@@ -438,7 +421,7 @@ namespace BeldeRel
             for (int i = 0; i < RadioZenders.GetLength(0); i++)
             {
                 string naam = RadioZenders[i, 0], adres = RadioZenders[i, 1];
-                try { alles.AddRange(Gehaald(adres, TimeSpan.FromMinutes(10), j => LeesRadio(j, naam, adres))); }
+                try { alles.AddRange(LeesRadio(Haal(adres), naam, adres)); }
                 catch (Exception ex) { fout = ex; }
             }
             // Alleen als geen enkele zender te halen was, is er geen internet

@@ -72,10 +72,6 @@ namespace BeldeRel.Tests
         public void ZonderInternetDeEigenAntwoorden()
         {
             TestHulp.GeenInternet();
-            // De gids onthoudt wat hij kort geleden ophaalde (en zegt dat dan ook zonder internet): vergeten
-            var f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-            var opgehaald = (System.Collections.IDictionary)typeof(Gids).GetField("opgehaald", f).GetValue(null);
-            lock (typeof(Gids).GetField("slot", f).GetValue(null)) { opgehaald.Clear(); typeof(Gids).GetField("tvZenders", f).SetValue(null, null); }
             try
             {
                 Assert.Equal("Het lukte niet om de plaats op te zoeken. Is er internet?", Achtergrond.Melding("is er veel pollen in Utrecht"));
