@@ -413,7 +413,7 @@ namespace BeldeRel
             return volgorde.ConvertAll(k => k.Value);
         }
 
-        /// <summary>Wat de NPO-radiozenders vandaag (en morgen) uitzenden en nog niet voorbij is; met ookVoorbij ook wat al geweest is.</summary>
+        /// <summary>Wat de NPO-radiozenders vandaag (en morgen) uitzenden en nog niet voorbij is; met ookVoorbij ook wat al geweest is, ook gisteren.</summary>
         private static List<Uitzending> RadioGids(bool ookVoorbij)
         {
             var alles = new List<Uitzending>();
@@ -421,8 +421,10 @@ namespace BeldeRel
             for (int i = 0; i < RadioZenders.GetLength(0); i++)
             {
                 string naam = RadioZenders[i, 0], adres = RadioZenders[i, 1];
-                try { alles.AddRange(LeesRadio(Haal(adres), naam, adres)); }
-                catch (Exception ex) { fout = ex; }
+                // The list gives today and tomorrow; yesterday (for listening back) only when asked for by date
+                foreach (string url in ookVoorbij ? new[] { adres, adres + "?date=" + DateTime.Today.AddDays(-1).ToString("dd-MM-yyyy", Inv) } : new[] { adres })
+                    try { alles.AddRange(LeesRadio(Haal(url), naam, adres)); }
+                    catch (Exception ex) { fout = ex; }
             }
             // Alleen als geen enkele zender te halen was, is er geen internet
             if (alles.Count == 0 && fout != null) throw fout;
@@ -467,14 +469,14 @@ namespace BeldeRel
         /// <summary>
         /// Zoekt los (zie PastBij) op titel of zender in de gids van de komende dagen, op begintijd, ook wat nu loopt.
         /// radio: in de radiogids zoeken in plaats van de tv-gids (de radiogids gaat niet verder dan morgen);
-        /// dagen kleiner dan 0 geeft daar ook wat al voorbij is (om terug te luisteren).
+        /// dagen kleiner dan 0 geeft daar ook wat al voorbij is (om terug te luisteren), en dan alles wat er gevonden is.
         /// meer: waar als er meer dan tien gevonden zijn; dan komen alleen de eerste tien terug.
         /// Gooit een fout als de gids niet te halen is.
         /// </summary>
         public static List<Uitzending> Zoek(string wat, int dagen, bool radio, out bool meer)
         {
             List<Uitzending> lijst = (radio ? RadioGids(dagen < 0) : Tv(dagen)).FindAll(u => PastBij(u.Titel, wat) || PastBij(u.Zender, wat));
-            meer = lijst.Count > 10;
+            meer = lijst.Count > 10 && dagen >= 0;
             if (meer) lijst.RemoveRange(10, lijst.Count - 10);
             return lijst;
         }

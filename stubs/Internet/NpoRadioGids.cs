@@ -1,7 +1,8 @@
 // VERVANGER (stand-in), geen deel van Maatje zelf.
 // Speelt de uitzendlijsten van de NPO-radiozenders: www.nporadio1.nl/api/broadcasts en die van Radio 2, 3FM,
 // Klassiek en Radio 5 ({"data":[{startdatetime, stopdatetime, title, presenters, broadcaster}]}), voor vandaag
-// en morgen, uit het dagrooster in Data/radiogids.txt (een programma loopt tot het volgende begint).
+// en morgen, of met ?date=dd-MM-yyyy voor die dag, uit het dagrooster in Data/radiogids.txt (een programma loopt
+// tot het volgende begint).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,11 +21,13 @@ namespace BeldeRel.Vervanger
             // host|begin|titel|presentatoren|omroep
             var rooster = Gegevens("radiogids.txt").FindAll(r => r[0] == v.Host);
             rooster.Sort((a, b) => string.CompareOrdinal(a[1], b[1]));
+            DateTime gevraagd;
+            bool metDatum = DateTime.TryParseExact(v.Vraag["date"] ?? "", "dd-MM-yyyy", Inv, DateTimeStyles.None, out gevraagd);
             var uit = new List<object>();
-            for (int dag = 0; dag < 2; dag++)
+            for (int dag = 0; dag < (metDatum ? 1 : 2); dag++)
                 for (int i = 0; i < rooster.Count; i++)
                 {
-                    DateTime d = DateTime.Today.AddDays(dag);
+                    DateTime d = (metDatum ? gevraagd : DateTime.Today).AddDays(dag);
                     DateTime begin = d + TimeSpan.Parse(rooster[i][1], Inv);
                     DateTime eind = i + 1 < rooster.Count ? d + TimeSpan.Parse(rooster[i + 1][1], Inv) : d.AddDays(1);
                     uit.Add(new Dictionary<string, object> {
