@@ -2001,7 +2001,7 @@ namespace BeldeRel
                 { "H26", "spell the word rhythm, how do you spell chrysanthemum", "spell" },
                 { "H27", "thank you, good morning, how are you, who are you", "thanks;thank you;how are you" },
                 { "H28", "remind me tomorrow at 9 about the dentist", "remind me tomorrow;remind me at" },
-                { "G24", "play Spraakmakers from this morning again, listen to radio 2 from yesterday at 10 again, next part", "listen again;catch up;replay" },
+                { "G24", "play Spraakmakers from this morning again, listen to radio 2 from yesterday at 10 again", "listen again;catch up;replay" },
                 { "G25", "what song is this, who sings this, what's playing on radio 2", "what song;who sings;what's playing" },
                 { "G26", "skip 10 minutes forward, go back 5 minutes, go to minute 30, how far am I", "skip;forward;rewind" },
                 { "G27", "play the podcast The Daily, find podcasts about football, previous episode, my podcasts", "podcast;podcasts;episode" },

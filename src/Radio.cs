@@ -65,8 +65,6 @@ namespace BeldeRel
         static RadioSpeler speler;
         static int volume = 100;
         static double beginSeconden;             // waar de huidige stroom begon (na spoelen)
-        static List<Uitzending> delen;           // wat er gevonden is om terug te luisteren, voor "volgend deel"
-        static int deel;
 
         /// <summary>Wat er nu speelt (een zender of een tijdelijke uitzending), of null.</summary>
         internal static Zender Huidig { get; private set; }
@@ -90,9 +88,9 @@ namespace BeldeRel
                 v => { Zender z = new Zender { Naam = Engels.T("het laatste nieuws van de NOS", "the latest NOS news (in Dutch)"), Url = NieuwsUrl, Tijdelijk = true };
                        return Antwoord.Actie(SpeeltTekst(z), () => { Start(z); return ""; }, false); });
             Functies.Speciaal("G24", Groep, "Een programma terugluisteren",
-                "luister Spraakmakers van vanochtend terug, luister radio 2 van gisteren om 10 uur terug, volgend deel", 9,
-                v => Regex.IsMatch(v.T, @"\bterugluister\w*|\bterug te luisteren\b|\bluister\b.*\bterug\b|\bvolgende? deel\b|\b(?:nog eens|opnieuw)\b.*\b(?:vanochtend|vanmorgen|vanmiddag|vanavond|gisteren)\b")
-                    || Regex.IsMatch(v.Engels, @"\blisten again\b|\bcatch up\b|\breplay\b|\bnext part\b|\bfrom (?:this morning|yesterday)\b.*\bagain\b"),
+                "luister Spraakmakers van vanochtend terug, luister radio 2 van gisteren om 10 uur terug", 9,
+                v => Regex.IsMatch(v.T, @"\bterugluister\w*|\bterug te luisteren\b|\bluister\b.*\bterug\b|\b(?:nog eens|opnieuw)\b.*\b(?:vanochtend|vanmorgen|vanmiddag|vanavond|gisteren)\b")
+                    || Regex.IsMatch(v.Engels, @"\blisten again\b|\bcatch up\b|\breplay\b|\bfrom (?:this morning|yesterday)\b.*\bagain\b"),
                 TerugLuisteren);
             Functies.Speciaal("G25", Groep, "Wat hoor ik nu op de radio", "welk liedje is dit, wie zingt dit, wat hoor ik nu op radio 2", 9,
                 v => Regex.IsMatch(v.T, @"\bwat hoor ik\b|\bwelk (?:liedje|nummer) is (?:dit|dat)\b|\bwie zingt\b|\bwat (?:speelt|draait) er\b")
@@ -321,15 +319,6 @@ namespace BeldeRel
 
         static Antwoord TerugLuisteren(Vraag v)
         {
-            if (Regex.IsMatch(v.T, @"\bvolgende? deel\b") || v.Engels.Contains("next part"))
-            {
-                if (delen == null || deel + 1 >= delen.Count)
-                    return Antwoord.Info(Engels.T("Ik weet niet welk deel je bedoelt. Zeg eerst wat je wilt terugluisteren, bijvoorbeeld: luister radio 2 van gisteren om 10 uur terug.",
-                                                  "I don't know which part you mean. First say what you want to listen to again, for example: listen to radio 2 from yesterday at 10 again."));
-                deel++;
-                Uitzending volgend = delen[deel];
-                return Antwoord.Nu(() => SpeelUitzending(volgend));
-            }
             string t = v.Engels.Length > 0 ? v.Engels : v.T;
             Zender z = Vind(v.T, false);
             bool gisteren = Regex.IsMatch(t, @"\bgisteren\b|\byesterday\b");
@@ -367,23 +356,13 @@ namespace BeldeRel
             else if (van > 0 || gisteren) i = lijst.FindIndex(u => u.Begin.Date == dag && u.Begin.Hour >= van && u.Begin.Hour < tot);
             else i = lijst.Count - 1;
             if (i < 0) return Engels.T("Ik vond " + zoek + " niet in de radiogids van vandaag en gisteren.", "I couldn't find " + zoek + " in the radio guide for today and yesterday.");
-            delen = lijst;
-            deel = i;
             return SpeelUitzending(lijst[i]);
         }
 
-        // Een mp3 speel ik zelf af; anders open ik de pagina waar je hem terugluistert.
+        // The radio guide gives no audio address per broadcast, so this opens the page where it is listened back.
         static string SpeelUitzending(Uitzending u)
         {
             string wat = u.Titel + " (" + u.Zender + ", " + Gids.WanneerTekstVoor(u.Begin) + ")";
-            if (Regex.IsMatch(u.Pagina, @"\.mp3(?:$|\?)", RegexOptions.IgnoreCase))
-            {
-                Zender z = new Zender { Naam = wat, Url = u.Pagina, Tijdelijk = true };
-                string uit = null;
-                if (Hulpjes.UiContext != null) Hulpjes.UiContext.Send(delegate { uit = Speel(z); }, null);
-                else uit = Speel(z);
-                return uit + Engels.T(" Het volgende uur: volgend deel.", " The next hour: next part.");
-            }
             if (u.Pagina.Length > 0)
             {
                 Hulpjes.Open(u.Pagina);
