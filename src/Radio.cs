@@ -84,7 +84,7 @@ namespace BeldeRel
                 Volume);
             Functies.Speciaal("G18", Groep, "Het laatste nieuws op de radio", "radionieuws, speel het laatste nieuws, luister naar het nieuws", 9,
                 v => Regex.IsMatch(v.T, @"\bradionieuws\b|\bnieuwsbulletin\b|\bradio\b.*\bnieuws\b|\b(?:speel|luister|hoor)\b.*\bnieuws\b|\bnieuws\b.*\b(?:horen|luisteren|afspelen|af)\b")
-                    && !v.Bevat("podcast") || Regex.IsMatch(v.Engels, @"\bradio news\b|\bnews bulletin\b|\b(?:play|listen to) the (?:latest )?news\b"),
+                    && !v.Bevat("podcast", "terug") || Regex.IsMatch(v.Engels, @"\bradio news\b|\bnews bulletin\b|\b(?:play|listen to) the (?:latest )?news\b"),
                 v => { Zender z = new Zender { Naam = Engels.T("het laatste nieuws van de NOS", "the latest NOS news (in Dutch)"), Url = NieuwsUrl, Tijdelijk = true };
                        return Antwoord.Actie(SpeeltTekst(z), () => { Start(z); return ""; }, false); });
             Functies.Speciaal("G24", Groep, "Een programma terugluisteren",
