@@ -72,6 +72,10 @@ namespace BeldeRel
             if (!m.Success) return false;
             string wat = ZonderLidwoord(m.Groups[1].Value);
             if (Regex.IsMatch(wat, @"\bjournaal\b")) return true;
+            // In a fresh window no guide was read yet: read the week that WanneerTekst searches, which fills the titles
+            bool leeg;
+            lock (slot) leeg = bekendeTitels.Count == 0;
+            if (leeg) Tv(8);
             lock (slot) return bekendeTitels.Contains(wat);
         }
 

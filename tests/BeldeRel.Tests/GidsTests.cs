@@ -28,6 +28,15 @@ namespace BeldeRel.Tests
             Assert.Matches(@"^Boer zoekt vrouw is (?:nu op NPO 1|.+ om 20:30 op NPO 1)", Achtergrond.Melding("op welke zender is boer zoekt vrouw"));
             // "Wanneer is ..." over iets dat niet in de gids staat, blijft voor de andere functies
             Assert.Contains("Paasdag", TestHulp.Zeg("wanneer is pasen"));
+
+            // Als eerste zin in een nieuw venster (een eigen proces) neemt de gids hem ook aan; het antwoord komt op de achtergrond.
+            string eerste = Path.GetTempFileName();
+            try
+            {
+                Assert.Equal(0, TestHulp.Draai(null, "--test-begrijp", eerste, "wanneer is Heel Holland bakt"));
+                Assert.Equal("wanneer is Heel Holland bakt => \r\n", File.ReadAllText(eerste));
+            }
+            finally { File.Delete(eerste); }
         }
 
         [Fact]
