@@ -240,7 +240,9 @@ namespace BeldeRel
             Hulpjes.InAchtergrond(() =>
             {
                 for (int i = 0; i < 200 && nieuw.Bezig && !nieuw.Klinkt; i++) Thread.Sleep(100);
-                if (nieuw.Fout.Length == 0 || speler != nieuw) return null;
+                if (nieuw.Fout.Length == 0) return null;
+                // A failed start leaves the radio off, so "radio uit", "radio harder" and "hoe ver ben ik" say so.
+                lock (slot) { if (speler != nieuw) return null; speler = null; Huidig = null; }
                 return Engels.T("Het lukte niet om " + z.Naam + " te laten horen: " + nieuw.Fout, "I couldn't play " + z.Naam + ": " + nieuw.Fout);
             });
         }

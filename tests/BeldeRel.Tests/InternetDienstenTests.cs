@@ -34,17 +34,19 @@ namespace BeldeRel.Tests
             string lijst = Achtergrond.Melding("zoek podcasts over voetbal");
             Assert.StartsWith("Podcasts over voetbal:\r\n1. NOS Voetbalpodcast, van NOS.\r\n2. De Kleedkamer, van BNNVARA.", lijst);
             Hulpjes.LaatsteAntwoord = lijst;
-            // Radio.Speel krijgt de aflevering; hier is te zien welke: de nieuwste, met duur en titel
+            // Radio.Speel krijgt de aflevering, de nieuwste, met duur en titel; welke is te zien als de speler
+            // (onder Mono, met het lege geluidsbestand van de vervanger) zegt welke hij niet kon laten horen
             try
             {
-                string speel = Achtergrond.Melding("speel nummer 1", t => t.StartsWith("Ik speel"));
+                string speel = null, mislukt = null;
+                Achtergrond.Melding("speel nummer 1", t => { if (t.StartsWith("Ik speel")) speel = t; if (t.StartsWith("Het lukte niet")) mislukt = t; return speel != null && mislukt != null; });
                 Assert.StartsWith("Ik speel NOS Voetbalpodcast, de aflevering van " + DateTime.Today.ToString("d MMMM yyyy", new System.Globalization.CultureInfo("nl-NL"))
                     + ", 62 minuten: Oranje naar het WK.", speel);
-                Assert.Equal("NOS Voetbalpodcast: Oranje naar het WK", Radio.Huidig.Naam);
+                Assert.StartsWith("Het lukte niet om NOS Voetbalpodcast: Oranje naar het WK te laten horen: ", mislukt);
                 Assert.Contains(", 46 minuten: De strijd om de titel.", Functies.Begrijp("vorige aflevering").Doe());
             }
-            // Radio uit: dan meldt de speler ook later geen fout meer in een andere test.
-            finally { Functies.Begrijp("radio uit").Doe(); }
+            // Radio uit (als hij nog aan staat): dan meldt de speler ook later geen fout meer in een andere test.
+            finally { Functies.Begrijp("radio uit").Doe?.Invoke(); }
         }
 
         [Fact]

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Radio luisteren: een zender kiezen en spelen, harder/zachter, wat er op is, uit; podcasts via Radio.Speel.
-    // Onder Mono mislukt de speler zelf (geen msacm32/winmm): hier telt wat Maatje zegt en welke zender gekozen is.
+    // Radio luisteren: een zender kiezen en spelen, wat er op is, terugluisteren, uit; podcasts via Radio.Speel.
+    // Onder Mono mislukt de speler zelf (geen msacm32/winmm): dan staat de radio weer uit, en telt wat Maatje zegt.
     public class RadioTests
     {
         // Het lijstbestand van de zenders terugzetten zoals het was.
@@ -28,31 +27,24 @@ namespace BeldeRel.Tests
             TestHulp.Internet();   // de speler gaat dan naar de vervanger, nooit naar buiten
             MetZenderlijst(() =>
             {
-                Antwoord a = Functies.Begrijp("speel radio 2 af");
-                Assert.StartsWith("Je luistert naar NPO Radio 2.", a.Tekst);
-                a.Doe();
-                Assert.Equal("NPO Radio 2", Radio.Huidig.Naam);
+                Assert.StartsWith("Je luistert naar NPO Radio 2.", TestHulp.Zeg("speel radio 2 af"));
+                // De speler mislukt (de vervanger speelt geen zenders): Maatje zegt dat, en de radio staat weer uit.
+                Assert.StartsWith("Het lukte niet om NPO Radio 2 te laten horen: ", Achtergrond.Melding("speel radio 2 af", t => t.StartsWith("Het lukte niet")));
+                Assert.Null(Radio.Huidig);
+                Assert.Equal("De radio staat al uit.", TestHulp.Zeg("radio uit"));
+                Assert.Equal("De radio staat niet aan. Zeg bijvoorbeeld: speel radio 2.", TestHulp.Zeg("radio harder"));
+                Assert.Equal("Er speelt nu niets.", TestHulp.Zeg("hoe ver ben ik"));
                 // De laatst gespeelde zender staat bovenaan in het lijstbestand; "radio" speelt hem weer.
                 Assert.Equal("NPO Radio 2", Hulpjes.LeesLijst("zenders.txt")[0][0]);
                 Assert.StartsWith("Je luistert naar NPO Radio 2.", TestHulp.Zeg("radio"));
 
-                Antwoord zachter = Functies.Begrijp("radio zachter");
-                int procent = int.Parse(Regex.Match(zachter.Tekst, @"staat nu op (\d+) procent").Groups[1].Value);
-                zachter.Doe();
-                Assert.Equal("De radio staat nu op " + (procent + 20) + " procent.", TestHulp.Zeg("radio harder"));
-
-                Assert.Equal("NPO Radio 2 is live: daarin kun je niet spoelen.", TestHulp.Zeg("spoel 10 minuten vooruit"));
                 // Wat er nu op de zender is, komt uit de radiogids van de vervanger.
                 Assert.StartsWith("Op NPO Radio 2 is nu ", TestHulp.Zeg("wat hoor ik nu op radio 2"));
-                // Terugluisteren vindt ook wat vandaag al voorbij is.
+                // Terugluisteren vindt ook wat vandaag al voorbij is, en gisteravond tussen een hele dag uitzendingen.
                 Assert.Equal("Ik open de pagina waar je Nachtwacht (NPO Radio 2, vandaag om 0:00) terugluistert.", TestHulp.Zeg("luister Nachtwacht terug"));
-
-                Antwoord uit = Functies.Begrijp("radio uit");
-                Assert.Equal("De radio is uit.", uit.Tekst);
-                uit.Doe();
-                Assert.Null(Radio.Huidig);
-                Assert.Equal("De radio staat al uit.", TestHulp.Zeg("radio uit"));
-                Assert.Equal("De radio staat niet aan. Zeg bijvoorbeeld: speel radio 2.", TestHulp.Zeg("radio harder"));
+                Assert.Equal("Ik open de pagina waar je Argos (NPO Radio 1, gisteren om 21:00) terugluistert.", TestHulp.Zeg("luister radio 1 van gisteren om 21 uur terug"));
+                // Een programma met "nieuws" in de naam terugluisteren is geen nieuwsbulletin.
+                Assert.Contains("Nieuws en Co", TestHulp.Zeg("luister Nieuws en Co van vanochtend terug"));
             });
         }
 
@@ -65,14 +57,9 @@ namespace BeldeRel.Tests
                 List<string[]> voor = Hulpjes.LeesLijst("zenders.txt");
                 var z = new Zender { Naam = "Proefpodcast: aflevering 1", Url = "https://podcast.example/aflevering1.mp3", Woorden = new string[0], Tijdelijk = true };
                 Assert.StartsWith("Je luistert naar Proefpodcast: aflevering 1.", Radio.Speel(z));
-                Assert.Same(z, Radio.Huidig);
-                Assert.Equal("Je luistert naar Proefpodcast: aflevering 1.", TestHulp.Zeg("wat hoor ik nu"));
                 List<string[]> na = Hulpjes.LeesLijst("zenders.txt");
                 Assert.DoesNotContain(na, r => r[0].StartsWith("Proefpodcast"));
                 if (voor.Count > 0) Assert.Equal(voor, na);
-                // "radio uit" stopt ook een podcast.
-                Functies.Begrijp("radio uit").Doe();
-                Assert.Null(Radio.Huidig);
             });
         }
 
