@@ -662,6 +662,11 @@ namespace BeldeRel
             try { int tv = Tv(1).Count, op = RadioGids(false).Count; sb.Append("Gids nu: ").Append(tv).Append(" tv-uitzendingen, ").Append(op).Append(" op de radio.\r\n"); }
             catch (Exception ex) { sb.Append("Gids nu: niet te halen (").Append(ex.Message).Append(").\r\n"); }
 
+            // The Sinterklaasjournaal's own self-test (G23); each FOUT in it counts as a failure
+            string sint = Sinterklaas.Test();
+            fouten += Regex.Matches(sint, "FOUT").Count;
+            sb.Append(sint);
+
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
             File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
             return fouten == 0 ? 0 : 1;

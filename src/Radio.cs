@@ -453,6 +453,11 @@ namespace BeldeRel
             Mail.Controleer(sb, ref fouten, "zenders zonder adres of woorden", zonderMp3.ToString(), "0");
             sb.Append(lijst.Count).Append(" zenders, bovenaan: ").Append(lijst[0].Naam).Append("\r\n");
 
+            // The podcasts' own self-test (G27); each FOUT in it counts as a failure
+            string podcasts = Podcasts.Test();
+            fouten += Regex.Matches(podcasts, "FOUT").Count;
+            sb.Append(podcasts.TrimEnd()).Append("\r\n");
+
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
             File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
             return fouten == 0 ? 0 : 1;

@@ -73,10 +73,15 @@ namespace BeldeRel.Tests
                 Assert.Equal(0, Gids.Test(uit));
                 string tekst = File.ReadAllText(uit);
                 Assert.Contains("Gids nu: ", tekst);
+                Assert.Contains("\r\nLaatste aflevering: het-sinterklaasjournaal-", tekst);
                 Assert.EndsWith("Alles goed.\r\n", tekst);
                 Assert.Equal(0xEF, File.ReadAllBytes(uit)[0]);
+                // Zonder internet is de zelftest van het Sinterklaasjournaal een fout.
+                TestHulp.GeenInternet();
+                Assert.Equal(1, Gids.Test(uit));
+                Assert.Contains("Laatste aflevering: FOUT ", File.ReadAllText(uit));
             }
-            finally { File.Delete(uit); }
+            finally { TestHulp.Internet(); File.Delete(uit); }
         }
     }
 }

@@ -71,13 +71,19 @@ namespace BeldeRel.Tests
             Assert.Contains("NPO Radio 2", zenders);
             Assert.Contains("100% NL", zenders);
 
+            // De zelftest neemt die van de podcasts mee; zonder internet is dat een fout.
+            TestHulp.Internet();
             string uit = Path.GetTempFileName();
             try
             {
                 Assert.Equal(0, Radio.Test(uit));
+                Assert.Contains("Gevonden: De Dag | ", File.ReadAllText(uit));
                 Assert.Contains("Alles goed.", File.ReadAllText(uit));
+                TestHulp.GeenInternet();
+                Assert.Equal(1, Radio.Test(uit));
+                Assert.Contains("\r\nFOUT ", File.ReadAllText(uit));
             }
-            finally { File.Delete(uit); }
+            finally { TestHulp.Internet(); File.Delete(uit); }
         }
 
         [Fact]
