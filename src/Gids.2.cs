@@ -26,11 +26,7 @@ namespace BeldeRel
             { "NPO Radio 5", "https://www.nporadio5.nl/api/broadcasts", @"\bradio\s?(?:5|vijf)\b" }
         };
 
-        // Wat al is opgehaald, met het moment van ophalen: zo haalt niet elke vraag de hele gids opnieuw.
         private static readonly object slot = new object();
-        private static readonly Dictionary<string, KeyValuePair<DateTime, List<Uitzending>>> opgehaald = new Dictionary<string, KeyValuePair<DateTime, List<Uitzending>>>();
-        private static List<string[]> tvZenders;
-        private static DateTime tvZendersGehaald = DateTime.MinValue;
         // De beschrijving per uitzending (Id), voor "meer over nummer 2"
         private static readonly Dictionary<string, string> beschrijving = new Dictionary<string, string>();
         // De titels die de gids kent (genormaliseerd), zodat "wanneer is boer zoekt vrouw" herkend wordt
@@ -76,6 +72,10 @@ namespace BeldeRel
             if (!m.Success) return false;
             string wat = ZonderLidwoord(m.Groups[1].Value);
             if (Regex.IsMatch(wat, @"\bjournaal\b")) return true;
+            // In a fresh window no guide was read yet: read the week that WanneerTekst searches, which fills the titles
+            bool leeg;
+            lock (slot) leeg = bekendeTitels.Count == 0;
+            if (leeg) Tv(8);
             lock (slot) return bekendeTitels.Contains(wat);
         }
 
@@ -370,25 +370,12 @@ namespace BeldeRel
             return lijst;
         }
 
-        /// <summary>Haalt een adres op en leest het, of geeft wat er minder dan "geldig" geleden al was opgehaald.</summary>
-        private static List<Uitzending> Gehaald(string url, TimeSpan geldig, Func<string, List<Uitzending>> lees)
-        {
-            KeyValuePair<DateTime, List<Uitzending>> w;
-            lock (slot)
-                if (opgehaald.TryGetValue(url, out w) && DateTime.Now - w.Key < geldig) return w.Value;
-            List<Uitzending> lijst = lees(Haal(url));
-            lock (slot) opgehaald[url] = new KeyValuePair<DateTime, List<Uitzending>>(DateTime.Now, lijst);
-            return lijst;
-        }
-
         /// <summary>De tv-zenders van NPO Start: guid, naam ("NPO 1").</summary>
         private static List<string[]> TvZenders()
         {
-            lock (slot) if (tvZenders != null && DateTime.Now - tvZendersGehaald < TimeSpan.FromDays(1)) return tvZenders;
             var l = new List<string[]>();
             foreach (object z in Rij(Json(Haal(NpoApi + "guide-channels")), null))
                 if (Tekst(z, "guid").Length > 0) l.Add(new[] { Tekst(z, "guid"), ZenderNaam(Tekst(z, "title")) });
-            lock (slot) { tvZenders = l; tvZendersGehaald = DateTime.Now; }
             return l;
         }
 
@@ -407,7 +394,7 @@ namespace BeldeRel
                 for (int d = nu.Hour < 6 ? -1 : 0; d < Math.Max(1, dagen); d++)
                 {
                     string url = NpoApi + "guide-channel?guid=" + Uri.EscapeDataString(guid) + "&date=" + DateTime.Today.AddDays(d).ToString("dd-MM-yyyy", Inv);
-                    List<Uitzending> dag = Gehaald(url, TimeSpan.FromHours(1), j => LeesTv(j, naam, guid));
+                    List<Uitzending> dag = LeesTv(Haal(url), naam, guid);
                     // Verder vooruit dan de gids gaat: stoppen
                     if (dag.Count == 0 && d > 0) break;
                     alles.AddRange(dag);
@@ -430,7 +417,7 @@ namespace BeldeRel
             return volgorde.ConvertAll(k => k.Value);
         }
 
-        /// <summary>Wat de NPO-radiozenders vandaag (en morgen) uitzenden en nog niet voorbij is; met ookVoorbij ook wat al geweest is.</summary>
+        /// <summary>Wat de NPO-radiozenders vandaag (en morgen) uitzenden en nog niet voorbij is; met ookVoorbij ook wat al geweest is, ook gisteren.</summary>
         private static List<Uitzending> RadioGids(bool ookVoorbij)
         {
             var alles = new List<Uitzending>();
@@ -438,8 +425,10 @@ namespace BeldeRel
             for (int i = 0; i < RadioZenders.GetLength(0); i++)
             {
                 string naam = RadioZenders[i, 0], adres = RadioZenders[i, 1];
-                try { alles.AddRange(Gehaald(adres, TimeSpan.FromMinutes(10), j => LeesRadio(j, naam, adres))); }
-                catch (Exception ex) { fout = ex; }
+                // The list gives today and tomorrow; yesterday (for listening back) only when asked for by date
+                foreach (string url in ookVoorbij ? new[] { adres, adres + "?date=" + DateTime.Today.AddDays(-1).ToString("dd-MM-yyyy", Inv) } : new[] { adres })
+                    try { alles.AddRange(LeesRadio(Haal(url), naam, adres)); }
+                    catch (Exception ex) { fout = ex; }
             }
             // Alleen als geen enkele zender te halen was, is er geen internet
             if (alles.Count == 0 && fout != null) throw fout;
@@ -484,14 +473,14 @@ namespace BeldeRel
         /// <summary>
         /// Zoekt los (zie PastBij) op titel of zender in de gids van de komende dagen, op begintijd, ook wat nu loopt.
         /// radio: in de radiogids zoeken in plaats van de tv-gids (de radiogids gaat niet verder dan morgen);
-        /// dagen kleiner dan 0 geeft daar ook wat al voorbij is (om terug te luisteren).
+        /// dagen kleiner dan 0 geeft daar ook wat al voorbij is (om terug te luisteren), en dan alles wat er gevonden is.
         /// meer: waar als er meer dan tien gevonden zijn; dan komen alleen de eerste tien terug.
         /// Gooit een fout als de gids niet te halen is.
         /// </summary>
         public static List<Uitzending> Zoek(string wat, int dagen, bool radio, out bool meer)
         {
             List<Uitzending> lijst = (radio ? RadioGids(dagen < 0) : Tv(dagen)).FindAll(u => PastBij(u.Titel, wat) || PastBij(u.Zender, wat));
-            meer = lijst.Count > 10;
+            meer = lijst.Count > 10 && dagen >= 0;
             if (meer) lijst.RemoveRange(10, lijst.Count - 10);
             return lijst;
         }
@@ -672,6 +661,11 @@ namespace BeldeRel
             // Ter informatie: de echte gids (telt niet als fout, want er is niet altijd internet)
             try { int tv = Tv(1).Count, op = RadioGids(false).Count; sb.Append("Gids nu: ").Append(tv).Append(" tv-uitzendingen, ").Append(op).Append(" op de radio.\r\n"); }
             catch (Exception ex) { sb.Append("Gids nu: niet te halen (").Append(ex.Message).Append(").\r\n"); }
+
+            // The Sinterklaasjournaal's own self-test (G23); each FOUT in it counts as a failure
+            string sint = Sinterklaas.Test();
+            fouten += Regex.Matches(sint, "FOUT").Count;
+            sb.Append(sint);
 
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
             File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));

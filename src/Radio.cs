@@ -65,8 +65,6 @@ namespace BeldeRel
         static RadioSpeler speler;
         static int volume = 100;
         static double beginSeconden;             // waar de huidige stroom begon (na spoelen)
-        static List<Uitzending> delen;           // wat er gevonden is om terug te luisteren, voor "volgend deel"
-        static int deel;
 
         /// <summary>Wat er nu speelt (een zender of een tijdelijke uitzending), of null.</summary>
         internal static Zender Huidig { get; private set; }
@@ -86,13 +84,13 @@ namespace BeldeRel
                 Volume);
             Functies.Speciaal("G18", Groep, "Het laatste nieuws op de radio", "radionieuws, speel het laatste nieuws, luister naar het nieuws", 9,
                 v => Regex.IsMatch(v.T, @"\bradionieuws\b|\bnieuwsbulletin\b|\bradio\b.*\bnieuws\b|\b(?:speel|luister|hoor)\b.*\bnieuws\b|\bnieuws\b.*\b(?:horen|luisteren|afspelen|af)\b")
-                    && !v.Bevat("podcast") || Regex.IsMatch(v.Engels, @"\bradio news\b|\bnews bulletin\b|\b(?:play|listen to) the (?:latest )?news\b"),
+                    && !v.Bevat("podcast", "terug") || Regex.IsMatch(v.Engels, @"\bradio news\b|\bnews bulletin\b|\b(?:play|listen to) the (?:latest )?news\b"),
                 v => { Zender z = new Zender { Naam = Engels.T("het laatste nieuws van de NOS", "the latest NOS news (in Dutch)"), Url = NieuwsUrl, Tijdelijk = true };
                        return Antwoord.Actie(SpeeltTekst(z), () => { Start(z); return ""; }, false); });
             Functies.Speciaal("G24", Groep, "Een programma terugluisteren",
-                "luister Spraakmakers van vanochtend terug, luister radio 2 van gisteren om 10 uur terug, volgend deel", 9,
-                v => Regex.IsMatch(v.T, @"\bterugluister\w*|\bterug te luisteren\b|\bluister\b.*\bterug\b|\bvolgende? deel\b|\b(?:nog eens|opnieuw)\b.*\b(?:vanochtend|vanmorgen|vanmiddag|vanavond|gisteren)\b")
-                    || Regex.IsMatch(v.Engels, @"\blisten again\b|\bcatch up\b|\breplay\b|\bnext part\b|\bfrom (?:this morning|yesterday)\b.*\bagain\b"),
+                "luister Spraakmakers van vanochtend terug, luister radio 2 van gisteren om 10 uur terug", 9,
+                v => Regex.IsMatch(v.T, @"\bterugluister\w*|\bterug te luisteren\b|\bluister\b.*\bterug\b|\b(?:nog eens|opnieuw)\b.*\b(?:vanochtend|vanmorgen|vanmiddag|vanavond|gisteren)\b")
+                    || Regex.IsMatch(v.Engels, @"\blisten again\b|\bcatch up\b|\breplay\b|\bfrom (?:this morning|yesterday)\b.*\bagain\b"),
                 TerugLuisteren);
             Functies.Speciaal("G25", Groep, "Wat hoor ik nu op de radio", "welk liedje is dit, wie zingt dit, wat hoor ik nu op radio 2", 9,
                 v => Regex.IsMatch(v.T, @"\bwat hoor ik\b|\bwelk (?:liedje|nummer) is (?:dit|dat)\b|\bwie zingt\b|\bwat (?:speelt|draait) er\b")
@@ -242,7 +240,9 @@ namespace BeldeRel
             Hulpjes.InAchtergrond(() =>
             {
                 for (int i = 0; i < 200 && nieuw.Bezig && !nieuw.Klinkt; i++) Thread.Sleep(100);
-                if (nieuw.Fout.Length == 0 || speler != nieuw) return null;
+                if (nieuw.Fout.Length == 0) return null;
+                // A failed start leaves the radio off, so "radio uit", "radio harder" and "hoe ver ben ik" say so.
+                lock (slot) { if (speler != nieuw) return null; speler = null; Huidig = null; }
                 return Engels.T("Het lukte niet om " + z.Naam + " te laten horen: " + nieuw.Fout, "I couldn't play " + z.Naam + ": " + nieuw.Fout);
             });
         }
@@ -321,15 +321,6 @@ namespace BeldeRel
 
         static Antwoord TerugLuisteren(Vraag v)
         {
-            if (Regex.IsMatch(v.T, @"\bvolgende? deel\b") || v.Engels.Contains("next part"))
-            {
-                if (delen == null || deel + 1 >= delen.Count)
-                    return Antwoord.Info(Engels.T("Ik weet niet welk deel je bedoelt. Zeg eerst wat je wilt terugluisteren, bijvoorbeeld: luister radio 2 van gisteren om 10 uur terug.",
-                                                  "I don't know which part you mean. First say what you want to listen to again, for example: listen to radio 2 from yesterday at 10 again."));
-                deel++;
-                Uitzending volgend = delen[deel];
-                return Antwoord.Nu(() => SpeelUitzending(volgend));
-            }
             string t = v.Engels.Length > 0 ? v.Engels : v.T;
             Zender z = Vind(v.T, false);
             bool gisteren = Regex.IsMatch(t, @"\bgisteren\b|\byesterday\b");
@@ -367,23 +358,13 @@ namespace BeldeRel
             else if (van > 0 || gisteren) i = lijst.FindIndex(u => u.Begin.Date == dag && u.Begin.Hour >= van && u.Begin.Hour < tot);
             else i = lijst.Count - 1;
             if (i < 0) return Engels.T("Ik vond " + zoek + " niet in de radiogids van vandaag en gisteren.", "I couldn't find " + zoek + " in the radio guide for today and yesterday.");
-            delen = lijst;
-            deel = i;
             return SpeelUitzending(lijst[i]);
         }
 
-        // Een mp3 speel ik zelf af; anders open ik de pagina waar je hem terugluistert.
+        // The radio guide gives no audio address per broadcast, so this opens the page where it is listened back.
         static string SpeelUitzending(Uitzending u)
         {
             string wat = u.Titel + " (" + u.Zender + ", " + Gids.WanneerTekstVoor(u.Begin) + ")";
-            if (Regex.IsMatch(u.Pagina, @"\.mp3(?:$|\?)", RegexOptions.IgnoreCase))
-            {
-                Zender z = new Zender { Naam = wat, Url = u.Pagina, Tijdelijk = true };
-                string uit = null;
-                if (Hulpjes.UiContext != null) Hulpjes.UiContext.Send(delegate { uit = Speel(z); }, null);
-                else uit = Speel(z);
-                return uit + Engels.T(" Het volgende uur: volgend deel.", " The next hour: next part.");
-            }
             if (u.Pagina.Length > 0)
             {
                 Hulpjes.Open(u.Pagina);
@@ -471,6 +452,11 @@ namespace BeldeRel
             foreach (Zender z in lijst) if (!z.Url.StartsWith("http") || z.Woorden.Length == 0) zonderMp3++;
             Mail.Controleer(sb, ref fouten, "zenders zonder adres of woorden", zonderMp3.ToString(), "0");
             sb.Append(lijst.Count).Append(" zenders, bovenaan: ").Append(lijst[0].Naam).Append("\r\n");
+
+            // The podcasts' own self-test (G27); each FOUT in it counts as a failure
+            string podcasts = Podcasts.Test();
+            fouten += Regex.Matches(podcasts, "FOUT").Count;
+            sb.Append(podcasts.TrimEnd()).Append("\r\n");
 
             sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
             File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));

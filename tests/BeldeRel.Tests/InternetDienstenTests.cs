@@ -34,17 +34,19 @@ namespace BeldeRel.Tests
             string lijst = Achtergrond.Melding("zoek podcasts over voetbal");
             Assert.StartsWith("Podcasts over voetbal:\r\n1. NOS Voetbalpodcast, van NOS.\r\n2. De Kleedkamer, van BNNVARA.", lijst);
             Hulpjes.LaatsteAntwoord = lijst;
-            // Radio.Speel gets the episode; here you see which: the newest, with duration and title
+            // Radio.Speel gets the episode, the newest, with duration and title; which one shows when the player
+            // (under Mono, with the stand-in's empty sound file) says which one it couldn't play
             try
             {
-                string speel = Achtergrond.Melding("speel nummer 1", t => t.StartsWith("Ik speel"));
+                string speel = null, mislukt = null;
+                Achtergrond.Melding("speel nummer 1", t => { if (t.StartsWith("Ik speel")) speel = t; if (t.StartsWith("Het lukte niet")) mislukt = t; return speel != null && mislukt != null; });
                 Assert.StartsWith("Ik speel NOS Voetbalpodcast, de aflevering van " + DateTime.Today.ToString("d MMMM yyyy", new System.Globalization.CultureInfo("nl-NL"))
                     + ", 62 minuten: Oranje naar het WK.", speel);
-                Assert.Equal("NOS Voetbalpodcast: Oranje naar het WK", Radio.Huidig.Naam);
+                Assert.StartsWith("Het lukte niet om NOS Voetbalpodcast: Oranje naar het WK te laten horen: ", mislukt);
                 Assert.Contains(", 46 minuten: De strijd om de titel.", Functies.Begrijp("vorige aflevering").Doe());
             }
-            // Radio off: so the player doesn't report an error later in another test either.
-            finally { Functies.Begrijp("radio uit").Doe(); }
+            // Radio off (if it is still on): so the player doesn't report an error later in another test either.
+            finally { Functies.Begrijp("radio uit").Doe?.Invoke(); }
         }
 
         [Fact]
@@ -72,10 +74,6 @@ namespace BeldeRel.Tests
         public void ZonderInternetDeEigenAntwoorden()
         {
             TestHulp.GeenInternet();
-            // The guide remembers what it fetched a short while ago (and says it even without internet): forget it
-            var f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-            var opgehaald = (System.Collections.IDictionary)typeof(Gids).GetField("opgehaald", f).GetValue(null);
-            lock (typeof(Gids).GetField("slot", f).GetValue(null)) { opgehaald.Clear(); typeof(Gids).GetField("tvZenders", f).SetValue(null, null); }
             try
             {
                 Assert.Equal("Het lukte niet om de plaats op te zoeken. Is er internet?", Achtergrond.Melding("is er veel pollen in Utrecht"));
