@@ -7,16 +7,16 @@ using System.Text.RegularExpressions;
 
 namespace BeldeRel
 {
-    // De tv- en radiogids zelf (G19-G22) en de herinneringen.
-    // De tv-gids komt van NPO Start (npo.nl/start/api/domain/guide-channels en guide-channel), de radiogids uit
-    // de uitzendlijsten van de NPO-radiozenders (www.nporadio1.nl/api/broadcasts en zo verder).
+    // The TV and radio guide themselves (G19-G22) and the reminders.
+    // The TV guide comes from NPO Start (npo.nl/start/api/domain/guide-channels and guide-channel), the radio
+    // guide from the NPO radio stations' broadcast lists (www.nporadio1.nl/api/broadcasts and so on).
     internal static partial class Gids
     {
         private const string Groep = "Geluid en media";
         private const string NpoApi = "https://npo.nl/start/api/domain/";
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-        // Naam, adres van de uitzendlijst, en hoe mensen de zender noemen (een regex op de genormaliseerde zin)
+        // Name, address of the broadcast list, and what people call the station (a regex on the normalised sentence)
         private static readonly string[,] RadioZenders =
         {
             { "NPO Radio 1", "https://www.nporadio1.nl/api/broadcasts", @"\bradio\s?(?:1|een)\b" },
@@ -27,14 +27,14 @@ namespace BeldeRel
         };
 
         private static readonly object slot = new object();
-        // De beschrijving per uitzending (Id), voor "meer over nummer 2"
+        // The description per broadcast (Id), for "meer over nummer 2"
         private static readonly Dictionary<string, string> beschrijving = new Dictionary<string, string>();
-        // De titels die de gids kent (genormaliseerd), zodat "wanneer is boer zoekt vrouw" herkend wordt
+        // The titles the guide knows (normalised), so that "wanneer is boer zoekt vrouw" is recognised
         private static readonly HashSet<string> bekendeTitels = new HashSet<string>();
-        // De laatst getoonde genummerde lijst
+        // The numbered list shown last
         private static List<Uitzending> laatsteLijst;
 
-        // De herinneringen: moment (yyyy-MM-dd HH:mm), tekst, soort ("tv" of leeg), zender, begin van het programma
+        // The reminders: moment (yyyy-MM-dd HH:mm), text, kind ("tv" or empty), channel, start of the programme
         private static string herinneringBestand = "gidsherinneringen.txt";
         private static readonly object herinneringSlot = new object();
 
@@ -54,7 +54,7 @@ namespace BeldeRel
                 4, HerkenHerinnering, DoeHerinnering);
         }
 
-        // ---------------------------------------------------------------- herkennen
+        // ---------------------------------------------------------------- recognising
 
         private static readonly Regex Wanneer = new Regex(
             @"^(?:en\s+)?(?:wanneer\s+(?:is|komt|begint|zie\s+ik)|hoe\s+laat\s+(?:is|komt|begint)|op\s+welke\s+zender\s+(?:is|komt|zit)|welke\s+zender\s+(?:heeft|is|zendt)|waar\s+kan\s+ik)\s+(?:er\s+)?(.+?)(?:\s+(?:op\s+(?:de\s+)?(?:tv|televisie)|op\s+npo\s?\d|te\s+zien|uitgezonden|op|kijken|zien))*$");
@@ -66,8 +66,8 @@ namespace BeldeRel
             if (laatsteLijst != null && Regex.IsMatch(t, @"^(?:vertel\s+)?meer\s+over\s+(?:nummer\s+)?\d+$")) return true;
             if (Regex.IsMatch(t, @"\btv\s?gids\b|\btelevisiegids\b|\bop\s+(?:de\s+)?(?:tv|televisie)\b|\bwat\s+is\s+er\s+(?:nu\s+|vanavond\s+|vandaag\s+|morgen\s+|straks\s+)*op\s+npo\s?[123]\b|\bwelke\s+zender\b")) return true;
             if (Regex.IsMatch(v.Engels, @"\btv guide\b|\bon (?:tv|television)\b|\bwhich channel\b|\bwhat'?s on npo\b")) return true;
-            // "Wanneer is het journaal": alleen als het om iets uit de tv-gids gaat, want "wanneer is ..." vragen
-            // ook andere functies (feestdagen, afspraken).
+            // "Wanneer is het journaal": only when it is about something in the TV guide, since other functions
+            // (holidays, appointments) answer "wanneer is ..." too.
             Match m = Wanneer.Match(t);
             if (!m.Success) return false;
             string wat = ZonderLidwoord(m.Groups[1].Value);
@@ -104,7 +104,6 @@ namespace BeldeRel
             return Regex.Replace(Hulpjes.Normaliseer(s), @"^(?:het|de|een|the)\s+", "");
         }
 
-        /// <summary>"NPO 1" uit "npo1"/"npo 1", of null.</summary>
         private static string TvZenderUit(string t)
         {
             Match m = Regex.Match(t, @"\bnpo\s?([123])\b");
@@ -124,7 +123,7 @@ namespace BeldeRel
             return null;
         }
 
-        // ---------------------------------------------------------------- G19 tv-gids
+        // ---------------------------------------------------------------- G19 TV guide
 
         private static Antwoord DoeTv(Vraag v)
         {
@@ -146,7 +145,6 @@ namespace BeldeRel
             return Achtergrond(() => GidsTekst(false, zender, wanneer));
         }
 
-        /// <summary>Doet het ophalen op de achtergrond en zegt het antwoord als het er is.</summary>
         private static Antwoord Achtergrond(Func<string> werk)
         {
             return Antwoord.Nu(() =>
@@ -165,8 +163,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Wat er op tv of de radio is: "nu" (en wat daarna komt), "vandaag", "vanavond" (vanaf 18 uur),
-        /// "morgen" of "morgenavond"; voor één zender of voor alle.
+        /// wanneer: "nu" (and what comes next), "vandaag", "vanavond" (from 18:00), "morgen" or "morgenavond";
+        /// zender: one channel, or null for all.
         /// </summary>
         private static string GidsTekst(bool radio, string zender, string wanneer)
         {
@@ -178,10 +176,10 @@ namespace BeldeRel
             string kop;
             if (wanneer == "nu")
             {
-                // Per zender wat er nu is, en bij één zender ook wat daarna komt
+                // Per channel what's on now, and for one channel also what comes next
                 var zenders = new List<string>();
                 foreach (Uitzending u in alles) if (!zenders.Contains(u.Zender)) zenders.Add(u.Zender);
-                // Op de volgorde van de zenders: NPO 1, 2, 3, en op de radio Radio 1, 2, 3FM, Klassiek, 5
+                // In channel order: NPO 1, 2, 3, and on the radio Radio 1, 2, 3FM, Klassiek, 5
                 zenders.Sort((a, b) => radio ? RadioVolgorde(a).CompareTo(RadioVolgorde(b)) : string.CompareOrdinal(a, b));
                 foreach (string z in zenders)
                 {
@@ -210,7 +208,7 @@ namespace BeldeRel
                 : Engels.T("\r\nMeer weten? Zeg bijvoorbeeld: meer over nummer 1. Kijken? Zeg bijvoorbeeld: kijk NPO 1.", "\r\nMore? Say, for example: more about number 1. Watch? Say, for example: watch NPO 1."));
         }
 
-        /// <summary>Een genummerde lijst: "1. NPO 1, 18:00 tot 18:15: Journaal, met X." Onthoudt hem voor "meer over nummer".</summary>
+        /// <summary>"1. NPO 1, 18:00 tot 18:15: Journaal, met X."; remembered for "meer over nummer".</summary>
         private static string Lijst(List<Uitzending> lijst, bool metZender)
         {
             laatsteLijst = lijst;
@@ -265,7 +263,7 @@ namespace BeldeRel
             return zin + Engels.T("\r\nEen herinnering? Zeg: herinner mij aan " + naam + ".", "\r\nA reminder? Say: remind me about " + naam + ".");
         }
 
-        // ---------------------------------------------------------------- G20 radiogids
+        // ---------------------------------------------------------------- G20 radio guide
 
         private static Antwoord DoeRadio(Vraag v)
         {
@@ -276,7 +274,7 @@ namespace BeldeRel
             return Achtergrond(() => GidsTekst(true, zender, wanneer));
         }
 
-        // ---------------------------------------------------------------- G21 live kijken
+        // ---------------------------------------------------------------- G21 watching live
 
         private static Antwoord DoeKijk(Vraag v)
         {
@@ -287,7 +285,7 @@ namespace BeldeRel
             return Antwoord.Nu(() => BrowserFuncties.OpenInFirefox("https://npo.nl/start/live?channel=" + kanaal, Engels.T(zender + " live", zender + " live")));
         }
 
-        // ---------------------------------------------------------------- G22 tv-herinneringen
+        // ---------------------------------------------------------------- G22 TV reminders
 
         private static Antwoord DoeHerinnering(Vraag v)
         {
@@ -315,7 +313,7 @@ namespace BeldeRel
                 + Engels.T("\r\nVerwijderen? Zeg: verwijder tv-herinneringen.", "\r\nDelete them? Say: delete TV reminders."));
         }
 
-        // ---------------------------------------------------------------- de gids ophalen en lezen
+        // ---------------------------------------------------------------- fetching and reading the guide
 
         private static DateTime Unix(object o)
         {
@@ -323,13 +321,11 @@ namespace BeldeRel
             return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(s).ToLocalTime();
         }
 
-        /// <summary>"NPO1" wordt "NPO 1", "NPO1 Extra" wordt "NPO 1 Extra".</summary>
         private static string ZenderNaam(string titel)
         {
             return Regex.Replace(titel ?? "", @"^NPO\s?(\d)", "NPO $1");
         }
 
-        /// <summary>Leest een dag van één zender uit guide-channel van NPO Start (een rij uitzendingen).</summary>
         internal static List<Uitzending> LeesTv(string json, string zender, string zenderId)
         {
             var lijst = new List<Uitzending>();
@@ -352,7 +348,6 @@ namespace BeldeRel
             return lijst;
         }
 
-        /// <summary>Leest de uitzendlijst van een NPO-radiozender ({"data":[{startdatetime, stopdatetime, title, presenters}]}).</summary>
         internal static List<Uitzending> LeesRadio(string json, string zender, string adres)
         {
             var lijst = new List<Uitzending>();
@@ -370,7 +365,6 @@ namespace BeldeRel
             return lijst;
         }
 
-        /// <summary>De tv-zenders van NPO Start: guid, naam ("NPO 1").</summary>
         private static List<string[]> TvZenders()
         {
             var l = new List<string[]>();
@@ -380,8 +374,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// De tv-uitzendingen van vandaag en de dagen erna (dagen = hoeveel dagen, vandaag meegeteld) die nog niet
-        /// voorbij zijn, ook die nu lopen; op begintijd. Gooit een fout als de gids niet te halen is.
+        /// The broadcasts of dagen days (today included) that are not over yet, including those on now; by start
+        /// time. Throws when the guide can't be fetched.
         /// </summary>
         private static List<Uitzending> Tv(int dagen)
         {
@@ -390,12 +384,12 @@ namespace BeldeRel
             foreach (string[] z in TvZenders())
             {
                 string guid = z[0], naam = z[1];
-                // Na middernacht kan er nog iets van de dag ervoor lopen
+                // After midnight something from the day before may still be on
                 for (int d = nu.Hour < 6 ? -1 : 0; d < Math.Max(1, dagen); d++)
                 {
                     string url = NpoApi + "guide-channel?guid=" + Uri.EscapeDataString(guid) + "&date=" + DateTime.Today.AddDays(d).ToString("dd-MM-yyyy", Inv);
                     List<Uitzending> dag = LeesTv(Haal(url), naam, guid);
-                    // Verder vooruit dan de gids gaat: stoppen
+                    // Further ahead than the guide goes: stop
                     if (dag.Count == 0 && d > 0) break;
                     alles.AddRange(dag);
                 }
@@ -403,21 +397,21 @@ namespace BeldeRel
             return Komend(alles, nu);
         }
 
-        /// <summary>Wat nog niet voorbij is (ook wat nu loopt), zonder dubbele, op begintijd.</summary>
+        /// <summary>Including what is on now; without doubles, by start time.</summary>
         internal static List<Uitzending> Komend(List<Uitzending> alles, DateTime nu)
         {
             var uit = new List<Uitzending>();
             var gezien = new HashSet<string>();
             foreach (Uitzending u in alles)
                 if (u.Eind > nu && gezien.Add(u.Zender + "|" + u.Begin.Ticks + "|" + u.Titel)) uit.Add(u);
-            // Stabiel sorteren: bij dezelfde begintijd blijft de volgorde van de zenders
+            // Stable sort: at the same start time the channels keep their order
             var volgorde = new List<KeyValuePair<int, Uitzending>>();
             for (int i = 0; i < uit.Count; i++) volgorde.Add(new KeyValuePair<int, Uitzending>(i, uit[i]));
             volgorde.Sort((a, b) => a.Value.Begin != b.Value.Begin ? a.Value.Begin.CompareTo(b.Value.Begin) : a.Key.CompareTo(b.Key));
             return volgorde.ConvertAll(k => k.Value);
         }
 
-        /// <summary>Wat de NPO-radiozenders vandaag (en morgen) uitzenden en nog niet voorbij is; met ookVoorbij ook wat al geweest is, ook gisteren.</summary>
+        /// <summary>Today and tomorrow, not over yet; with ookVoorbij also what has been, yesterday too.</summary>
         private static List<Uitzending> RadioGids(bool ookVoorbij)
         {
             var alles = new List<Uitzending>();
@@ -430,23 +424,21 @@ namespace BeldeRel
                     try { alles.AddRange(LeesRadio(Haal(url), naam, adres)); }
                     catch (Exception ex) { fout = ex; }
             }
-            // Alleen als geen enkele zender te halen was, is er geen internet
+            // Only when no station could be fetched is there no internet
             if (alles.Count == 0 && fout != null) throw fout;
             return Komend(alles, ookVoorbij ? DateTime.MinValue : DateTime.Now);
         }
 
-        // ---------------------------------------------------------------- zoeken
+        // ---------------------------------------------------------------- searching
 
-        /// <summary>Of de titel precies deze is (hoofdletters, leestekens en accenten tellen niet).</summary>
         internal static bool IsPrecies(string titel, string gezocht)
         {
             return Hulpjes.Normaliseer(titel) == Hulpjes.Normaliseer(gezocht);
         }
 
         /// <summary>
-        /// Of de titel past bij een losse zoekvraag: elk woord van de vraag (zonder lidwoorden en "tv") is het begin
-        /// van een woord in de titel. "intocht sinterklaas" past bij "De intocht van Sinterklaas", "journaal" bij
-        /// "Journaal" maar niet bij "Jeugdjournaal".
+        /// Each word asked for (without articles and "tv") begins a word of the title: "intocht sinterklaas" fits
+        /// "De intocht van Sinterklaas", "journaal" fits "Journaal" but not "Jeugdjournaal".
         /// </summary>
         internal static bool PastBij(string titel, string wat)
         {
@@ -461,21 +453,18 @@ namespace BeldeRel
             return woorden > 0;
         }
 
-        /// <summary>
-        /// De tv-uitzendingen met precies deze titel in de komende dagen (vandaag meegeteld), ook die nu loopt,
-        /// op begintijd. Gooit een fout als de gids niet te halen is.
-        /// </summary>
+        /// <summary>In the TV guide of dagen days (today included), by start time; throws when the guide can't be fetched.</summary>
         public static List<Uitzending> ZoekPrecies(string titel, int dagen)
         {
             return Tv(dagen).FindAll(u => IsPrecies(u.Titel, titel));
         }
 
         /// <summary>
-        /// Zoekt los (zie PastBij) op titel of zender in de gids van de komende dagen, op begintijd, ook wat nu loopt.
-        /// radio: in de radiogids zoeken in plaats van de tv-gids (de radiogids gaat niet verder dan morgen);
-        /// dagen kleiner dan 0 geeft daar ook wat al voorbij is (om terug te luisteren), en dan alles wat er gevonden is.
-        /// meer: waar als er meer dan tien gevonden zijn; dan komen alleen de eerste tien terug.
-        /// Gooit een fout als de gids niet te halen is.
+        /// Loosely (see PastBij) by title or channel in the coming days, by start time, including what is on now.
+        /// radio: the radio guide instead of the TV guide (it goes no further than tomorrow); there dagen below 0
+        /// also gives what is over (to listen back), and then everything found.
+        /// meer: true when more than ten were found; then only the first ten come back.
+        /// Throws when the guide can't be fetched.
         /// </summary>
         public static List<Uitzending> Zoek(string wat, int dagen, bool radio, out bool meer)
         {
@@ -485,7 +474,7 @@ namespace BeldeRel
             return lijst;
         }
 
-        // ---------------------------------------------------------------- herinneringen
+        // ---------------------------------------------------------------- reminders
 
         private static List<string[]> Herinneringen()
         {
@@ -500,7 +489,6 @@ namespace BeldeRel
             return DateTime.TryParseExact(s, "yyyy-MM-dd HH:mm", Inv, DateTimeStyles.None, out d) ? d : DateTime.MinValue;
         }
 
-        /// <summary>Een herinnering als leesbare regel, zonder punt aan het eind.</summary>
         private static string Regel(string[] r)
         {
             if (r[2] == "tv")
@@ -508,7 +496,6 @@ namespace BeldeRel
             return WanneerTekstVoor(Moment(r[0])) + ": " + r[1];
         }
 
-        /// <summary>Bewaart een herinnering (van H28) voor dat moment. Onwaar als het bewaren niet lukte.</summary>
         public static bool BewaarHerinnering(DateTime moment, string tekst)
         {
             return Bewaar(new[] { moment.ToString("yyyy-MM-dd HH:mm", Inv), tekst ?? "", "", "", "" });
@@ -525,8 +512,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Staat het programma in de tv-gids van de komende week, dan komt er een herinnering vijf minuten voor
-        /// de eerste uitzending die nog moet beginnen, en de bevestiging terug. Anders (of zonder gids) null.
+        /// When the programme is in the coming week's TV guide: a reminder five minutes before the first broadcast
+        /// still to begin, and the confirmation back. Otherwise (or without a guide) null.
         /// </summary>
         public static string MaakHerinneringVoorProgramma(string naam)
         {
@@ -543,7 +530,7 @@ namespace BeldeRel
                 "Done! " + u.Titel + " is on " + u.Zender + " " + WanneerTekstVoor(u.Begin) + ". I'll remind you five minutes before. This works while Maatje is running.");
         }
 
-        /// <summary>De herinneringen die nog komen, als leesbare regels zonder punt, de eerste eerst.</summary>
+        /// <summary>As readable lines without a full stop, earliest first.</summary>
         public static List<string> KomendeHerinneringen()
         {
             var uit = new List<string>();
@@ -551,7 +538,7 @@ namespace BeldeRel
             return uit;
         }
 
-        /// <summary>Verwijdert de eerste herinnering waarvan de regel "zoek" bevat. Geeft die regel terug, of null.</summary>
+        /// <summary>The first whose line contains zoek; returns that line, or null.</summary>
         public static string VerwijderHerinnering(string zoek)
         {
             string z = Hulpjes.Normaliseer(zoek);
@@ -567,8 +554,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// De herinneringen die aan de beurt zijn, als zin om te zeggen, of null. Ze gaan daarbij uit de lijst.
-        /// De minuuttimer van het hoofdvenster roept dit aan.
+        /// The reminders that are due, as a sentence to say, or null; they leave the list.
+        /// Called by the main window's minute timer.
         /// </summary>
         public static string Controleer()
         {
@@ -597,9 +584,8 @@ namespace BeldeRel
             return string.Join(" ", zinnen.ToArray());
         }
 
-        // ---------------------------------------------------------------- zelftest
+        // ---------------------------------------------------------------- self-test
 
-        /// <summary>Zelftest van de regels van de gids: een gidsantwoord lezen, precies en los zoeken, de herinneringen.</summary>
         public static int Test(string uitvoer)
         {
             var sb = new StringBuilder();
@@ -607,7 +593,7 @@ namespace BeldeRel
             DateTime vandaag = DateTime.Today;
             Func<DateTime, long> unix = d => (long)(d.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
 
-            // Een dag van NPO 3 zoals guide-channel hem geeft, niet op volgorde
+            // A day of NPO 3 as guide-channel gives it, out of order
             string json = "[{\"guid\":\"b\",\"title\":\"Het Sinterklaasjournaal\",\"synopsis\":\"Sint\",\"programStart\":" + unix(vandaag.AddHours(17.75)) + ",\"programEnd\":" + unix(vandaag.AddHours(18)) + "},"
                 + "{\"guid\":\"a\",\"title\":\"De intocht van Sinterklaas\",\"programStart\":" + unix(vandaag.AddHours(12)) + ",\"programEnd\":" + unix(vandaag.AddHours(14)) + "},"
                 + "{\"guid\":\"c\",\"mainTitle\":\"Jeugdjournaal\",\"programStart\":" + unix(vandaag.AddHours(18)) + ",\"programEnd\":" + unix(vandaag.AddHours(18.25)) + "},"
@@ -623,7 +609,7 @@ namespace BeldeRel
                 + vandaag.AddHours(19).ToString("yyyy-MM-dd'T'HH:mm:ss") + "\",\"title\":\"Eva\",\"presenters\":\"Eva Koreman\"}]}", "NPO 3FM", "https://www.npo3fm.nl/api/broadcasts");
             Mail.Controleer(sb, ref fouten, "radiogids lezen", radio.Count == 1 ? radio[0].Titel + ", " + radio[0].Presentator + ", " + radio[0].Eind.ToString("HH:mm") + ", " + radio[0].Radio : "", "Eva, Eva Koreman, 19:00, True");
 
-            // Wat nu loopt blijft erin, wat voorbij is niet
+            // What is on now stays in, what is over doesn't
             List<Uitzending> komend = Komend(dag, vandaag.AddHours(17.9));
             Mail.Controleer(sb, ref fouten, "lopende uitzending telt mee", komend.Count > 0 ? komend[0].Titel : "", "Het Sinterklaasjournaal");
             Mail.Controleer(sb, ref fouten, "voorbije valt af", komend.Count.ToString(), "3");
@@ -635,7 +621,7 @@ namespace BeldeRel
             Mail.Controleer(sb, ref fouten, "zin: wanneer is het journaal op tv", Wanneer.Match("wanneer is het journaal op tv").Groups[1].Value, "het journaal");
             Mail.Controleer(sb, ref fouten, "zin: op welke zender is boer zoekt vrouw", Wanneer.Match("op welke zender is boer zoekt vrouw").Groups[1].Value, "boer zoekt vrouw");
 
-            // De herinneringen, in een eigen bestand zodat die van de gebruiker blijven staan
+            // The reminders, in a file of their own so the user's stay
             string echt = herinneringBestand;
             herinneringBestand = "gidsherinneringen-zelftest.txt";
             try
@@ -658,7 +644,7 @@ namespace BeldeRel
                 herinneringBestand = echt;
             }
 
-            // Ter informatie: de echte gids (telt niet als fout, want er is niet altijd internet)
+            // For information: the real guide (not a failure, since there isn't always internet)
             try { int tv = Tv(1).Count, op = RadioGids(false).Count; sb.Append("Gids nu: ").Append(tv).Append(" tv-uitzendingen, ").Append(op).Append(" op de radio.\r\n"); }
             catch (Exception ex) { sb.Append("Gids nu: niet te halen (").Append(ex.Message).Append(").\r\n"); }
 

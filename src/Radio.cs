@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace BeldeRel
 {
-    /// <summary>Een radiozender, of een tijdelijke uitzending (een podcast-aflevering) die niet bewaard wordt.</summary>
+    /// <summary>A radio station, or a temporary broadcast (a podcast episode) that is not saved.</summary>
     class Zender
     {
         public string Naam = "";
@@ -17,19 +17,19 @@ namespace BeldeRel
     }
 
     /// <summary>
-    /// Radio luisteren (G14-G18, G24-G26): een zender aanzetten, uit, harder of zachter, het nieuws,
-    /// terugluisteren via de radiogids, wat er nu op is, en spoelen. De zenders staan in zenders.txt
-    /// in MaatjeMap(), de laatst gespeelde bovenaan; een tijdelijke zender (een podcast) komt daar nooit in.
+    /// Radio (G14-G18, G24-G26): a station on, off, louder or quieter, the news, listening back via the
+    /// radio guide, what's on now, and skipping. The stations are in zenders.txt in MaatjeMap(), the last
+    /// played on top; a temporary station (a podcast) never goes in.
     /// </summary>
     internal static class Radio
     {
         const string Groep = "Geluid en media";
         const string Bestand = "zenders.txt";
 
-        /// <summary>Het laatste nieuwsbulletin van de NOS (elk uur nieuw).</summary>
+        /// <summary>The NOS's latest news bulletin (new every hour).</summary>
         const string NieuwsUrl = "https://download.omroep.nl/nos/radionieuws/nosnieuws_bulalg.mp3";
 
-        // De zenders waar de lijst mee begint: naam, mp3-adres, en de woorden waarmee je hem noemt.
+        // The stations the list starts with: name, mp3 address, and the words it is called by.
         static readonly string[,] Standaard =
         {
             { "NPO Radio 1", "https://icecast.omroep.nl/radio1-bb-mp3", "radio 1;radio een;npo 1" },
@@ -52,7 +52,7 @@ namespace BeldeRel
             { "Joe", "https://stream.joe.nl/joe/mp3", "joe" },
         };
 
-        // Woorden rond een zendernaam die niets zeggen over welke zender: "speel ... af", "ik wil ... horen".
+        // Words around a station name that don't tell which station: "speel ... af", "ik wil ... horen".
         static readonly string[] Vulwoorden =
         {
             "speel", "draai", "zet", "af", "aan", "luister", "luisteren", "naar", "ik", "wil", "horen", "de", "het", "graag",
@@ -64,9 +64,8 @@ namespace BeldeRel
         static List<Zender> zenders;
         static RadioSpeler speler;
         static int volume = 100;
-        static double beginSeconden;             // waar de huidige stroom begon (na spoelen)
+        static double beginSeconden;             // where the current stream began (after skipping)
 
-        /// <summary>Wat er nu speelt (een zender of een tijdelijke uitzending), of null.</summary>
         internal static Zender Huidig { get; private set; }
 
         public static void Registreer()
@@ -102,9 +101,9 @@ namespace BeldeRel
                 Spoel);
         }
 
-        // ---------------------------------------------------------------- de zenderlijst
+        // ---------------------------------------------------------------- the station list
 
-        /// <summary>De zenders, de laatst gespeelde bovenaan. Zonder lijstbestand: de standaardlijst, die dan bewaard wordt.</summary>
+        /// <summary>The last played on top. Without a list file: the default list, which is then saved.</summary>
         internal static List<Zender> Zenders()
         {
             lock (slot)
@@ -125,7 +124,7 @@ namespace BeldeRel
             }
         }
 
-        // Een tijdelijke zender wordt nooit bewaard.
+        // A temporary station is never saved.
         static bool Bewaar(List<Zender> lijst)
         {
             var rijen = new List<string[]>();
@@ -135,8 +134,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// De zender die genoemd wordt. Precies: de hele tekst is de zender (tikfoutjes mogen, maar niet in
-        /// getallen: radio 1 is geen radio 2). Anders: het langste zenderwoord dat als heel woord in de tekst staat.
+        /// precies: the whole text is the station (typos allowed, but not in numbers: radio 1 is not radio 2).
+        /// Otherwise: the longest station word that is in the text as a whole word.
         /// </summary>
         internal static Zender Vind(string tekst, bool precies)
         {
@@ -161,7 +160,7 @@ namespace BeldeRel
             return beste;
         }
 
-        // G14: staat er, na de woorden rondom, alleen een zender (of alleen "radio")?
+        // G14: once the words around it are gone, is only a station (or just "radio") left?
         static Zender ZenderUitZin(Vraag v)
         {
             if (v.Bevat("podcast")) return null;
@@ -173,7 +172,7 @@ namespace BeldeRel
             return Vind(r, true);
         }
 
-        /// <summary>Een zender bij een naam uit de zelftest (zoals radio2): een woord of de naam, zonder spaties.</summary>
+        /// <summary>A self-test id such as radio2: a word or the name, without spaces.</summary>
         static Zender VanId(string id)
         {
             string i = Hulpjes.Normaliseer(id).Replace(" ", "");
@@ -193,12 +192,9 @@ namespace BeldeRel
                             "These are the stations I know: " + string.Join(", ", namen.ToArray()) + ". Say, for example: play radio 2.");
         }
 
-        // ---------------------------------------------------------------- spelen
+        // ---------------------------------------------------------------- playing
 
-        /// <summary>
-        /// Speelt een zender of een tijdelijke uitzending af en zegt wat er speelt. Roep dit aan op de
-        /// draad van het venster (Podcasts en Sinterklaas doen dat met Hulpjes.UiContext).
-        /// </summary>
+        /// <summary>Call on the window's thread (Podcasts and Sinterklaas do so with Hulpjes.UiContext).</summary>
         public static string Speel(Zender z)
         {
             Start(z);
@@ -213,7 +209,7 @@ namespace BeldeRel
 
         static void Start(Zender z) { Start(z, 0, 0); }
 
-        // Zet de speler aan op een adres; vanaf (bytes) en seconden alleen bij spoelen.
+        // vanaf (in bytes) and seconden are set only when skipping.
         static void Start(Zender z, long vanaf, double seconden)
         {
             RadioSpeler oud, nieuw = new RadioSpeler(false);
@@ -225,7 +221,7 @@ namespace BeldeRel
                 beginSeconden = seconden;
                 if (!z.Tijdelijk)
                 {
-                    // De laatst gespeelde zender bovenaan, dan is "radio" weer die zender.
+                    // The last played station on top, so "radio" plays it again.
                     List<Zender> lijst = Zenders();
                     lijst.Remove(z);
                     lijst.Insert(0, z);
@@ -236,7 +232,7 @@ namespace BeldeRel
             nieuw.Vanaf = vanaf;
             nieuw.Volume = volume;
             nieuw.Start(Gids.Adres(z.Url));
-            // Lukt het niet (de zender antwoordt niet, of Windows kan de mp3 niet omzetten), dan zeg ik dat.
+            // If it fails (the station doesn't answer, or Windows can't decode the mp3), say so.
             Hulpjes.InAchtergrond(() =>
             {
                 for (int i = 0; i < 200 && nieuw.Bezig && !nieuw.Klinkt; i++) Thread.Sleep(100);
@@ -247,7 +243,7 @@ namespace BeldeRel
             });
         }
 
-        // Stopt de radio en ook een podcast: die spelen allebei hier.
+        // Also stops a podcast: both play here.
         static Antwoord Uit()
         {
             if (speler == null) return Antwoord.Info(Engels.T("De radio staat al uit.", "The radio is already off."));
@@ -276,7 +272,7 @@ namespace BeldeRel
             }, false);
         }
 
-        // ---------------------------------------------------------------- wat er nu op is (G25)
+        // ---------------------------------------------------------------- what's on now (G25)
 
         static Antwoord WatIsErNu(Vraag v)
         {
@@ -308,7 +304,7 @@ namespace BeldeRel
                             "On " + z.Naam + " now: " + nu.Titel + met + ", until " + Gids.TijdTekst(nu.Eind) + ".") + extra;
         }
 
-        // Hoort een uitzending uit de gids bij deze zender?
+        // Is a broadcast from the guide on this station?
         static bool Hoort(Uitzending u, Zender z)
         {
             string naam = Hulpjes.Normaliseer(u.Zender);
@@ -317,7 +313,7 @@ namespace BeldeRel
             return false;
         }
 
-        // ---------------------------------------------------------------- terugluisteren (G24)
+        // ---------------------------------------------------------------- listening back (G24)
 
         static Antwoord TerugLuisteren(Vraag v)
         {
@@ -330,7 +326,7 @@ namespace BeldeRel
             if (Regex.IsMatch(t, @"\b(?:vanochtend|vanmorgen|ochtend|morgens|this morning)\b")) { van = 6; tot = 12; }
             else if (Regex.IsMatch(t, @"\b(?:vanmiddag|middag|this afternoon)\b")) { van = 12; tot = 18; }
             else if (Regex.IsMatch(t, @"\b(?:vanavond|avond|tonight|this evening)\b")) { van = 18; tot = 24; }
-            // Wat overblijft na de tijdwoorden is de naam van het programma.
+            // What is left after the time words is the programme's name.
             string wat = Regex.Replace(Regex.Replace(v.Ruw, @"[^\w\s]", " "), @"\b(?:ik|wil|naar|luister|luisteren|terugluisteren|terug|speel|af|nog|eens|opnieuw|het|de|programma|uitzending|van|vanochtend|vanmorgen|vanmiddag|vanavond|gisteren|vandaag|om|uur|from|this|morning|afternoon|evening|tonight|yesterday|today|again|at|listen|to|play|the|\d+)\b", " ", RegexOptions.IgnoreCase);
             wat = Regex.Replace(wat, @"\s+", " ").Trim();
             if (z == null && wat.Length == 0)
@@ -373,14 +369,14 @@ namespace BeldeRel
             return Engels.T(wat + " staat in de radiogids, maar ik weet niet waar je het terugluistert.", wat + " is in the radio guide, but I don't know where to listen to it again.");
         }
 
-        // ---------------------------------------------------------------- spoelen (G26)
+        // ---------------------------------------------------------------- skipping (G26)
 
-        // Hoe ver de huidige stroom is, in seconden: waar hij begon plus de omgezette beeldjes.
+        // Seconds into the current stream: where it began plus the frames decoded.
         static double Seconden(RadioSpeler s)
         {
             double begin = s.Vanaf > 0 ? beginSeconden : 0;
             if (s.SampleRate == 0) return begin;
-            // Een mp3-beeldje is 1152 samples (MPEG-1, 32000 Hz en hoger), anders 576.
+            // An mp3 frame is 1152 samples (MPEG-1, 32000 Hz and up), otherwise 576.
             return begin + s.Frames * (s.SampleRate >= 32000 ? 1152.0 : 576.0) / s.SampleRate;
         }
 
@@ -417,7 +413,7 @@ namespace BeldeRel
             });
         }
 
-        // ---------------------------------------------------------------- zelftests
+        // ---------------------------------------------------------------- self-tests
 
         public static int Test(string uitvoer)
         {
@@ -440,7 +436,7 @@ namespace BeldeRel
             g = VanId("radio2");
             Mail.Controleer(sb, ref fouten, "zender bij id radio2", g == null ? "" : g.Naam, "NPO Radio 2");
 
-            // Het lijstbestand: alle zenders komen terug, een tijdelijke zender niet.
+            // The list file: all stations come back, a temporary one doesn't.
             List<Zender> lijst = Zenders();
             var met = new List<Zender>(lijst);
             met.Insert(0, new Zender { Naam = "Proefaflevering", Url = "https://example.org/a.mp3", Tijdelijk = true });
@@ -464,10 +460,9 @@ namespace BeldeRel
         }
 
 
-        /// <summary>Zet per zender de mp3 om zonder geluid en meldt beeldjes, samplerate, kanalen en piek, of de fout.</summary>
+        /// <summary>Decodes each station's mp3 without sound and reports frames, sample rate, channels and peak, or the error.</summary>
         public static int TestOmzetten(string uitvoer, string[] ids) { return TestSpelers(uitvoer, ids, true); }
 
-        /// <summary>Hetzelfde, maar met geluid.</summary>
         public static int TestSpeel(string uitvoer, string[] ids) { return TestSpelers(uitvoer, ids, false); }
 
         static int TestSpelers(string uitvoer, string[] ids, bool zonderGeluid)
@@ -480,7 +475,7 @@ namespace BeldeRel
                 if (z == null) { fouten++; sb.Append("FOUT  ").Append(id).Append(": die zender ken ik niet\r\n"); continue; }
                 RadioSpeler s = new RadioSpeler(zonderGeluid);
                 s.Start(Gids.Adres(z.Url));
-                // Een paar seconden laten lopen (langer als hij nog aan het verbinden is).
+                // Let it run a few seconds (longer while it is still connecting).
                 for (int i = 0; i < 200 && s.Bezig && (s.Frames == 0 || i < 50); i++) Thread.Sleep(100);
                 bool goed = s.Frames > 0;
                 if (!goed) fouten++;

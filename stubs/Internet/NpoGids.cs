@@ -1,8 +1,8 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt de tv-gids van NPO Start: npo.nl/start/api/domain/guide-channels (de zenders uit Data/tvzenders.txt)
-// en guide-channel?guid=<zender>&date=dd-MM-yyyy (de uitzendingen van die dag uit het weekrooster in
-// Data/tvgids.txt; een uitzending loopt tot de volgende begint). Het Sinterklaasjournaal staat er alleen op
-// de dagen van het seizoen in, de intocht alleen op de dag van de intocht.
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays NPO Start's TV guide: npo.nl/start/api/domain/guide-channels (the channels in Data/tvzenders.txt)
+// and guide-channel?guid=<channel>&date=dd-MM-yyyy (that day's broadcasts from the week schedule in
+// Data/tvgids.txt; a broadcast runs until the next one begins). The Sinterklaasjournaal is in it only on
+// the days of the season, the arrival only on the day of the arrival.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,7 +18,7 @@ namespace BeldeRel.Vervanger
 
         static long Unix(DateTime t) { return (long)(t.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
 
-        /// <summary>Of een regel van het rooster op die dag geldt: *, dagen (ma,wo), sint of intocht.</summary>
+        /// <summary>Whether a schedule line holds on that day: *, days (ma,wo), sint or intocht.</summary>
         static bool Geldt(string dagen, DateTime d)
         {
             if (dagen == "*") return true;
@@ -43,7 +43,7 @@ namespace BeldeRel.Vervanger
             string zender = null;
             foreach (string[] r in Gegevens("tvzenders.txt")) if (r[0] == v.Vraag["guid"]) zender = r[1];
             if (zender == null) return Uitkomst.NietGevonden();
-            // zender|begin|titel|dagen|uitleg
+            // channel|start|title|days|description
             var rooster = Gegevens("tvgids.txt").FindAll(r => r[0] == zender && Geldt(r[3], dag));
             rooster.Sort((a, b) => string.CompareOrdinal(a[1], b[1]));
             for (int i = 0; i < rooster.Count; i++)

@@ -1,8 +1,8 @@
-// VERVANGER (stand-in), geen deel van Maatje zelf.
-// Speelt de uitzendlijsten van de NPO-radiozenders: www.nporadio1.nl/api/broadcasts en die van Radio 2, 3FM,
-// Klassiek en Radio 5 ({"data":[{startdatetime, stopdatetime, title, presenters, broadcaster}]}), voor vandaag
-// en morgen, of met ?date=dd-MM-yyyy voor die dag, uit het dagrooster in Data/radiogids.txt (een programma loopt
-// tot het volgende begint).
+// VERVANGER (stand-in), not part of Maatje itself.
+// Plays the NPO radio stations' broadcast lists: www.nporadio1.nl/api/broadcasts and those of Radio 2, 3FM,
+// Klassiek and Radio 5 ({"data":[{startdatetime, stopdatetime, title, presenters, broadcaster}]}), for today
+// and tomorrow, or with ?date=dd-MM-yyyy for that day, from the day schedule in Data/radiogids.txt (a programme
+// runs until the next one begins).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,7 +18,7 @@ namespace BeldeRel.Vervanger
         public override Uitkomst Beantwoord(Verzoek v)
         {
             if (v.Pad != "/api/broadcasts") return null;
-            // host|begin|titel|presentatoren|omroep
+            // host|start|title|presenters|broadcaster
             var rooster = Gegevens("radiogids.txt").FindAll(r => r[0] == v.Host);
             rooster.Sort((a, b) => string.CompareOrdinal(a[1], b[1]));
             DateTime gevraagd;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // De tv- en radiogids (G19-G22) met de internetvervanger, de herinneringen en de zelftest.
+    // The TV and radio guide (G19-G22) with the internet stand-in, the reminders and the self-test.
     public class GidsTests
     {
         [Fact]
@@ -22,14 +22,14 @@ namespace BeldeRel.Tests
 
             string journaal = Achtergrond.Melding("wanneer is het journaal");
             Assert.Matches(@"^Journaal is (?:nu op NPO 1, tot \d+:\d\d|(?:vandaag|morgen) om \d+:\d\d op NPO 1)\. Alle keren:", journaal);
-            // Later dan morgen staat de dag ervoor, niet "morgen".
+            // Later than tomorrow, the day is named, not "morgen".
             string overmorgen = DateTime.Today.AddDays(2).ToString("dddd", new System.Globalization.CultureInfo("nl-NL"));
             Assert.Contains("NPO 1, " + overmorgen + " ", journaal);
             Assert.Matches(@"^Boer zoekt vrouw is (?:nu op NPO 1|.+ om 20:30 op NPO 1)", Achtergrond.Melding("op welke zender is boer zoekt vrouw"));
-            // "Wanneer is ..." over iets dat niet in de gids staat, blijft voor de andere functies
+            // "Wanneer is ..." about something not in the guide is left to the other functions
             Assert.Contains("Paasdag", TestHulp.Zeg("wanneer is pasen"));
 
-            // Als eerste zin in een nieuw venster (een eigen proces) neemt de gids hem ook aan; het antwoord komt op de achtergrond.
+            // As the first sentence in a new window (a process of its own) the guide takes it too; the answer comes in the background.
             string eerste = Path.GetTempFileName();
             try
             {
@@ -76,7 +76,7 @@ namespace BeldeRel.Tests
                 Assert.Contains("\r\nLaatste aflevering: het-sinterklaasjournaal-", tekst);
                 Assert.EndsWith("Alles goed.\r\n", tekst);
                 Assert.Equal(0xEF, File.ReadAllBytes(uit)[0]);
-                // Zonder internet is de zelftest van het Sinterklaasjournaal een fout.
+                // Without internet the Sinterklaasjournaal's self-test is a failure.
                 TestHulp.GeenInternet();
                 Assert.Equal(1, Gids.Test(uit));
                 Assert.Contains("Laatste aflevering: FOUT ", File.ReadAllText(uit));

@@ -4,11 +4,11 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Radio luisteren: een zender kiezen en spelen, wat er op is, terugluisteren, uit; podcasts via Radio.Speel.
-    // Onder Mono mislukt de speler zelf (geen msacm32/winmm): dan staat de radio weer uit, en telt wat Maatje zegt.
+    // Radio: choosing and playing a station, what's on, listening back, off; podcasts via Radio.Speel.
+    // Under Mono the player itself fails (no msacm32/winmm): then the radio is off again, and what Maatje says counts.
     public class RadioTests
     {
-        // Het lijstbestand van de zenders terugzetten zoals het was.
+        // Puts the station list file back as it was.
         private static void MetZenderlijst(System.Action test)
         {
             string pad = Path.Combine(Hulpjes.MaatjeMap(), "zenders.txt");
@@ -24,26 +24,26 @@ namespace BeldeRel.Tests
         [Fact]
         public void SpeelRadio2KiestDeZenderEnDeRadioIsTeBedienen()
         {
-            TestHulp.Internet();   // de speler gaat dan naar de vervanger, nooit naar buiten
+            TestHulp.Internet();   // the player then goes to the stand-in, never outside
             MetZenderlijst(() =>
             {
                 Assert.StartsWith("Je luistert naar NPO Radio 2.", TestHulp.Zeg("speel radio 2 af"));
-                // De speler mislukt (de vervanger speelt geen zenders): Maatje zegt dat, en de radio staat weer uit.
+                // The player fails (the stand-in plays no stations): Maatje says so, and the radio is off again.
                 Assert.StartsWith("Het lukte niet om NPO Radio 2 te laten horen: ", Achtergrond.Melding("speel radio 2 af", t => t.StartsWith("Het lukte niet")));
                 Assert.Null(Radio.Huidig);
                 Assert.Equal("De radio staat al uit.", TestHulp.Zeg("radio uit"));
                 Assert.Equal("De radio staat niet aan. Zeg bijvoorbeeld: speel radio 2.", TestHulp.Zeg("radio harder"));
                 Assert.Equal("Er speelt nu niets.", TestHulp.Zeg("hoe ver ben ik"));
-                // De laatst gespeelde zender staat bovenaan in het lijstbestand; "radio" speelt hem weer.
+                // The last played station is on top in the list file; "radio" plays it again.
                 Assert.Equal("NPO Radio 2", Hulpjes.LeesLijst("zenders.txt")[0][0]);
                 Assert.StartsWith("Je luistert naar NPO Radio 2.", TestHulp.Zeg("radio"));
 
-                // Wat er nu op de zender is, komt uit de radiogids van de vervanger.
+                // What's on the station now comes from the stand-in's radio guide.
                 Assert.StartsWith("Op NPO Radio 2 is nu ", TestHulp.Zeg("wat hoor ik nu op radio 2"));
-                // Terugluisteren vindt ook wat vandaag al voorbij is, en gisteravond tussen een hele dag uitzendingen.
+                // Listening back also finds what is already over today, and last night among a whole day of broadcasts.
                 Assert.Equal("Ik open de pagina waar je Nachtwacht (NPO Radio 2, vandaag om 0:00) terugluistert.", TestHulp.Zeg("luister Nachtwacht terug"));
                 Assert.Equal("Ik open de pagina waar je Argos (NPO Radio 1, gisteren om 21:00) terugluistert.", TestHulp.Zeg("luister radio 1 van gisteren om 21 uur terug"));
-                // Een programma met "nieuws" in de naam terugluisteren is geen nieuwsbulletin.
+                // Listening back to a programme with "nieuws" in its name is no news bulletin.
                 Assert.Contains("Nieuws en Co", TestHulp.Zeg("luister Nieuws en Co van vanochtend terug"));
             });
         }
@@ -71,7 +71,7 @@ namespace BeldeRel.Tests
             Assert.Contains("NPO Radio 2", zenders);
             Assert.Contains("100% NL", zenders);
 
-            // De zelftest neemt die van de podcasts mee; zonder internet is dat een fout.
+            // The self-test includes the podcasts'; without internet that is a failure.
             TestHulp.Internet();
             string uit = Path.GetTempFileName();
             try
@@ -93,7 +93,7 @@ namespace BeldeRel.Tests
             string uit = Path.GetTempFileName();
             try
             {
-                // Onder Mono geeft de speler geen beeldjes: dan is de uitkomst 1 en staat de fout erbij.
+                // Under Mono the player gives no frames: then the result is 1 and the error is listed.
                 int code = Radio.TestOmzetten(uit, new[] { "radio2", "bestaatniet" });
                 string tekst = File.ReadAllText(uit);
                 Assert.Equal(1, code);
