@@ -76,74 +76,34 @@ namespace BeldeRel
 
         // ---------------------------------------------------------------- downloaden
 
-        static readonly object downloadSlot = new object();
-        static CancellationTokenSource downloadStopper;
-        static volatile Taalmodel downloadModel;
-        static long binnen, totaal = 1;
+        static readonly Modeldownload download = new Modeldownload("Assistent");
 
         /// <summary>Er loopt een download van een taalmodel.</summary>
-        public static bool Bezig { get { return downloadModel != null; } }
+        public static bool Bezig { get { return download.Model != null; } }
 
-        static int Procent { get { return (int)Math.Min(99, Interlocked.Read(ref binnen) * 100 / Math.Max(1, Interlocked.Read(ref totaal))); } }
+        static int Procent { get { return download.Procent; } }
 
         /// <summary>Stopt de download; het halve bestand wordt weggegooid. Zonder download doet het niets.</summary>
-        public static void StopDownload()
-        {
-            lock (downloadSlot) { if (downloadStopper != null) downloadStopper.Cancel(); }
-        }
+        public static void StopDownload() { download.Stop(); }
 
-        // Downloadt op de achtergrond naar een tijdelijke naam, en zegt het als het klaar is of misging.
         static void Download(Taalmodel m)
         {
-            CancellationTokenSource cts;
-            lock (downloadSlot)
+            download.Start(m, m.Id, m.Grootte, Bestand(m), (stop, lengte) =>
             {
-                if (downloadModel != null) return;
-                downloadModel = m;
-                Interlocked.Exchange(ref binnen, 0);
-                Interlocked.Exchange(ref totaal, Math.Max(1, m.Grootte));
-                downloadStopper = cts = new CancellationTokenSource();
-            }
-            Thread t = new Thread(() =>
-            {
-                string doel = Bestand(m), deel = doel + ".deel";
-                string bericht = null;
-                try
-                {
-                    Directory.CreateDirectory(Map(m));
-                    // Net als Gids.Haal: met MAATJE_INTERNET komt het van de vervanger op deze computer.
-                    HttpWebRequest verzoek = (HttpWebRequest)WebRequest.Create(Gids.Adres(Adressen[m.Id]));
-                    verzoek.UserAgent = "BeldeRel";
-                    verzoek.Timeout = 30000;
-                    verzoek.ReadWriteTimeout = 60000;
-                    using (cts.Token.Register(() => { try { verzoek.Abort(); } catch { } }))
-                    using (HttpWebResponse antwoord = (HttpWebResponse)verzoek.GetResponse())
-                    using (Stream bron = antwoord.GetResponseStream())
-                    {
-                        if (antwoord.ContentLength > 0) Interlocked.Exchange(ref totaal, antwoord.ContentLength);
-                        Spraakmodellen.Bewaar(bron, deel, doel, cts.Token, n => Interlocked.Add(ref binnen, n));
-                    }
-                    bericht = Engels.T("Het taalmodel is binnen. De assistent is klaar. Vraag maar iets, bijvoorbeeld: assistent, leg uit wat een router is.",
-                                       "The language model is ready. The assistant can help now. Ask something, for example: assistant, explain what a router is.");
-                }
-                catch (Exception e)
-                {
-                    try { File.Delete(deel); } catch { }
-                    if (!cts.IsCancellationRequested)
-                    {
-                        SpraakLog.Schrijf("Assistent", "Downloaden van " + m.Id + ": " + e.Message);
-                        bericht = Engels.T("Het downloaden van het taalmodel lukte niet. Kijk of er internet is en genoeg ruimte op je computer, en zeg dan nog eens taalmodel downloaden.",
-                                           "Downloading the language model didn't work. Check the internet and the free space on your computer, then say download language model again.");
-                    }
-                }
-                finally
-                {
-                    lock (downloadSlot) { downloadModel = null; downloadStopper = null; }
-                }
-                if (bericht != null) Hulpjes.MeldVanuitAchtergrond(bericht);
-            });
-            t.IsBackground = true;
-            t.Start();
+                // Net als Gids.Haal: met MAATJE_INTERNET komt het van de vervanger op deze computer.
+                HttpWebRequest verzoek = (HttpWebRequest)WebRequest.Create(Gids.Adres(Adressen[m.Id]));
+                verzoek.UserAgent = "BeldeRel";
+                verzoek.Timeout = 30000;
+                verzoek.ReadWriteTimeout = 60000;
+                stop.Register(() => { try { verzoek.Abort(); } catch { } });
+                HttpWebResponse antwoord = (HttpWebResponse)verzoek.GetResponse();
+                if (antwoord.ContentLength > 0) lengte(antwoord.ContentLength);
+                return antwoord.GetResponseStream();
+            }, gelukt => Hulpjes.MeldVanuitAchtergrond(gelukt
+                ? Engels.T("Het taalmodel is binnen. De assistent is klaar. Vraag maar iets, bijvoorbeeld: assistent, leg uit wat een router is.",
+                           "The language model is ready. The assistant can help now. Ask something, for example: assistant, explain what a router is.")
+                : Engels.T("Het downloaden van het taalmodel lukte niet. Kijk of er internet is en genoeg ruimte op je computer, en zeg dan nog eens taalmodel downloaden.",
+                           "Downloading the language model didn't work. Check the internet and the free space on your computer, then say download language model again.")));
         }
 
         // ---------------------------------------------------------------- het taalmodel zelf
@@ -324,7 +284,7 @@ namespace BeldeRel
 
         static string Uitleg()
         {
-            Taalmodel bezig = downloadModel;
+            Taalmodel bezig = (Taalmodel)download.Model;
             if (bezig != null)
                 return Engels.T("Ik ben " + Naam(bezig) + " aan het downloaden. Het is voor " + Procent + " procent binnen. Ik zeg het als het klaar is.",
                                 "I'm downloading " + Naam(bezig) + ". It's " + Procent + " percent done. I'll tell you when it's done.");

@@ -28,14 +28,11 @@ namespace BeldeRel
             new Spraakmodel { Naam = "large-v3-turbo-q5_0", Grootte = 574041195L, Soort = GgmlType.LargeV3Turbo, Verkleining = QuantizationType.Q5_0, Bestand = "ggml-large-v3-turbo-q5_0.bin" },
         };
 
-        static readonly object slot = new object();
-        static CancellationTokenSource stopper;
-        static volatile bool bezig;
-        static long binnen, totaal = 1;
+        static readonly Modeldownload download = new Modeldownload("Spraak");
 
-        public static bool Bezig { get { return bezig; } }
+        public static bool Bezig { get { return download.Model != null; } }
 
-        public static int Procent { get { return bezig ? (int)Math.Min(99, Interlocked.Read(ref binnen) * 100 / Math.Max(1, totaal)) : 0; } }
+        public static int Procent { get { return download.Procent; } }
 
         static string Map() { return Path.Combine(Hulpjes.MaatjeMap(), "spraakmodellen"); }
 
@@ -71,7 +68,6 @@ namespace BeldeRel
         /// <summary>
         /// Writes a download to a temporary file (deel) and moves it into place (doel) only when it is all in.
         /// erbij hears how many bytes came in after each chunk; stopping works between chunks.
-        /// The assistant saves its language model this way too.
         /// </summary>
         internal static void Bewaar(Stream bron, string deel, string doel, CancellationToken stop, Action<int> erbij)
         {
@@ -91,60 +87,19 @@ namespace BeldeRel
             File.Move(deel, doel);
         }
 
-        /// <summary>
-        /// Downloads in the background and returns at once. The file gets its real name only at the end,
-        /// so Pad never sees half a model.
-        /// </summary>
         public static void Download(Spraakmodel m, Action<string> melder)
         {
             if (m == null) return;
-            CancellationTokenSource cts;
-            lock (slot)
-            {
-                if (bezig) return;
-                bezig = true;
-                binnen = 0;
-                totaal = Math.Max(1, m.Grootte);
-                stopper = cts = new CancellationTokenSource();
-            }
-            Thread t = new Thread(() =>
-            {
-                string doel = Path.Combine(Map(), m.Bestand);
-                string deel = doel + ".deel";
-                string bericht = null;
-                try
-                {
-                    Directory.CreateDirectory(Map());
-                    using (Stream bron = WhisperGgmlDownloader.Default.GetGgmlModelAsync(m.Soort, m.Verkleining, cts.Token).GetAwaiter().GetResult())
-                        Bewaar(bron, deel, doel, cts.Token, n => Interlocked.Add(ref binnen, n));
-                    bericht = Engels.T("Het spraakmodel is binnen. Nu versta ik je zelf, ook zonder internet. Druk op F2 en zeg wat je wilt.",
-                                       "The speech model is ready. Now I can understand you myself, without internet. Press F2 and say what you want.");
-                }
-                catch (Exception e)
-                {
-                    try { File.Delete(deel); } catch { }
-                    // Stopped on request: that has already been said.
-                    if (!cts.IsCancellationRequested)
-                    {
-                        SpraakLog.Schrijf("Spraak", "Downloaden van " + m.Naam + ": " + e.Message);
-                        bericht = Engels.T("Het downloaden van het spraakmodel lukte niet. Kijk of er internet is, en zeg dan nog eens spraakmodel downloaden.",
-                                           "Downloading the speech model didn't work. Check the internet, then say download speech model again.");
-                    }
-                }
-                finally
-                {
-                    lock (slot) { bezig = false; stopper = null; }
-                }
-                if (bericht != null && melder != null) { try { melder(bericht); } catch { } }
-            });
-            t.IsBackground = true;
-            t.Start();
+            download.Start(m, m.Naam, m.Grootte, Path.Combine(Map(), m.Bestand),
+                (stop, lengte) => WhisperGgmlDownloader.Default.GetGgmlModelAsync(m.Soort, m.Verkleining, stop).GetAwaiter().GetResult(),
+                gelukt => melder(gelukt
+                    ? Engels.T("Het spraakmodel is binnen. Nu versta ik je zelf, ook zonder internet. Druk op F2 en zeg wat je wilt.",
+                               "The speech model is ready. Now I can understand you myself, without internet. Press F2 and say what you want.")
+                    : Engels.T("Het downloaden van het spraakmodel lukte niet. Kijk of er internet is, en zeg dan nog eens spraakmodel downloaden.",
+                               "Downloading the speech model didn't work. Check the internet, then say download speech model again.")));
         }
 
-        public static void Stop()
-        {
-            lock (slot) { if (stopper != null) stopper.Cancel(); }
-        }
+        public static void Stop() { download.Stop(); }
 
         public static string Uitleg()
         {
@@ -181,6 +136,75 @@ namespace BeldeRel
                 ? Engels.T("Toegang tot de microfoon: staat uit. Zeg microfoon privacy, of zet het aan in Instellingen, Privacy, Microfoon.", "Microphone access: off. Turn it on in Settings, Privacy, Microphone.")
                 : Engels.T("Toegang tot de microfoon: staat aan. Goed.", "Microphone access: on. Good."));
             return tekst.ToString();
+        }
+    }
+
+    // One model download at a time in the background, and how far it is; the speech models and the language model each have one.
+    internal class Modeldownload
+    {
+        readonly string waar;
+        readonly object slot = new object();
+        CancellationTokenSource stopper;
+        volatile object model;
+        long binnen, totaal = 1;
+
+        public Modeldownload(string waar) { this.waar = waar; }
+
+        /// <summary>The model being downloaded, or null.</summary>
+        public object Model { get { return model; } }
+
+        public int Procent { get { return model != null ? (int)Math.Min(99, Interlocked.Read(ref binnen) * 100 / Math.Max(1, Interlocked.Read(ref totaal))) : 0; } }
+
+        /// <summary>Stops the download; the half file is thrown away. Without a download it does nothing.</summary>
+        public void Stop()
+        {
+            lock (slot) { if (stopper != null) stopper.Cancel(); }
+        }
+
+        /// <summary>
+        /// Downloads in the background and returns at once; does nothing while a download runs. haal opens the download
+        /// and may give its real length. The file gets its real name (doel) only at the end, so Pad never sees half a model.
+        /// meld hears whether it worked, unless it was stopped (that has already been said).
+        /// </summary>
+        public void Start(object m, string naam, long grootte, string doel, Func<CancellationToken, Action<long>, Stream> haal, Action<bool> meld)
+        {
+            CancellationTokenSource cts;
+            lock (slot)
+            {
+                if (model != null) return;
+                model = m;
+                Interlocked.Exchange(ref binnen, 0);
+                Interlocked.Exchange(ref totaal, Math.Max(1, grootte));
+                stopper = cts = new CancellationTokenSource();
+            }
+            Thread t = new Thread(() =>
+            {
+                string deel = doel + ".deel";
+                bool? gelukt = null;
+                try
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(doel));
+                    using (Stream bron = haal(cts.Token, n => Interlocked.Exchange(ref totaal, n)))
+                        Spraakmodellen.Bewaar(bron, deel, doel, cts.Token, n => Interlocked.Add(ref binnen, n));
+                    gelukt = true;
+                }
+                catch (Exception e)
+                {
+                    try { File.Delete(deel); } catch { }
+                    if (!cts.IsCancellationRequested)
+                    {
+                        SpraakLog.Schrijf(waar, "Downloaden van " + naam + ": " + e.Message);
+                        gelukt = false;
+                    }
+                }
+                finally
+                {
+                    lock (slot) { model = null; stopper = null; }
+                }
+                if (gelukt != null) { try { meld(gelukt.Value); } catch { } }
+            });
+            t.IsBackground = true;
+            t.Start();
         }
     }
 
