@@ -12,14 +12,14 @@ using LLama.Sampling;
 
 namespace BeldeRel
 {
-    // De assistent met een taalmodel op deze computer (Z24-Z28), via LLamaSharp op de processor.
+    // The assistant with a language model on this computer (Z24-Z28), through LLamaSharp on the processor.
     internal static class Assistent
     {
         const string Groep = "Maatje zelf";
 
-        // ---------------------------------------------------------------- de lijst met taalmodellen
-        // Grootte in bytes, Geheugen in GB werkgeheugen dat de computer minstens moet hebben.
-        // Mappen is de map van het model in MaatjeMap().
+        // ---------------------------------------------------------------- the list of language models
+        // Grootte in bytes, Geheugen the GB of memory the computer needs at least.
+        // Mappen is the model's folder in MaatjeMap().
         static readonly Taalmodel Klein = new Taalmodel { Id = "qwen2.5-1.5b", Mappen = new[] { "taalmodellen", "qwen2.5-1.5b" }, Grootte = 986048768L,
             Naam = "het kleine taalmodel (Qwen2.5 1,5B)", Name = "the small language model (Qwen2.5 1.5B)", Geheugen = 4 };
         static readonly Taalmodel Standaard = new Taalmodel { Id = "gemma-3-4b", Mappen = new[] { "taalmodellen", "gemma-3-4b" }, Grootte = 2489757856L,
@@ -27,10 +27,10 @@ namespace BeldeRel
         static readonly Taalmodel Groot = new Taalmodel { Id = "gemma-3-12b", Mappen = new[] { "taalmodellen", "gemma-3-12b" }, Grootte = 7300574976L,
             Naam = "het grote taalmodel (Gemma 3 12B)", Name = "the large language model (Gemma 3 12B)", Geheugen = 16 };
 
-        // Het beste model eerst: dat wordt gebruikt als er meer op de computer staan.
+        // The best model first: it is used when there are more on the computer.
         static readonly Taalmodel[] Modellen = { Groot, Standaard, Klein };
 
-        // Waar elk model vandaan komt (het laatste stuk is ook de bestandsnaam).
+        // Where each model comes from (the last part is also the file name).
         static readonly Dictionary<string, string> Adressen = new Dictionary<string, string>
         {
             { "qwen2.5-1.5b", "https://huggingface.co/lmstudio-community/Qwen2.5-1.5B-Instruct-GGUF/resolve/main/Qwen2.5-1.5B-Instruct-Q4_K_M.gguf" },
@@ -42,28 +42,27 @@ namespace BeldeRel
         static string Bestand(Taalmodel m) { string a = Adressen[m.Id]; return Path.Combine(Map(m), a.Substring(a.LastIndexOf('/') + 1)); }
         static string Naam(Taalmodel m) { return Engels.T(m.Naam, m.Name); }
 
-        /// <summary>Het volledige pad als het model helemaal binnen is, anders null.</summary>
+        /// <summary>The full path when the model is completely downloaded, otherwise null.</summary>
         static string Pad(Taalmodel m)
         {
             try { string p = Bestand(m); return File.Exists(p) ? p : null; }
             catch { return null; }
         }
 
-        /// <summary>Het model dat de assistent gebruikt, of null.</summary>
         static Taalmodel InGebruik()
         {
             foreach (Taalmodel m in Modellen) if (Pad(m) != null) return m;
             return null;
         }
 
-        /// <summary>Het werkgeheugen van deze computer in GB (8 als ik het niet kan zien).</summary>
+        /// <summary>This computer's memory in GB (8 when it can't be read).</summary>
         static int GeheugenGB()
         {
             try { return (int)Math.Round(new Microsoft.VisualBasic.Devices.ComputerInfo().TotalPhysicalMemory / (1024.0 * 1024 * 1024)); }
             catch { return 8; }
         }
 
-        /// <summary>Klein of groot als erom gevraagd wordt; anders het standaardmodel als het geheugen het toelaat.</summary>
+        /// <summary>Small or large when asked for; otherwise the standard model if the memory allows it.</summary>
         static Taalmodel Keuze(Vraag v)
         {
             if (v.Bevat("klein", "kleine") || v.Engels.Contains("small")) return Klein;
@@ -71,26 +70,23 @@ namespace BeldeRel
             return GeheugenGB() >= Standaard.Geheugen ? Standaard : Klein;
         }
 
-        /// <summary>Er staat een taalmodel klaar.</summary>
         public static bool Klaar { get { return InGebruik() != null; } }
 
-        // ---------------------------------------------------------------- downloaden
+        // ---------------------------------------------------------------- downloading
 
         static readonly Modeldownload download = new Modeldownload("Assistent");
 
-        /// <summary>Er loopt een download van een taalmodel.</summary>
         public static bool Bezig { get { return download.Model != null; } }
 
         static int Procent { get { return download.Procent; } }
 
-        /// <summary>Stopt de download; het halve bestand wordt weggegooid. Zonder download doet het niets.</summary>
         public static void StopDownload() { download.Stop(); }
 
         static void Download(Taalmodel m)
         {
             download.Start(m, m.Id, m.Grootte, Bestand(m), (stop, lengte) =>
             {
-                // Net als Gids.Haal: met MAATJE_INTERNET komt het van de vervanger op deze computer.
+                // Like Gids.Haal: with MAATJE_INTERNET it comes from the stand-in on this computer.
                 HttpWebRequest verzoek = (HttpWebRequest)WebRequest.Create(Gids.Adres(Adressen[m.Id]));
                 verzoek.UserAgent = "BeldeRel";
                 verzoek.Timeout = 30000;
@@ -106,7 +102,7 @@ namespace BeldeRel
                            "Downloading the language model didn't work. Check the internet and the free space on your computer, then say download language model again.")));
         }
 
-        // ---------------------------------------------------------------- het taalmodel zelf
+        // ---------------------------------------------------------------- the language model itself
 
         static readonly object modelSlot = new object();
         static LLamaWeights gewichten;
@@ -114,9 +110,9 @@ namespace BeldeRel
         static string geladenPad;
 
         /// <summary>
-        /// Laat het model antwoorden op een gesprek (rol "user"/"assistant" en de tekst). Eén tegelijk;
-        /// het model blijft geladen. Past het gesprek niet meer, dan gaan de oudste vragen en antwoorden uit berichten.
-        /// Gooit een fout als het niet lukt.
+        /// Lets the model answer a conversation (role "user"/"assistant" and the text). One at a time; the model
+        /// stays loaded. When the conversation no longer fits, the oldest questions and answers go out of berichten.
+        /// Throws when it fails.
         /// </summary>
         static string LaatAntwoorden(string pad, List<KeyValuePair<string, string>> berichten, CancellationToken stop)
         {
@@ -152,7 +148,7 @@ namespace BeldeRel
             }
         }
 
-        /// <summary>Laadt het taalmodel als het nog niet geladen is. Gooit een fout als het niet lukt.</summary>
+        /// <summary>Loads the language model unless it is loaded already. Throws when it fails.</summary>
         static void Laad(string pad)
         {
             if (!File.Exists(pad)) throw new FileNotFoundException("Het taalmodel staat niet op deze computer: " + pad, pad);
@@ -178,14 +174,14 @@ namespace BeldeRel
             }
         }
 
-        /// <summary>Null als de bibliotheek van het taalmodel op deze computer start, anders de fout.</summary>
+        /// <summary>Null when the language model's library starts on this computer, otherwise the error.</summary>
         static string Werkt()
         {
             try { NativeApi.llama_max_devices(); return null; }
             catch (Exception e) { SpraakLog.Schrijf("Assistent", "LLamaSharp start niet: " + e.Message); return e.Message; }
         }
 
-        /// <summary>Laadt het taalmodel zoals bij een vraag; false als dat niet lukt.</summary>
+        /// <summary>Loads the language model as a question does; false when that fails.</summary>
         static bool Laadt(Taalmodel m)
         {
             try { Laad(Pad(m)); return true; }
@@ -193,8 +189,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Eén antwoord op één opdracht, zonder gesprek ervoor of erna. Wacht tot het klaar is (hoogstens 5 minuten);
-        /// null zonder taalmodel of als het misgaat.
+        /// One answer to one prompt, without a conversation before or after. Waits until it is done (5 minutes at most);
+        /// null without a language model or when it fails.
         /// </summary>
         public static string VraagEenmalig(string prompt)
         {
@@ -208,13 +204,13 @@ namespace BeldeRel
             catch (Exception e) { SpraakLog.Schrijf("Assistent", e.Message); return null; }
         }
 
-        // ---------------------------------------------------------------- het gesprek
+        // ---------------------------------------------------------------- the conversation
 
         static readonly object gesprekSlot = new object();
         static readonly List<KeyValuePair<string, string>> gesprek = new List<KeyValuePair<string, string>>();
         static CancellationTokenSource denken;
 
-        /// <summary>Stuurt de vraag naar de assistent op de achtergrond; het antwoord komt letterlijk als melding.</summary>
+        /// <summary>Sends the question to the assistant in the background; the answer comes word for word as a message.</summary>
         static string Denk(string vraag)
         {
             Taalmodel m = InGebruik();
@@ -245,7 +241,7 @@ namespace BeldeRel
                 }
                 lock (gesprekSlot)
                 {
-                    // Een vraag zonder antwoord gaat uit het gesprek, zodat "maak het korter" op het vorige antwoord slaat.
+                    // A question without an answer goes out of the conversation, so "maak het korter" is about the previous answer.
                     if (antwoord != null && !cts.IsCancellationRequested)
                     {
                         gesprek.RemoveRange(0, gesprek.Count - berichten.Count);
@@ -263,7 +259,6 @@ namespace BeldeRel
             return Engels.T("De assistent denkt na. Ik zeg het antwoord als het klaar is.", "The assistant is thinking. I'll tell you the answer when it's ready.");
         }
 
-        /// <summary>Stopt het nadenken; true als er iets te stoppen was.</summary>
         static bool StopDenken()
         {
             lock (gesprekSlot)
@@ -280,7 +275,7 @@ namespace BeldeRel
             return Engels.T("Daarvoor is eerst een taalmodel nodig. Zeg: taalmodel downloaden.", "That needs a language model first. Say: download language model.");
         }
 
-        // ---------------------------------------------------------------- uitleg en controle
+        // ---------------------------------------------------------------- explanation and check
 
         static string Uitleg()
         {
@@ -320,9 +315,9 @@ namespace BeldeRel
             return tekst.ToString();
         }
 
-        // ---------------------------------------------------------------- aanmelden
+        // ---------------------------------------------------------------- registering
 
-        // "assistent" met alleen iets hierachter gaat over de assistent zelf (Z26-Z28), niet aan hem.
+        // "assistent" with only one of these after it is about the assistant itself (Z26-Z28), not a question to it.
         static readonly Regex OverDeAssistent = new Regex(@"^(?:assistent|assistant)\s*(?:controleren|controleer|werkt niet|doet het niet|verwijderen|weggooien|downloaden|installeren|check|remove|delete|download|install|not work\w*)?$");
 
         static bool IsVoorAssistent(Vraag v)
@@ -332,11 +327,11 @@ namespace BeldeRel
             if (Regex.IsMatch(t, @"^(?:stop met nadenken|stop nadenken|niet meer nadenken)$") || e == "stop thinking") return true;
             if (Regex.IsMatch(t, @"^maak (?:het|dat|die|dit) (?:korter|langer|eenvoudiger|makkelijker|simpeler|vrolijker)$")) return true;
             if (Regex.IsMatch(t, @"^schrijf (?:een|mij een|me een) (?:\w+ )?(?:gedicht|gedichtje|versje|verhaal|verhaaltje|brief|briefje|liedje|sprookje|mopje|grapje|kaartje|tekst)\b")) return true;
-            // Uitleg vragen kan ook de kennisfunctie; zonder taalmodel laat ik die voor.
+            // The knowledge function explains too; without a language model it goes first.
             return Klaar && Regex.IsMatch(t, @"^(?:leg (?:me )?uit|vertel (?:me )?(?:eens )?over|bedenk)\b");
         }
 
-        // Wat de gebruiker echt vroeg, zonder "assistent," ervoor.
+        // What the user really asked, without "assistent," in front.
         static string Vraagtekst(Vraag v)
         {
             return Regex.Replace(v.Origineel ?? "", @"^\s*(?:assistent|assistant)\b[\s,:.!-]*", "", RegexOptions.IgnoreCase).Trim();
@@ -344,7 +339,7 @@ namespace BeldeRel
 
         public static void Registreer()
         {
-            // ---------------------------------------------------------------- de assistent iets vragen
+            // ---------------------------------------------------------------- asking the assistant something
             Functies.Speciaal("Z24", Groep, "De assistent iets vragen",
                 "assistent, schrijf een kort gedicht over de herfst, leg uit wat een router is, maak het korter, stop met nadenken", 5,
                 IsVoorAssistent,
@@ -363,13 +358,13 @@ namespace BeldeRel
                     return Antwoord.Nu(() => Denk(vraag));
                 });
 
-            // ---------------------------------------------------------------- nieuw gesprek
+            // ---------------------------------------------------------------- new conversation
             Functies.Voeg("Z25", Groep, "Nieuw gesprek met de assistent", "nieuw gesprek",
                 Functies.W("nieuw gesprek", "nieuwe chat", "vergeet het gesprek", "opnieuw beginnen", "begin opnieuw"),
                 v => Antwoord.Actie(Engels.T("Ik begin een nieuw gesprek. De assistent is het vorige gesprek vergeten.", "I'm starting a new conversation. The assistant forgot the previous one."),
                     () => { StopDenken(); lock (gesprekSlot) gesprek.Clear(); return ""; }, false));
 
-            // ---------------------------------------------------------------- taalmodel downloaden
+            // ---------------------------------------------------------------- downloading a language model
             Functies.Voeg("Z26", Groep, "Taalmodel downloaden", "taalmodel downloaden, klein taalmodel downloaden, groot taalmodel downloaden, stop met downloaden",
                 Functies.W("taalmodel downloaden", "taalmodel+download", "taalmodel installeren", "assistent+installeren", "assistent+downloaden"),
                 v =>
@@ -395,12 +390,12 @@ namespace BeldeRel
                                                              "I've started downloading. You can keep working. I'll tell you when it's done. Want to know how far it is? Say which language model."); });
                 });
 
-            // ---------------------------------------------------------------- welk taalmodel, assistent controleren
+            // ---------------------------------------------------------------- which language model, checking the assistant
             Functies.Voeg("Z27", Groep, "Welk taalmodel, assistent controleren", "welk taalmodel, assistent controleren",
                 Functies.W("welk taalmodel", "taalmodel", "assistent controleren", "controleer+assistent", "assistent+werkt niet", "assistent+doet het niet"),
                 v => Antwoord.Info(v.Bevat("controle", "controleer", "controleren", "werkt niet", "doet het niet") || v.Engels.Contains("check") || v.Engels.Contains("not work") ? Controle() : Uitleg()));
 
-            // ---------------------------------------------------------------- taalmodel verwijderen
+            // ---------------------------------------------------------------- deleting the language model
             // A Speciaal before F07 (voorrang 6), which takes "gooi het taalmodel weg" as a file for the recycle bin.
             Functies.Speciaal("Z28", Groep, "Taalmodel verwijderen", "taalmodel verwijderen", 5,
                 v => Regex.IsMatch(v.T, @"\btaalmodel\b") && Regex.IsMatch(v.T, @"\b(?:verwijder\w*|weggooien|gooi)\b")
@@ -430,8 +425,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Als geen functie de vraag nam: met een taalmodel gaat hij naar de assistent (het antwoord komt later),
-        /// zonder taalmodel null. Zijn er voorstellen, dan alleen bij een duidelijke vraag of opdracht.
+        /// When no function took the question: with a language model it goes to the assistant (the answer comes later),
+        /// without one null. When there are suggestions, only a clear question or request goes.
         /// </summary>
         public static Antwoord AlsVangnet(Vraag v, bool erZijnVoorstellen)
         {
@@ -445,8 +440,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// --test-assistent &lt;uit&gt; &lt;model&gt; &lt;vraag&gt;...: stelt de vragen na elkaar in één gesprek en schrijft de antwoorden,
-        /// of "FOUT: ..." (dan 1). Het model is een pad naar een GGUF-bestand of een Id uit de lijst.
+        /// --test-assistent &lt;uit&gt; &lt;model&gt; &lt;vraag&gt;...: asks the questions in turn in one conversation and writes
+        /// the answers, or "FOUT: ..." (then 1). The model is a path to a GGUF file or an Id from the list.
         /// </summary>
         public static int Test(string[] args)
         {
