@@ -34,11 +34,11 @@ namespace BeldeRel
             // De lijst wordt pas gelezen als hij nodig is, en een proeflijst blijft staan.
             // Voorrang 2: voor de hulp (H18, voorrang 5), anders wordt "help Marie" de hulp van Maatje.
             Functies.Speciaal("C29", Groep, "Iemand helpen op zijn computer", "help Marie", 2,
-                v => HelpTreffer(v) != null, v => IemandHelpen(HelpTreffer(v)));
+                v => HelpTreffer(v) != null, v => Verbind(HelpTreffer(v), 0));
             Functies.Speciaal("C30", Groep, "Iemand laten meekijken om mij te helpen", "laat Jaap meekijken", 2,
-                v => LaatTreffer(v) != null, v => LaatHelpen(LaatTreffer(v)));
+                v => LaatTreffer(v) != null, v => Verbind(LaatTreffer(v), 1));
             Functies.Speciaal("C31", Groep, "Naar een eigen computer gaan", "ga naar de computer Beneden", 2,
-                v => ComputerTreffer(v) != null, v => NaarComputer(ComputerTreffer(v)));
+                v => ComputerTreffer(v) != null, v => Verbind(ComputerTreffer(v), 2));
             Functies.Speciaal("C32", Groep, "Wie kan ik helpen en wie helpt mij", "wie kan ik helpen", 2,
                 v => Regex.IsMatch(v.T, @"^(?:wie (?:kan|mag) ik helpen|wie (?:kan|mag|mogen|kunnen) (?:mij|me) helpen|wie mag (?:er )?meekijken|welke (?:eigen )?computers(?: heb ik)?|lijst (?:voor )?hulp op afstand)$")
                     || Regex.IsMatch(v.Engels, @"^(?:who (?:can|may) i help|who (?:can|may) help me|who may watch|which (?:of my )?(?:own )?computers(?: do i have)?|list (?:for )?remote help)$"),
@@ -113,59 +113,34 @@ namespace BeldeRel
 
         // ---------------------------------------------------------------- doen
 
-        private static Antwoord IemandHelpen(string naam)
+        /// <summary>
+        /// Helps someone (soort 0, C29), lets someone help me (1, C30) or goes to one of my own computers (2, C31),
+        /// if the list allows it; with Proef set it only says what it would start.
+        /// </summary>
+        private static Antwoord Verbind(string naam, int soort)
         {
             Item i = Zoek(naam);
             if (i == null) return Onbekend(naam);
-            // Een eigen computer "helpen" is erheen gaan.
-            if (i.Computer) return NaarComputer(naam);
-            if (!i.IkHelp)
-                return Antwoord.Info(Engels.T(i.Naam + " staat niet in je lijst als iemand die jij mag helpen. Dat doe ik dus niet.",
-                    i.Naam + " is not on your list as someone you may help. So I won't do that."));
+            // "Helping" one of your own computers is going there.
+            if (soort == 0 && i.Computer) soort = 2;
             string n = i.Naam;
-            return Verbind(Engels.T("Snelle hulp", "Quick Assist"), Engels.T(", om " + n + " te helpen", " to help " + n),
-                () => StartSnelleHulp("/expert")
-                    ? Engels.T("Ik heb Snelle hulp gestart. Kies Iemand helpen, en geef " + n + " de code die je krijgt.",
-                        "I started Quick Assist. Choose Help someone, and give " + n + " the code you get.")
-                    : Engels.T("Het lukte niet om Snelle hulp te starten.", "Couldn't start Quick Assist."));
-        }
-
-        private static Antwoord LaatHelpen(string naam)
-        {
-            Item i = Zoek(naam);
-            if (i == null) return Onbekend(naam);
-            if (!i.HelptMij || i.Computer)
-                return Antwoord.Info(Engels.T(i.Naam + " staat niet in je lijst als iemand die jou mag helpen. Dat doe ik dus niet.",
-                    i.Naam + " is not on your list as someone who may help you. So I won't do that."));
-            string n = i.Naam;
-            return Verbind(Engels.T("Snelle hulp", "Quick Assist"), Engels.T(", zodat " + n + " je kan helpen", " so " + n + " can help you"),
-                () => StartSnelleHulp("/novice")
-                    ? Engels.T("Ik heb Snelle hulp gestart. Kies Hulp krijgen, en typ de code die " + n + " je geeft.",
-                        "I started Quick Assist. Choose Get help, and type the code " + n + " gives you.")
-                    : Engels.T("Het lukte niet om Snelle hulp te starten.", "Couldn't start Quick Assist."));
-        }
-
-        private static Antwoord NaarComputer(string naam)
-        {
-            Item i = Zoek(naam);
-            if (i == null) return Onbekend(naam);
-            if (!i.Computer || !i.IkHelp)
-                return Antwoord.Info(Engels.T(i.Naam + " staat niet in je lijst als een eigen computer waar je heen mag. Dat doe ik dus niet.",
-                    i.Naam + " is not on your list as one of your own computers you may go to. So I won't do that."));
-            string n = i.Naam;
-            return Verbind(Engels.T("Extern bureaublad", "Remote Desktop"), Engels.T(" voor de computer " + n, " for the computer " + n),
-                () => Hulpjes.Start("mstsc.exe", "/v:" + n)
-                    ? Engels.T("Ik maak verbinding met de computer " + n + ". Log daar in zoals je dat op die computer doet.",
-                        "I'm connecting to the computer " + n + ". Sign in there the way you do on that computer.")
-                    : Engels.T("Het lukte niet om Extern bureaublad te starten.", "Couldn't start Remote Desktop."));
-        }
-
-        /// <summary>Start de verbinding meteen, of zegt in de proefstand alleen wat ik zou starten.</summary>
-        private static Antwoord Verbind(string programma, string waarvoor, Func<string> doe)
-        {
-            if (!Proef) return Antwoord.Nu(doe);
-            Gedaan = true;
-            return Antwoord.Nu(() => Engels.T("Ik zou nu " + programma + " starten" + waarvoor + ".", "I would now start " + programma + waarvoor + "."));
+            if (!(soort == 0 ? i.IkHelp : soort == 1 ? i.HelptMij && !i.Computer : i.Computer && i.IkHelp))
+                return Antwoord.Info(Engels.T(n + " staat niet in je lijst als " + new[] { "iemand die jij mag helpen", "iemand die jou mag helpen", "een eigen computer waar je heen mag" }[soort] + ". Dat doe ik dus niet.",
+                    n + " is not on your list as " + new[] { "someone you may help", "someone who may help you", "one of your own computers you may go to" }[soort] + ". So I won't do that."));
+            string programma = soort == 2 ? Engels.T("Extern bureaublad", "Remote Desktop") : Engels.T("Snelle hulp", "Quick Assist");
+            string waarvoor = new[] { Engels.T(", om " + n + " te helpen", " to help " + n), Engels.T(", zodat " + n + " je kan helpen", " so " + n + " can help you"),
+                Engels.T(" voor de computer " + n, " for the computer " + n) }[soort];
+            if (Proef)
+            {
+                Gedaan = true;
+                return Antwoord.Nu(() => Engels.T("Ik zou nu " + programma + " starten" + waarvoor + ".", "I would now start " + programma + waarvoor + "."));
+            }
+            return Antwoord.Nu(() => (soort == 2 ? Hulpjes.Start("mstsc.exe", "/v:" + n) : StartSnelleHulp(soort == 0 ? "/expert" : "/novice"))
+                ? new[] {
+                    Engels.T("Ik heb Snelle hulp gestart. Kies Iemand helpen, en geef " + n + " de code die je krijgt.", "I started Quick Assist. Choose Help someone, and give " + n + " the code you get."),
+                    Engels.T("Ik heb Snelle hulp gestart. Kies Hulp krijgen, en typ de code die " + n + " je geeft.", "I started Quick Assist. Choose Get help, and type the code " + n + " gives you."),
+                    Engels.T("Ik maak verbinding met de computer " + n + ". Log daar in zoals je dat op die computer doet.", "I'm connecting to the computer " + n + ". Sign in there the way you do on that computer.") }[soort]
+                : Engels.T("Het lukte niet om " + programma + " te starten.", "Couldn't start " + programma + "."));
         }
 
         /// <summary>Snelle hulp van Windows; zonder Snelle hulp: Hulp op afstand (msra) als helper of als wie hulp vraagt.</summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -154,14 +152,11 @@ namespace BeldeRel
             // A failed lookup puts back the verses of the place read last, so "lees verder" goes on there.
             var vorige = verzen; string vorigeSleutel = opgehaald;
             try { Haal(code, b, h); }
-            catch (WebException ex)
+            catch (Exception ex)
             {
-                var r = ex.Response as HttpWebResponse;
-                if (r != null && r.StatusCode == HttpStatusCode.NotFound)
-                    return Antwoord.Info(Engels.T(BoekNaam(b) + " heeft geen hoofdstuk " + h + ".", BoekNaam(b) + " has no chapter " + h + "."));
-                return Antwoord.Info(Engels.T("Het lukte niet om de bijbeltekst op te halen. Is er internet?", "I couldn't get the Bible text. Is there internet?"));
+                return Antwoord.Info(Gids.Mislukt(ex, Engels.T(BoekNaam(b) + " heeft geen hoofdstuk " + h + ".", BoekNaam(b) + " has no chapter " + h + "."),
+                    Engels.T("Het lukte niet om de bijbeltekst op te halen. Is er internet?", "I couldn't get the Bible text. Is there internet?")));
             }
-            catch { return Antwoord.Info(Engels.T("Het lukte niet om de bijbeltekst op te halen. Is er internet?", "I couldn't get the Bible text. Is there internet?")); }
             if (verzen.Count == 0) { verzen = vorige; opgehaald = vorigeSleutel; return Antwoord.Info(Engels.T(BoekNaam(b) + " heeft geen hoofdstuk " + h + ".", BoekNaam(b) + " has no chapter " + h + ".")); }
 
             var sb = new StringBuilder();
@@ -306,9 +301,7 @@ namespace BeldeRel
                 "2: 1 De HEERE is mijn Herder. | 2 Hij doet mij nederliggen.");
             Controleer(sb, ref fouten, "vertaling kjv", VertaalNaam("kjv"), "King James");
 
-            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
-            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
-            return fouten == 0 ? 0 : 1;
+            return Hulpjes.TestEinde(sb, fouten, uitvoer);
         }
 
         static string Plaats(string zin)

@@ -103,5 +103,12 @@ namespace BeldeRel
             string d = dagen == 0 ? "vandaag" : dagen == 1 ? "morgen" : dagen == -1 ? "gisteren" : "op " + t.ToString("dddd d MMMM", new CultureInfo("nl-NL"));
             return d + " om " + TijdTekst(t);
         }
+
+        /// <summary>What to say when Haal failed: nietGevonden for a 404, geenInternet for anything else.</summary>
+        public static string Mislukt(Exception ex, string nietGevonden, string geenInternet)
+        {
+            var r = (ex as WebException)?.Response as HttpWebResponse;
+            return r != null && r.StatusCode == HttpStatusCode.NotFound ? nietGevonden : geenInternet;
+        }
     }
 }

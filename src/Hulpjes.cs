@@ -415,5 +415,13 @@ namespace BeldeRel
             }
             catch { }
         }
+
+        /// <summary>Ends a self-test: the total line, the report written to uitvoer; 0 when all checks passed, else 1.</summary>
+        public static int TestEinde(StringBuilder sb, int fouten, string uitvoer)
+        {
+            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
+            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
+            return fouten == 0 ? 0 : 1;
+        }
     }
 }

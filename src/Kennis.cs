@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -107,14 +105,11 @@ namespace BeldeRel
             {
                 j = Gids.Json(Gids.Haal("https://" + tl + ".wikipedia.org/api/rest_v1/page/summary/" + Uri.EscapeDataString(Titel(onderwerp))));
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
-                var r = ex.Response as HttpWebResponse;
-                if (r != null && r.StatusCode == HttpStatusCode.NotFound)
-                    return Engels.T("Ik kan op Wikipedia niets vinden over " + onderwerp + ".", "I can't find anything about " + onderwerp + " on Wikipedia.");
-                return Engels.T("Het lukte niet om Wikipedia te lezen. Is er internet?", "I couldn't read Wikipedia. Is there internet?");
+                return Gids.Mislukt(ex, Engels.T("Ik kan op Wikipedia niets vinden over " + onderwerp + ".", "I can't find anything about " + onderwerp + " on Wikipedia."),
+                    Engels.T("Het lukte niet om Wikipedia te lezen. Is er internet?", "I couldn't read Wikipedia. Is there internet?"));
             }
-            catch { return Engels.T("Het lukte niet om Wikipedia te lezen. Is er internet?", "I couldn't read Wikipedia. Is there internet?"); }
             string gevonden;
             string tekst = Samenvatting(j, onderwerp, out gevonden);
             titel = gevonden; taal = tl;
@@ -371,9 +366,7 @@ namespace BeldeRel
             string stuk = Stuk(ref lang);
             Mail.Controleer(sb, ref fouten, "stuk tot een zin", stuk.Length + "/" + lang.Length, "401/701");
 
-            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
-            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
-            return fouten == 0 ? 0 : 1;
+            return Hulpjes.TestEinde(sb, fouten, uitvoer);
         }
 
     }
