@@ -5,9 +5,9 @@ using System.Text.RegularExpressions;
 namespace BeldeRel
 {
     /// <summary>
-    /// Helpen en geholpen worden op een andere computer, en naar een eigen computer gaan.
-    /// Wie mag wat, staat in een lijst in MaatjeMap() (afstandsbediening.txt: naam, ikhelp, helptmij, computer).
-    /// De verbinding zelf is van Windows: Snelle hulp (of Hulp op afstand) voor mensen, Extern bureaublad voor eigen computers.
+    /// Helping and being helped on another computer, and going to one of your own computers.
+    /// Who may do what is in a list in MaatjeMap() (afstandsbediening.txt: naam, ikhelp, helptmij, computer).
+    /// The connection itself is Windows': Quick Assist (or Remote Assistance) for people, Remote Desktop for own computers.
     /// </summary>
     internal static class Afstandsbediening
     {
@@ -20,19 +20,18 @@ namespace BeldeRel
             public bool IkHelp, HelptMij, Computer;
         }
 
-        /// <summary>Proefstand: niets starten, alleen zeggen wat ik zou starten.</summary>
+        /// <summary>Test mode: start nothing, only say what would be started.</summary>
         public static bool Proef;
-        /// <summary>Gezet zodra een functie in de proefstand iets zou starten.</summary>
+        /// <summary>Set as soon as a function would start something in test mode.</summary>
         public static bool Gedaan;
         private static List<Item> lijst;
 
-        /// <summary>Een vaste lijst voor een proef; de lijst in MaatjeMap() blijft dan ongelezen.</summary>
         public static void ZetProefLijst(List<Item> l) { lijst = l; }
 
         public static void Registreer()
         {
-            // De lijst wordt pas gelezen als hij nodig is, en een proeflijst blijft staan.
-            // Voorrang 2: voor de hulp (H18, voorrang 5), anders wordt "help Marie" de hulp van Maatje.
+            // The list is read only when it is needed, and a test list stays in place.
+            // Priority 2: before the help (H18, priority 5), otherwise "help Marie" becomes Maatje's help.
             Functies.Speciaal("C29", Groep, "Iemand helpen op zijn computer", "help Marie", 2,
                 v => HelpTreffer(v) != null, v => Verbind(HelpTreffer(v), 0));
             Functies.Speciaal("C30", Groep, "Iemand laten meekijken om mij te helpen", "laat Jaap meekijken", 2,
@@ -45,7 +44,6 @@ namespace BeldeRel
                 v => Antwoord.Info(LijstTekst()));
         }
 
-        /// <summary>De lijst: de proeflijst, of anders die uit MaatjeMap().</summary>
         private static List<Item> Lijst()
         {
             if (lijst != null) return lijst;
@@ -71,11 +69,11 @@ namespace BeldeRel
             return null;
         }
 
-        // ---------------------------------------------------------------- herkennen
+        // ---------------------------------------------------------------- recognising
 
         /// <summary>
-        /// De naam uit "help Marie" of "help Marie op afstand". Bij een kaal "help X" alleen als X in de lijst staat,
-        /// zodat "help geluid" de hulp van Maatje blijft.
+        /// The name from "help Marie" or "help Marie op afstand"; from a bare "help X" only when X is on the list,
+        /// so that "help geluid" stays Maatje's help.
         /// </summary>
         private static string HelpTreffer(Vraag v)
         {
@@ -88,7 +86,6 @@ namespace BeldeRel
             return null;
         }
 
-        /// <summary>De naam uit "laat Jaap meekijken" of "laat Jaap mij helpen".</summary>
         private static string LaatTreffer(Vraag v)
         {
             foreach (string t in new[] { v.T, v.Engels })
@@ -100,7 +97,6 @@ namespace BeldeRel
             return null;
         }
 
-        /// <summary>De naam uit "ga naar de computer Beneden".</summary>
         private static string ComputerTreffer(Vraag v)
         {
             foreach (string t in new[] { v.T, v.Engels })
@@ -111,11 +107,11 @@ namespace BeldeRel
             return null;
         }
 
-        // ---------------------------------------------------------------- doen
+        // ---------------------------------------------------------------- doing
 
         /// <summary>
-        /// Helps someone (soort 0, C29), lets someone help me (1, C30) or goes to one of my own computers (2, C31),
-        /// if the list allows it; with Proef set it only says what it would start.
+        /// Helps someone (soort 0), lets someone help you (1) or goes to one of your own computers (2), if the list
+        /// allows it; with Proef it only says what it would start.
         /// </summary>
         private static Antwoord Verbind(string naam, int soort)
         {
@@ -143,7 +139,6 @@ namespace BeldeRel
                 : Engels.T("Het lukte niet om " + programma + " te starten.", "Couldn't start " + programma + "."));
         }
 
-        /// <summary>Snelle hulp van Windows; zonder Snelle hulp: Hulp op afstand (msra) als helper of als wie hulp vraagt.</summary>
         private static bool StartSnelleHulp(string msraRol)
         {
             return Hulpjes.Start("ms-quick-assist:") || Hulpjes.Start("quickassist.exe") || Hulpjes.Start("msra.exe", msraRol);
@@ -162,7 +157,6 @@ namespace BeldeRel
             return string.Join(", ", l.GetRange(0, l.Count - 1).ToArray()) + Engels.T(" en ", " and ") + l[l.Count - 1];
         }
 
-        /// <summary>Wie ik mag helpen, wie mij mag helpen, en mijn eigen computers.</summary>
         private static string LijstTekst()
         {
             var help = new List<string>(); var helpt = new List<string>(); var computers = new List<string>();

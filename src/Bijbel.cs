@@ -6,17 +6,17 @@ using System.Text.RegularExpressions;
 namespace BeldeRel
 {
     /// <summary>
-    /// De bijbel voorlezen (H19), de vertaling kiezen (H20) en in gewone taal laten navertellen (H21).
-    /// De tekst komt van getBible (api.getbible.net, versie 2).
+    /// Reading the Bible aloud (H19), choosing the translation (H20) and having it retold in plain language (H21).
+    /// The text comes from getBible (api.getbible.net, version 2).
     /// </summary>
     internal static class Bijbel
     {
         const string Groep = "Handig";
 
-        /// <summary>Wanneer het laatst een stuk uit de bijbel is voorgelezen (voor "lees verder").</summary>
+        /// <summary>When a passage from the Bible was last read aloud (for "lees verder").</summary>
         public static DateTime LaatstTijd = DateTime.MinValue;
 
-        // De boeken op volgorde (nummer = plaats + 1): Nederlandse naam, Engelse naam, en andere namen, gescheiden door ;
+        // The books in order (number = index + 1): Dutch name, English name, and other names separated by ;
         static readonly string[,] Boeken =
         {
             {"Genesis","Genesis",""}, {"Exodus","Exodus",""}, {"Leviticus","Leviticus",""}, {"Numeri","Numbers",""},
@@ -38,9 +38,9 @@ namespace BeldeRel
             {"Judas","Jude",""}, {"Openbaring","Revelation","openbaringen;revelations"}
         };
 
-        // Wat het laatst is gelezen: boek, hoofdstuk en het laatste vers dat is voorgelezen
+        // What was read last: book, chapter and the last verse read aloud
         static int boek, hoofdstuk, laatsteVers;
-        // Het hoofdstuk dat het laatst is opgehaald (vertaling/boek/hoofdstuk) en zijn verzen
+        // The chapter fetched last (translation/book/chapter) and its verses
         static string opgehaald;
         static List<KeyValuePair<int, string>> verzen;
 
@@ -57,7 +57,7 @@ namespace BeldeRel
                 7, v => IsGewoneTaal(v), v => GewoneTaal(v));
         }
 
-        // ------------------------------------------------------------------ voorlezen (H19)
+        // ------------------------------------------------------------------ reading aloud (H19)
 
         static bool IsLezen(Vraag v)
         {
@@ -71,7 +71,6 @@ namespace BeldeRel
             return gevonden && (Regex.IsMatch(n, @"^(?:lees|read|zoek)\b|\b(?:vers|verse|bijbel|bible|voor|voorlezen)\b") || b == 19);
         }
 
-        /// <summary>"Lees verder" na een stuk uit de bijbel, als Maatje het laatst uit de bijbel las (niet een mail of een artikel).</summary>
         static bool IsVerder(Vraag v)
         {
             return verzen != null && Mail.LeesVerderVoor(LaatstTijd, v);
@@ -104,8 +103,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Zoekt een bijbelplaats in een genormaliseerde zin: "lees johannes 3 vers 16", "read psalm 23", "lees de eerste brief... " niet.
-        /// vers is 0 voor een heel hoofdstuk.
+        /// A Bible reference in a normalised sentence: "lees johannes 3 vers 16", "read psalm 23", not "lees de eerste brief... ".
+        /// The verse is 0 for a whole chapter.
         /// </summary>
         static bool Verwijzing(string n, out int boekNr, out int hoofdstukNr, out int versNr)
         {
@@ -123,7 +122,6 @@ namespace BeldeRel
             return hoofdstukNr > 0;
         }
 
-        /// <summary>Het nummer van een boek (1-66) bij een Nederlandse of Engelse naam, of 0.</summary>
         static int BoekNummer(string naam)
         {
             string n = Hulpjes.Normaliseer(naam);
@@ -136,15 +134,13 @@ namespace BeldeRel
             return 0;
         }
 
-        /// <summary>De naam van een boek in de taal van de gebruiker.</summary>
         static string BoekNaam(int nr) { return Engels.T(Boeken[nr - 1, 0], Boeken[nr - 1, 1]); }
 
-        /// <summary>De vertaling die wordt gebruikt: statenvertaling of kjv (standaard naar de taal).</summary>
         static string Vertaalcode() { return Hulpjes.Instelling("bijbelvertaling", Engels.T("statenvertaling", "kjv")); }
 
         /// <summary>
-        /// Leest een vers (vers > 0), een heel hoofdstuk, of het hoofdstuk vanaf vanaf (voor "lees verder"); een lang
-        /// hoofdstuk in stukken.
+        /// Reads one verse (vers > 0), a whole chapter, or the chapter from verse vanaf on (for "lees verder");
+        /// a long chapter in pieces.
         /// </summary>
         static Antwoord Voorlezen(int b, int h, int vers, int vanaf)
         {
@@ -206,7 +202,6 @@ namespace BeldeRel
             return Antwoord.Info(kop + stuk + staart);
         }
 
-        /// <summary>Haalt een hoofdstuk op bij getBible (tenzij het al is opgehaald). Gooit een fout als het niet lukt.</summary>
         static void Haal(string code, int b, int h)
         {
             string sleutel = code + "/" + b + "/" + h;
@@ -215,7 +210,6 @@ namespace BeldeRel
             verzen = nieuw; opgehaald = sleutel;
         }
 
-        /// <summary>De verzen uit het antwoord van getBible: verses[].verse en .text, op volgorde.</summary>
         static List<KeyValuePair<int, string>> Verzen(object hoofdstukJson)
         {
             var l = new List<KeyValuePair<int, string>>();
@@ -229,7 +223,7 @@ namespace BeldeRel
             return l;
         }
 
-        // ------------------------------------------------------------------ vertaling (H20)
+        // ------------------------------------------------------------------ translation (H20)
 
         static bool IsVertaling(Vraag v)
         {
@@ -250,7 +244,7 @@ namespace BeldeRel
 
         static string VertaalNaam(string code) { return code == "kjv" ? "King James" : "Statenvertaling"; }
 
-        // ------------------------------------------------------------------ gewone taal (H21)
+        // ------------------------------------------------------------------ plain language (H21)
 
         static bool IsGewoneTaal(Vraag v)
         {
@@ -274,9 +268,8 @@ namespace BeldeRel
                 "Done. From now on the assistant retells the Bible in plain English. To go back, say: read the bible in the original again."));
         }
 
-        // ------------------------------------------------------------------ zelftest
+        // ------------------------------------------------------------------ self-test
 
-        /// <summary>Zelftest: boeknamen en nummers, bijbelplaatsen herkennen, het antwoord van getBible lezen, volgend vers en hoofdstuk.</summary>
         public static int Test(string uitvoer)
         {
             var sb = new StringBuilder();

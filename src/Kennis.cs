@@ -6,18 +6,18 @@ using System.Text.RegularExpressions;
 namespace BeldeRel
 {
     /// <summary>
-    /// Kennisvragen uit Wikipedia (I26), de eigen woonplaats (I27), het weerbericht (I10) en het nieuws (I11).
+    /// Knowledge questions from Wikipedia (I26), your home town (I27), the weather forecast (I10) and the news (I11).
     /// </summary>
     internal static class Kennis
     {
         const string Groep = "Internet en verbindingen";
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-        /// <summary>Wanneer het laatst een artikel is voorgelezen (voor "lees verder").</summary>
+        /// <summary>When an article was last read aloud (for "lees verder").</summary>
         public static DateTime WikiTijd = DateTime.MinValue;
-        // Het artikel dat het laatst is voorgelezen, en in welke taal
+        // The article read aloud last, and in which language
         static string titel, taal;
-        // Wat van het artikel nog niet is voorgelezen; null = nog niet opgehaald
+        // What of the article has not been read aloud yet; null = not fetched yet
         static string rest;
 
         public static void Registreer()
@@ -39,8 +39,8 @@ namespace BeldeRel
         // ------------------------------------------------------------------ Wikipedia (I26)
 
         /// <summary>
-        /// Een duidelijke kennisvraag ("wat is een vulkaan", "wie was Rembrandt") als niets anders paste; anders null,
-        /// zodat het verbeteren van tikfouten en de voorstellen nog aan de beurt komen.
+        /// A clear knowledge question ("wat is een vulkaan", "wie was Rembrandt") when nothing else matched; otherwise null,
+        /// so that correcting typos and the suggestions still get their turn.
         /// </summary>
         public static Antwoord AlsKennisvraag(Vraag v)
         {
@@ -61,8 +61,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Wat er gevraagd wordt: "vertel over Londen", "Rembrandt op wikipedia", en met vraag ook "wat is een vulkaan".
-        /// Null als het geen kennisvraag is.
+        /// What is asked about: "vertel over Londen", "Rembrandt op wikipedia", and with vraag also "wat is een vulkaan".
+        /// Null when it is no knowledge question.
         /// </summary>
         static string Onderwerp(string zin, bool vraag)
         {
@@ -86,7 +86,6 @@ namespace BeldeRel
             return o;
         }
 
-        /// <summary>"Vertel meer" of "lees verder" na een artikel, als Maatje het laatst een artikel las (niet een mail of de bijbel).</summary>
         static bool IsVerder(Vraag v)
         {
             string t = v.T, e = v.Engels;
@@ -94,7 +93,6 @@ namespace BeldeRel
             return titel != null && Mail.LeesVerderVoor(WikiTijd, v);
         }
 
-        /// <summary>De samenvatting van het artikel uit Wikipedia (Nederlands of Engels, naar de taal).</summary>
         static string Zoek(string onderwerp)
         {
             string tl = Engels.T("nl", "en");
@@ -117,7 +115,6 @@ namespace BeldeRel
             return tekst;
         }
 
-        /// <summary>Een titel zoals Wikipedia hem wil: eerste letter groot, spaties als liggende streepjes.</summary>
         static string Titel(string onderwerp)
         {
             string o = onderwerp.Trim();
@@ -125,8 +122,8 @@ namespace BeldeRel
         }
 
         /// <summary>
-        /// Leest het antwoord van de samenvattingsdienst. gevonden = de titel van het artikel, of null als er niets
-        /// voor te lezen is (een doorverwijspagina of een lege samenvatting).
+        /// Reads the answer of the summary service. gevonden = the title of the article, or null when there is nothing
+        /// to read aloud (a disambiguation page or an empty summary).
         /// </summary>
         static string Samenvatting(object j, string onderwerp, out string gevonden)
         {
@@ -141,7 +138,6 @@ namespace BeldeRel
             return tekst + Engels.T(" Wil je meer horen? Zeg dan: vertel meer.", " Want to hear more? Say: tell me more.");
         }
 
-        /// <summary>Het volgende stuk van het artikel, na de inleiding die de samenvatting al gaf.</summary>
         static string Verder()
         {
             if (rest == null)
@@ -161,10 +157,6 @@ namespace BeldeRel
             return rest.Length > 0 ? stuk + Engels.T(" Zeg: vertel meer, dan lees ik verder.", " Say: tell me more, and I'll read on.") : stuk;
         }
 
-        /// <summary>
-        /// De tekst na de inleiding: kopjes ("== Geschiedenis ==") worden een zin, en bij de lijsten achteraan
-        /// (zie ook, bronnen, externe links) houdt het op.
-        /// </summary>
         static string Hoofdstukken(string tekst)
         {
             int begin = tekst.IndexOf("\n==", StringComparison.Ordinal);
@@ -184,7 +176,6 @@ namespace BeldeRel
             return sb.ToString().Trim();
         }
 
-        /// <summary>Een stuk van ongeveer 900 tekens, tot het eind van een zin; de rest blijft over.</summary>
         static string Stuk(ref string tekst)
         {
             if (tekst.Length <= 900) { string alles = tekst; tekst = ""; return alles; }
@@ -196,7 +187,7 @@ namespace BeldeRel
             return stuk;
         }
 
-        // ------------------------------------------------------------------ woonplaats (I27)
+        // ------------------------------------------------------------------ home town (I27)
 
         static bool IsWoonplaats(Vraag v)
         {
@@ -236,15 +227,14 @@ namespace BeldeRel
             return Antwoord.Info(Engels.T("Klaar. Je woonplaats is nu " + naam + ".", "Done. Your home town is now " + naam + "."));
         }
 
-        /// <summary>De treffers van de geocodering van open-meteo (zoals Lucht die gebruikt); gooit een fout zonder internet.</summary>
         static object[] Zoekplaats(string plaats)
         {
             return Gids.Rij(Gids.Json(Gids.Haal("https://geocoding-api.open-meteo.com/v1/search?count=1&format=json&language=" + Engels.T("nl", "en") + "&name=" + Uri.EscapeDataString(plaats))), "results");
         }
 
         /// <summary>
-        /// De plaatsnaam uit wat er gezegd is, zonder woorden en leestekens eromheen ("in Utrecht?" → "Utrecht");
-        /// een verkeerd verstane plaats wordt met Plaatsen.Verbeter verbeterd. Nooit null.
+        /// The place name from what was said, without the words and punctuation around it ("in Utrecht?" → "Utrecht");
+        /// a misheard place is corrected with Plaatsen.Verbeter. Never null.
         /// </summary>
         public static string SchonePlaats(string tekst)
         {
@@ -260,7 +250,7 @@ namespace BeldeRel
             return Plaatsen.Verbeter(p) ?? p;
         }
 
-        // ------------------------------------------------------------------ weer (I10) en nieuws (I11)
+        // ------------------------------------------------------------------ weather (I10) and news (I11)
 
         static bool IsWeer(Vraag v)
         {
@@ -304,7 +294,6 @@ namespace BeldeRel
             });
         }
 
-        /// <summary>De pagina van een plaats bij Buienradar: /weer/naam/land/geonames-nummer (het nummer dat open-meteo geeft).</summary>
         static string BuienradarAdres(string naam, string land, string id)
         {
             if (id.Length == 0 || land.Length == 0) return "https://www.buienradar.nl/";
@@ -335,9 +324,8 @@ namespace BeldeRel
             return Antwoord.Nu(() => { Hulpjes.Open(adres); return "Ik open het nieuws van de NOS in je browser."; });
         }
 
-        // ------------------------------------------------------------------ zelftest
+        // ------------------------------------------------------------------ self-test
 
-        /// <summary>Zelftest van de eigen regels: kennisvragen herkennen, plaatsen schoonmaken, een samenvatting lezen.</summary>
         public static int Test(string uitvoer)
         {
             var sb = new StringBuilder();
