@@ -5,9 +5,9 @@ using System.Text.RegularExpressions;
 namespace BeldeRel
 {
     /// <summary>
-    /// Helpen en geholpen worden op een andere computer, en naar een eigen computer gaan.
-    /// Wie mag wat, staat in een lijst in MaatjeMap() (afstandsbediening.txt: naam, ikhelp, helptmij, computer).
-    /// De verbinding zelf is van Windows: Snelle hulp (of Hulp op afstand) voor mensen, Extern bureaublad voor eigen computers.
+    /// Helping and being helped on another computer, and going to one of your own computers.
+    /// Who may do what is in a list in MaatjeMap() (afstandsbediening.txt: naam, ikhelp, helptmij, computer).
+    /// The connection itself is Windows': Quick Assist (or Remote Assistance) for people, Remote Desktop for own computers.
     /// </summary>
     internal static class Afstandsbediening
     {
@@ -20,32 +20,30 @@ namespace BeldeRel
             public bool IkHelp, HelptMij, Computer;
         }
 
-        /// <summary>Proefstand: niets starten, alleen zeggen wat ik zou starten.</summary>
+        /// <summary>Test mode: start nothing, only say what would be started.</summary>
         public static bool Proef;
-        /// <summary>Gezet zodra een functie in de proefstand iets zou starten.</summary>
+        /// <summary>Set as soon as a function would start something in test mode.</summary>
         public static bool Gedaan;
         private static List<Item> lijst;
 
-        /// <summary>Een vaste lijst voor een proef; de lijst in MaatjeMap() blijft dan ongelezen.</summary>
         public static void ZetProefLijst(List<Item> l) { lijst = l; }
 
         public static void Registreer()
         {
-            // De lijst wordt pas gelezen als hij nodig is, en een proeflijst blijft staan.
-            // Voorrang 2: voor de hulp (H18, voorrang 5), anders wordt "help Marie" de hulp van Maatje.
+            // The list is read only when it is needed, and a test list stays in place.
+            // Priority 2: before the help (H18, priority 5), otherwise "help Marie" becomes Maatje's help.
             Functies.Speciaal("C29", Groep, "Iemand helpen op zijn computer", "help Marie", 2,
-                v => HelpTreffer(v) != null, v => IemandHelpen(HelpTreffer(v)));
+                v => HelpTreffer(v) != null, v => Verbind(HelpTreffer(v), 0));
             Functies.Speciaal("C30", Groep, "Iemand laten meekijken om mij te helpen", "laat Jaap meekijken", 2,
-                v => LaatTreffer(v) != null, v => LaatHelpen(LaatTreffer(v)));
+                v => LaatTreffer(v) != null, v => Verbind(LaatTreffer(v), 1));
             Functies.Speciaal("C31", Groep, "Naar een eigen computer gaan", "ga naar de computer Beneden", 2,
-                v => ComputerTreffer(v) != null, v => NaarComputer(ComputerTreffer(v)));
+                v => ComputerTreffer(v) != null, v => Verbind(ComputerTreffer(v), 2));
             Functies.Speciaal("C32", Groep, "Wie kan ik helpen en wie helpt mij", "wie kan ik helpen", 2,
                 v => Regex.IsMatch(v.T, @"^(?:wie (?:kan|mag) ik helpen|wie (?:kan|mag|mogen|kunnen) (?:mij|me) helpen|wie mag (?:er )?meekijken|welke (?:eigen )?computers(?: heb ik)?|lijst (?:voor )?hulp op afstand)$")
                     || Regex.IsMatch(v.Engels, @"^(?:who (?:can|may) i help|who (?:can|may) help me|who may watch|which (?:of my )?(?:own )?computers(?: do i have)?|list (?:for )?remote help)$"),
                 v => Antwoord.Info(LijstTekst()));
         }
 
-        /// <summary>De lijst: de proeflijst, of anders die uit MaatjeMap().</summary>
         private static List<Item> Lijst()
         {
             if (lijst != null) return lijst;
@@ -71,11 +69,11 @@ namespace BeldeRel
             return null;
         }
 
-        // ---------------------------------------------------------------- herkennen
+        // ---------------------------------------------------------------- recognising
 
         /// <summary>
-        /// De naam uit "help Marie" of "help Marie op afstand". Bij een kaal "help X" alleen als X in de lijst staat,
-        /// zodat "help geluid" de hulp van Maatje blijft.
+        /// The name from "help Marie" or "help Marie op afstand"; from a bare "help X" only when X is on the list,
+        /// so that "help geluid" stays Maatje's help.
         /// </summary>
         private static string HelpTreffer(Vraag v)
         {
@@ -88,7 +86,6 @@ namespace BeldeRel
             return null;
         }
 
-        /// <summary>De naam uit "laat Jaap meekijken" of "laat Jaap mij helpen".</summary>
         private static string LaatTreffer(Vraag v)
         {
             foreach (string t in new[] { v.T, v.Engels })
@@ -100,7 +97,6 @@ namespace BeldeRel
             return null;
         }
 
-        /// <summary>De naam uit "ga naar de computer Beneden".</summary>
         private static string ComputerTreffer(Vraag v)
         {
             foreach (string t in new[] { v.T, v.Engels })
@@ -111,64 +107,38 @@ namespace BeldeRel
             return null;
         }
 
-        // ---------------------------------------------------------------- doen
+        // ---------------------------------------------------------------- doing
 
-        private static Antwoord IemandHelpen(string naam)
+        /// <summary>
+        /// Helps someone (soort 0), lets someone help you (1) or goes to one of your own computers (2), if the list
+        /// allows it; with Proef it only says what it would start.
+        /// </summary>
+        private static Antwoord Verbind(string naam, int soort)
         {
             Item i = Zoek(naam);
             if (i == null) return Onbekend(naam);
-            // Een eigen computer "helpen" is erheen gaan.
-            if (i.Computer) return NaarComputer(naam);
-            if (!i.IkHelp)
-                return Antwoord.Info(Engels.T(i.Naam + " staat niet in je lijst als iemand die jij mag helpen. Dat doe ik dus niet.",
-                    i.Naam + " is not on your list as someone you may help. So I won't do that."));
+            // "Helping" one of your own computers is going there.
+            if (soort == 0 && i.Computer) soort = 2;
             string n = i.Naam;
-            return Verbind(Engels.T("Snelle hulp", "Quick Assist"), Engels.T(", om " + n + " te helpen", " to help " + n),
-                () => StartSnelleHulp("/expert")
-                    ? Engels.T("Ik heb Snelle hulp gestart. Kies Iemand helpen, en geef " + n + " de code die je krijgt.",
-                        "I started Quick Assist. Choose Help someone, and give " + n + " the code you get.")
-                    : Engels.T("Het lukte niet om Snelle hulp te starten.", "Couldn't start Quick Assist."));
+            if (!(soort == 0 ? i.IkHelp : soort == 1 ? i.HelptMij && !i.Computer : i.Computer && i.IkHelp))
+                return Antwoord.Info(Engels.T(n + " staat niet in je lijst als " + new[] { "iemand die jij mag helpen", "iemand die jou mag helpen", "een eigen computer waar je heen mag" }[soort] + ". Dat doe ik dus niet.",
+                    n + " is not on your list as " + new[] { "someone you may help", "someone who may help you", "one of your own computers you may go to" }[soort] + ". So I won't do that."));
+            string programma = soort == 2 ? Engels.T("Extern bureaublad", "Remote Desktop") : Engels.T("Snelle hulp", "Quick Assist");
+            string waarvoor = new[] { Engels.T(", om " + n + " te helpen", " to help " + n), Engels.T(", zodat " + n + " je kan helpen", " so " + n + " can help you"),
+                Engels.T(" voor de computer " + n, " for the computer " + n) }[soort];
+            if (Proef)
+            {
+                Gedaan = true;
+                return Antwoord.Nu(() => Engels.T("Ik zou nu " + programma + " starten" + waarvoor + ".", "I would now start " + programma + waarvoor + "."));
+            }
+            return Antwoord.Nu(() => (soort == 2 ? Hulpjes.Start("mstsc.exe", "/v:" + n) : StartSnelleHulp(soort == 0 ? "/expert" : "/novice"))
+                ? new[] {
+                    Engels.T("Ik heb Snelle hulp gestart. Kies Iemand helpen, en geef " + n + " de code die je krijgt.", "I started Quick Assist. Choose Help someone, and give " + n + " the code you get."),
+                    Engels.T("Ik heb Snelle hulp gestart. Kies Hulp krijgen, en typ de code die " + n + " je geeft.", "I started Quick Assist. Choose Get help, and type the code " + n + " gives you."),
+                    Engels.T("Ik maak verbinding met de computer " + n + ". Log daar in zoals je dat op die computer doet.", "I'm connecting to the computer " + n + ". Sign in there the way you do on that computer.") }[soort]
+                : Engels.T("Het lukte niet om " + programma + " te starten.", "Couldn't start " + programma + "."));
         }
 
-        private static Antwoord LaatHelpen(string naam)
-        {
-            Item i = Zoek(naam);
-            if (i == null) return Onbekend(naam);
-            if (!i.HelptMij || i.Computer)
-                return Antwoord.Info(Engels.T(i.Naam + " staat niet in je lijst als iemand die jou mag helpen. Dat doe ik dus niet.",
-                    i.Naam + " is not on your list as someone who may help you. So I won't do that."));
-            string n = i.Naam;
-            return Verbind(Engels.T("Snelle hulp", "Quick Assist"), Engels.T(", zodat " + n + " je kan helpen", " so " + n + " can help you"),
-                () => StartSnelleHulp("/novice")
-                    ? Engels.T("Ik heb Snelle hulp gestart. Kies Hulp krijgen, en typ de code die " + n + " je geeft.",
-                        "I started Quick Assist. Choose Get help, and type the code " + n + " gives you.")
-                    : Engels.T("Het lukte niet om Snelle hulp te starten.", "Couldn't start Quick Assist."));
-        }
-
-        private static Antwoord NaarComputer(string naam)
-        {
-            Item i = Zoek(naam);
-            if (i == null) return Onbekend(naam);
-            if (!i.Computer || !i.IkHelp)
-                return Antwoord.Info(Engels.T(i.Naam + " staat niet in je lijst als een eigen computer waar je heen mag. Dat doe ik dus niet.",
-                    i.Naam + " is not on your list as one of your own computers you may go to. So I won't do that."));
-            string n = i.Naam;
-            return Verbind(Engels.T("Extern bureaublad", "Remote Desktop"), Engels.T(" voor de computer " + n, " for the computer " + n),
-                () => Hulpjes.Start("mstsc.exe", "/v:" + n)
-                    ? Engels.T("Ik maak verbinding met de computer " + n + ". Log daar in zoals je dat op die computer doet.",
-                        "I'm connecting to the computer " + n + ". Sign in there the way you do on that computer.")
-                    : Engels.T("Het lukte niet om Extern bureaublad te starten.", "Couldn't start Remote Desktop."));
-        }
-
-        /// <summary>Start de verbinding meteen, of zegt in de proefstand alleen wat ik zou starten.</summary>
-        private static Antwoord Verbind(string programma, string waarvoor, Func<string> doe)
-        {
-            if (!Proef) return Antwoord.Nu(doe);
-            Gedaan = true;
-            return Antwoord.Nu(() => Engels.T("Ik zou nu " + programma + " starten" + waarvoor + ".", "I would now start " + programma + waarvoor + "."));
-        }
-
-        /// <summary>Snelle hulp van Windows; zonder Snelle hulp: Hulp op afstand (msra) als helper of als wie hulp vraagt.</summary>
         private static bool StartSnelleHulp(string msraRol)
         {
             return Hulpjes.Start("ms-quick-assist:") || Hulpjes.Start("quickassist.exe") || Hulpjes.Start("msra.exe", msraRol);
@@ -187,7 +157,6 @@ namespace BeldeRel
             return string.Join(", ", l.GetRange(0, l.Count - 1).ToArray()) + Engels.T(" en ", " and ") + l[l.Count - 1];
         }
 
-        /// <summary>Wie ik mag helpen, wie mij mag helpen, en mijn eigen computers.</summary>
         private static string LijstTekst()
         {
             var help = new List<string>(); var helpt = new List<string>(); var computers = new List<string>();
