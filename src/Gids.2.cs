@@ -653,9 +653,7 @@ namespace BeldeRel
             fouten += Regex.Matches(sint, "FOUT").Count;
             sb.Append(sint);
 
-            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
-            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
-            return fouten == 0 ? 0 : 1;
+            return Hulpjes.TestEinde(sb, fouten, uitvoer);
         }
     }
 }

@@ -454,9 +454,7 @@ namespace BeldeRel
             fouten += Regex.Matches(podcasts, "FOUT").Count;
             sb.Append(podcasts.TrimEnd()).Append("\r\n");
 
-            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
-            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
-            return fouten == 0 ? 0 : 1;
+            return Hulpjes.TestEinde(sb, fouten, uitvoer);
         }
 
 
@@ -486,9 +484,7 @@ namespace BeldeRel
                 sb.Append("\r\n");
                 s.Stop();
             }
-            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
-            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
-            return fouten == 0 ? 0 : 1;
+            return Hulpjes.TestEinde(sb, fouten, uitvoer);
         }
     }
 }

@@ -288,9 +288,7 @@ namespace BeldeRel
             string stand = StandTekst(Gids.Json("{\"table\":[{\"intRank\":\"1\",\"strTeam\":\"PSV Eindhoven\",\"intPoints\":\"40\",\"intPlayed\":\"16\"},{\"intRank\":\"2\",\"strTeam\":\"Feyenoord\",\"intPoints\":\"35\",\"intPlayed\":\"16\"}]}"), "Feyenoord");
             Mail.Controleer(sb, ref fouten, "stand van een club", stand.StartsWith(Engels.T("Feyenoord staat 2e", "Feyenoord is number 2")) ? "ja" : "nee", "ja");
 
-            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
-            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
-            return fouten == 0 ? 0 : 1;
+            return Hulpjes.TestEinde(sb, fouten, uitvoer);
         }
 
     }

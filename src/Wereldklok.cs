@@ -459,9 +459,7 @@ namespace BeldeRel
                 Mail.Controleer(sb, ref fouten, "plaatsen zonder tijdzone op deze computer", zonderZone.ToString(), "0");
             }
             catch (Exception e) { fouten++; sb.Append("FOUT  ").Append(e).Append("\r\n"); }
-            sb.Append(fouten == 0 ? "Alles goed." : fouten + " fout(en).").Append("\r\n");
-            File.WriteAllText(uitvoer, sb.ToString(), new UTF8Encoding(true));
-            return fouten == 0 ? 0 : 1;
+            return Hulpjes.TestEinde(sb, fouten, uitvoer);
         }
 
         private static byte[] Schrijf(DateTime utc)
