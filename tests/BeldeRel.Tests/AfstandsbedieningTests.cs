@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Helpen en geholpen worden op afstand: altijd in de proefstand, zodat er niets echt start.
+    // Helping and being helped remotely: always in test mode, so nothing really starts.
     public class AfstandsbedieningTests : IDisposable
     {
         private readonly string makkelijk = Hulpjes.Instelling("makkelijk", null), taal = Hulpjes.Instelling("taal", null);
@@ -53,7 +53,7 @@ namespace BeldeRel.Tests
             Assert.Equal("Beneden staat niet in je lijst als iemand die jou mag helpen. Dat doe ik dus niet.", Doe("laat Beneden meekijken", false));
             Assert.Equal("Marie staat niet in je lijst als een eigen computer waar je heen mag. Dat doe ik dus niet.", Doe("ga naar de computer Marie", false));
             Assert.StartsWith("Ik ken Piet niet.", Doe("laat Piet meekijken", false));
-            // Een kaal "help" met iets dat niet in de lijst staat, blijft de hulp van Maatje.
+            // A bare "help" with something not in the list stays Maatje's help.
             Assert.StartsWith("Geluid en media. Dit kun je zeggen of typen:", Doe("help geluid", false));
             Assert.StartsWith("Ik kan ", Doe("help Piet", false));
         }

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Bijbel: voorlezen, de vertaling kiezen en gewone taal (H19-H21).
+    // Bible: reading aloud, choosing the translation and plain language (H19-H21).
     public class BijbelTests
     {
         [Fact]

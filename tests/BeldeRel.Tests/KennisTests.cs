@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BeldeRel.Tests
 {
-    // Kennis: kennisvragen uit Wikipedia, de woonplaats, het weerbericht en het nieuws (I26, I27, I10, I11).
+    // Knowledge: questions answered from Wikipedia, the home town, the weather forecast and the news (I26, I27, I10, I11).
     public class KennisTests
     {
         [Fact]
@@ -58,7 +58,7 @@ namespace BeldeRel.Tests
             TestHulp.Met(new[] { "taal", "woonplaats", "woonplaatslat", "woonplaatslon" }, new[] { "nl", null, null, null }, () =>
             {
                 Assert.Equal("Ik weet je woonplaats nog niet. Zeg bijvoorbeeld: mijn woonplaats is Groningen.", TestHulp.Zeg("wat is mijn woonplaats"));
-                // Zonder internet blijft alles zoals het was.
+                // Without internet everything stays as it was.
                 TestHulp.GeenInternet();
                 Assert.Equal("Het lukte niet om Utrecht op te zoeken. Is er internet?", TestHulp.Zeg("mijn woonplaats is Utrecht?"));
                 Assert.Null(Hulpjes.Instelling("woonplaats", null));
@@ -68,7 +68,7 @@ namespace BeldeRel.Tests
                 Assert.StartsWith("52.", Hulpjes.Instelling("woonplaatslat"));
                 Assert.StartsWith("5.", Hulpjes.Instelling("woonplaatslon"));
                 Assert.Equal("Je woonplaats is Utrecht.", TestHulp.Zeg("wat is mijn woonplaats"));
-                // Een verkeerd verstane plaats wordt verbeterd.
+                // A misheard place name is corrected.
                 Assert.Equal("Utrecht", Kennis.SchonePlaats("in Utreht?"));
             });
         }
@@ -82,7 +82,7 @@ namespace BeldeRel.Tests
                 Assert.Equal("Ik open Buienradar in je browser.", Functies.Begrijp("weer in Londen").Doe());
                 Assert.Equal("Ik open het nieuws van de NOS in je browser.", Functies.Begrijp("nieuws").Doe());
             });
-            // Het radionieuws is voor de radio, ook in het Engels.
+            // The radio news is for the radio, in English too.
             TestHulp.Met(new[] { "taal" }, new[] { "en" }, () => Assert.StartsWith("You're listening to the latest NOS news", Functies.Begrijp("radio news").Tekst));
         }
 
