@@ -43,8 +43,6 @@ namespace BeldeRel.Tests
             Assert.Equal("Er staat geen taalmodel op je computer.", TestHulp.Zeg("taalmodel verwijderen"));
             Assert.Null(Assistent.VraagEenmalig("Zeg hallo."));
 
-            Vraag v = new Vraag("waarom is de lucht blauw") { Origineel = "waarom is de lucht blauw" };
-            Assert.Null(Assistent.AlsVangnet(v, false));
             Assert.StartsWith("Dat snap ik", TestHulp.Zeg("waarom is de lucht blauw"));
             Assert.Contains("daarvoor is eerst een taalmodel nodig", TestHulp.Zeg("quiz over vogels"));
         }

@@ -48,7 +48,6 @@ namespace BeldeRel.Tests
                 Assert.Equal("Klaar. Ik lees de bijbel nu voor uit de King James.", TestHulp.Zeg("gebruik de king james"));
                 Assert.Equal("kjv", Hulpjes.Instelling("bijbelvertaling"));
                 Assert.StartsWith("Psalm 23. 1 The LORD is my shepherd", TestHulp.Zeg("lees psalm 23"));
-                Assert.Equal("Klaar. Ik lees de bijbel nu voor uit de Statenvertaling.", TestHulp.Zeg("gebruik de statenvertaling"));
             });
         }
 

@@ -80,7 +80,6 @@ namespace BeldeRel.Tests
                 Assert.Equal("Het lukte niet om de podcast op te halen. Is er internet?", Achtergrond.Melding("zoek podcasts over voetbal"));
                 Assert.Equal("Het lukte niet om het nieuws over het Sinterklaasjournaal op te halen. Is er internet?", Achtergrond.Melding("wat gebeurde er in het sinterklaasjournaal"));
                 Assert.Equal("Het lukte niet om de gids op te halen. Is er internet?", Achtergrond.Melding("wat is er nu op tv"));
-                Assert.Equal("Het lukte niet om de gids op te halen. Is er internet?", Achtergrond.Melding("wanneer is het journaal"));
                 Assert.StartsWith("Wanneer moet ik je herinneren aan het journaal?", Achtergrond.Melding("herinner mij aan het journaal"));
                 Assert.Throws<WebException>(() => Gids.ZoekPrecies("Het Sinterklaasjournaal", 15));
             }

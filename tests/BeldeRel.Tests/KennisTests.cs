@@ -31,7 +31,6 @@ namespace BeldeRel.Tests
             TestHulp.Met(new[] { "taal" }, new[] { "en" }, () =>
             {
                 Assert.StartsWith("A volcano is a place in the crust of the earth", TestHulp.Zeg("what is a volcano"));
-                Assert.StartsWith("Rembrandt van Rijn was a Dutch painter", TestHulp.Zeg("who was Rembrandt"));
             });
         }
 

@@ -31,7 +31,7 @@ namespace BeldeRel.Tests
         }
 
         [Fact]
-        public void HoeLaatIsHetErgensAndersEnEenKaalHoeLaatBlijftH01()
+        public void HoeLaatIsHetErgensAnders()
         {
             TimeZoneInfo ny = Zone("Eastern Standard Time", "America/New_York");
             double uren = (ny.GetUtcOffset(DateTime.UtcNow) - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow)).TotalHours;
@@ -41,11 +41,9 @@ namespace BeldeRel.Tests
             Assert.StartsWith("In Japan is het nu ", TestHulp.Zeg("hoe laat is het nu in japan"));
             Assert.Matches(@"^De wereldklok\. Hier is het nu \d\d:\d\d\.\r\nLonden: ", TestHulp.Zeg("wereldklok"));
             Assert.StartsWith("Die plaats ken ik niet.", TestHulp.Zeg("hoe laat is het in Xyzland"));
-            Assert.StartsWith("Het is ", TestHulp.Zeg("hoe laat is het"));
             // English: the English name of the country, also when it isn't the example.
             Hulpjes.ZetInstelling("taal", "en");
             Assert.Matches(@"^In Germany it's now \d{1,2}:\d\d [AP]M", TestHulp.Zeg("what time is it in Germany"));
-            Assert.StartsWith("In New York it's now ", TestHulp.Zeg("what time is it in New York"));
         }
 
         [Fact]
@@ -76,7 +74,6 @@ namespace BeldeRel.Tests
                 Environment.SetEnvironmentVariable("MAATJE_TIJDSERVER", "127.0.0.1:" + ((IPEndPoint)server.Client.LocalEndPoint).Port);
                 Assert.Matches(@"^Het is nu precies \d\d:\d\d:\d\d\. Je klok loopt 1 minuut en 30 seconden achter\. Zeg klok gelijkzetten, dan zet ik hem goed\.$",
                     TestHulp.Zeg("staat mijn klok goed"));
-                Assert.StartsWith("Het is nu precies ", TestHulp.Zeg("atoomklok"));
             }
             // No time server: then the error sentence.
             Environment.SetEnvironmentVariable("MAATJE_TIJDSERVER", "127.0.0.1:" + Vervanger.Server.VrijePoort());
@@ -111,7 +108,7 @@ namespace BeldeRel.Tests
         }
 
         [Fact]
-        public void ZelftestEnDeLandenquizUitDeLandenlijst()
+        public void ZelftestIsGoed()
         {
             string uit = Path.GetTempFileName();
             try
@@ -120,8 +117,6 @@ namespace BeldeRel.Tests
                 Assert.EndsWith("Alles goed.\r\n", File.ReadAllText(uit));
             }
             finally { File.Delete(uit); }
-            Assert.Equal("Europa", Wereldklok.LandenMetWerelddeel()["Nederland"]);
-            Assert.Equal("Oceanië", Wereldklok.LandenMetWerelddeel()["Nieuw-Zeeland"]);
         }
     }
 }

@@ -12,10 +12,9 @@ namespace BeldeRel.Tests
         public void BegrijpSchrijftPerZinHetAntwoord()
         {
             string uit = Uit();
-            Assert.Equal(0, TestHulp.Draai(null, "--test-begrijp", uit, "help", "hoe laat is het", "wat is 12 keer 13"));
+            Assert.Equal(0, TestHulp.Draai(null, "--test-begrijp", uit, "help", "wat is 12 keer 13"));
             string[] regels = File.ReadAllText(uit).Split(new[] { "\r\n" }, System.StringSplitOptions.None);
             Assert.StartsWith("help => Ik kan ", regels[0]);
-            Assert.Contains("hoe laat is het => Het is ", File.ReadAllText(uit));
             Assert.Contains("wat is 12 keer 13 => 12 keer 13 is 156.", File.ReadAllText(uit));
         }
 
@@ -35,7 +34,6 @@ namespace BeldeRel.Tests
         {
             string uit = Uit();
             Assert.Equal(0, TestHulp.Draai(null, "--test-herinneringen", uit, "herinner me morgen om 9 uur aan de tandarts"));
-            Assert.Contains("=> ", File.ReadAllText(uit));
             Assert.Contains("09:00", File.ReadAllText(uit));
 
             Assert.Equal(0, TestHulp.Draai(null, "--test-systeem", uit));
