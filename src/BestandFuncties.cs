@@ -124,7 +124,7 @@ namespace BeldeRel
             // Exactly one of the two alternatives matches, and the groups of the other are empty,
             // so concatenating them gives the source and destination of whichever alternative
             // matched.
-            if (m.Success) return new[] { m.Groups[1].Value + m.Groups[3].Value, m.Groups[2].Value + m.Groups[4].Value, "zeker" };
+            if (m.Success) return new[] { m.Groups[1].Value + m.Groups[3].Value, m.Groups[2].Value + m.Groups[4].Value, Regex.IsMatch(p, @"\s(?:brengen|slepen)$", o) ? "twijfel" : "zeker" };
             m = Regex.Match(p, @"^(verplaats|verhuis|verschuif|breng|sleep)\s+(.+)$", o);
             if (!m.Success) return null;
             string zz = Regex.IsMatch(m.Groups[1].Value, @"^(?:verplaats|verhuis)$", o) ? "zeker" : "twijfel";
