@@ -133,6 +133,7 @@ namespace BeldeRel
                 { "stop (?:the )?timer|cancel (?:the )?timer", "timer stoppen" },
                 { "remind me in (\\d+) (?:minutes?|mins?) (?:to|about|that) (.+)", "herinner me over $1 minuten aan $2" },
                 { "remind me in (\\d+) hours? (?:to|about|that) (.+)", "herinner me over $1 uur aan $2" },
+                { "remind me every day at (\\d{1,2}):(\\d{2}) (?:to|about|that) (.+)", "herinner me elke dag om $1:$2 aan $3" },
                 { "remind me every day at (\\d{1,2})(?::(\\d{2}))? (?:to|about|that) (.+)", "herinner me elke dag om $1 uur aan $3" },
                 { "(?:take a )?note:? (.+)|write down:? (.+)", "noteer $1$2" },
                 { "(?:read )?my notes|show (?:my )?notes", "mijn notities" },

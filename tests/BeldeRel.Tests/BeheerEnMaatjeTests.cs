@@ -101,6 +101,9 @@ namespace BeldeRel.Tests
             Assert.Contains("elke maandag om 19 uur: de vuilnisbak", TestHulp.Zeg("mijn herinneringen"));
             Assert.Equal("De herinnering is weg.", Ja("verwijder herinnering vuilnisbak"));
             Assert.StartsWith("Je hebt geen herinneringen.", TestHulp.Zeg("mijn herinneringen"));
+            // A polite English request keeps its minutes.
+            TestHulp.Met(new[] { "taal" }, new[] { "en" }, () => Assert.StartsWith("Klaar! Ik herinner je elke dag om 8:30 aan", Ja("please remind me every day at 8:30 to take my pills")));
+            Assert.Equal("De herinnering is weg.", Ja("verwijder herinnering pills"));
         }
 
         [Fact]
