@@ -569,7 +569,7 @@ namespace BeldeRel
         {
             if (string.IsNullOrEmpty(html)) return "";
             // Script, style and head are removed with their content before the other tags.
-            string s = Regex.Replace(html, @"<(script|style|head)[^>]*>.*?</\1\s*>", " ", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            string s = Regex.Replace(html.Replace("\r\n", "\n"), @"<(script|style|head)[^>]*>.*?</\1\s*>", " ", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             s = Regex.Replace(s, @"<!--.*?-->", " ", RegexOptions.Singleline);
             // Block ends become line breaks before the remaining tags become spaces.
             s = Regex.Replace(s, @"<\s*(br|/p|/div|/li|/tr|/h[1-6]|/table|/blockquote)[^>]*>", "\n", RegexOptions.IgnoreCase);
