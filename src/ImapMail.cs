@@ -127,6 +127,12 @@ namespace BeldeRel
         public override void Beantwoord(MailBericht b, string tekst, bool allen)
         {
             string aan = b.VanAdres.Length > 0 ? b.VanAdres : b.Van;
+            if (allen)
+                foreach (string deel in (b.Aan ?? "").Split(new[] { ',', ';' }))
+                {
+                    string a = Mime.AdresUit(deel);
+                    if (!string.IsNullOrEmpty(a) && a.Contains("@") && !a.Equals(acc.Adres, StringComparison.OrdinalIgnoreCase) && !a.Equals(aan, StringComparison.OrdinalIgnoreCase)) aan += "," + a;
+                }
             // Prefixes "Re: " only when the subject doesn't already start with re: in any case or
             // spacing, so replies don't pile up "Re: Re:".
             string onderwerp = System.Text.RegularExpressions.Regex.IsMatch(b.Onderwerp, @"^\s*re\s*:", System.Text.RegularExpressions.RegexOptions.IgnoreCase) ? b.Onderwerp : "Re: " + b.Onderwerp;
