@@ -807,7 +807,7 @@ namespace BeldeRel
             {
                 return Antwoord.Nu(() =>
                 {
-                    Hulpjes.InAchtergrond(() => { var l = ZoekNas(); if (l.Count == 0) return "Ik heb geen NAS gevonden in je netwerk. Weet je het IP-adres of de naam? Typ dan bijvoorbeeld: koppel nas 192.168.1.20."; if (l.Count > 1) { nasApparaten = l; nasMappen = null; Functies.Wacht("nas", () => { nasApparaten = null; nasMappen = null; }); var t = new StringBuilder("Ik heb meer apparaten gevonden. Welke bedoel je? Typ het nummer."); for (int i = 0; i < l.Count; i++) t.Append("\r\n").Append(i + 1).Append(". ").Append(ApparaatTekst(l[i])); return t.ToString(); } nasApparaten = l; return "Ik heb 1 apparaat gevonden: " + ApparaatTekst(l[0]) + ". Typ 1 om de gedeelde mappen te zien en te koppelen."; });
+                    Hulpjes.InAchtergrond(() => { var l = ZoekNas(); if (l.Count == 0) return "Ik heb geen NAS gevonden in je netwerk. Weet je het IP-adres of de naam? Typ dan bijvoorbeeld: koppel nas 192.168.1.20."; if (l.Count > 1) { nasApparaten = l; nasMappen = null; Functies.Wacht("nas", () => { nasApparaten = null; nasMappen = null; }); var t = new StringBuilder("Ik heb meer apparaten gevonden. Welke bedoel je? Typ het nummer."); for (int i = 0; i < l.Count; i++) t.Append("\r\n").Append(i + 1).Append(". ").Append(ApparaatTekst(l[i])); return t.ToString(); } nasApparaten = l; nasMappen = null; Functies.Wacht("nas", () => { nasApparaten = null; nasMappen = null; }); return "Ik heb 1 apparaat gevonden: " + ApparaatTekst(l[0]) + ". Typ 1 om de gedeelde mappen te zien en te koppelen."; });
                     return "Ik zoek de NAS in je netwerk. Dat duurt een paar seconden.";
                 });
             }
