@@ -62,9 +62,9 @@ namespace BeldeRel
 
             // "in Utrecht", "voor York"
             Match pl = Regex.Match(v.Ruw ?? "", @"\b(?:in|voor|te|bij)\s+([A-Za-zÀ-ÿ][\w'À-ÿ\-]*(?:\s+[A-Za-zÀ-ÿ][\w'À-ÿ\-]*){0,2})\s*[?.!]?\s*$");
-            // Endings like "in de buurt" or "voor mijn" are phrases, not places. They fall back to
-            // the home town.
-            string plaats = pl.Success && !Regex.IsMatch(pl.Groups[1].Value, @"^(?:de|het|mijn|de lucht|de buurt)$", RegexOptions.IgnoreCase) ? pl.Groups[1].Value : null;
+            // Endings like "in de buurt", "voor mijn" or "voor morgen" are phrases, not places.
+            // They fall back to the home town.
+            string plaats = pl.Success && !Regex.IsMatch(pl.Groups[1].Value, @"^(?:de|het|mijn|de lucht|de buurt|morgen|vandaag|tomorrow|today)$", RegexOptions.IgnoreCase) ? pl.Groups[1].Value : null;
             // Only the stored latitude is checked here. Plek also needs the longitude and fails if
             // that is missing.
             if (plaats == null && Hulpjes.Instelling("woonplaatslat", "").Length == 0)
