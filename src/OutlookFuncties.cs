@@ -1079,7 +1079,14 @@ namespace BeldeRel
             Match m = Regex.Match(z, @"^\s*(?:wanneer|hoe\s+laat|welke\s+dag|op\s+welke\s+dag|when)\s+(?:is|heb\s+ik|was|zit|staat|is)\s+(?:mijn|de|my|the)\s+(?:afspraak|appointment)\s+(?:met\s+|bij\s+|van\s+|voor\s+|with\s+|at\s+)?(.+?)\s*\??\s*$", o);
             if (!m.Success) m = Regex.Match(z, @"^\s*(?:wanneer|hoe\s+laat|welke\s+dag|when)\s+(?:moet|ga)\s+ik\s+(?:naar|bij|weer\s+naar)\s+(.+?)\s*\??\s*$", o);
             if (!m.Success) m = Regex.Match(z, @"^\s*(?:wanneer|hoe\s+laat|when)\s+(?:is|heb\s+ik)\s+(?:mijn\s+|de\s+)?(.+?)\s*afspraak\s*\??\s*$", o);
-            if (!m.Success) m = Regex.Match(z, @"^\s*(?:staat|heb\s+ik)\s+(.+?)\s+(?:al\s+)?in\s+(?:(?:mijn|de|m'n|alle|al\s+mijn|beide|my|the|all)\s+)?(?:(?:eigen|google|outlook|maatje|maatjes|own)[\s-]*)?(?:agenda|kalender|calendar)(?:'s|s)?\s*\??\s*$", o);
+            if (!m.Success)
+            {
+                m = Regex.Match(z, @"^\s*(?:staat|heb\s+ik)\s+(.+?)\s+(?:al\s+)?in\s+(?:(?:mijn|de|m'n|alle|al\s+mijn|beide|my|the|all)\s+)?(?:(?:eigen|google|outlook|maatje|maatjes|own)[\s-]*)?(?:agenda|kalender|calendar)(?:'s|s)?\s*\??\s*$", o);
+                DateTime sDag; TimeSpan sT, sE, sD; string sRest;
+                // "heb ik morgen iets in mijn agenda" asks to read the agenda, not to look up a name.
+                string sNaam = m.Success && LeesMoment(m.Groups[1].Value, out sDag, out sT, out sE, out sD, out sRest) ? sRest : m.Groups[1].Value;
+                if (m.Success && Regex.IsMatch(ZonderVulwoorden(sNaam), @"^(?:(?:er|iets|wat|nog|een|afspraken|anything|something|deze|volgende|komende|week|weekend|dagen)\s*)*$", o)) return null;
+            }
             return m.Success ? m.Groups[1].Value.Trim() : null;
         }
 

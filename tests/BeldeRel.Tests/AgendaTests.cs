@@ -54,6 +54,7 @@ namespace BeldeRel.Tests
             Assert.Equal("Klaar! Tandarts staat in je eigen agenda in Maatje.",
                 Doe("zet in mijn agenda: tandarts morgen om 10 uur", "Ik zet in je eigen agenda in Maatje: Tandarts, morgen van 10:00 tot 11:00. Je krijgt 15 minuten van tevoren een herinnering."));
             Assert.Equal("Je hebt morgen 1 afspraak:\r\n- van 10:00 tot 11:00: Tandarts", Doe("wat staat er morgen in mijn agenda"));
+            Assert.Equal("Je hebt morgen 1 afspraak:\r\n- van 10:00 tot 11:00: Tandarts", Doe("heb ik morgen iets in mijn agenda"));
             Assert.Equal("Je volgende afspraak is morgen van 10:00 tot 11:00: Tandarts.", Doe("wat is mijn volgende afspraak"));
 
             Doe("verplaats de afspraak tandarts naar vrijdag om 11 uur");
