@@ -258,8 +258,8 @@ namespace BeldeRel
                 || Regex.IsMatch(en, @"\b(?:what happened|summary|summari[sz]e|what was|news about|tell me about|latest)\b"))
             {
                 DateTime dag = DateTime.Today;
-                if (Regex.IsMatch(t, @"\bgisteren\b") || en.Contains("yesterday")) dag = dag.AddDays(-1);
-                else if (Regex.IsMatch(t, @"\beergisteren\b")) dag = dag.AddDays(-2);
+                if (Regex.IsMatch(t, @"\beergisteren\b")) dag = dag.AddDays(-2);
+                else if (Regex.IsMatch(t, @"\bgisteren\b") || en.Contains("yesterday")) dag = dag.AddDays(-1);
                 else if (DateTime.Now.Hour < 18) dag = dag.AddDays(-1); // vóór 18:00 is er van vandaag nog niets
                 DateTime gekozen = dag;
                 return Antwoord.Nu(() => { Hulpjes.InAchtergrond(() => Samenvatting(gekozen, false)); return Engels.T("Ik zoek op wat er gebeurde in het Sinterklaasjournaal. Dat duurt even.", "I'm looking up what happened in the Sinterklaasjournaal. This takes a moment."); });
