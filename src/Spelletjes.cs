@@ -116,6 +116,7 @@ namespace BeldeRel
         {
             // punten is shared by the quiz and the maths game and is reset for every start.
             // StartRekenen resets it again.
+            int vorige = punten;
             punten = 0;
             // Een quiz over een willekeurig onderwerp, gemaakt door de assistent:
             Match over = Regex.Match(t, @"\b(?:quiz|vragen)\s+over\s+(.+?)\s*$");
@@ -146,6 +147,7 @@ namespace BeldeRel
             if (Regex.IsMatch(t, "reken|sommen|maths|math")) return Antwoord.Info(StartRekenen());
             // "nog een" with no game name starts the general quiz.
             if (Regex.IsMatch(t, "nog\\s+een")) return Antwoord.Info(StartQuiz(Engels.T("de quiz", "the quiz"), Algemenevragen(), 10));
+            punten = vorige;
             return Antwoord.Info(Keuze());
         }
 
