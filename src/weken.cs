@@ -152,8 +152,8 @@ namespace BeldeRel
             DateTime vandaag = DateTime.Today;
 
             // "in welk jaar zit ik"
-            if (Regex.IsMatch(z, @"^(?:welk|in welk)\s+jaar\b|^welk jaar$") ||
-                Regex.IsMatch(ez, @"^(?:what|which)\s+year\b"))
+            if (Regex.IsMatch(z, @"^(?:welk|in welk)\s+jaar\s+(?:is het|zitten we|zijn we|leven we|hebben we)$|^welk jaar$") ||
+                Regex.IsMatch(ez, @"^(?:what|which)\s+year\s+is\s+it$"))
                 return Antwoord.Info(Engels.T(
                     "Het is " + vandaag.Year + ". Vandaag is het " + Dag(vandaag) + ", " + WeekKort(vandaag) + ".",
                     "It's " + vandaag.Year + ". Today is " + Dag(vandaag) + ", " + WeekKort(vandaag) + "."));
