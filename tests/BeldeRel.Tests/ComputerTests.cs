@@ -31,7 +31,7 @@ namespace BeldeRel.Tests
             Assert.Matches(@"^Op schijf \S+ is nog \d+ gigabyte vrij, van de \d+ gigabyte\. Dat is (?:genoeg\.|weinig\. Typ schijf opruimen of prullenbak leegmaken, dan komt er ruimte bij\.)$",
                 TestHulp.Zeg("hoeveel ruimte heb ik nog"));
             Assert.Matches(@"^Je computer heet " + Regex.Escape(Environment.MachineName) + @"\. Het werkgeheugen is \d+ gigabyte\. $", TestHulp.Zeg("wat voor computer heb ik"));
-            Assert.Matches(@"^De computer staat al \d+ (?:dagen?|uur|minuten?)(?: en \d+ (?:uur|minuten?))? aan\.", TestHulp.Zeg("hoe lang staat de computer aan"));
+            Assert.Matches(@"^De computer staat al \d+ (?:dagen?|uur|minuut|minuten)(?: en \d+ (?:uur|minuut|minuten))? aan\.", TestHulp.Zeg("hoe lang staat de computer aan"));
             string druk = TestHulp.Zeg("de computer is traag");
             Assert.Matches(@"^Het werkgeheugen is voor \d+ procent in gebruik\. Dat is (?:prima|best druk|erg vol)\..* Het programma dat het meeste gebruikt is: .+, met \d+ megabyte\.$", druk);
             // The neighbours keep their sentences: Systeem (C28), Zoeken (C20) and Beheer.
