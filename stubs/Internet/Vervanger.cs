@@ -74,8 +74,7 @@ namespace BeldeRel.Vervanger
                 if (t.IsSubclassOf(typeof(Dienst)) && !t.IsAbstract) diensten.Add((Dienst)Activator.CreateInstance(t));
             luisteraar.Prefixes.Add(Adres + "/");
             luisteraar.Start();
-            var t2 = new Thread(Luister) { IsBackground = true };
-            t2.Start();
+            new Thread(Luister) { IsBackground = true }.Start();
         }
 
         public static int VrijePoort()
