@@ -21,7 +21,7 @@ namespace BeldeRel.Vervanger
             foreach (string[] r in Gegevens("podcasts.txt")) if (r[4] == feed) naam = r[1];
             if (naam == null) return null;
             // The real address, as a real feed gives it; with MAATJE_INTERNET Maatje itself sends it to the stand-in.
-            string zelf = "https://podcast.npo.nl/audio/";
+            string audio = "https://podcast.npo.nl/audio/";
             var sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<rss version=\"2.0\" xmlns:itunes=\"http://www.itunes.com/dtds/podcast-1.0.dtd\"><channel>");
             sb.Append("<title>").Append(SecurityElement.Escape(naam)).Append("</title>");
             foreach (string[] r in Gegevens("afleveringen.txt"))
@@ -32,7 +32,7 @@ namespace BeldeRel.Vervanger
                 sb.Append("<item><title>").Append(SecurityElement.Escape(r[2])).Append("</title>")
                   .Append("<description>").Append(SecurityElement.Escape("<p>" + r[5] + "</p>")).Append("</description>")
                   .Append("<pubDate>").Append(datum.ToString("ddd, dd MMM yyyy HH:mm:ss", CultureInfo.InvariantCulture)).Append(" GMT</pubDate>")
-                  .Append("<enclosure url=\"").Append(zelf).Append(slug).Append('-').Append(r[1]).Append(".mp3\" type=\"audio/mpeg\" length=\"0\"/>")
+                  .Append("<enclosure url=\"").Append(audio).Append(slug).Append('-').Append(r[1]).Append(".mp3\" type=\"audio/mpeg\" length=\"0\"/>")
                   .Append("<itunes:duration>").Append(r[4]).Append("</itunes:duration></item>");
             }
             sb.Append("</channel></rss>");
