@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -74,8 +73,7 @@ namespace BeldeRel.Vervanger
                 if (t.IsSubclassOf(typeof(Dienst)) && !t.IsAbstract) diensten.Add((Dienst)Activator.CreateInstance(t));
             luisteraar.Prefixes.Add(Adres + "/");
             luisteraar.Start();
-            var t2 = new Thread(Luister) { IsBackground = true };
-            t2.Start();
+            new Thread(Luister) { IsBackground = true }.Start();
         }
 
         public static int VrijePoort()
