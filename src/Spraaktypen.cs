@@ -1,21 +1,9 @@
 using System;
 using System.Text;
-using System.IO.Compression;
-using System.Security.Cryptography;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
-using Microsoft.VisualBasic.Logging;
 using System.Windows.Forms;
-using System.Management;
-using Microsoft.VisualBasic;
-using System.Web.Script.Serialization;
-using System.Dynamic;
-using System.Media;
-using System.Linq;
-using Microsoft.VisualBasic.Devices;
 using Microsoft.Win32;
-using Whisper.net;
-using Whisper.net.Ggml;
 
 namespace BeldeRel
 {
