@@ -32,7 +32,7 @@ namespace BeldeRel
             k.U.Toets.Scan = scan;
             // Both VK and scan code are passed and the scan-code flag is not set, so Windows uses
             // the VK value and the scan code is extra information.
-            k.U.Toets.Vlaggen = (uint)((uitgebreid ? 0x0001 : 0) | (omhoog ? 0x0002 : 0)); // KEYEVENTF_EXTENDEDKEY, KEYEVENTF_KEYUP
+            k.U.Toets.Vlaggen = (uitgebreid ? KEYEVENTF_EXTENDEDKEY : 0) | (omhoog ? KEYEVENTF_KEYUP : 0);
             k.U.Toets.Tijd = 0;
             k.U.Toets.Extra = IntPtr.Zero;
             return k;
