@@ -157,18 +157,18 @@ namespace BeldeRel
                 {
                     int m = Array.IndexOf(Maanden, s2) + 1;
                     int jaar = DateTime.Today.Year;
-                    bool ook = Regex.IsMatch(s3, @"^20\d\d$");
-                    if (ook) jaar = int.Parse(s3);
+                    bool metJaar = Regex.IsMatch(s3, @"^20\d\d$");
+                    if (metJaar) jaar = int.Parse(s3);
                     try
                     {
                         DateTime d = new DateTime(jaar, m, dag2);
                         // A day and month with no year that has already passed this year moves to
                         // next year; with an explicit year the date is kept even if it lies in the
                         // past.
-                        if (!ook && d < DateTime.Today) d = d.AddYears(1);
+                        if (!metJaar && d < DateTime.Today) d = d.AddYears(1);
                         u.Datum = d;
                         bij[i2] = bij[i2 + 1] = true;
-                        if (ook) bij[i2 + 2] = true;
+                        if (metJaar) bij[i2 + 2] = true;
                         if (i2 > 0 && w[i2 - 1] == "op") bij[i2 - 1] = true;
                     }
                     catch { }
