@@ -127,16 +127,16 @@ namespace BeldeRel
             if (m.Success) return new[] { m.Groups[1].Value + m.Groups[3].Value, m.Groups[2].Value + m.Groups[4].Value, Regex.IsMatch(p, @"\s(?:brengen|slepen)$", o) ? "twijfel" : "zeker" };
             m = Regex.Match(p, @"^(verplaats|verhuis|verschuif|breng|sleep)\s+(.+)$", o);
             if (!m.Success) return null;
-            string zz = Regex.IsMatch(m.Groups[1].Value, @"^(?:verplaats|verhuis)$", o) ? "zeker" : "twijfel";
+            string zekerheid = Regex.IsMatch(m.Groups[1].Value, @"^(?:verplaats|verhuis)$", o) ? "zeker" : "twijfel";
             string rest = m.Groups[2].Value;
             // The last " naar " is used, so a source name that itself contains "naar" stays whole.
             // The 6 is the length of " naar ".
             int i = rest.LastIndexOf(" naar ", StringComparison.OrdinalIgnoreCase);
-            if (i > 0) return new[] { rest.Substring(0, i), rest.Substring(i + 6), zz };
+            if (i > 0) return new[] { rest.Substring(0, i), rest.Substring(i + 6), zekerheid };
             var m2 = Regex.Match(rest, @"^(.+?)\s+in\s+((?:de\s+)?(?:sub)?map\s+.+)$", o);
-            if (m2.Success) return new[] { m2.Groups[1].Value, m2.Groups[2].Value, zz };
+            if (m2.Success) return new[] { m2.Groups[1].Value, m2.Groups[2].Value, zekerheid };
             // Without a destination, the null makes GaDoor ask "Waar naartoe?".
-            return new[] { rest, (string)null, zz };
+            return new[] { rest, (string)null, zekerheid };
         }
 
         static Antwoord BeginMetBron(string soort, string watTekst, string doelTekst, bool zeker)
@@ -408,11 +408,11 @@ namespace BeldeRel
                     Functies.Wacht("bestand", delegate { wachtend = null; });
                     return Antwoord.Info("Typ een nummer van 1 tot en met " + k.Keuzes.Count + ".");
                 }
-                string kiezen = k.Keuzes[v.Getal - 1];
+                string gekozen = k.Keuzes[v.Getal - 1];
                 k.Keuzes = null;
                 // The same list type serves both for choosing a destination (WachtOpPlek) and for
                 // choosing a source.
-                if (k.WachtOpPlek) { k.Doel = kiezen; k.WachtOpPlek = false; } else k.Bronnen.Add(kiezen);
+                if (k.WachtOpPlek) { k.Doel = gekozen; k.WachtOpPlek = false; } else k.Bronnen.Add(gekozen);
                 return GaDoor(k);
             }
             var m = Regex.Match(v.Ruw, @"^\s*(?:naar|in|op)\s+(.+?)\s*[.!]?\s*$", RegexOptions.IgnoreCase);
@@ -551,10 +551,10 @@ namespace BeldeRel
             if (!string.IsNullOrEmpty(onedrive)) plannen.Add(onedrive);
             foreach (DriveInfo d in DriveInfo.GetDrives())
                 try { if (d.DriveType == DriveType.Removable && d.IsReady) plannen.Add(d.RootDirectory.FullName); } catch { }
-            foreach (string moi in plannen)
+            foreach (string plek in plannen)
             {
-                if (string.IsNullOrEmpty(moi) || !Directory.Exists(moi)) continue;
-                Zoek(moi, naam, 8, uit, gezien, ref bekeken);
+                if (string.IsNullOrEmpty(plek) || !Directory.Exists(plek)) continue;
+                Zoek(plek, naam, 8, uit, gezien, ref bekeken);
                 if (uit.Count >= 9) break;
                 // The counter is shared across all starting folders, so the search as a whole
                 // stops after about 30000 folders.
@@ -626,11 +626,11 @@ namespace BeldeRel
                     // A move to the folder where the item already is would only produce a renamed
                     // duplicate through UniekeNaam, so it is refused before anything is asked.
                     if (k.Soort == "verplaats") foreach (string b in bronnen) if (ZelfdeMap(Path.GetDirectoryName(b.TrimEnd('\\')), doel)) return Antwoord.Info(bronnen.Count == 1 ? "Het staat daar al." : Path.GetFileName(b.TrimEnd('\\')) + " staat daar al. Noem alleen wat ergens anders staat.");
-                    bool kpc = k.Soort == "kopieer";
-                    return Antwoord.EerstVragen((kpc ? "Ik kopieer " : "Ik verplaats ") + naam + " naar " + ProgrammasEnMappen.MooiPad(doel) + "." + (Directory.Exists(doel) ? "" : " Die plek bestaat nog niet, die maak ik er ook bij.") + " Staat er al iets met dezelfde naam? Dan overschrijf ik niets, maar geef ik het een nieuwe naam.", delegate
+                    bool kopie = k.Soort == "kopieer";
+                    return Antwoord.EerstVragen((kopie ? "Ik kopieer " : "Ik verplaats ") + naam + " naar " + ProgrammasEnMappen.MooiPad(doel) + "." + (Directory.Exists(doel) ? "" : " Die plek bestaat nog niet, die maak ik er ook bij.") + " Staat er al iets met dezelfde naam? Dan overschrijf ik niets, maar geef ik het een nieuwe naam.", delegate
                     {
-                        Hulpjes.InAchtergrond(delegate { return KopieerOfVerplaats(bronnen, doel, kpc); });
-                        return (kpc ? "Ik ben aan het kopiëren." : "Ik ben aan het verplaatsen.") + " Ik zeg het als ik klaar ben.";
+                        Hulpjes.InAchtergrond(delegate { return KopieerOfVerplaats(bronnen, doel, kopie); });
+                        return (kopie ? "Ik ben aan het kopiëren." : "Ik ben aan het verplaatsen.") + " Ik zeg het als ik klaar ben.";
                     });
                 }
                 case "zip":
