@@ -250,12 +250,12 @@ namespace BeldeRel
             else if ((m = Regex.Match(z, @"\b(?:van\s+(?:de\s+)?|uit\s+(?:de\s+)?|in\s+(?:de\s+)?)?(?:afgelopen|laatste|past|last)\s+(\d+)\s+(dag|dagen|week|weken|maand|maanden|days?|weeks?|months?)\b")).Success)
             {
                 int aantal = int.Parse(m.Groups[1].Value);
-                string een = m.Groups[2].Value;
+                string eenheid = m.Groups[2].Value;
                 // The unit is told apart by its first letter: "dag/dagen/days" give days,
                 // "week/weken/weeks" give 7 days each, and anything else gives months. "afgelopen
                 // 3 weken" gives Van = today minus 21 days.
-                o.Van = een.StartsWith("d") ? nu.AddDays(-aantal) : (een.StartsWith("w") ? nu.AddDays(-7 * aantal) : nu.AddMonths(-aantal));
-                o.DatumTekst = Engels.T("van de afgelopen " + aantal + " " + een, "from the past " + aantal + " " + een);
+                o.Van = eenheid.StartsWith("d") ? nu.AddDays(-aantal) : (eenheid.StartsWith("w") ? nu.AddDays(-7 * aantal) : nu.AddMonths(-aantal));
+                o.DatumTekst = Engels.T("van de afgelopen " + aantal + " " + eenheid, "from the past " + aantal + " " + eenheid);
             }
             else if ((m = Regex.Match(z, @"\b(?:van|uit|in|from)\s+(januari|februari|maart|april|mei|juni|juli|augustus|september|oktober|november|december|january|february|march|may|june|july|august|october)(?:\s+((?:19|20)\d\d))?\b")).Success)
             {
