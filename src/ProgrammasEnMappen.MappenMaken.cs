@@ -157,15 +157,15 @@ namespace BeldeRel
             keuzePlekken = null;
 
             // Wat er voor "map" staat, en wat erna komt
-            string letter = map.Groups[1].Value;
+            string voorMap = map.Groups[1].Value;
             string naamTekst = map.Groups[2].Value.Trim();
 
             // Direct voor "map": zit hier een aantal bij, zoals "twee mappen"
-            int aantalNu = 0;
-            int wanneerToen;
-            var metGetal = Regex.Match(letter, "\\d+");
+            int aantal = 0;
+            int getal;
+            var metGetal = Regex.Match(voorMap, "\\d+");
             // Only the first number before "map" counts; "maak 3 mappen Les" gives Les 1 to Les 3.
-            if (metGetal.Success && int.TryParse(metGetal.Value, out wanneerToen)) aantalNu = wanneerToen;
+            if (metGetal.Success && int.TryParse(metGetal.Value, out getal)) aantal = getal;
 
             // Tussen het aantal en de naam: "mappen" of "map"
             string tussendoor = zin.Substring(map.Groups[1].Index + map.Groups[1].Length, map.Groups[2].Index - (map.Groups[1].Index + map.Groups[1].Length)).Trim().ToLowerInvariant();
@@ -175,7 +175,7 @@ namespace BeldeRel
             // De plek: iets van "in/op ..." dat geen onderdeel van de namen lijkt
             Plek plek = null;
             // A known place before the folder word, such as "maak op het bureaublad een map X".
-            Match plekMatch = Regex.Match(letter, "(?:in|op)\\s+(?:de\\s+map\\s+|het\\s+|mijn\\s+|de\\s+)?(bureaublad|documenten|downloads|muziek|afbeeldingen|foto'?s|video'?s|videos|onedrive)", RegexOptions.IgnoreCase);
+            Match plekMatch = Regex.Match(voorMap, "(?:in|op)\\s+(?:de\\s+map\\s+|het\\s+|mijn\\s+|de\\s+)?(bureaublad|documenten|downloads|muziek|afbeeldingen|foto'?s|video'?s|videos|onedrive)", RegexOptions.IgnoreCase);
             if (plekMatch.Success)
             {
                 plek = ZoekPlek(plekMatch.Groups[1].Value, true);
@@ -230,36 +230,36 @@ namespace BeldeRel
             // Only the last part can be a list, count or range; the parts before are parent
             // folders.
             if (delen.Count > 0) delen.RemoveAt(delen.Count - 1);
-            Match reeksAampak = Regex.Match(laatst, "^(.*?)\\s*(\\d+)\\s*(?:tot\\s+en\\s+met|t\\s*/\\s*m|tot|-)\\s*(?:\\1\\s*)?(\\d+)$", RegexOptions.IgnoreCase);
+            Match reeks = Regex.Match(laatst, "^(.*?)\\s*(\\d+)\\s*(?:tot\\s+en\\s+met|t\\s*/\\s*m|tot|-)\\s*(?:\\1\\s*)?(\\d+)$", RegexOptions.IgnoreCase);
             // A single folder named like "1-2" is not split into a range, unless it starts with
             // "week".
-            if (!meerdereMappen && !Regex.IsMatch(laatst, "^week\\b", RegexOptions.IgnoreCase)) reeksAampak = Match.Empty;   // één map: een naam als "1-2" blijft heel
+            if (!meerdereMappen && !Regex.IsMatch(laatst, "^week\\b", RegexOptions.IgnoreCase)) reeks = Match.Empty;   // één map: een naam als "1-2" blijft heel
 
             // Weekmappen: mappen voor even, oneven of alle weken
             var weken = Weekmappen(laatst);
             // "maak 3 mappen Rock, Pop en Jazz": a list of names wins over the count.
-            if (aantalNu > 0 && SplitsNamen(laatst).Count > 1) aantalNu = 0;   // een lijst: dan gaat het getal over iets anders
+            if (aantal > 0 && SplitsNamen(laatst).Count > 1) aantal = 0;   // een lijst: dan gaat het getal over iets anders
             List<string> opTePakken;
             if (weken != null)
             {
                 if (weken.Count == 0) return Antwoord.Info("Welke weken bedoel je? Zeg bijvoorbeeld: maak hier mappen voor de even weken, voor de oneven weken, voor elke week, of voor week 10 tot en met 20.");
                 opTePakken = weken;
             }
-            else if (aantalNu > 0)
+            else if (aantal > 0)
             {
                 string woord = laatst.Length > 0 ? laatst : "Nieuwe map";
                 opTePakken = new List<string>();
                 // At most 201 names are made, so the limit of 200 below gives the "too many"
                 // message.
-                for (int i = 1; i <= Math.Min(aantalNu, 201); i++) opTePakken.Add(woord + " " + i);
+                for (int i = 1; i <= Math.Min(aantal, 201); i++) opTePakken.Add(woord + " " + i);
             }
-            else if (reeksAampak.Success)
+            else if (reeks.Success)
             {
                 int van, tot;
                 // Ranges must go upward and hold at most 201 numbers; 1 tot 10 gives 10 folders.
-                if (!int.TryParse(reeksAampak.Groups[2].Value, out van) || !int.TryParse(reeksAampak.Groups[3].Value, out tot) || tot < van || tot - van > 200)
+                if (!int.TryParse(reeks.Groups[2].Value, out van) || !int.TryParse(reeks.Groups[3].Value, out tot) || tot < van || tot - van > 200)
                     return Antwoord.Info("Die nummers snap ik niet. Typ bijvoorbeeld: maak mappen Aflevering 1 tot en met 10 op het bureaublad.");
-                string tekst = reeksAampak.Groups[1].Value.Trim();
+                string tekst = reeks.Groups[1].Value.Trim();
                 opTePakken = new List<string>();
                 // Without text before the number, the folders are just named "1", "2" and so on.
                 for (int i = van; i <= tot; i++) opTePakken.Add(tekst.Length > 0 ? tekst + " " + i : "" + i);
@@ -282,23 +282,23 @@ namespace BeldeRel
             }
 
             string bovenin = string.Join("\\", delen.ToArray());
-            var toDoeList = new List<string>();
+            var teMaken = new List<string>();
             // Each folder gets the parent path in front: "Werk\Belasting\Jan".
-            foreach (string m in opTePakken) toDoeList.Add(bovenin.Length > 0 ? bovenin + "\\" + m : m);
+            foreach (string m in opTePakken) teMaken.Add(bovenin.Length > 0 ? bovenin + "\\" + m : m);
 
             // De plek nog niet bekend: dat eerst aan de gebruiker vragen.
             if (plek == null)
             {
                 // The folders wait here; the next place answer goes to the branch that reads
                 // wachtendeMappen.
-                wachtendeMappen = toDoeList;
+                wachtendeMappen = teMaken;
                 Functies.Wacht("mappen", () => { wachtendeMappen = null; keuzeMappen = null; keuzePlekken = null; });
                 // Offers "hier" only when an Explorer folder is open now.
                 string hier = VerkennerMap();
                 return Antwoord.Info("Waar moeten de mappen komen? Typ bijvoorbeeld: op het bureaublad, in documenten, in de map Belasting, op de usb-stick, of een plek zoals D:\\Werk." + (hier != null ? " Of zeg hier, voor de map " + MooiPad(hier) + " waar je net was." : ""));
             }
 
-            return PlekGevonden(toDoeList, plek);
+            return PlekGevonden(teMaken, plek);
         }
     }
 }
