@@ -92,28 +92,28 @@ namespace BeldeRel
                 }
                 else
                 {
-                    string[] plekDelen = onderin.Split('\\', '/');
-                    string bekend = BekendePlek(plekDelen[0]);
+                    string[] padDelen = onderin.Split('\\', '/');
+                    string bekend = BekendePlek(padDelen[0]);
                     if (bekend != null)
                     {
                         basis = bekend;
-                        for (int i = 1; i < plekDelen.Length; i++) if (plekDelen[i].Trim().Length > 0) basis = Path.Combine(basis, plekDelen[i].Trim());
+                        for (int i = 1; i < padDelen.Length; i++) if (padDelen[i].Trim().Length > 0) basis = Path.Combine(basis, padDelen[i].Trim());
                     }
                     else
                     {
                         // Een mapnaam: dan even zoeken waar die staat.
-                        if (plekDelen.Length > 1) zeker = true;   // "map Werk\Belasting" is al duidelijk
+                        if (padDelen.Length > 1) zeker = true;   // "map Werk\Belasting" is al duidelijk
                         var gevonden = new List<string>();
                         // Both the full name with "de" and the split parts count must be 1; only
                         // then is the name with "de" tried first.
-                        if (hoofdMap != null && plekdelen.Length == 1 && plekDelen.Length == 1) gevonden = ZoekMap(hoofdMap.Trim(), zeker);
-                        if (gevonden.Count == 0) gevonden = ZoekMap(plekDelen[0].Trim(), zeker);
+                        if (hoofdMap != null && plekdelen.Length == 1 && padDelen.Length == 1) gevonden = ZoekMap(hoofdMap.Trim(), zeker);
+                        if (gevonden.Count == 0) gevonden = ZoekMap(padDelen[0].Trim(), zeker);
                         // The wider search is capped at 15000, so bekeken starts at 25000 and is
                         // stopped at 40000.
-                        if (gevonden.Count == 0 && !zeker && hoofdMap != null && plekdelen.Length == 1 && plekDelen.Length == 1) gevonden = ZoekMap(hoofdMap.Trim(), true, 15000);   // ook op de schijven
-                        if (gevonden.Count == 0 && !zeker) gevonden = ZoekMap(plekDelen[0].Trim(), true, 15000);   // ook op de schijven
-                        Match metVanMap = Regex.Match(plekDelen[0].Trim(), "^(.+?)\\s+van\\s+(?:de\\s+(?:sub)?map\\s+)?(.+)$", RegexOptions.IgnoreCase);
-                        if (gevonden.Count == 0 && metVanMap.Success && plekdelen.Length == 1 && plekDelen.Length == 1)
+                        if (gevonden.Count == 0 && !zeker && hoofdMap != null && plekdelen.Length == 1 && padDelen.Length == 1) gevonden = ZoekMap(hoofdMap.Trim(), true, 15000);   // ook op de schijven
+                        if (gevonden.Count == 0 && !zeker) gevonden = ZoekMap(padDelen[0].Trim(), true, 15000);   // ook op de schijven
+                        Match metVanMap = Regex.Match(padDelen[0].Trim(), "^(.+?)\\s+van\\s+(?:de\\s+(?:sub)?map\\s+)?(.+)$", RegexOptions.IgnoreCase);
+                        if (gevonden.Count == 0 && metVanMap.Success && plekdelen.Length == 1 && padDelen.Length == 1)
                         {
                             // "Belasting van Werk" is tried again as "Belasting in de map Werk";
                             // an error result is dropped and the search goes on.
@@ -125,11 +125,11 @@ namespace BeldeRel
                             // Null lets the caller treat the text as part of a name and not as a
                             // place.
                             if (!zeker) return null;
-                            plek.Fout = "Ik kan de map " + plekDelen[0].Trim() + " nergens vinden. Zeg de hele plek, bijvoorbeeld: in documenten\\" + plekDelen[0].Trim() + ". Of in D:\\Werk\\" + plekDelen[0].Trim() + ".";
+                            plek.Fout = "Ik kan de map " + padDelen[0].Trim() + " nergens vinden. Zeg de hele plek, bijvoorbeeld: in documenten\\" + padDelen[0].Trim() + ". Of in D:\\Werk\\" + padDelen[0].Trim() + ".";
                             return plek;
                         }
                         var achteraf2 = new List<string>();
-                        for (int i = 1; i < plekDelen.Length; i++) if (plekDelen[i].Trim().Length > 0) achteraf2.Add(plekDelen[i].Trim());
+                        for (int i = 1; i < padDelen.Length; i++) if (padDelen[i].Trim().Length > 0) achteraf2.Add(padDelen[i].Trim());
                         if (gevonden.Count > 1)
                         {
                             plek.Keuzes = new List<string>();
