@@ -175,7 +175,7 @@ namespace BeldeRel
             // De plek: iets van "in/op ..." dat geen onderdeel van de namen lijkt
             Plek plek = null;
             // A known place before the folder word, such as "maak op het bureaublad een map X".
-            Match plekMatch = Regex.Match(voorMap, "(?:in|op)\\s+(?:de\\s+map\\s+|het\\s+|mijn\\s+|de\\s+)?(bureaublad|documenten|downloads|muziek|afbeeldingen|foto'?s|video'?s|videos|onedrive)", RegexOptions.IgnoreCase);
+            Match plekMatch = Regex.Match(voorMap, "(?:in|op)\\s+(?:de\\s+map\\s+|het\\s+|mijn\\s+|de\\s+)?" + PlekWoorden, RegexOptions.IgnoreCase);
             if (plekMatch.Success)
             {
                 plek = ZoekPlek(plekMatch.Groups[1].Value, true);
