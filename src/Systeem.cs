@@ -353,21 +353,21 @@ namespace BeldeRel
                 if (naam.Length > 0 && !kaarten.Contains(naam)) kaarten.Add(naam);
             }
             // De eindpunten vertellen welke luidsprekers, koptelefoons en microfoons er werken
-            List<string> ingang = new List<string>(), uitgang = new List<string>();
+            List<string> luidsprekers = new List<string>(), microfoons = new List<string>();
             // Only endpoints with status OK are listed. Names are sorted into the two lists by
             // recording words in the name.
             foreach (ManagementObject o in Vraag("SELECT Name, Status FROM Win32_PnPEntity WHERE PNPClass = 'AudioEndpoint'"))
             {
                 string naam = S(o, "Name");
                 if (naam.Length == 0 || S(o, "Status") != "OK") continue;
-                if (Regex.IsMatch(naam, @"microfoon|microphone|mic\b|line in|lijningang|opname", RegexOptions.IgnoreCase)) uitgang.Add(naam);
-                else ingang.Add(naam);
+                if (Regex.IsMatch(naam, @"microfoon|microphone|mic\b|line in|lijningang|opname", RegexOptions.IgnoreCase)) microfoons.Add(naam);
+                else luidsprekers.Add(naam);
             }
             System.Text.StringBuilder r = new System.Text.StringBuilder();
             if (kaarten.Count == 0) r.Append(Engels.T(@"Ik kan geen geluidskaart vinden.", @"I can't find a sound card."));
             else r.Append(Engels.T(kaarten.Count == 1 ? @"De geluidskaart is " + kaarten[0] + @"." : @"Er zijn " + kaarten.Count + @" geluidskaarten: " + string.Join("; ", kaarten.ToArray()) + @".", kaarten.Count == 1 ? @"The sound card is " + kaarten[0] + @"." : @"There are " + kaarten.Count + @" sound cards: " + string.Join("; ", kaarten.ToArray()) + @"."));
-            if (ingang.Count > 0) r.Append(Engels.T("\r\nLuidsprekers en koptelefoons: ", "\r\nSpeakers and headphones: ")).Append(string.Join("; ", ingang.ToArray())).Append(@".");
-            if (uitgang.Count > 0) r.Append(Engels.T("\r\nMicrofoons: ", "\r\nMicrophones: ")).Append(string.Join("; ", uitgang.ToArray())).Append(@".");
+            if (luidsprekers.Count > 0) r.Append(Engels.T("\r\nLuidsprekers en koptelefoons: ", "\r\nSpeakers and headphones: ")).Append(string.Join("; ", luidsprekers.ToArray())).Append(@".");
+            if (microfoons.Count > 0) r.Append(Engels.T("\r\nMicrofoons: ", "\r\nMicrophones: ")).Append(string.Join("; ", microfoons.ToArray())).Append(@".");
             return r.ToString();
         }
 
