@@ -515,9 +515,9 @@ namespace BeldeRel
         /// </summary>
         public static int Test(string uitvoer)
         {
-            string koppies = Tekst("alles");
-            System.IO.File.WriteAllText(uitvoer, koppies, new System.Text.UTF8Encoding(true));
-            return koppies.Contains(Environment.MachineName) ? 0 : 1;
+            string samenvatting = Tekst("alles");
+            System.IO.File.WriteAllText(uitvoer, samenvatting, new System.Text.UTF8Encoding(true));
+            return samenvatting.Contains(Environment.MachineName) ? 0 : 1;
         }
     }
 }
