@@ -251,9 +251,9 @@ namespace BeldeRel
                 return Antwoord.Info("Zo maak je een eigen opdracht: maak opdracht radio-avond: geluid op 60, donkere modus. Zet de stappen achter de dubbele punt, met een komma ertussen.");
             // Names are compared after normalization, so an existing command under an equal name
             // is replaced rather than added twice.
-            bool apart = Opdrachten().Exists(delegate(string[] o) { return Hulpjes.Normaliseer(o[0]) == Hulpjes.Normaliseer(naam); });
+            bool bestaatAl = Opdrachten().Exists(delegate(string[] o) { return Hulpjes.Normaliseer(o[0]) == Hulpjes.Normaliseer(naam); });
             StringBuilder u = new StringBuilder();
-            u.Append(apart ? "Ik vervang de opdracht " : "Ik maak de opdracht ").Append(naam).Append(". Als je ").Append(naam).Append(" zegt, doe ik:");
+            u.Append(bestaatAl ? "Ik vervang de opdracht " : "Ik maak de opdracht ").Append(naam).Append(". Als je ").Append(naam).Append(" zegt, doe ik:");
             for (int i = 0; i < stappen.Count; i++) u.Append("\r\n").Append(i + 1).Append(". ").Append(stappen[i]);
             return Antwoord.EerstVragen(u.ToString(), delegate
             {
