@@ -440,11 +440,11 @@ namespace BeldeRel
             string laatste = soort == "uur" ? nu.ToString("yyyy-MM-dd HH") : (nu >= new DateTime(nu.Year, nu.Month, nu.Day, uur, minuut, 0) ? nu.ToString("yyyy-MM-dd") : "");
             // Row layout: kind, day index, hour, minute, text, last-said key.
             // ControleerHerinneringen needs all six fields.
-            string[] kop = { soort, dag, uur.ToString(), minuut.ToString(), tekst, laatste };
+            string[] rij = { soort, dag, uur.ToString(), minuut.ToString(), tekst, laatste };
             return Antwoord.EerstVragen("Ik herinner je " + uitleg + " aan: " + tekst + ". Dit werkt als Maatje aan staat. Zet daarom eventueel starten met windows aan.", delegate
             {
                 List<string[]> lijst = Hulpjes.LeesLijst("herinneringen.txt");
-                lijst.Add(kop);
+                lijst.Add(rij);
                 return Hulpjes.SchrijfLijst("herinneringen.txt", lijst) ? "Klaar! Ik herinner je " + uitleg + " aan: " + tekst + "." : "Het lukte niet om de herinnering te bewaren.";
             });
         }
