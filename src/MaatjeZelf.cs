@@ -470,7 +470,7 @@ namespace BeldeRel
             List<string> komend = Gids.KomendeHerinneringen();
             // Reminders from Gids are appended after the numbered list, but they are not numbered,
             // so only repeating reminders can be deleted by number.
-            string ervoor = komend.Count == 0 ? "" : "\r\n" + (komend.Count == 1 ? "En 1 herinnering op een dag en tijd: " : "En " + komend.Count + " herinneringen op een dag en tijd:\r\n- ") + string.Join("\r\n- ", komend.ToArray()) + ".";
+            string erachter = komend.Count == 0 ? "" : "\r\n" + (komend.Count == 1 ? "En 1 herinnering op een dag en tijd: " : "En " + komend.Count + " herinneringen op een dag en tijd:\r\n- ") + string.Join("\r\n- ", komend.ToArray()) + ".";
             // With only Gids reminders, those become the whole answer, and the hint uses a name
             // instead of a number.
             if (lijst.Count == 0 && komend.Count > 0) return (komend.Count == 1 ? "Je hebt 1 herinnering: " : "Je hebt " + komend.Count + " herinneringen:\r\n- ") + string.Join("\r\n- ", komend.ToArray()) + ".\r\nVerwijderen? Zeg bijvoorbeeld: verwijder herinnering tandarts.";
@@ -484,7 +484,7 @@ namespace BeldeRel
                 if (h.Length < 5) continue;
                 u.Append("\r\n").Append(i + 1).Append(". ").Append(WanneerTekst(h[0], h[1], int.Parse(h[2]), int.Parse(h[3]))).Append(": ").Append(h[4]);
             }
-            u.Append(ervoor);
+            u.Append(erachter);
             u.Append("\r\nVerwijderen? Typ bijvoorbeeld: verwijder herinnering 1.");
             return u.ToString();
         }
