@@ -535,9 +535,9 @@ namespace BeldeRel
             if (bestanden.Count >= maximum) return;
             try
             {
-                var on = new List<string>(System.IO.Directory.GetFiles(map));
-                on.Sort(StringComparer.OrdinalIgnoreCase);
-                foreach (var f in on)
+                var bestandenHier = new List<string>(System.IO.Directory.GetFiles(map));
+                bestandenHier.Sort(StringComparer.OrdinalIgnoreCase);
+                foreach (var f in bestandenHier)
                 {
                     if (bestanden.Count >= maximum) return;
                     if (Array.IndexOf(MediaSoorten, System.IO.Path.GetExtension(f).ToLowerInvariant()) >= 0) bestanden.Add(f);
