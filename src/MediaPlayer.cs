@@ -588,7 +588,7 @@ namespace BeldeRel
                 var titel = sb.ToString();
                 // The window is recognised by its title only, in either language form. The first
                 // visible match is used.
-                if (titel == Groep || titel == "Mediaspeler" || titel.EndsWith(" - Media Player") || titel.EndsWith(" - Mediaspeler")) { gevonden = h; return false; }
+                if (titel == "Media Player" || titel == "Mediaspeler" || titel.EndsWith(" - Media Player") || titel.EndsWith(" - Mediaspeler")) { gevonden = h; return false; }
                 return true;
             }, IntPtr.Zero);
             return gevonden;
