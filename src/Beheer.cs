@@ -286,7 +286,7 @@ namespace BeldeRel
             // De firewall uitzetten raden we nooit.
             if (v.Uit) return Antwoord.Info("De firewall zet ik liever niet uit. Hij beschermt je computer tegen aanvallen van buitenaf. Moet het echt? Dan kan dat in Windows-beveiliging. Typ virusscan om dat te openen.");
             string uitvoer;
-            int aanWaar = 0, uitWaar = 0;
+            int aantalAan = 0, aantalUit = 0;
             if (Hulpjes.Draai("netsh.exe", "advfirewall show allprofiles state", out uitvoer))
             {
                 foreach (string regel in uitvoer.Split('\n'))
@@ -296,16 +296,16 @@ namespace BeldeRel
                     // Headers and separator lines drop out this way.
                     if (k.Length != 2) continue;
                     string s = k[1].Trim().ToUpperInvariant();
-                    if (s == "ON" || s == "AAN") aanWaar++;
-                    else if (s == "OFF" || s == "UIT") uitWaar++;
+                    if (s == "ON" || s == "AAN") aantalAan++;
+                    else if (s == "OFF" || s == "UIT") aantalUit++;
                 }
             }
             // The firewall counts as on only when no profile is off and at least one is on.
-            if (uitWaar == 0 && aanWaar > 0) return Antwoord.Info("De firewall staat aan. Je computer is goed beschermd.");
+            if (aantalUit == 0 && aantalAan > 0) return Antwoord.Info("De firewall staat aan. Je computer is goed beschermd.");
             // When nothing could be read and the user did not ask for "aan", Windows-beveiliging
             // is opened instead. A request for "aan" falls through and still turns the firewall on
             // for all profiles.
-            if (uitWaar == 0 && aanWaar == 0 && !v.Aan) return Functies.OpenScherm("windowsdefender:", "Ik kon niet zien of de firewall aanstaat. Ik open Windows-beveiliging, daar kun je het zien bij Firewall en netwerkbeveiliging.");
+            if (aantalUit == 0 && aantalAan == 0 && !v.Aan) return Functies.OpenScherm("windowsdefender:", "Ik kon niet zien of de firewall aanstaat. Ik open Windows-beveiliging, daar kun je het zien bij Firewall en netwerkbeveiliging.");
             return Klus(
                 "De firewall staat niet overal aan. Ik zet hem aan, zodat je computer beschermd is.",
                 "Ik zet de firewall aan.",
