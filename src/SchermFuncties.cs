@@ -11,32 +11,32 @@ internal static class SchermFuncties
 
     public static void Registreer()
     {
-        Functies.Voeg("S01", "Scherm", "Helderheid van het scherm", "scherm feller, scherm minder fel, helderheid 70", Functies.W("helderheid", "fel", "lichter", "donkerder", "helderder"), Helderheid);
-        Functies.Voeg("S02", "Scherm", "Donkere modus", "donkere modus", Functies.W("donkere modus", "donker thema", "dark mode", "donkere kleuren", "donkere stand"), (Vraag v) => Antwoord.EerstVragen("Ik zet Windows in de donkere modus.", delegate
+        Functies.Voeg("S01", Groep, "Helderheid van het scherm", "scherm feller, scherm minder fel, helderheid 70", Functies.W("helderheid", "fel", "lichter", "donkerder", "helderder"), Helderheid);
+        Functies.Voeg("S02", Groep, "Donkere modus", "donkere modus", Functies.W("donkere modus", "donker thema", "dark mode", "donkere kleuren", "donkere stand"), (Vraag v) => Antwoord.EerstVragen("Ik zet Windows in de donkere modus.", delegate
         {
             return Hulpjes.ZetThema(donker: true) ? "Windows staat nu in de donkere modus." : "Het lukte niet om de donkere modus aan te zetten.";
         }));
-        Functies.Voeg("S03", "Scherm", "Lichte modus", "lichte modus", Functies.W("lichte modus", "licht thema", "light mode", "lichte kleuren", "lichte stand"), (Vraag v) => Antwoord.EerstVragen("Ik zet Windows in de lichte modus.", delegate
+        Functies.Voeg("S03", Groep, "Lichte modus", "lichte modus", Functies.W("lichte modus", "licht thema", "light mode", "lichte kleuren", "lichte stand"), (Vraag v) => Antwoord.EerstVragen("Ik zet Windows in de lichte modus.", delegate
         {
             return Hulpjes.ZetThema(donker: false) ? "Windows staat nu in de lichte modus." : "Het lukte niet om de lichte modus aan te zetten.";
         }));
-        Functies.Voeg("S04", "Scherm", "Scherm uit na een aantal minuten", "scherm uit na 10 minuten, scherm uit nooit", Functies.W("scherm uit", "beeldscherm uit", "scherm gaat uit", "scherm zwart"), SchermUit);
-        Functies.Scherm("S05", "Scherm", "Nachtlampje", "nachtlampje", "ms-settings:nightlight", "Ik open de instellingen van het nachtlampje. Dat maakt je scherm 's avonds wat warmer van kleur.", "nachtlampje", "nachtlicht", "blauw licht");
-        Functies.Scherm("S06", "Scherm", "Achtergrond van het bureaublad", "achtergrond", "ms-settings:personalization-background", "Ik open de instellingen voor de achtergrond van je bureaublad. Daar kies je een foto of een kleur.", "achtergrond");
-        Functies.Scherm("S07", "Scherm", "Accentkleur van Windows", "accentkleur", "ms-settings:colors", "Ik open de kleuren van Windows. Daar kies je de accentkleur.", "accentkleur", "kleur van windows", "windows kleur", "kleuren van windows");
-        Functies.Scherm("S08", "Scherm", "Resolutie van het scherm", "resolutie", "ms-settings:display", "Ik open de scherminstellingen. Daar kies je de resolutie van je scherm.", "resolutie", "scherm scherper", "beeldscherminstellingen");
-        Functies.Voeg("S09", "Scherm", "Schermafbeelding maken", "schermafbeelding maken", Functies.W("schermafbeelding", "screenshot", "schermfoto", "foto van het scherm", "foto van mijn scherm"), (Vraag v) => Antwoord.Nu(Hulpjes.MaakSchermafbeelding));
-        Functies.Scherm("S10", "Scherm", "Vergrendelscherm instellen", "vergrendelscherm", "ms-settings:lockscreen", "Ik open de instellingen van het vergrendelscherm. Daar kies je wat je ziet als de computer op slot zit.", "vergrendelscherm", "schermvergrendeling", "vergrendelingsscherm");
-        Functies.Scherm("S11", "Scherm", "Thema kiezen", "thema", "ms-settings:themes", "Ik open de thema's. Een thema verandert in een keer je achtergrond, kleuren en geluidjes.", "thema");
-        Functies.Scherm("S12", "Scherm", "Taakbalk instellen", "taakbalk", "ms-settings:taskbar", "Ik open de instellingen van de taakbalk. Daar kies je wat er op de taakbalk staat.", "taakbalk");
-        Functies.Scherm("S13", "Scherm", "Startmenu instellen", "startmenu", "ms-settings:personalization-start", "Ik open de instellingen van het startmenu.", "startmenu", "start menu");
-        Functies.Voeg("S14", "Scherm", "Tweede beeldscherm of beamer", "tweede scherm", Functies.W("tweede scherm", "tweede beeldscherm", "extra scherm", "projecteren", "beamer"), (Vraag v) => Antwoord.Nu(delegate
+        Functies.Voeg("S04", Groep, "Scherm uit na een aantal minuten", "scherm uit na 10 minuten, scherm uit nooit", Functies.W("scherm uit", "beeldscherm uit", "scherm gaat uit", "scherm zwart"), SchermUit);
+        Functies.Scherm("S05", Groep, "Nachtlampje", "nachtlampje", "ms-settings:nightlight", "Ik open de instellingen van het nachtlampje. Dat maakt je scherm 's avonds wat warmer van kleur.", "nachtlampje", "nachtlicht", "blauw licht");
+        Functies.Scherm("S06", Groep, "Achtergrond van het bureaublad", "achtergrond", "ms-settings:personalization-background", "Ik open de instellingen voor de achtergrond van je bureaublad. Daar kies je een foto of een kleur.", "achtergrond");
+        Functies.Scherm("S07", Groep, "Accentkleur van Windows", "accentkleur", "ms-settings:colors", "Ik open de kleuren van Windows. Daar kies je de accentkleur.", "accentkleur", "kleur van windows", "windows kleur", "kleuren van windows");
+        Functies.Scherm("S08", Groep, "Resolutie van het scherm", "resolutie", "ms-settings:display", "Ik open de scherminstellingen. Daar kies je de resolutie van je scherm.", "resolutie", "scherm scherper", "beeldscherminstellingen");
+        Functies.Voeg("S09", Groep, "Schermafbeelding maken", "schermafbeelding maken", Functies.W("schermafbeelding", "screenshot", "schermfoto", "foto van het scherm", "foto van mijn scherm"), (Vraag v) => Antwoord.Nu(Hulpjes.MaakSchermafbeelding));
+        Functies.Scherm("S10", Groep, "Vergrendelscherm instellen", "vergrendelscherm", "ms-settings:lockscreen", "Ik open de instellingen van het vergrendelscherm. Daar kies je wat je ziet als de computer op slot zit.", "vergrendelscherm", "schermvergrendeling", "vergrendelingsscherm");
+        Functies.Scherm("S11", Groep, "Thema kiezen", "thema", "ms-settings:themes", "Ik open de thema's. Een thema verandert in een keer je achtergrond, kleuren en geluidjes.", "thema");
+        Functies.Scherm("S12", Groep, "Taakbalk instellen", "taakbalk", "ms-settings:taskbar", "Ik open de instellingen van de taakbalk. Daar kies je wat er op de taakbalk staat.", "taakbalk");
+        Functies.Scherm("S13", Groep, "Startmenu instellen", "startmenu", "ms-settings:personalization-start", "Ik open de instellingen van het startmenu.", "startmenu", "start menu");
+        Functies.Voeg("S14", Groep, "Tweede beeldscherm of beamer", "tweede scherm", Functies.W("tweede scherm", "tweede beeldscherm", "extra scherm", "projecteren", "beamer"), (Vraag v) => Antwoord.Nu(delegate
         {
             Hulpjes.Toetsen(91, 80);
             return "Ik open het menu Projecteren. Kies met de pijltjes: alleen dit scherm, dupliceren, uitbreiden, of alleen het tweede scherm. Druk op Enter om te kiezen.";
         }));
-        Functies.Voeg("S15", "Scherm", "Doorzichtige vensters aan of uit", "transparantie uit", Functies.W("transparant", "doorzichtig"), Transparantie);
-        Functies.Voeg("S16", "Scherm", "Bewegingen en animaties aan of uit", "animaties uit", Functies.W("animatie", "bewegingen", "beweging"), Animaties);
+        Functies.Voeg("S15", Groep, "Doorzichtige vensters aan of uit", "transparantie uit", Functies.W("transparant", "doorzichtig"), Transparantie);
+        Functies.Voeg("S16", Groep, "Bewegingen en animaties aan of uit", "animaties uit", Functies.W("animatie", "bewegingen", "beweging"), Animaties);
     }
 
     private static Antwoord Helderheid(Vraag v)
