@@ -94,7 +94,7 @@ internal static class SchermFuncties
 
     private static Antwoord Transparantie(Vraag v)
     {
-        int huidig = Hulpjes.LeesDword("Software\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", "EnableTransparency", 1);
+        int huidig = Hulpjes.LeesDword(PersonaliseerSleutel, "EnableTransparency", 1);
         if (!v.Aan && !v.Uit)
         {
             return Antwoord.Info((huidig != 0) ? "Doorzichtige vensters staan aan. Typ transparantie uit, dan worden vensters stevig van kleur. Dat leest vaak makkelijker." : "Doorzichtige vensters staan uit. Typ transparantie aan om ze weer aan te zetten.");
@@ -106,7 +106,7 @@ internal static class SchermFuncties
         }
         return Antwoord.EerstVragen((doel == 0) ? "Ik zet doorzichtige vensters uit." : "Ik zet doorzichtige vensters aan.", delegate
         {
-            if (!Hulpjes.ZetDword("Software\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", "EnableTransparency", doel))
+            if (!Hulpjes.ZetDword(PersonaliseerSleutel, "EnableTransparency", doel))
             {
                 return "Het lukte niet om dit te veranderen.";
             }
