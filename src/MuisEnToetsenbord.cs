@@ -1,10 +1,7 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using System.Threading;
-using System.Management;
 using System.Windows.Forms;
-using Microsoft.Win32;
 
 namespace BeldeRel
 {
