@@ -1,6 +1,5 @@
 using System.Media;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 
 namespace BeldeRel
 {
