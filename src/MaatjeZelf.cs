@@ -251,9 +251,9 @@ namespace BeldeRel
                 return Antwoord.Info("Zo maak je een eigen opdracht: maak opdracht radio-avond: geluid op 60, donkere modus. Zet de stappen achter de dubbele punt, met een komma ertussen.");
             // Names are compared after normalization, so an existing command under an equal name
             // is replaced rather than added twice.
-            bool apart = Opdrachten().Exists(delegate(string[] o) { return Hulpjes.Normaliseer(o[0]) == Hulpjes.Normaliseer(naam); });
+            bool bestaatAl = Opdrachten().Exists(delegate(string[] o) { return Hulpjes.Normaliseer(o[0]) == Hulpjes.Normaliseer(naam); });
             StringBuilder u = new StringBuilder();
-            u.Append(apart ? "Ik vervang de opdracht " : "Ik maak de opdracht ").Append(naam).Append(". Als je ").Append(naam).Append(" zegt, doe ik:");
+            u.Append(bestaatAl ? "Ik vervang de opdracht " : "Ik maak de opdracht ").Append(naam).Append(". Als je ").Append(naam).Append(" zegt, doe ik:");
             for (int i = 0; i < stappen.Count; i++) u.Append("\r\n").Append(i + 1).Append(". ").Append(stappen[i]);
             return Antwoord.EerstVragen(u.ToString(), delegate
             {
@@ -440,11 +440,11 @@ namespace BeldeRel
             string laatste = soort == "uur" ? nu.ToString("yyyy-MM-dd HH") : (nu >= new DateTime(nu.Year, nu.Month, nu.Day, uur, minuut, 0) ? nu.ToString("yyyy-MM-dd") : "");
             // Row layout: kind, day index, hour, minute, text, last-said key.
             // ControleerHerinneringen needs all six fields.
-            string[] kop = { soort, dag, uur.ToString(), minuut.ToString(), tekst, laatste };
+            string[] rij = { soort, dag, uur.ToString(), minuut.ToString(), tekst, laatste };
             return Antwoord.EerstVragen("Ik herinner je " + uitleg + " aan: " + tekst + ". Dit werkt als Maatje aan staat. Zet daarom eventueel starten met windows aan.", delegate
             {
                 List<string[]> lijst = Hulpjes.LeesLijst("herinneringen.txt");
-                lijst.Add(kop);
+                lijst.Add(rij);
                 return Hulpjes.SchrijfLijst("herinneringen.txt", lijst) ? "Klaar! Ik herinner je " + uitleg + " aan: " + tekst + "." : "Het lukte niet om de herinnering te bewaren.";
             });
         }
@@ -470,7 +470,7 @@ namespace BeldeRel
             List<string> komend = Gids.KomendeHerinneringen();
             // Reminders from Gids are appended after the numbered list, but they are not numbered,
             // so only repeating reminders can be deleted by number.
-            string ervoor = komend.Count == 0 ? "" : "\r\n" + (komend.Count == 1 ? "En 1 herinnering op een dag en tijd: " : "En " + komend.Count + " herinneringen op een dag en tijd:\r\n- ") + string.Join("\r\n- ", komend.ToArray()) + ".";
+            string erachter = komend.Count == 0 ? "" : "\r\n" + (komend.Count == 1 ? "En 1 herinnering op een dag en tijd: " : "En " + komend.Count + " herinneringen op een dag en tijd:\r\n- ") + string.Join("\r\n- ", komend.ToArray()) + ".";
             // With only Gids reminders, those become the whole answer, and the hint uses a name
             // instead of a number.
             if (lijst.Count == 0 && komend.Count > 0) return (komend.Count == 1 ? "Je hebt 1 herinnering: " : "Je hebt " + komend.Count + " herinneringen:\r\n- ") + string.Join("\r\n- ", komend.ToArray()) + ".\r\nVerwijderen? Zeg bijvoorbeeld: verwijder herinnering tandarts.";
@@ -484,7 +484,7 @@ namespace BeldeRel
                 if (h.Length < 5) continue;
                 u.Append("\r\n").Append(i + 1).Append(". ").Append(WanneerTekst(h[0], h[1], int.Parse(h[2]), int.Parse(h[3]))).Append(": ").Append(h[4]);
             }
-            u.Append(ervoor);
+            u.Append(erachter);
             u.Append("\r\nVerwijderen? Typ bijvoorbeeld: verwijder herinnering 1.");
             return u.ToString();
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -535,9 +534,9 @@ namespace BeldeRel
             if (bestanden.Count >= maximum) return;
             try
             {
-                var on = new List<string>(System.IO.Directory.GetFiles(map));
-                on.Sort(StringComparer.OrdinalIgnoreCase);
-                foreach (var f in on)
+                var bestandenHier = new List<string>(System.IO.Directory.GetFiles(map));
+                bestandenHier.Sort(StringComparer.OrdinalIgnoreCase);
+                foreach (var f in bestandenHier)
                 {
                     if (bestanden.Count >= maximum) return;
                     if (Array.IndexOf(MediaSoorten, System.IO.Path.GetExtension(f).ToLowerInvariant()) >= 0) bestanden.Add(f);
@@ -588,7 +587,7 @@ namespace BeldeRel
                 var titel = sb.ToString();
                 // The window is recognised by its title only, in either language form. The first
                 // visible match is used.
-                if (titel == Groep || titel == "Mediaspeler" || titel.EndsWith(" - Media Player") || titel.EndsWith(" - Mediaspeler")) { gevonden = h; return false; }
+                if (titel == "Media Player" || titel == "Mediaspeler" || titel.EndsWith(" - Media Player") || titel.EndsWith(" - Mediaspeler")) { gevonden = h; return false; }
                 return true;
             }, IntPtr.Zero);
             return gevonden;
