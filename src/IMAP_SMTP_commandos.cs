@@ -1,16 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
-using System.Management;
-using System.Media;
-using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Text;
-using System.Web.Script.Serialization;
-using System.Windows.Forms;
-using Whisper.net;
-using Whisper.net.Ggml;
 
 namespace BeldeRel
 {
