@@ -118,8 +118,8 @@ namespace BeldeRel
         {
             // Tags run M001, M002 and so on; a reply starting with this tag ends the command,
             // everything before it belongs to it.
-            string vrij = "M" + (++volgnummer).ToString("000");
-            Schrijf(vrij + " " + opdracht + "\r\n");
+            string label = "M" + (++volgnummer).ToString("000");
+            Schrijf(label + " " + opdracht + "\r\n");
             var uit = new List<Regel>();
             int teller = 0;
             while (true)
@@ -133,9 +133,9 @@ namespace BeldeRel
                     Schrijf("\r\n");
                     continue;
                 }
-                if (r.Tekst.StartsWith(vrij + " "))
+                if (r.Tekst.StartsWith(label + " "))
                 {
-                    string rest = r.Tekst.Substring(vrij.Length + 1);
+                    string rest = r.Tekst.Substring(label.Length + 1);
                     if (rest.StartsWith("OK")) return uit;
                     throw new IOException(Foutmelding(rest));
                 }
@@ -208,14 +208,14 @@ namespace BeldeRel
         // Als Opdracht, maar met de uit Zoek herschreven opdracht en de stukken bij de letterlijk-ophaal.
         private List<Regel> OpdrachtMetStukken(string opdracht, List<byte[]> stukken)
         {
-            string vrij = "M" + (++volgnummer).ToString("000");
+            string label = "M" + (++volgnummer).ToString("000");
             // Splits just after every {n}, each piece keeping its {n}; the first piece is sent,
             // and each "+" from the server gets the literal bytes followed by the next piece on
             // the same line.
             var delen = Regex.Split(opdracht, @"(?<=\{\d+\})");
             var uit = new List<Regel>();
             int teller = 0;
-            Schrijf(vrij + " " + delen[0] + "\r\n");
+            Schrijf(label + " " + delen[0] + "\r\n");
             while (true)
             {
                 var r = LeesAntwoordregel();
@@ -227,9 +227,9 @@ namespace BeldeRel
                     Schrijf(stuk + "\r\n");
                     continue;
                 }
-                if (r.Tekst.StartsWith(vrij + " "))
+                if (r.Tekst.StartsWith(label + " "))
                 {
-                    string rest = r.Tekst.Substring(vrij.Length + 1);
+                    string rest = r.Tekst.Substring(label.Length + 1);
                     if (rest.StartsWith("OK")) return uit;
                     throw new IOException(Foutmelding(rest));
                 }
