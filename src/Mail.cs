@@ -1217,21 +1217,21 @@ namespace BeldeRel
             if (!Regex.IsMatch(t, @"\b(?:e ?mail|mail|mails|mailtje|berichten)\b")) return null;
             if (Regex.IsMatch(t, @"\b(?:stuur|verstuur|schrijf|beantwoord|koppel|ontkoppel|onthoud|mailadres|mailadressen|mailprogramma)\b")) return null;
             bool opdracht = Regex.IsMatch(t, @"^(?:zoek|vind|doorzoek|is er|heb ik|welke|laat zien|toon|zijn er|search|find|which|show)\b");
-            bool overApp = Regex.IsMatch(t, @"\b(?:bijlage|bijlagen|attachment|attachments)\b");
+            bool overBijlage = Regex.IsMatch(t, @"\b(?:bijlage|bijlagen|attachment|attachments)\b");
             bool vanWie = Regex.IsMatch(t, @"\b(?:e ?mail|mail|mails|berichten)\s+(?:van|from)\s+\S")
                           || Regex.IsMatch(t, @"\b(?:van|from)\s+\S.*\b(?:e ?mail|mail|mails)\b");
             bool overOnderwerp = Regex.IsMatch(t, @"\b(?:over|about|met het woord|waarin|waar .* in staat)\b");
             if (!opdracht)
             {
-                bool metBijlage = overApp && Regex.IsMatch(t, @"^(?:e ?mail|mail|mails)\s+met\s+(?:een\s+)?bijlage");
+                bool metBijlage = overBijlage && Regex.IsMatch(t, @"^(?:e ?mail|mail|mails)\s+met\s+(?:een\s+)?bijlage");
                 bool overIets = overOnderwerp && Regex.IsMatch(t, @"^(?:e ?mail|mail|mails)\s+over\b");
                 if (!metBijlage && !overIets)
                     return null;
             }
-            if (!overApp && !vanWie && !overOnderwerp && !Regex.IsMatch(t, @"\b(?:gisteren|vandaag|vorige week|deze week|afgelopen week|vorige maand|deze maand|yesterday|today|last week|this week)\b"))
+            if (!overBijlage && !vanWie && !overOnderwerp && !Regex.IsMatch(t, @"\b(?:gisteren|vandaag|vorige week|deze week|afgelopen week|vorige maand|deze maand|yesterday|today|last week|this week)\b"))
                 return null;
             Zoekvraag z = new Zoekvraag();
-            z.Bijlage = overApp;
+            z.Bijlage = overBijlage;
 
             string letterlijk = v.Ruw.Trim().TrimEnd('.', '!', '?');
             // "zoek de mail van Piet van vorige week" / "mail van Jan over X"
