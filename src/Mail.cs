@@ -1389,7 +1389,7 @@ namespace BeldeRel
                     return Antwoord.Info(Engels.T("Dat is een mailadres van Microsoft (" + domein + "). Microsoft laat programma's zoals Maatje niet meer inloggen met een wachtwoord. Wil je dat ik je mail lees, gebruik dan Outlook classic als mailprogramma: daar werk ik rechtstreeks mee. Mail versturen zet ik wel voor je klaar in " + Standaard().Naam + ".",
                                                   "That is a Microsoft address (" + domein + "). Microsoft no longer lets programs like Maatje log in with a password. To let me read your mail, use Outlook classic as your mail program."));
                 }
-                string redirect = "";
+                string uitleg = "";
                 koppelImap = null;
                 string smtp = null;
                 // The loop keeps going after a match, so if a domain appeared in two rows the last
@@ -1400,14 +1400,14 @@ namespace BeldeRel
                         {
                             koppelImap = Aanbieders[i, 1];
                             smtp = Aanbieders[i, 2];
-                            redirect = Aanbieders[i, 3];
+                            uitleg = Aanbieders[i, 3];
                         }
                 // An entry with an empty IMAP server (Proton) means linking is not possible; its
                 // explanation is returned as the whole answer and the conversation ends.
                 if (koppelImap != null && koppelImap.Length == 0)
                 {
                     koppelStap = 0;
-                    return Antwoord.Info(redirect); // Proton: alleen de Bridge
+                    return Antwoord.Info(uitleg); // Proton: alleen de Bridge
                 }
                 if (koppelImap == null)
                 {
@@ -1422,8 +1422,8 @@ namespace BeldeRel
                 Hulpjes.ZetInstelling("mailsmtp", smtp);
                 koppelStap = 2;
                 WachtOp();
-                Antwoord ant = Antwoord.Info(Engels.T("Wat is het wachtwoord van " + koppelAdres + "? Typ het en druk op Enter. Wat je typt zie je niet op het scherm, en het komt niet in het gesprek. " + redirect + " Typ stop om te stoppen.",
-                                                      "What is the password of " + koppelAdres + "? Type it and press Enter. It is not shown on screen. " + redirect + " Type stop to stop."));
+                Antwoord ant = Antwoord.Info(Engels.T("Wat is het wachtwoord van " + koppelAdres + "? Typ het en druk op Enter. Wat je typt zie je niet op het scherm, en het komt niet in het gesprek. " + uitleg + " Typ stop om te stoppen.",
+                                                      "What is the password of " + koppelAdres + "? Type it and press Enter. It is not shown on screen. " + uitleg + " Type stop to stop."));
                 // Marked secret so the question is handled as a password prompt and the typed
                 // answer is kept out of the conversation.
                 ant.Geheim = true;
