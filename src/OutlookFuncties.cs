@@ -118,8 +118,7 @@ namespace BeldeRel
 
             if (!Hulpjes.Start(classic, agenda ? "/select outlook:calendar" : ""))
                 return Engels.T("Het lukte niet om Outlook classic te openen.", "Couldn't open Outlook classic.");
-            string later = "";
-            return (agenda ? Engels.T("Ik open de agenda in Outlook classic.", "Opening the calendar in Outlook classic.") : Engels.T("Ik open Outlook classic.", "Opening Outlook classic.")) + later;
+            return agenda ? Engels.T("Ik open de agenda in Outlook classic.", "Opening the calendar in Outlook classic.") : Engels.T("Ik open Outlook classic.", "Opening Outlook classic.");
         }
 
         public static void Registreer()
@@ -130,8 +129,7 @@ namespace BeldeRel
                 {
                     return Antwoord.Nu(delegate
                     {
-                        string antw = OpenOutlook(v, false);
-                        return antw;
+                        return OpenOutlook(v, false);
                     });
                 });
 
@@ -669,12 +667,11 @@ namespace BeldeRel
             string naam = MaakTreffer(v);
             string wie = Agendas.Genoemd(v.Ruw) ?? Agendas.StandaardSleutel;
 
-            DateTime gevonden; TimeSpan uur, einde, duur; string restRaw;
+            DateTime gevonden; TimeSpan uur, einde, duur; string rest;
             // The words "in mijn agenda" left inside the name are removed before parsing, so they
             // do not end up in the subject.
             string schoon = Regex.Replace(naam, @"\s+(?:in|aan|to)\s+(?:(?:mijn|de|m'n|alle|al\s+mijn|beide|my|the|all)\s+)?(?:(?:eigen|google|outlook|maatje|maatjes|own)[\s-]*)?(?:agenda|kalender|calendar)(?:'s|s)?\b", " ", RegexOptions.IgnoreCase);
-            LeesMoment(schoon, out gevonden, out uur, out einde, out duur, out restRaw);
-            string rest = restRaw;
+            LeesMoment(schoon, out gevonden, out uur, out einde, out duur, out rest);
 
             // "een afspraak met de tandarts" hoort bij "zet in mijn agenda: ..."
             rest = Regex.Replace(rest, @"^(?:een\s+|de\s+|an?\s+|the\s+)?(?:afspraak\s+(?:met|bij|voor)\s+|afspraak\s+|appointment\s+(?:with|at|for)\s+)", "", RegexOptions.IgnoreCase).Trim();
