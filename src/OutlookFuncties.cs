@@ -613,11 +613,11 @@ namespace BeldeRel
             {
                 bool middag = Regex.IsMatch(zin, @"['’]s\s+middags|['’]s\s+avonds|vanavond|vanmiddag|afternoon|evening|tonight", RegexOptions.IgnoreCase);
                 bool ochtend = Regex.IsMatch(zin, @"['’]s\s+(?:ochtends|morgens|nachts)|vanochtend|vanmorgen|morning", RegexOptions.IgnoreCase);
-                bool inDeNacht = ap.Length == 0 || ap == "uur" || ap == "u";
+                bool zonderAmPm = ap.Length == 0 || ap == "uur" || ap == "u";
                 // With no am/pm, hours 1 to 6 are taken as afternoon unless a morning word is
                 // present. So "om 3 uur" gives 15:00, but "om 3 uur 's ochtends" gives 03:00. An
                 // evening word moves any hour before 12, so "vanavond om 8" gives 20:00.
-                if (h < 12 && (middag || (!ochtend && inDeNacht && h >= 1 && h <= 6))) h += 12;
+                if (h < 12 && (middag || (!ochtend && zonderAmPm && h >= 1 && h <= 6))) h += 12;
             }
             // Out-of-range input is clamped instead of throwing. For example, "om 25 uur" becomes
             // 23:00.
