@@ -870,8 +870,8 @@ namespace BeldeRel
             if (m.Success)
             {
                 string naam = m.Groups[1].Value.Trim();
-                DateTime after; TimeSpan at, ae, ad; string restA;
-                if (!LeesMoment(naam, out after, out at, out ae, out ad, out restA)) restA = naam;
+                DateTime aDag; TimeSpan at, ae, ad; string restA;
+                if (!LeesMoment(naam, out aDag, out at, out ae, out ad, out restA)) restA = naam;
                 if (m.Groups[2].Value.Equals("weg", StringComparison.OrdinalIgnoreCase)
                     && !Regex.IsMatch(naam, @"\bafspraak\b", o)) return null;
                 // "uit mijn agenda" is only accepted when a name is left after removing the day,
