@@ -655,10 +655,10 @@ namespace BeldeRel
             // appointment here.
             if (m.Success && !Regex.IsMatch(m.Groups[1].Value, @"^(?:de\s+|mijn\s+)?afspraak\s+", o)) return m.Groups[1].Value;
             m = Regex.Match(z, @"^\s*ik\s+(?:heb|moet)\s+(.+?\bafspraak\b.+?)\s*[.!]?\s*$", o);
-            DateTime mDag; TimeSpan mT, mE, mD; string mWaar;
+            DateTime mDag; TimeSpan mT, mE, mD; string mRest;
             // "ik heb ... afspraak ..." only counts as a new appointment when it contains a day or
             // time and is not a question. Otherwise it would catch "ik heb een afspraak?".
-            if (m.Success && !Regex.IsMatch(z, @"\?\s*$") && LeesMoment(m.Groups[1].Value, out mDag, out mT, out mE, out mD, out mWaar)) return m.Groups[1].Value;
+            if (m.Success && !Regex.IsMatch(z, @"\?\s*$") && LeesMoment(m.Groups[1].Value, out mDag, out mT, out mE, out mD, out mRest)) return m.Groups[1].Value;
             return null;
         }
 
