@@ -118,8 +118,7 @@ namespace BeldeRel
 
             if (!Hulpjes.Start(classic, agenda ? "/select outlook:calendar" : ""))
                 return Engels.T("Het lukte niet om Outlook classic te openen.", "Couldn't open Outlook classic.");
-            string later = "";
-            return (agenda ? Engels.T("Ik open de agenda in Outlook classic.", "Opening the calendar in Outlook classic.") : Engels.T("Ik open Outlook classic.", "Opening Outlook classic.")) + later;
+            return agenda ? Engels.T("Ik open de agenda in Outlook classic.", "Opening the calendar in Outlook classic.") : Engels.T("Ik open Outlook classic.", "Opening Outlook classic.");
         }
 
         public static void Registreer()
@@ -130,8 +129,7 @@ namespace BeldeRel
                 {
                     return Antwoord.Nu(delegate
                     {
-                        string antw = OpenOutlook(v, false);
-                        return antw;
+                        return OpenOutlook(v, false);
                     });
                 });
 
@@ -615,11 +613,11 @@ namespace BeldeRel
             {
                 bool middag = Regex.IsMatch(zin, @"['’]s\s+middags|['’]s\s+avonds|vanavond|vanmiddag|afternoon|evening|tonight", RegexOptions.IgnoreCase);
                 bool ochtend = Regex.IsMatch(zin, @"['’]s\s+(?:ochtends|morgens|nachts)|vanochtend|vanmorgen|morning", RegexOptions.IgnoreCase);
-                bool inDeNacht = ap.Length == 0 || ap == "uur" || ap == "u";
+                bool zonderAmPm = ap.Length == 0 || ap == "uur" || ap == "u";
                 // With no am/pm, hours 1 to 6 are taken as afternoon unless a morning word is
                 // present. So "om 3 uur" gives 15:00, but "om 3 uur 's ochtends" gives 03:00. An
                 // evening word moves any hour before 12, so "vanavond om 8" gives 20:00.
-                if (h < 12 && (middag || (!ochtend && inDeNacht && h >= 1 && h <= 6))) h += 12;
+                if (h < 12 && (middag || (!ochtend && zonderAmPm && h >= 1 && h <= 6))) h += 12;
             }
             // Out-of-range input is clamped instead of throwing. For example, "om 25 uur" becomes
             // 23:00.
@@ -657,10 +655,10 @@ namespace BeldeRel
             // appointment here.
             if (m.Success && !Regex.IsMatch(m.Groups[1].Value, @"^(?:de\s+|mijn\s+)?afspraak\s+", o)) return m.Groups[1].Value;
             m = Regex.Match(z, @"^\s*ik\s+(?:heb|moet)\s+(.+?\bafspraak\b.+?)\s*[.!]?\s*$", o);
-            DateTime mDag; TimeSpan mT, mE, mD; string mWaar;
+            DateTime mDag; TimeSpan mT, mE, mD; string mRest;
             // "ik heb ... afspraak ..." only counts as a new appointment when it contains a day or
             // time and is not a question. Otherwise it would catch "ik heb een afspraak?".
-            if (m.Success && !Regex.IsMatch(z, @"\?\s*$") && LeesMoment(m.Groups[1].Value, out mDag, out mT, out mE, out mD, out mWaar)) return m.Groups[1].Value;
+            if (m.Success && !Regex.IsMatch(z, @"\?\s*$") && LeesMoment(m.Groups[1].Value, out mDag, out mT, out mE, out mD, out mRest)) return m.Groups[1].Value;
             return null;
         }
 
@@ -669,12 +667,11 @@ namespace BeldeRel
             string naam = MaakTreffer(v);
             string wie = Agendas.Genoemd(v.Ruw) ?? Agendas.StandaardSleutel;
 
-            DateTime gevonden; TimeSpan uur, einde, duur; string restRaw;
+            DateTime gevonden; TimeSpan uur, einde, duur; string rest;
             // The words "in mijn agenda" left inside the name are removed before parsing, so they
             // do not end up in the subject.
             string schoon = Regex.Replace(naam, @"\s+(?:in|aan|to)\s+(?:(?:mijn|de|m'n|alle|al\s+mijn|beide|my|the|all)\s+)?(?:(?:eigen|google|outlook|maatje|maatjes|own)[\s-]*)?(?:agenda|kalender|calendar)(?:'s|s)?\b", " ", RegexOptions.IgnoreCase);
-            LeesMoment(schoon, out gevonden, out uur, out einde, out duur, out restRaw);
-            string rest = restRaw;
+            LeesMoment(schoon, out gevonden, out uur, out einde, out duur, out rest);
 
             // "een afspraak met de tandarts" hoort bij "zet in mijn agenda: ..."
             rest = Regex.Replace(rest, @"^(?:een\s+|de\s+|an?\s+|the\s+)?(?:afspraak\s+(?:met|bij|voor)\s+|afspraak\s+|appointment\s+(?:with|at|for)\s+)", "", RegexOptions.IgnoreCase).Trim();
@@ -873,8 +870,8 @@ namespace BeldeRel
             if (m.Success)
             {
                 string naam = m.Groups[1].Value.Trim();
-                DateTime after; TimeSpan at, ae, ad; string restA;
-                if (!LeesMoment(naam, out after, out at, out ae, out ad, out restA)) restA = naam;
+                DateTime aDag; TimeSpan at, ae, ad; string restA;
+                if (!LeesMoment(naam, out aDag, out at, out ae, out ad, out restA)) restA = naam;
                 if (m.Groups[2].Value.Equals("weg", StringComparison.OrdinalIgnoreCase)
                     && !Regex.IsMatch(naam, @"\bafspraak\b", o)) return null;
                 // "uit mijn agenda" is only accepted when a name is left after removing the day,
