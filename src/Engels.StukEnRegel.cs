@@ -1,18 +1,4 @@
-using System.IO.Compression;
-using System.Windows.Forms;
-using System.Management;
-using Microsoft.VisualBasic;
 using System.Text.RegularExpressions;
-using System.Net.NetworkInformation;
-using System.Security.Cryptography;
-using System.Web.Script.Serialization;
-using System.Dynamic;
-using System.Media;
-using Microsoft.VisualBasic.Devices;
-using Microsoft.VisualBasic.Logging;
-using Microsoft.Win32;
-using Whisper.net;
-using Whisper.net.Ggml;
 
 namespace BeldeRel
 {
