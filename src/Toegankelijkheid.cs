@@ -1,5 +1,4 @@
 #nullable disable
-using BeldeRel;
 
 namespace BeldeRel;
 
