@@ -8,28 +8,28 @@ internal static class Toegankelijkheid
 
     public static void Registreer()
     {
-        Functies.Scherm("T01", "Makkelijker gebruiken", "Letters groter", "letters groter", "ms-settings:easeofaccess-display", "Ik open het scherm Tekstgrootte. Daar zit een schuifje. Naar rechts maakt de letters groter. Druk daarna op Toepassen.", "letter", "tekstgrootte", "tekst groter", "tekst kleiner");
-        Functies.Voeg("T02", "Makkelijker gebruiken", "Vergrootglas aan of uit", "vergrootglas aan, vergrootglas uit", Functies.W("vergrootglas", "vergroot", "inzoomen", "zoom"), Vergrootglas);
-        Functies.Scherm("T03", "Makkelijker gebruiken", "Hoog contrast", "hoog contrast", "ms-settings:easeofaccess-highcontrast", "Ik open de instellingen voor hoog contrast. Daar kies je kleuren die beter te zien zijn.", "contrast");
-        Functies.Scherm("T04", "Makkelijker gebruiken", "Kleurenfilters", "kleurenfilter", "ms-settings:easeofaccess-colorfilter", "Ik open de kleurenfilters. Die helpen als je kleuren moeilijk uit elkaar houdt, of als je liever zwart-wit ziet.", "kleurenfilter", "kleurenblind", "kleuren omkeren", "zwart wit", "grijstinten");
-        Functies.Voeg("T05", "Makkelijker gebruiken", "Verteller aan of uit", "verteller aan, verteller uit", Functies.W("verteller", "narrator"), Verteller);
-        Functies.Voeg("T06", "Makkelijker gebruiken", "Schermtoetsenbord", "schermtoetsenbord", Functies.W("schermtoetsenbord", "toetsenbord op het scherm", "toetsenbord op scherm"), (Vraag v) => Antwoord.Nu(delegate
+        Functies.Scherm("T01", Groep, "Letters groter", "letters groter", "ms-settings:easeofaccess-display", "Ik open het scherm Tekstgrootte. Daar zit een schuifje. Naar rechts maakt de letters groter. Druk daarna op Toepassen.", "letter", "tekstgrootte", "tekst groter", "tekst kleiner");
+        Functies.Voeg("T02", Groep, "Vergrootglas aan of uit", "vergrootglas aan, vergrootglas uit", Functies.W("vergrootglas", "vergroot", "inzoomen", "zoom"), Vergrootglas);
+        Functies.Scherm("T03", Groep, "Hoog contrast", "hoog contrast", "ms-settings:easeofaccess-highcontrast", "Ik open de instellingen voor hoog contrast. Daar kies je kleuren die beter te zien zijn.", "contrast");
+        Functies.Scherm("T04", Groep, "Kleurenfilters", "kleurenfilter", "ms-settings:easeofaccess-colorfilter", "Ik open de kleurenfilters. Die helpen als je kleuren moeilijk uit elkaar houdt, of als je liever zwart-wit ziet.", "kleurenfilter", "kleurenblind", "kleuren omkeren", "zwart wit", "grijstinten");
+        Functies.Voeg("T05", Groep, "Verteller aan of uit", "verteller aan, verteller uit", Functies.W("verteller", "narrator"), Verteller);
+        Functies.Voeg("T06", Groep, "Schermtoetsenbord", "schermtoetsenbord", Functies.W("schermtoetsenbord", "toetsenbord op het scherm", "toetsenbord op scherm"), (Vraag v) => Antwoord.Nu(delegate
         {
             return Hulpjes.Start("osk.exe") ? "Het schermtoetsenbord staat aan. Je kunt nu typen door op de toetsen te klikken." : "Het lukte niet om het schermtoetsenbord te starten.";
         }));
-        Functies.Scherm("T07", "Makkelijker gebruiken", "Ondertiteling instellen", "ondertiteling", "ms-settings:easeofaccess-closedcaptioning", "Ik open de instellingen voor ondertiteling. Daar kies je hoe ondertitels eruitzien.", "ondertitel");
-        Functies.Scherm("T08", "Makkelijker gebruiken", "Tekstcursor dikker", "tekstcursor dikker", "ms-settings:easeofaccess-cursor", "Ik open de instellingen van de tekstcursor. Daar maak je het knipperende streepje dikker of geef je het een kleur.", "tekstcursor", "cursor dikker", "knipperende streep", "tekstaanwijzer");
-        Functies.Scherm("T09", "Makkelijker gebruiken", "Plaktoetsen en filtertoetsen", "plaktoetsen", "ms-settings:easeofaccess-keyboard", "Ik open de toetsenbordinstellingen voor toegankelijkheid. Daar vind je plaktoetsen, filtertoetsen en wisseltoetsen.", "plaktoetsen", "filtertoetsen", "wisseltoetsen", "toetsenbord toegankelijk", "toetsenbordinstellingen", "toetsenbord instellingen");
-        Functies.Voeg("T10", "Makkelijker gebruiken", "Live ondertiteling", "live ondertiteling", Functies.W("live ondertitel", "live bijschrift", "ondertiteling+live"), (Vraag v) => Antwoord.Nu(delegate
+        Functies.Scherm("T07", Groep, "Ondertiteling instellen", "ondertiteling", "ms-settings:easeofaccess-closedcaptioning", "Ik open de instellingen voor ondertiteling. Daar kies je hoe ondertitels eruitzien.", "ondertitel");
+        Functies.Scherm("T08", Groep, "Tekstcursor dikker", "tekstcursor dikker", "ms-settings:easeofaccess-cursor", "Ik open de instellingen van de tekstcursor. Daar maak je het knipperende streepje dikker of geef je het een kleur.", "tekstcursor", "cursor dikker", "knipperende streep", "tekstaanwijzer");
+        Functies.Scherm("T09", Groep, "Plaktoetsen en filtertoetsen", "plaktoetsen", "ms-settings:easeofaccess-keyboard", "Ik open de toetsenbordinstellingen voor toegankelijkheid. Daar vind je plaktoetsen, filtertoetsen en wisseltoetsen.", "plaktoetsen", "filtertoetsen", "wisseltoetsen", "toetsenbord toegankelijk", "toetsenbordinstellingen", "toetsenbord instellingen");
+        Functies.Voeg("T10", Groep, "Live ondertiteling", "live ondertiteling", Functies.W("live ondertitel", "live bijschrift", "ondertiteling+live"), (Vraag v) => Antwoord.Nu(delegate
         {
             Hulpjes.Toetsen(91, 17, 76);
             return "Ik zet live ondertiteling aan of uit. Dan schrijft Windows alles wat er gezegd wordt in beeld. Dit werkt op Windows 11.";
         }));
-        Functies.Scherm("T11", "Makkelijker gebruiken", "Spraakinstellingen", "spraakinstellingen", "ms-settings:speech", "Ik open de spraakinstellingen. Daar kies je de taal en de stem voor spraak.", "spraakherkenning", "spraakinstelling", "spraak instelling", "stem instelling", "stemmen van windows");
-        Functies.Scherm("T12", "Makkelijker gebruiken", "Verteller instellen", "verteller instellingen", "ms-settings:easeofaccess-narrator", "Ik open de instellingen van Verteller. Daar kies je de stem, de snelheid en het volume.", "verteller+instelling", "verteller+stem", "verteller+snelheid");
-        Functies.Scherm("T13", "Makkelijker gebruiken", "Vergrootglas instellen", "vergrootglas instellingen", "ms-settings:easeofaccess-magnifier", "Ik open de instellingen van het vergrootglas. Daar kies je hoe ver het inzoomt.", "vergrootglas+instelling");
-        Functies.Voeg("T14", "Makkelijker gebruiken", "Muis terugvinden met Ctrl", "waar is de muis", Functies.W("muis+zoek", "muis+kwijt", "muis+niet vinden", "muis+niet zien", "waar is de muis", "waar is mijn muis", "aanwijzer+kwijt", "aanwijzer+zoek"), MuisZoeken);
-        Functies.Voeg("T15", "Makkelijker gebruiken", "Muisspoor aan of uit", "muisspoor aan", Functies.W("muisspoor", "muis+spoor", "sliert"), MuisSpoor);
+        Functies.Scherm("T11", Groep, "Spraakinstellingen", "spraakinstellingen", "ms-settings:speech", "Ik open de spraakinstellingen. Daar kies je de taal en de stem voor spraak.", "spraakherkenning", "spraakinstelling", "spraak instelling", "stem instelling", "stemmen van windows");
+        Functies.Scherm("T12", Groep, "Verteller instellen", "verteller instellingen", "ms-settings:easeofaccess-narrator", "Ik open de instellingen van Verteller. Daar kies je de stem, de snelheid en het volume.", "verteller+instelling", "verteller+stem", "verteller+snelheid");
+        Functies.Scherm("T13", Groep, "Vergrootglas instellen", "vergrootglas instellingen", "ms-settings:easeofaccess-magnifier", "Ik open de instellingen van het vergrootglas. Daar kies je hoe ver het inzoomt.", "vergrootglas+instelling");
+        Functies.Voeg("T14", Groep, "Muis terugvinden met Ctrl", "waar is de muis", Functies.W("muis+zoek", "muis+kwijt", "muis+niet vinden", "muis+niet zien", "waar is de muis", "waar is mijn muis", "aanwijzer+kwijt", "aanwijzer+zoek"), MuisZoeken);
+        Functies.Voeg("T15", Groep, "Muisspoor aan of uit", "muisspoor aan", Functies.W("muisspoor", "muis+spoor", "sliert"), MuisSpoor);
     }
 
     private static Antwoord Vergrootglas(Vraag v)
