@@ -482,7 +482,7 @@ namespace BeldeRel
                 // The first recognised function decides. If it is blocked in easy mode, the search
                 // stops here.
                 if (MakkelijkeTaal.MagNiet(f))
-                    return Antwoord.Info("Dat doe ik niet in de makkelijke stand. Het is moeilijk, of er kan iets mis gaan. Vraag hulp aan iemand die je kent.");
+                    return Antwoord.Info(MakkelijkeTaal.NietTekst);
                 Antwoord a = Probeer(f, v); if (a != null) return a;
             }
             // Dan de handelingen met vaste woorden, de beste score eerst
@@ -499,7 +499,7 @@ namespace BeldeRel
                 // Sorted from high to low, so the first zero means no later function matches.
                 if (scores[i] == 0) break;
                 if (MakkelijkeTaal.MagNiet(Lijst[i]))
-                    return Antwoord.Info("Dat doe ik niet in de makkelijke stand. Het is moeilijk, of er kan iets mis gaan. Vraag hulp aan iemand die je kent.");
+                    return Antwoord.Info(MakkelijkeTaal.NietTekst);
                 Antwoord a = Probeer(Lijst[i], v);
                 // A null answer means the function does not apply after all, so the next one is
                 // tried.
