@@ -446,17 +446,17 @@ namespace BeldeRel
                 if (b != null) return MetUitleg(b, "Ik denk dat je bedoelt: " + gebetert + ".");
             }
             // Nog steeds niets: dan kijken of er een voorstel is dat bij de woorden past
-            List<Functie> doeWoorden = BesteVoorstellen(gebetert, 3);
+            List<Functie> kandidaten = BesteVoorstellen(gebetert, 3);
             // The assistant goes before the suggestions and is told whether there are any.
-            a = Assistent.AlsVangnet(v, doeWoorden.Count > 0);
+            a = Assistent.AlsVangnet(v, kandidaten.Count > 0);
             if (a != null) return a;
-            if (doeWoorden.Count == 0) return Antwoord.Info("Dat snap ik nog niet. Probeer het met andere woorden, of typ help.");
+            if (kandidaten.Count == 0) return Antwoord.Info("Dat snap ik nog niet. Probeer het met andere woorden, of typ help.");
             // Kept so that a number in the next input picks from these, starting at 1.
-            voorstellen = doeWoorden;
+            voorstellen = kandidaten;
             StringBuilder sb = new StringBuilder();
-            sb.Append(doeWoorden.Count == 1 ? "Dat snap ik niet helemaal. Bedoel je dit? Typ dan 1." : "Dat snap ik niet helemaal. Bedoel je een van deze? Typ het nummer.").Append("\r\n");
-            for (int i = 0; i < doeWoorden.Count; i++)
-                sb.Append(i + 1).Append(". ").Append(doeWoorden[i].Naam).Append(". Zeg bijvoorbeeld: ").Append((Engels.Aan ? Engels.Voorbeeld(doeWoorden[i].Code) : null) ?? doeWoorden[i].Voorbeeld).Append("\r\n");
+            sb.Append(kandidaten.Count == 1 ? "Dat snap ik niet helemaal. Bedoel je dit? Typ dan 1." : "Dat snap ik niet helemaal. Bedoel je een van deze? Typ het nummer.").Append("\r\n");
+            for (int i = 0; i < kandidaten.Count; i++)
+                sb.Append(i + 1).Append(". ").Append(kandidaten[i].Naam).Append(". Zeg bijvoorbeeld: ").Append((Engels.Aan ? Engels.Voorbeeld(kandidaten[i].Code) : null) ?? kandidaten[i].Voorbeeld).Append("\r\n");
             sb.Append("Iets anders? Zeg het dan met andere woorden.");
             return Antwoord.Info(sb.ToString());
         }
