@@ -229,14 +229,14 @@ namespace BeldeRel
                 string beste = null;
                 // Starts just above the limit, so only words within the limit can win. If none
                 // fits, the original word stays.
-                int beste_verschil = beperk + 1;
+                int besteKost = beperk + 1;
                 foreach (string w2 in woordenschat.Keys)
                 {
                     if (w2.Length < 3) continue;
                     int kost = Hulpjes.Afstand(w, w2, beperk);
                     // A strict less-than, so with equal distance the first word in dictionary
                     // order stays the winner.
-                    if (kost < beste_verschil) { beste_verschil = kost; beste = w2; }
+                    if (kost < besteKost) { besteKost = kost; beste = w2; }
                 }
                 doel.Add(beste ?? w);
             }
