@@ -21,11 +21,11 @@ namespace BeldeRel
             for (int i = 0; i < Opdrachten.GetLength(0); i++) {
                 // Column 1 holds the English variants separated by ", " and column 0 the command
                 // code; a comma without a following space does not split.
-                string[] copieen = Opdrachten[i, 1].Split(new string[] { ", " }, StringSplitOptions.None);
+                string[] varianten = Opdrachten[i, 1].Split(new string[] { ", " }, StringSplitOptions.None);
 
                 int k;
-                for (k = 0; k < copieen.Length; k++) {
-                    if (Hulpjes.Normaliseer(copieen[k]) == doel) {
+                for (k = 0; k < varianten.Length; k++) {
+                    if (Hulpjes.Normaliseer(varianten[k]) == doel) {
                         // The first row with a matching variant wins, even if a later row also
                         // matches.
                         Functie f = Functies.Lijst.Find(delegate(Functie x) { return x.Code == Opdrachten[i, 0]; });
@@ -33,11 +33,11 @@ namespace BeldeRel
                         // trying later rows.
                         if (f == null) return null;
 
-                        string[] twee = f.Voorbeeld.Split(new string[] { ", " }, StringSplitOptions.None);
+                        string[] voorbeelden = f.Voorbeeld.Split(new string[] { ", " }, StringSplitOptions.None);
                         // The k-th English variant maps to the k-th Dutch example; with fewer
                         // examples the last one is used. With three variants and two examples,
                         // variant 2 gets example 1.
-                        return twee[Math.Min(k, twee.Length - 1)];
+                        return voorbeelden[Math.Min(k, voorbeelden.Length - 1)];
                     }
                 }
             }
