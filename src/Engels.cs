@@ -28,15 +28,15 @@ namespace BeldeRel {
             if (string.IsNullOrEmpty(invoer)) return invoer;
             string e = invoer.Trim();
 
-            Match mEv0 = Regex.Match(e, @"^remind me every (day|weekday|weekend|monday|tuesday|wednesday|thursday|friday|saturday|sunday) at (\d{1,2})(?::(\d{2}))?\s*(am|pm|a\.m\.|p\.m\.)?\s+(?:to|about|that|of)\s+(.+?)\.?$", RegexOptions.IgnoreCase);
-            if (mEv0.Success) {
-                int h0 = int.Parse(mEv0.Groups[2].Value);
-                string ap0 = mEv0.Groups[4].Value.ToLowerInvariant().Replace(".", "");
+            Match mElke = Regex.Match(e, @"^remind me every (day|weekday|weekend|monday|tuesday|wednesday|thursday|friday|saturday|sunday) at (\d{1,2})(?::(\d{2}))?\s*(am|pm|a\.m\.|p\.m\.)?\s+(?:to|about|that|of)\s+(.+?)\.?$", RegexOptions.IgnoreCase);
+            if (mElke.Success) {
+                int uur = int.Parse(mElke.Groups[2].Value);
+                string ampm = mElke.Groups[4].Value.ToLowerInvariant().Replace(".", "");
                 // Converts 12-hour input to 24-hour, e.g. "7 pm" gives 19 and "12 am" gives 0;
                 // without am/pm the hour is taken as written.
-                if (ap0 == "pm" && h0 < 12) h0 += 12;
-                if (ap0 == "am" && h0 == 12) h0 = 0;
-                string dag = mEv0.Groups[1].Value.ToLowerInvariant();
+                if (ampm == "pm" && uur < 12) uur += 12;
+                if (ampm == "am" && uur == 12) uur = 0;
+                string dag = mElke.Groups[1].Value.ToLowerInvariant();
                 string[,] dagNl = { { "day", "dag" }, { "weekday", "werkdag" }, { "weekend", "weekend" }, { "monday", "maandag" },
                     { "tuesday", "dinsdag" }, { "wednesday", "woensdag" }, { "thursday", "donderdag" }, { "friday", "vrijdag" },
                     { "saturday", "zaterdag" }, { "sunday", "zondag" } };
@@ -45,7 +45,7 @@ namespace BeldeRel {
                 for (int ii = 0; ii < dagNl.GetLength(0); ii++) if (dagNl[ii, 0] == dag) dag = dagNl[ii, 1];
                 // Minutes are kept as typed, so "at 7:05" gives "om 7:05" and a bare hour gives
                 // "om 7 uur".
-                return "herinner me " + (dag == "weekend" ? "elk weekend" : "elke " + dag) + " om " + h0 + (mEv0.Groups[3].Success ? ":" + mEv0.Groups[3].Value : " uur") + " aan " + mEv0.Groups[5].Value;
+                return "herinner me " + (dag == "weekend" ? "elk weekend" : "elke " + dag) + " om " + uur + (mElke.Groups[3].Success ? ":" + mElke.Groups[3].Value : " uur") + " aan " + mElke.Groups[5].Value;
             }
 
             // Rows are tried in table order and the first full-line match wins, so more specific
