@@ -103,7 +103,7 @@ namespace BeldeRel {
 
         private static Dictionary<string, int> opdrachtRij;
 
-        private static void V(string patroon, string nieuw) { string vervang = nieuw; V(patroon, delegate(Match m) { return m.Result(vervang); }); }
+        private static void V(string patroon, string nieuw) { V(patroon, delegate(Match m) { return m.Result(nieuw); }); }
         /// <summary>
         /// Singleline lets "." in a pattern also match line breaks.
         /// </summary>
