@@ -52,8 +52,7 @@ namespace BeldeRel
         {
             // The replacement text is passed through Match.Result, so $1, $2 and similar
             // references work, and a literal "$" in it would need escaping.
-            string vervang = nieuw;
-            Voeg(patroon, m => m.Result(vervang));
+            Voeg(patroon, m => m.Result(nieuw));
         }
         static void Voeg(string patroon, MatchEvaluator nieuw)
         {
