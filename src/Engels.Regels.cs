@@ -396,11 +396,9 @@ namespace BeldeRel
                     tekst = stuk.Patroon.Replace(tekst, stuk.En.Replace("$", "$$"));
                 else
                 {
-                    // The lambda below reads the row through this local.
-                    Stuk st = stuk;
-                    tekst = st.Patroon.Replace(tekst, m => Regex.Replace(st.En, @"\{(\d)\}", p =>
+                    tekst = stuk.Patroon.Replace(tekst, m => Regex.Replace(stuk.En, @"\{(\d)\}", p =>
                     {
-                        int groep = st.Plekken[int.Parse(p.Groups[1].Value)];
+                        int groep = stuk.Plekken[int.Parse(p.Groups[1].Value)];
                         // An English placeholder with no matching Dutch gap gives an empty string.
                         // groep <= 0 covers the -1 marker.
                         return groep <= 0 ? "" : m.Groups[groep].Value;
