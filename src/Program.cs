@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.IO;
-using System.Text;
-using System.Collections.Generic;
 using System.Net;
 
 namespace BeldeRel
