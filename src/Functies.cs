@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
-using Microsoft.Win32;
 
 namespace BeldeRel
 {
@@ -232,14 +229,14 @@ namespace BeldeRel
                 string beste = null;
                 // Starts just above the limit, so only words within the limit can win. If none
                 // fits, the original word stays.
-                int beste_verschil = beperk + 1;
+                int besteKost = beperk + 1;
                 foreach (string w2 in woordenschat.Keys)
                 {
                     if (w2.Length < 3) continue;
                     int kost = Hulpjes.Afstand(w, w2, beperk);
                     // A strict less-than, so with equal distance the first word in dictionary
                     // order stays the winner.
-                    if (kost < beste_verschil) { beste_verschil = kost; beste = w2; }
+                    if (kost < besteKost) { besteKost = kost; beste = w2; }
                 }
                 doel.Add(beste ?? w);
             }
@@ -449,17 +446,17 @@ namespace BeldeRel
                 if (b != null) return MetUitleg(b, "Ik denk dat je bedoelt: " + gebetert + ".");
             }
             // Nog steeds niets: dan kijken of er een voorstel is dat bij de woorden past
-            List<Functie> doeWoorden = BesteVoorstellen(gebetert, 3);
+            List<Functie> kandidaten = BesteVoorstellen(gebetert, 3);
             // The assistant goes before the suggestions and is told whether there are any.
-            a = Assistent.AlsVangnet(v, doeWoorden.Count > 0);
+            a = Assistent.AlsVangnet(v, kandidaten.Count > 0);
             if (a != null) return a;
-            if (doeWoorden.Count == 0) return Antwoord.Info("Dat snap ik nog niet. Probeer het met andere woorden, of typ help.");
+            if (kandidaten.Count == 0) return Antwoord.Info("Dat snap ik nog niet. Probeer het met andere woorden, of typ help.");
             // Kept so that a number in the next input picks from these, starting at 1.
-            voorstellen = doeWoorden;
+            voorstellen = kandidaten;
             StringBuilder sb = new StringBuilder();
-            sb.Append(doeWoorden.Count == 1 ? "Dat snap ik niet helemaal. Bedoel je dit? Typ dan 1." : "Dat snap ik niet helemaal. Bedoel je een van deze? Typ het nummer.").Append("\r\n");
-            for (int i = 0; i < doeWoorden.Count; i++)
-                sb.Append(i + 1).Append(". ").Append(doeWoorden[i].Naam).Append(". Zeg bijvoorbeeld: ").Append((Engels.Aan ? Engels.Voorbeeld(doeWoorden[i].Code) : null) ?? doeWoorden[i].Voorbeeld).Append("\r\n");
+            sb.Append(kandidaten.Count == 1 ? "Dat snap ik niet helemaal. Bedoel je dit? Typ dan 1." : "Dat snap ik niet helemaal. Bedoel je een van deze? Typ het nummer.").Append("\r\n");
+            for (int i = 0; i < kandidaten.Count; i++)
+                sb.Append(i + 1).Append(". ").Append(kandidaten[i].Naam).Append(". Zeg bijvoorbeeld: ").Append((Engels.Aan ? Engels.Voorbeeld(kandidaten[i].Code) : null) ?? kandidaten[i].Voorbeeld).Append("\r\n");
             sb.Append("Iets anders? Zeg het dan met andere woorden.");
             return Antwoord.Info(sb.ToString());
         }
@@ -485,7 +482,7 @@ namespace BeldeRel
                 // The first recognised function decides. If it is blocked in easy mode, the search
                 // stops here.
                 if (MakkelijkeTaal.MagNiet(f))
-                    return Antwoord.Info("Dat doe ik niet in de makkelijke stand. Het is moeilijk, of er kan iets mis gaan. Vraag hulp aan iemand die je kent.");
+                    return Antwoord.Info(MakkelijkeTaal.NietTekst);
                 Antwoord a = Probeer(f, v); if (a != null) return a;
             }
             // Dan de handelingen met vaste woorden, de beste score eerst
@@ -502,7 +499,7 @@ namespace BeldeRel
                 // Sorted from high to low, so the first zero means no later function matches.
                 if (scores[i] == 0) break;
                 if (MakkelijkeTaal.MagNiet(Lijst[i]))
-                    return Antwoord.Info("Dat doe ik niet in de makkelijke stand. Het is moeilijk, of er kan iets mis gaan. Vraag hulp aan iemand die je kent.");
+                    return Antwoord.Info(MakkelijkeTaal.NietTekst);
                 Antwoord a = Probeer(Lijst[i], v);
                 // A null answer means the function does not apply after all, so the next one is
                 // tried.
