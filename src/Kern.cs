@@ -31,10 +31,10 @@ namespace BeldeRel
         const uint AcmBlokUitlijnen = 0x0004;
         const uint AcmStart = 0x0010;
         /// <summary>
-        /// In the 64-bit WAVEHDR, lpData is at 0, dwBufferLength at 8 and dwFlags at 24. Offset 24
-        /// is why OfsSrcLen is also used on the wave headers further down.
+        /// In the 64-bit WAVEHDR, lpData is at 0, dwBufferLength at 8 and dwFlags at 24.
         /// </summary>
         const int WaveKopGrootte = 48;     // WAVEHDR op een 64-bits adres
+        const int OfsWaveVlaggen = 24;
         const int WhdrDone = 0x0000_0001;
         static readonly int[] Bitrate1 = { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320, 0 };
         static readonly int[] Bitrate2 = { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160, 0 };
@@ -323,7 +323,7 @@ namespace BeldeRel
                                     Marshal.WriteIntPtr(h, 0, b);                  // lpData
                                     // Each header starts marked as done so the first pass of the
                                     // ring can fill it without waiting.
-                                    Marshal.WriteInt32(h, OfsSrcLen, 1);           // gedaan: nog te vullen
+                                    Marshal.WriteInt32(h, OfsWaveVlaggen, 1);      // gedaan: nog te vullen
                                     geluid.Add(h); gluid.Add(b);
                                 }
                             }
@@ -364,11 +364,11 @@ namespace BeldeRel
                             // Offset 24 of a WAVEHDR is dwFlags. Without a callback, the only way
                             // to know a buffer has finished playing is to poll WHDR_DONE, so this
                             // waits in 20 ms steps and holds up decoding.
-                            if ((Marshal.ReadInt32(h, OfsSrcLen) & WhdrDone) == 0)
+                            if ((Marshal.ReadInt32(h, OfsWaveVlaggen) & WhdrDone) == 0)
                             { Thread.Sleep(20); continue; }
                             // Bit 2 is WHDR_PREPARED. A header must be unprepared before its data
                             // is changed and it is prepared again.
-                            if ((Marshal.ReadInt32(h, OfsSrcLen) & 2) != 0)
+                            if ((Marshal.ReadInt32(h, OfsWaveVlaggen) & 2) != 0)
                                 waveOutUnprepareHeader(wave, h, WaveKopGrootte);
                             int om = (int)Math.Min(vuil.Length, 65536L);
                             // GetBuffer may be longer than Length, but only the first om bytes are
@@ -382,7 +382,7 @@ namespace BeldeRel
                             Marshal.WriteInt32(h, 8, om);                      // lpData-grootte
                             // Clearing all flags lets waveOutPrepareHeader and waveOutWrite accept
                             // the header again.
-                            Marshal.WriteInt32(h, OfsSrcLen, 0);               // vlaggen weg
+                            Marshal.WriteInt32(h, OfsWaveVlaggen, 0);          // vlaggen weg
                             waveOutPrepareHeader(wave, h, WaveKopGrootte);
                             waveOutWrite(wave, h, WaveKopGrootte);
                             Klinkt = true;
