@@ -323,7 +323,7 @@ namespace BeldeRel
                                     Marshal.WriteIntPtr(h, 0, b);                  // lpData
                                     // Each header starts marked as done so the first pass of the
                                     // ring can fill it without waiting.
-                                    Marshal.WriteInt32(h, OfsWaveVlaggen, 1);      // gedaan: nog te vullen
+                                    Marshal.WriteInt32(h, OfsWaveVlaggen, WhdrDone); // gedaan: nog te vullen
                                     geluid.Add(h); gluid.Add(b);
                                 }
                             }
