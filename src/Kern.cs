@@ -224,7 +224,7 @@ namespace BeldeRel
         {
             IntPtr acm = IntPtr.Zero, kop = IntPtr.Zero, invoer = IntPtr.Zero, uitvoer = IntPtr.Zero;
             IntPtr geluidFormaat = IntPtr.Zero, mp3Formaat = IntPtr.Zero;
-            List<IntPtr> geluid = new List<IntPtr>(), gluid = new List<IntPtr>();
+            List<IntPtr> geluid = new List<IntPtr>(), geluidData = new List<IntPtr>();
             try
             {
                 bool vanafGelukt;
@@ -324,7 +324,7 @@ namespace BeldeRel
                                     // Each header starts marked as done so the first pass of the
                                     // ring can fill it without waiting.
                                     Marshal.WriteInt32(h, OfsWaveVlaggen, WhdrDone); // gedaan: nog te vullen
-                                    geluid.Add(h); gluid.Add(b);
+                                    geluid.Add(h); geluidData.Add(b);
                                 }
                             }
                         }
@@ -373,7 +373,7 @@ namespace BeldeRel
                             int om = (int)Math.Min(vuil.Length, 65536L);
                             // GetBuffer may be longer than Length, but only the first om bytes are
                             // copied. The rest is then moved to the front of the stream.
-                            Marshal.Copy(vuil.GetBuffer(), 0, gluid[volgende], om);
+                            Marshal.Copy(vuil.GetBuffer(), 0, geluidData[volgende], om);
                             byte[] rest = vuil.ToArray();
                             vuil.SetLength(0);
                             vuil.Write(rest, om, rest.Length - om);
@@ -420,7 +420,7 @@ namespace BeldeRel
                 // Memory is freed only after winmm and ACM have released the headers that point
                 // into it.
                 foreach (IntPtr h in geluid) Marshal.FreeHGlobal(h);
-                foreach (IntPtr b in gluid) Marshal.FreeHGlobal(b);
+                foreach (IntPtr b in geluidData) Marshal.FreeHGlobal(b);
                 foreach (IntPtr p in new IntPtr[] { kop, invoer, uitvoer, mp3Formaat, geluidFormaat })
                     if (p != IntPtr.Zero) Marshal.FreeHGlobal(p);
                 Klinkt = false;
