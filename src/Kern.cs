@@ -337,15 +337,15 @@ namespace BeldeRel
                         eerste = false;
                         if (stat == 0)
                         {
-                            int getoond = Marshal.ReadInt32(kop, OfsDstUsed);
-                            if (getoond > 0)
+                            int omgezet = Marshal.ReadInt32(kop, OfsDstUsed);
+                            if (omgezet > 0)
                             {
-                                byte[] uit = new byte[getoond];
-                                Marshal.Copy(uitvoer, uit, 0, getoond);
-                                vuil.Write(uit, 0, getoond);
+                                byte[] uit = new byte[omgezet];
+                                Marshal.Copy(uitvoer, uit, 0, omgezet);
+                                vuil.Write(uit, 0, omgezet);
                                 // Every 32nd 16-bit little-endian sample is sampled. Piek only
                                 // ever rises, as a sign that sound is coming out.
-                                for (int s = 0; s + 1 < getoond; s += 64)       // de luidheid, om te kijken of het werkt
+                                for (int s = 0; s + 1 < omgezet; s += 64)       // de luidheid, om te kijken of het werkt
                                 {
                                     int v = Math.Abs((int)(short)(uit[s] | (uit[s + 1] << 8)));
                                     if (v > Piek) Piek = v;
