@@ -15,8 +15,8 @@ namespace BeldeRel
     // Luistert een internetradio: van zender tot uitgang, ook over een https-adres.
     // De winmm-weergave van Windows speelt een mp3 wel na een bestand, maar niet als die van
     // een internetadres komt (de kopregels van een naar-vorengaand bestand ontbreken dan).
-    // Daarom open je zelf de verbinding, zoek je zelf de mp3-beeldjes in de stroom, laat je
-    // het eigen mp3-rechterhand van Windows ze zuiver draaien en giet je ze in het geluid.
+    // Daarom open je zelf de verbinding, zoek je zelf de mp3-frames in de stroom, laat je
+    // de eigen ACM-codec van Windows ze zuiver draaien en giet je ze in waveOut.
     class RadioSpeler
     {
         /// <summary>
@@ -40,7 +40,7 @@ namespace BeldeRel
         static readonly int[] Bitrate2 = { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160, 0 };
 
         public volatile bool Bezig, Klinkt;     // en: het toestel speelt / je hoort al muziek
-        public long Frames;                      // en: hoevelijk rondjes zijn omgezet
+        public long Frames;                      // en: hoevelijk frames zijn omgezet
         public int Piek, SampleRate, Kanalen;
         public int Kbps;                         // the first frame's bitrate, to convert time into bytes
         public long Vanaf;                       // start this many bytes further on (seeking); 0 if the station doesn't allow it
@@ -195,7 +195,7 @@ namespace BeldeRel
             throw new IOException("De zender verwees te vaak door.");
         }
 
-        // De lengte van het mp3-beeldje op dit punt, of 0 als er geen beeldje staat.
+        // De lengte van het mp3-frame op dit punt, of 0 als er geen frame staat.
         // Ook hoevelijk samples per seconde en welke kanalen, dat melden ze daar voor zichzelf.
         static int FrameLengte(byte[] b, int i, out int rate, out int kanalen, out int kbps)
         {
@@ -249,12 +249,12 @@ namespace BeldeRel
                         int lengte = FrameLengte(buf, p, out rate, out kan, out kb);
                         // A result of 0 (no header) falls through here too. Any length of 4 or
                         // less could never move p forward past the header itself.
-                        if (lengte <= 4) { p++; continue; }               // geen beeldje hier: zoek verder
+                        if (lengte <= 4) { p++; continue; }               // geen frame hier: zoek verder
                         // The header of the next frame must already be in the buffer, both for the
                         // check below and so a frame is never converted half-read.
-                        if (p + lengte + 4 > vol) break;                  // volgende van het beeldje nog niet gelezen
+                        if (p + lengte + 4 > vol) break;                  // volgende van het frame nog niet gelezen
                         if (!begin)
-                        {   // eerst zeker zijn dát het een mp3 is: het volgende beeldje erbij kijken
+                        {   // eerst zeker zijn dát het een mp3 is: het volgende frame erbij kijken
                             int r2, k2, b2; int l2 = FrameLengte(buf, p + lengte, out r2, out k2, out b2);
                             // A single 0xFF 0xE? pair can occur by chance in ID3 data or in an
                             // HTTP body. Only two consecutive frames with the same rate are taken
@@ -262,7 +262,7 @@ namespace BeldeRel
                             if (l2 == 0 || r2 != rate) { p++; continue; }
                             begin = true; rate0 = rate; kanalen0 = kan; kbps = kb;
                             SampleRate = rate0; Kanalen = kanalen0; Kbps = kbps;
-                            // het eigen mp3-rechterhand, en het geluid dat eruit komt
+                            // de eigen ACM-codec, en het geluid dat eruit komt
                             mp3Formaat = Marshal.AllocHGlobal(30);
                             Marshal.WriteInt16(mp3Formaat, 0, 0x0055);              // MPEGLAYER3
                             Marshal.WriteInt16(mp3Formaat, 2, (short)kanalen0);
@@ -280,7 +280,7 @@ namespace BeldeRel
                             Marshal.WriteInt32(mp3Formaat, 20, 0);
                             // The block size is taken from the first frame only. Later frames may
                             // differ by the padding byte or by bitrate.
-                            Marshal.WriteInt16(mp3Formaat, 24, (short)lengte);      // de grootte van één rondje
+                            Marshal.WriteInt16(mp3Formaat, 24, (short)lengte);      // de grootte van één frame
                             Marshal.WriteInt16(mp3Formaat, 26, 1);
                             Marshal.WriteInt16(mp3Formaat, 28, 0);
                             geluidFormaat = Marshal.AllocHGlobal(18);               // WAVEFORMATEX, pcm
@@ -354,7 +354,7 @@ namespace BeldeRel
                             Frames++;
                         }
                         p += lengte;
-                        // gegevens die klaar zijn, aan het geluid geven; heeft het eerste even tijd nodig, dan wacht dit rondje
+                        // gegevens die klaar zijn, aan waveOut geven; heeft het eerste even tijd nodig, dan wacht dit rondje
                         while (vuil.Length >= 32768 && !stoppen)
                         {
                             // In the self-test, decoded audio is thrown away so memory does not
@@ -392,7 +392,7 @@ namespace BeldeRel
                         }
                         if (zonderGeluid && Frames > 0) Klinkt = true;
                     }
-                    // wat nog niet een heel beeldje was, vooraan zetten voor de volgende ronde
+                    // wat nog niet een heel frame was, vooraan zetten voor de volgende ronde
                     Buffer.BlockCopy(buf, p, buf, 0, vol - p);
                     vol -= p;
                     // If almost 64 KB remains with no frame found, the data is dropped so the read
