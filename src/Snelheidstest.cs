@@ -105,9 +105,8 @@ namespace BeldeRel
         {
             string down = Getal(u.Download, 100);
             string up = Getal(u.Upload, 100);
-            // Ping is shown with one decimal below 10 ms and as a whole number from 10 ms up; the
-            // Seconden constant is reused here only as that threshold.
-            string ping = Getal(u.Ping, Seconden);
+            // Ping is shown with one decimal below 10 ms and as a whole number from 10 ms up.
+            string ping = Getal(u.Ping, 10);
 
             string downOordeel = Oordeel(u.Download, new double[] { 5, 20, 50, 200, 500 });
             string upOordeel   = Oordeel(u.Upload, new double[] { 1, 5, 20, 50, 200 });
