@@ -142,7 +142,7 @@ namespace BeldeRel
 
             var wel = new List<string>();
             var niet = new List<string>();
-            (u.Download >= 4 && u.Upload >= 2 && u.Ping <= ExtraVanaf ? wel : niet).Add(Engels.T("videobellen", "video calls"));
+            (u.Download >= 4 && u.Upload >= 2 && u.Ping <= 150 ? wel : niet).Add(Engels.T("videobellen", "video calls"));
             (u.Download >= 10 ? wel : niet).Add(Engels.T("films in HD", "films in HD"));
             (u.Download >= 25 ? wel : niet).Add(Engels.T("films in 4K", "films in 4K"));
             (u.Download >= 5 && u.Ping <= 60 ? wel : niet).Add(Engels.T("online spelletjes", "online games"));
