@@ -26,7 +26,7 @@ namespace BeldeRel
         /// gives "browser+download", "chrome+download" and so on: 7 entries. The words in "los" are
         /// added unchanged.
         /// </summary>
-        static string[] Pagina1(string[] metBrowser, params string[] los)
+        static string[] PaginaWoorden(string[] metBrowser, params string[] los)
         {
             List<string> w = new List<string>(los);
             foreach (string b in metBrowser)
@@ -40,7 +40,7 @@ namespace BeldeRel
         {
             // The page words are passed as "metBrowser" and the loose list stays empty. So every
             // page of B08-B30 is only recognized together with a browser word.
-            Functies.Voeg(code, Groep, naam, voorbeeld, Pagina1(woorden),
+            Functies.Voeg(code, Groep, naam, voorbeeld, PaginaWoorden(woorden),
                 v => OpenPagina(v, chromium, edge, firefox, omschrijving));
         }
 
@@ -97,7 +97,7 @@ namespace BeldeRel
                 v => WaarDownloads(v));
 
             Functies.Voeg("B07", Groep, "Lijst met downloads in de browser", "downloads in chrome",
-                Pagina1(new string[] { "download" }, "downloadlijst", "gedownloade bestanden"),
+                PaginaWoorden(new string[] { "download" }, "downloadlijst", "gedownloade bestanden"),
                 v => OpenPagina(v, "downloads", "downloads", "about:downloads", "de lijst met downloads"));
 
             Pagina("B08", "Alle instellingen van de browser", "instellingen van chrome",
