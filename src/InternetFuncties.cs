@@ -690,7 +690,7 @@ namespace BeldeRel
             // alle adressen tegelijk proberen op poort 445, en dan 1,5 seconde wachten
             var sockets = new List<System.Net.Sockets.Socket>();
             var pogingen = new List<IAsyncResult>();
-            var acht = new List<string>();
+            var bereikbaar = new List<string>();
             foreach (var ip in kandidaten)
             {
                 try
@@ -707,13 +707,13 @@ namespace BeldeRel
             System.Threading.Thread.Sleep(1500);
             for (int i = 0; i < sockets.Count; i++)
             {
-                try { if (pogingen[i].IsCompleted) { sockets[i].EndConnect(pogingen[i]); if (sockets[i].Connected) acht.Add(((IPEndPoint)sockets[i].RemoteEndPoint).Address.ToString()); } } catch { }
+                try { if (pogingen[i].IsCompleted) { sockets[i].EndConnect(pogingen[i]); if (sockets[i].Connected) bereikbaar.Add(((IPEndPoint)sockets[i].RemoteEndPoint).Address.ToString()); } } catch { }
                 try { sockets[i].Close(); } catch { }
             }
 
             // naam opzoeken, maar nooit te lang wachten
             var lijst = new List<string>();
-            foreach (var ip in acht)
+            foreach (var ip in bereikbaar)
             {
                 string naam = null;
                 try
