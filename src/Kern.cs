@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -8,15 +7,14 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using System.Windows.Forms;
 
 namespace BeldeRel
 {
     // Luistert een internetradio: van zender tot uitgang, ook over een https-adres.
     // De winmm-weergave van Windows speelt een mp3 wel na een bestand, maar niet als die van
     // een internetadres komt (de kopregels van een naar-vorengaand bestand ontbreken dan).
-    // Daarom open je zelf de verbinding, zoek je zelf de mp3-beeldjes in de stroom, laat je
-    // het eigen mp3-rechterhand van Windows ze zuiver draaien en giet je ze in het geluid.
+    // Daarom open je zelf de verbinding, zoek je zelf de mp3-frames in de stroom, laat je
+    // de eigen ACM-codec van Windows ze zuiver draaien en giet je ze in waveOut.
     class RadioSpeler
     {
         /// <summary>
@@ -31,16 +29,16 @@ namespace BeldeRel
         const uint AcmBlokUitlijnen = 0x0004;
         const uint AcmStart = 0x0010;
         /// <summary>
-        /// In the 64-bit WAVEHDR, lpData is at 0, dwBufferLength at 8 and dwFlags at 24. Offset 24
-        /// is why OfsSrcLen is also used on the wave headers further down.
+        /// In the 64-bit WAVEHDR, lpData is at 0, dwBufferLength at 8 and dwFlags at 24.
         /// </summary>
         const int WaveKopGrootte = 48;     // WAVEHDR op een 64-bits adres
+        const int OfsWaveVlaggen = 24;
         const int WhdrDone = 0x0000_0001;
         static readonly int[] Bitrate1 = { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320, 0 };
         static readonly int[] Bitrate2 = { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160, 0 };
 
         public volatile bool Bezig, Klinkt;     // en: het toestel speelt / je hoort al muziek
-        public long Frames;                      // en: hoevelijk rondjes zijn omgezet
+        public long Frames;                      // en: hoevelijk frames zijn omgezet
         public int Piek, SampleRate, Kanalen;
         public int Kbps;                         // the first frame's bitrate, to convert time into bytes
         public long Vanaf;                       // start this many bytes further on (seeking); 0 if the station doesn't allow it
@@ -195,7 +193,7 @@ namespace BeldeRel
             throw new IOException("De zender verwees te vaak door.");
         }
 
-        // De lengte van het mp3-beeldje op dit punt, of 0 als er geen beeldje staat.
+        // De lengte van het mp3-frame op dit punt, of 0 als er geen frame staat.
         // Ook hoevelijk samples per seconde en welke kanalen, dat melden ze daar voor zichzelf.
         static int FrameLengte(byte[] b, int i, out int rate, out int kanalen, out int kbps)
         {
@@ -224,7 +222,7 @@ namespace BeldeRel
         {
             IntPtr acm = IntPtr.Zero, kop = IntPtr.Zero, invoer = IntPtr.Zero, uitvoer = IntPtr.Zero;
             IntPtr geluidFormaat = IntPtr.Zero, mp3Formaat = IntPtr.Zero;
-            List<IntPtr> geluid = new List<IntPtr>(), gluid = new List<IntPtr>();
+            List<IntPtr> geluid = new List<IntPtr>(), geluidData = new List<IntPtr>();
             try
             {
                 bool vanafGelukt;
@@ -249,12 +247,12 @@ namespace BeldeRel
                         int lengte = FrameLengte(buf, p, out rate, out kan, out kb);
                         // A result of 0 (no header) falls through here too. Any length of 4 or
                         // less could never move p forward past the header itself.
-                        if (lengte <= 4) { p++; continue; }               // geen beeldje hier: zoek verder
+                        if (lengte <= 4) { p++; continue; }               // geen frame hier: zoek verder
                         // The header of the next frame must already be in the buffer, both for the
                         // check below and so a frame is never converted half-read.
-                        if (p + lengte + 4 > vol) break;                  // volgende van het beeldje nog niet gelezen
+                        if (p + lengte + 4 > vol) break;                  // volgende van het frame nog niet gelezen
                         if (!begin)
-                        {   // eerst zeker zijn dát het een mp3 is: het volgende beeldje erbij kijken
+                        {   // eerst zeker zijn dát het een mp3 is: het volgende frame erbij kijken
                             int r2, k2, b2; int l2 = FrameLengte(buf, p + lengte, out r2, out k2, out b2);
                             // A single 0xFF 0xE? pair can occur by chance in ID3 data or in an
                             // HTTP body. Only two consecutive frames with the same rate are taken
@@ -262,7 +260,7 @@ namespace BeldeRel
                             if (l2 == 0 || r2 != rate) { p++; continue; }
                             begin = true; rate0 = rate; kanalen0 = kan; kbps = kb;
                             SampleRate = rate0; Kanalen = kanalen0; Kbps = kbps;
-                            // het eigen mp3-rechterhand, en het geluid dat eruit komt
+                            // de eigen ACM-codec, en het geluid dat eruit komt
                             mp3Formaat = Marshal.AllocHGlobal(30);
                             Marshal.WriteInt16(mp3Formaat, 0, 0x0055);              // MPEGLAYER3
                             Marshal.WriteInt16(mp3Formaat, 2, (short)kanalen0);
@@ -280,7 +278,7 @@ namespace BeldeRel
                             Marshal.WriteInt32(mp3Formaat, 20, 0);
                             // The block size is taken from the first frame only. Later frames may
                             // differ by the padding byte or by bitrate.
-                            Marshal.WriteInt16(mp3Formaat, 24, (short)lengte);      // de grootte van één rondje
+                            Marshal.WriteInt16(mp3Formaat, 24, (short)lengte);      // de grootte van één frame
                             Marshal.WriteInt16(mp3Formaat, 26, 1);
                             Marshal.WriteInt16(mp3Formaat, 28, 0);
                             geluidFormaat = Marshal.AllocHGlobal(18);               // WAVEFORMATEX, pcm
@@ -323,8 +321,8 @@ namespace BeldeRel
                                     Marshal.WriteIntPtr(h, 0, b);                  // lpData
                                     // Each header starts marked as done so the first pass of the
                                     // ring can fill it without waiting.
-                                    Marshal.WriteInt32(h, OfsSrcLen, 1);           // gedaan: nog te vullen
-                                    geluid.Add(h); gluid.Add(b);
+                                    Marshal.WriteInt32(h, OfsWaveVlaggen, WhdrDone); // gedaan: nog te vullen
+                                    geluid.Add(h); geluidData.Add(b);
                                 }
                             }
                         }
@@ -337,15 +335,15 @@ namespace BeldeRel
                         eerste = false;
                         if (stat == 0)
                         {
-                            int getoond = Marshal.ReadInt32(kop, OfsDstUsed);
-                            if (getoond > 0)
+                            int omgezet = Marshal.ReadInt32(kop, OfsDstUsed);
+                            if (omgezet > 0)
                             {
-                                byte[] uit = new byte[getoond];
-                                Marshal.Copy(uitvoer, uit, 0, getoond);
-                                vuil.Write(uit, 0, getoond);
+                                byte[] uit = new byte[omgezet];
+                                Marshal.Copy(uitvoer, uit, 0, omgezet);
+                                vuil.Write(uit, 0, omgezet);
                                 // Every 32nd 16-bit little-endian sample is sampled. Piek only
                                 // ever rises, as a sign that sound is coming out.
-                                for (int s = 0; s + 1 < getoond; s += 64)       // de luidheid, om te kijken of het werkt
+                                for (int s = 0; s + 1 < omgezet; s += 64)       // de luidheid, om te kijken of het werkt
                                 {
                                     int v = Math.Abs((int)(short)(uit[s] | (uit[s + 1] << 8)));
                                     if (v > Piek) Piek = v;
@@ -354,7 +352,7 @@ namespace BeldeRel
                             Frames++;
                         }
                         p += lengte;
-                        // gegevens die klaar zijn, aan het geluid geven; heeft het eerste even tijd nodig, dan wacht dit rondje
+                        // gegevens die klaar zijn, aan waveOut geven; heeft het eerste even tijd nodig, dan wacht dit rondje
                         while (vuil.Length >= 32768 && !stoppen)
                         {
                             // In the self-test, decoded audio is thrown away so memory does not
@@ -364,16 +362,16 @@ namespace BeldeRel
                             // Offset 24 of a WAVEHDR is dwFlags. Without a callback, the only way
                             // to know a buffer has finished playing is to poll WHDR_DONE, so this
                             // waits in 20 ms steps and holds up decoding.
-                            if ((Marshal.ReadInt32(h, OfsSrcLen) & WhdrDone) == 0)
+                            if ((Marshal.ReadInt32(h, OfsWaveVlaggen) & WhdrDone) == 0)
                             { Thread.Sleep(20); continue; }
                             // Bit 2 is WHDR_PREPARED. A header must be unprepared before its data
                             // is changed and it is prepared again.
-                            if ((Marshal.ReadInt32(h, OfsSrcLen) & 2) != 0)
+                            if ((Marshal.ReadInt32(h, OfsWaveVlaggen) & 2) != 0)
                                 waveOutUnprepareHeader(wave, h, WaveKopGrootte);
                             int om = (int)Math.Min(vuil.Length, 65536L);
                             // GetBuffer may be longer than Length, but only the first om bytes are
                             // copied. The rest is then moved to the front of the stream.
-                            Marshal.Copy(vuil.GetBuffer(), 0, gluid[volgende], om);
+                            Marshal.Copy(vuil.GetBuffer(), 0, geluidData[volgende], om);
                             byte[] rest = vuil.ToArray();
                             vuil.SetLength(0);
                             vuil.Write(rest, om, rest.Length - om);
@@ -382,7 +380,7 @@ namespace BeldeRel
                             Marshal.WriteInt32(h, 8, om);                      // lpData-grootte
                             // Clearing all flags lets waveOutPrepareHeader and waveOutWrite accept
                             // the header again.
-                            Marshal.WriteInt32(h, OfsSrcLen, 0);               // vlaggen weg
+                            Marshal.WriteInt32(h, OfsWaveVlaggen, 0);          // vlaggen weg
                             waveOutPrepareHeader(wave, h, WaveKopGrootte);
                             waveOutWrite(wave, h, WaveKopGrootte);
                             Klinkt = true;
@@ -392,7 +390,7 @@ namespace BeldeRel
                         }
                         if (zonderGeluid && Frames > 0) Klinkt = true;
                     }
-                    // wat nog niet een heel beeldje was, vooraan zetten voor de volgende ronde
+                    // wat nog niet een heel frame was, vooraan zetten voor de volgende ronde
                     Buffer.BlockCopy(buf, p, buf, 0, vol - p);
                     vol -= p;
                     // If almost 64 KB remains with no frame found, the data is dropped so the read
@@ -420,7 +418,7 @@ namespace BeldeRel
                 // Memory is freed only after winmm and ACM have released the headers that point
                 // into it.
                 foreach (IntPtr h in geluid) Marshal.FreeHGlobal(h);
-                foreach (IntPtr b in gluid) Marshal.FreeHGlobal(b);
+                foreach (IntPtr b in geluidData) Marshal.FreeHGlobal(b);
                 foreach (IntPtr p in new IntPtr[] { kop, invoer, uitvoer, mp3Formaat, geluidFormaat })
                     if (p != IntPtr.Zero) Marshal.FreeHGlobal(p);
                 Klinkt = false;

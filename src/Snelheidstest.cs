@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Cache;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -106,9 +105,8 @@ namespace BeldeRel
         {
             string down = Getal(u.Download, 100);
             string up = Getal(u.Upload, 100);
-            // Ping is shown with one decimal below 10 ms and as a whole number from 10 ms up; the
-            // Seconden constant is reused here only as that threshold.
-            string ping = Getal(u.Ping, Seconden);
+            // Ping is shown with one decimal below 10 ms and as a whole number from 10 ms up.
+            string ping = Getal(u.Ping, 10);
 
             string downOordeel = Oordeel(u.Download, new double[] { 5, 20, 50, 200, 500 });
             string upOordeel   = Oordeel(u.Upload, new double[] { 1, 5, 20, 50, 200 });
@@ -144,7 +142,7 @@ namespace BeldeRel
 
             var wel = new List<string>();
             var niet = new List<string>();
-            (u.Download >= 4 && u.Upload >= 2 && u.Ping <= ExtraVanaf ? wel : niet).Add(Engels.T("videobellen", "video calls"));
+            (u.Download >= 4 && u.Upload >= 2 && u.Ping <= 150 ? wel : niet).Add(Engels.T("videobellen", "video calls"));
             (u.Download >= 10 ? wel : niet).Add(Engels.T("films in HD", "films in HD"));
             (u.Download >= 25 ? wel : niet).Add(Engels.T("films in 4K", "films in 4K"));
             (u.Download >= 5 && u.Ping <= 60 ? wel : niet).Add(Engels.T("online spelletjes", "online games"));
