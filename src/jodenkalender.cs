@@ -48,10 +48,10 @@ namespace BeldeRel
             long maanden = (235 * jaar - 234) / 19;
             // The parts of an hour that have passed; 25920 parts make up one day.
             long ruw = 12084 + 13753 * maanden;
-            long passover = 29 * maanden + ruw / 25920;
+            long dagen = 29 * maanden + ruw / 25920;
             // Moves the new year by one day when (3 × (days + 1)) % 7 is below 3, so it never
             // lands on one of those weekdays.
-            return (3 * (passover + 1)) % 7 >= 3 ? passover : passover + 1;
+            return (3 * (dagen + 1)) % 7 >= 3 ? dagen : dagen + 1;
         }
 
         /// <summary>Het aantal dagen (0, 1 of 2) dat het nieuwe jaar wordt uitgesteld.</summary>
