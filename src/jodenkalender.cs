@@ -77,13 +77,13 @@ namespace BeldeRel
             long d = DagenInJaar(jaar);
             // A 355/385-day year gives month 8 thirty days, and a 353/383-day year gives month 9
             // twenty-nine days. All other years keep 29 and 30.
-            bool korteJaar = (d == 355 || d == 385), langeJaar = (d == 353 || d == 383);
+            bool langeJaar = (d == 355 || d == 385), korteJaar = (d == 353 || d == 383);
             switch (maand)
             {
                 case 2: case 4: case 6: case 10: case 13: return 29;
                 case 12: if (!Schrikkeljaar(jaar)) return 29; break;
-                case 8: if (!korteJaar) return 29; break;
-                case 9: if (langeJaar) return 29; break;
+                case 8: if (!langeJaar) return 29; break;
+                case 9: if (korteJaar) return 29; break;
             }
             return 30;
         }
