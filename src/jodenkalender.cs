@@ -90,19 +90,19 @@ namespace BeldeRel
 
         public static long VastVanJoods(long jaar, int maand, int dag)
         {
-            long dag_ = Nieuwjaar(jaar) + dag - 1;
+            long vast = Nieuwjaar(jaar) + dag - 1;
             // The year starts at month 7 (Tishrei). Months 1 to 6 come after the months from 7 up
             // to the last month, so these are counted first.
             if (maand < 7)
             {
-                for (int m = 7; m <= LaatsteMaand(jaar); m++) dag_ += DagenInMaand(jaar, m);
-                for (int m = 1; m < maand; m++) dag_ += DagenInMaand(jaar, m);
+                for (int m = 7; m <= LaatsteMaand(jaar); m++) vast += DagenInMaand(jaar, m);
+                for (int m = 1; m < maand; m++) vast += DagenInMaand(jaar, m);
             }
             else
             {
-                for (int m = 7; m < maand; m++) dag_ += DagenInMaand(jaar, m);
+                for (int m = 7; m < maand; m++) vast += DagenInMaand(jaar, m);
             }
-            return dag_;
+            return vast;
         }
 
         public static DateTime Datum(long jaar, int maand, int dag) { return Datum(VastVanJoods(jaar, maand, dag)); }
