@@ -212,13 +212,13 @@ namespace BeldeRel
             {
                 // When both on and off are detected, off wins.
                 bool aan = v.Aan && !v.Uit;
-                bool wil1 = Regex.IsMatch(t, @"\bherinner|\bmelding");
+                bool wilHerinnering = Regex.IsMatch(t, @"\bherinner|\bmelding");
                 // "melding" sets both the reminder and the summary.
-                bool wil2 = Regex.IsMatch(t, @"\bsamenvatting|\bmelding");
-                if (wil1) Hulpjes.ZetInstelling("sinterklaasherinnering", aan ? "aan" : "uit");
-                if (wil2) Hulpjes.ZetInstelling("sinterklaassamenvatting", aan ? "aan" : "uit");
-                string wat = wil1 && wil2 ? Engels.T("de herinnering en de samenvatting", "the reminder and the summary")
-                    : wil1 ? Engels.T("de herinnering om vijf voor zes", "the reminder at five to six")
+                bool wilSamenvatting = Regex.IsMatch(t, @"\bsamenvatting|\bmelding");
+                if (wilHerinnering) Hulpjes.ZetInstelling("sinterklaasherinnering", aan ? "aan" : "uit");
+                if (wilSamenvatting) Hulpjes.ZetInstelling("sinterklaassamenvatting", aan ? "aan" : "uit");
+                string wat = wilHerinnering && wilSamenvatting ? Engels.T("de herinnering en de samenvatting", "the reminder and the summary")
+                    : wilHerinnering ? Engels.T("de herinnering om vijf voor zes", "the reminder at five to six")
                     : Engels.T("de samenvatting na het journaal", "the summary after the show");
                 return Antwoord.Info(Engels.T("Klaar. In de Sinterklaastijd krijg je " + wat + (aan ? " elke dag." : " niet meer."),
                     "Done. During the Sinterklaas season you'll " + (aan ? "get " + wat + " every day." : "no longer get " + wat + ".")));
