@@ -355,7 +355,7 @@ namespace BeldeRel
             // The lambda reads DateTime.Now, not the nu of this method, which holds today's date
             // at midnight.
             Uitzending volgende = rooster == null ? null : rooster.Find(u => u.Eind > DateTime.Now);
-            Uitzending nu2 = rooster == null ? null : rooster.Find(u => u.Begin <= DateTime.Now && u.Eind > DateTime.Now);
+            Uitzending lopende = rooster == null ? null : rooster.Find(u => u.Begin <= DateTime.Now && u.Eind > DateTime.Now);
             StringBuilder sb = new StringBuilder();
 
             if (nu < begin)
@@ -385,8 +385,8 @@ namespace BeldeRel
             {
                 sb.Append(Engels.T("Het Sinterklaasjournaal is begonnen op " + Datum(begin, false) + ". Het is elke dag te zien op NPO 3.",
                     "The Sinterklaasjournaal started on " + Datum(begin, false) + ". It's on NPO 3 every day."));
-                if (nu2 != null) sb.Append(Engels.T(" Het is nu op " + nu2.Zender + ", tot " + Gids.TijdTekst(nu2.Eind) + ". Zeg: kijk het Sinterklaasjournaal.",
-                    " It's on " + nu2.Zender + " right now, until " + Gids.TijdTekst(nu2.Eind) + ". Say: watch the Sinterklaasjournaal."));
+                if (lopende != null) sb.Append(Engels.T(" Het is nu op " + lopende.Zender + ", tot " + Gids.TijdTekst(lopende.Eind) + ". Zeg: kijk het Sinterklaasjournaal.",
+                    " It's on " + lopende.Zender + " right now, until " + Gids.TijdTekst(lopende.Eind) + ". Say: watch the Sinterklaasjournaal."));
                 else if (volgende != null) sb.Append(Engels.T(" De volgende keer is " + Gids.WanneerTekstVoor(volgende.Begin) + " op " + volgende.Zender + ".",
                     " Next time: " + Gids.WanneerTekstVoor(volgende.Begin) + " on " + volgende.Zender + "."));
                 else sb.Append(Engels.T(" Meestal om 18:00 uur.", " Usually at 6 PM."));
