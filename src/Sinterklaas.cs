@@ -499,17 +499,17 @@ namespace BeldeRel
             for (int i = 0; i < koppen.Count; i++)
                 lijst.Append(i + 1).Append(". ").Append(koppen[i].Titel).Append(koppen[i].Bron.Length > 0 ? " (" + koppen[i].Bron + ")" : "").Append("\r\n");
 
-            string versla = null;
+            string verslag = null;
             if (Assistent.Klaar)
-                versla = Assistent.VraagEenmalig(Engels.T("Hieronder staan nieuwskoppen over het Sinterklaasjournaal " + wanneer + ". Vertel in drie tot vijf korte zinnen wat er gebeurde, in eenvoudige taal, alsof je het aan een kind vertelt. Gebruik alleen wat in de koppen staat en verzin niets. Noem geen namen van nieuwssites. Begin meteen met de samenvatting.\r\n\r\n",
+                verslag = Assistent.VraagEenmalig(Engels.T("Hieronder staan nieuwskoppen over het Sinterklaasjournaal " + wanneer + ". Vertel in drie tot vijf korte zinnen wat er gebeurde, in eenvoudige taal, alsof je het aan een kind vertelt. Gebruik alleen wat in de koppen staat en verzin niets. Noem geen namen van nieuwssites. Begin meteen met de samenvatting.\r\n\r\n",
                     "Below are Dutch news headlines about the Sinterklaasjournaal (a Dutch children's news show about Sinterklaas) " + wanneer + ". Tell in three to five short sentences, in English, what happened, in simple words. Only use what's in the headlines and don't make anything up. Don't mention news sites. Start with the summary right away.\r\n\r\n") + lijst);
 
             StringBuilder sb = new StringBuilder();
-            if (versla != null)
+            if (verslag != null)
             {
                 sb.Append(Engels.T("Het Sinterklaasjournaal " + wanneer + ". De assistent maakte deze samenvatting uit het nieuws:",
                     "The Sinterklaasjournaal " + wanneer + ". The assistant made this summary from the news:")).Append("\r\n");
-                sb.Append(versla.Trim()).Append("\r\n\r\n");
+                sb.Append(verslag.Trim()).Append("\r\n\r\n");
                 sb.Append(Engels.T("De nieuwsberichten:", "The news items (in Dutch):")).Append("\r\n").Append(lijst);
             }
             else
