@@ -452,8 +452,8 @@ namespace BeldeRel
         {
             try
             {
-                bool mag; // wordt hier niet gebruikt
-                List<Uitzending> intochten = Gids.Zoek("intocht sinterklaas", 15, false, out mag);
+                bool meer; // wordt hier niet gebruikt
+                List<Uitzending> intochten = Gids.Zoek("intocht sinterklaas", 15, false, out meer);
                 // The plain broadcast on NPO 3 comes first, then any NPO channel; titles with
                 // audio description are kept apart.
                 Uitzending nederlands = intochten.Find(x => x.Zender == "NPO 3" && !x.Titel.ToLowerInvariant().Contains("audiodescriptie"));
