@@ -478,11 +478,11 @@ namespace BeldeRel
 
         private static string GalgjeStand()
         {
-            var verg = new List<string>();
-            foreach (char c in woord) verg.Add(geraden.Contains(c) ? c.ToString() : Engels.T("streepje", "blank"));
+            var letters = new List<string>();
+            foreach (char c in woord) letters.Add(geraden.Contains(c) ? c.ToString() : Engels.T("streepje", "blank"));
             var fout = new List<string>();
             foreach (char c in geraden) if (woord.IndexOf(c) < 0) fout.Add(c.ToString());
-            return Engels.T("Het woord: ", "The word: ") + string.Join(", ", verg.ToArray()) + "." + Engels.T(" Nog " + kansen + (kansen == 1 ? " kans." : " kansen."), " " + kansen + " tries left.")
+            return Engels.T("Het woord: ", "The word: ") + string.Join(", ", letters.ToArray()) + "." + Engels.T(" Nog " + kansen + (kansen == 1 ? " kans." : " kansen."), " " + kansen + " tries left.")
                 + (fout.Count > 0 ? Engels.T(" Niet goed: " + string.Join(", ", fout.ToArray()) + ".", " Wrong: " + string.Join(", ", fout.ToArray()) + ".") : "");
         }
 
