@@ -370,11 +370,11 @@ namespace BeldeRel
         private static List<Vraag3> Landenvragen()
         {
             // Uit de landenlijst van de wereldklok: het werelddeel, en twee verkeerde
-            var klok = Wereldklok.LandenMetWerelddeel();
+            var landen = Wereldklok.LandenMetWerelddeel();
             string[] werelddelen = { "Europa", "Afrika", "Azië", "Noord-Amerika", "Zuid-Amerika", "Oceanië" };
             string[] engels = { "Europe", "Africa", "Asia", "North America", "South America", "Oceania" };
             var lijst = new List<Vraag3>();
-            foreach (var kv in klok)
+            foreach (var kv in landen)
             {
                 // Eilandjes en kleine gebiedjes zijn raar als vraag
                 if (Regex.IsMatch(kv.Key, @"eiland|Eiland|Island|Territor|Minor|Sint|Saint|Heard|Bouvet|Pitcairn|Tokelau|Wallis|Jersey|Guernsey|Man$")) continue;
