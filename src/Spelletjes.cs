@@ -65,8 +65,7 @@ namespace BeldeRel
                     return false;
                 case Spel.Getal:
                 case Spel.Rekenen:
-                    int getal = GetalUit(t);
-                    return getal != int.MinValue;
+                    return GetalUit(t) != int.MinValue;
             }
             return false;
         }
