@@ -368,11 +368,11 @@ namespace BeldeRel
                     if (doel <= nu) doel = doel.AddDays(1); // dat is al geweest, dus morgen
                     // Rounding up gives at least one second, so the timer never gets a zero
                     // interval.
-                    int duurtDuur = (int)Math.Ceiling((doel - nu).TotalSeconds);
+                    int wachttijd = (int)Math.Ceiling((doel - nu).TotalSeconds);
                     string tijd2 = uur + ":" + minuut.ToString("00");
-                    StartTimer(duurtDuur, "De wekker gaat! Het is " + tijd2 + ".");
+                    StartTimer(wachttijd, "De wekker gaat! Het is " + tijd2 + ".");
                     return "De wekker gaat " + (doel.Date > nu.Date ? "morgen " : "") + "om " + tijd2 +
-                           ". Dat is over " + Duur(duurtDuur) + ". Laat Maatje open staan. Typ timer stoppen om de wekker uit te zetten.";
+                           ". Dat is over " + Duur(wachttijd) + ". Laat Maatje open staan. Typ timer stoppen om de wekker uit te zetten.";
                 });
             }
 
