@@ -369,9 +369,9 @@ namespace BeldeRel
                     // Rounding up gives at least one second, so the timer never gets a zero
                     // interval.
                     int wachttijd = (int)Math.Ceiling((doel - nu).TotalSeconds);
-                    string tijd2 = uur + ":" + minuut.ToString("00");
-                    StartTimer(wachttijd, "De wekker gaat! Het is " + tijd2 + ".");
-                    return "De wekker gaat " + (doel.Date > nu.Date ? "morgen " : "") + "om " + tijd2 +
+                    string tijdTekst = uur + ":" + minuut.ToString("00");
+                    StartTimer(wachttijd, "De wekker gaat! Het is " + tijdTekst + ".");
+                    return "De wekker gaat " + (doel.Date > nu.Date ? "morgen " : "") + "om " + tijdTekst +
                            ". Dat is over " + Duur(wachttijd) + ". Laat Maatje open staan. Typ timer stoppen om de wekker uit te zetten.";
                 });
             }
