@@ -388,11 +388,11 @@ namespace BeldeRel
             // The cap keeps the milliseconds within int range. 86400 × 1000 = 86.400.000.
             if (duur > 86400) duur = 86400; // hoogstens een dag
 
-            int doelen = (int)duur;
+            int seconden = (int)duur;
             return Antwoord.Nu(() =>
             {
-                StartTimer(doelen, "De timer is klaar! " + Duur(doelen) + " zijn voorbij.");
-                return "De timer staat op " + Duur(doelen) + ". Ik waarschuw je als de tijd om is. Typ timer stoppen om hem te stoppen.";
+                StartTimer(seconden, "De timer is klaar! " + Duur(seconden) + " zijn voorbij.");
+                return "De timer staat op " + Duur(seconden) + ". Ik waarschuw je als de tijd om is. Typ timer stoppen om hem te stoppen.";
             });
         }
 
