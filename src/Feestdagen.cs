@@ -81,11 +81,11 @@ namespace BeldeRel
             {
                 // From 2014 the day is 27 April, before that 30 April. A Sunday moves to Monday
                 // before 1980 and to Saturday after.
-                DateTime koningen = jaar >= 2014 ? new DateTime(jaar, 4, 27) : new DateTime(jaar, 4, 30);
+                DateTime koningsdag = jaar >= 2014 ? new DateTime(jaar, 4, 27) : new DateTime(jaar, 4, 30);
                 string naam = jaar >= 2014 ? "Koningsdag" : "Koninginnedag";
-                if (koningen.DayOfWeek == DayOfWeek.Sunday)
-                    koningen = jaar < 1980 ? koningen.AddDays(1) : koningen.AddDays(-1);
-                Voeg(lijst, koningen, naam, "nl", true,
+                if (koningsdag.DayOfWeek == DayOfWeek.Sunday)
+                    koningsdag = jaar < 1980 ? koningsdag.AddDays(1) : koningsdag.AddDays(-1);
+                Voeg(lijst, koningsdag, naam, "nl", true,
                     jaar >= 2014 ? "de verjaardag van koning Willem-Alexander"
                                  : "de verjaardag van koningin Juliana; onder Beatrix bleef 30 april de dag");
             }
