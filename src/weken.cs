@@ -246,11 +246,11 @@ namespace BeldeRel
             {
                 if (!GoedJaar(wanneer.Value.Year)) return BuitenBereik();
                 // Only the verb changes with the tense. A date equal to today counts as "is".
-                string wel = wanneer.Value < vandaag ? Engels.T(" was", " was") : Engels.T(" is", " is");
+                string werkwoord = wanneer.Value < vandaag ? Engels.T(" was", " was") : Engels.T(" is", " is");
                 string dag = Dag(wanneer.Value);
                 // The day name comes out in lower case, and it starts the sentence here.
                 dag = char.ToUpper(dag[0]) + dag.Substring(1);
-                return Antwoord.Info(dag + wel + " in " + WeekTekst(wanneer.Value) + ".");
+                return Antwoord.Info(dag + werkwoord + " in " + WeekTekst(wanneer.Value) + ".");
             }
 
             // "in welke week zitten we nu" / "welke week is het" / "welke week was het vorige week"
