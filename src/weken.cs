@@ -259,16 +259,16 @@ namespace BeldeRel
             else if (Regex.IsMatch(z, @"\b(?:vorige|afgelopen)\s+week\b") || Regex.IsMatch(ez, @"\blast week\b")) verschuif = -1;
             else
             {
-                Match co = Regex.Match(z, @"\bover\s+(\d+|een|twee|drie|vier|vijf|zes|zeven|acht|negen|tien)\s+weken?\b"
+                Match aantalWeken = Regex.Match(z, @"\bover\s+(\d+|een|twee|drie|vier|vijf|zes|zeven|acht|negen|tien)\s+weken?\b"
                         + @"|\b(\d+|een|twee|drie|vier|vijf|zes|zeven|acht|negen|tien)\s+weken?\s+geleden\b");
-                if (!co.Success) co = Regex.Match(ez, @"\bin\s+(\d+|one|two|three|four|five|six|seven|eight|nine|ten)\s+weeks?\b"
+                if (!aantalWeken.Success) aantalWeken = Regex.Match(ez, @"\bin\s+(\d+|one|two|three|four|five|six|seven|eight|nine|ten)\s+weeks?\b"
                         + @"|\b(\d+|one|two|three|four|five|six|seven|eight|nine|ten)\s+weeks?\s+ago\b");
-                if (co.Success)
+                if (aantalWeken.Success)
                 {
                     // Group 1 holds "in n weeks" and group 2 holds "n weeks ago". Which one
                     // matched sets the sign of the shift.
-                    int n = Getal(co.Groups[1].Success ? co.Groups[1].Value : co.Groups[2].Value);
-                    verschuif = co.Groups[1].Success ? n : -n;
+                    int n = Getal(aantalWeken.Groups[1].Success ? aantalWeken.Groups[1].Value : aantalWeken.Groups[2].Value);
+                    verschuif = aantalWeken.Groups[1].Success ? n : -n;
                 }
             }
             // Moving by whole weeks keeps the weekday. WeekTekst then reports the whole week
