@@ -147,7 +147,7 @@ namespace BeldeRel
 
             var uit = new StringBuilder();
             string waar = naam.Length > 0 ? Engels.T(" in " + naam, " in " + naam) : "";
-            string metwie = morgen ? Engels.T("morgen", "tomorrow") : Engels.T("vandaag", "today");
+            string welkeDag = morgen ? Engels.T("morgen", "tomorrow") : Engels.T("vandaag", "today");
 
             if (pollen)
             {
@@ -177,10 +177,10 @@ namespace BeldeRel
                     DateTime t; DateTime.TryParse(Convert.ToString(tijden[wanneer], Inv), Inv, System.Globalization.DateTimeStyles.None, out t);
                     meerdere.Add(soort + ": " + ernst + Engels.T(", het meest rond " + t.ToString("%H", Inv) + " uur", ", highest around " + t.ToString("h tt", Engels.EN)));
                 }
-                if (meerdere.Count == 0) uit.Append(Engels.T("Er is " + metwie + waar + " weinig pollen in de lucht. Goed nieuws bij hooikoorts!", "There's little pollen " + metwie + waar + ". Good news for hay fever!"));
+                if (meerdere.Count == 0) uit.Append(Engels.T("Er is " + welkeDag + waar + " weinig pollen in de lucht. Goed nieuws bij hooikoorts!", "There's little pollen " + welkeDag + waar + ". Good news for hay fever!"));
                 else
                 {
-                    uit.Append(Engels.T("Pollen " + metwie + waar + ": ", "Pollen " + metwie + waar + ": ")).Append(string.Join("; ", meerdere.ToArray())).Append(".");
+                    uit.Append(Engels.T("Pollen " + welkeDag + waar + ": ", "Pollen " + welkeDag + waar + ": ")).Append(string.Join("; ", meerdere.ToArray())).Append(".");
                     if (weinig.Count > 0) uit.Append(Engels.T(" Weinig: " + string.Join(", ", weinig.ToArray()) + ".", " Low: " + string.Join(", ", weinig.ToArray()) + "."));
                 }
             }
@@ -202,7 +202,7 @@ namespace BeldeRel
                     string waarde = worst < 20 ? Engels.T("goed", "good") : worst < 40 ? Engels.T("redelijk", "fair") : worst < 60 ? Engels.T("matig", "moderate") : worst < 80 ? Engels.T("slecht", "poor") : worst < 100 ? Engels.T("heel slecht", "very poor") : Engels.T("extreem slecht", "extremely poor");
                     // A space is added only when a pollen sentence came first.
                     if (uit.Length > 0) uit.Append(" ");
-                    uit.Append(Engels.T("De luchtkwaliteit is " + metwie + waar + " " + waarde + ".", "Air quality " + metwie + waar + " is " + waarde + "."));
+                    uit.Append(Engels.T("De luchtkwaliteit is " + welkeDag + waar + " " + waarde + ".", "Air quality " + welkeDag + waar + " is " + waarde + "."));
                     // The health advice appears from the "poor" band (60) upward.
                     if (worst >= 60) uit.Append(Engels.T(" Heb je last van je longen? Blijf dan liever binnen en span je buiten niet te veel in.", " If you have breathing problems, stay inside and avoid exertion outside."));
                 }
