@@ -151,7 +151,7 @@ namespace BeldeRel
 
             if (pollen)
             {
-                var meerdere = new List<string>();
+                var veel = new List<string>();
                 var weinig = new List<string>();
                 for (int i = 0; i < Soorten.GetLength(0); i++)
                 {
@@ -175,12 +175,12 @@ namespace BeldeRel
                     string soort = Engels.T(Soorten[i, 1], Soorten[i, 2]);
                     if (ernst == null) { weinig.Add(soort); continue; }
                     DateTime t; DateTime.TryParse(Convert.ToString(tijden[wanneer], Inv), Inv, System.Globalization.DateTimeStyles.None, out t);
-                    meerdere.Add(soort + ": " + ernst + Engels.T(", het meest rond " + t.ToString("%H", Inv) + " uur", ", highest around " + t.ToString("h tt", Engels.EN)));
+                    veel.Add(soort + ": " + ernst + Engels.T(", het meest rond " + t.ToString("%H", Inv) + " uur", ", highest around " + t.ToString("h tt", Engels.EN)));
                 }
-                if (meerdere.Count == 0) uit.Append(Engels.T("Er is " + welkeDag + waar + " weinig pollen in de lucht. Goed nieuws bij hooikoorts!", "There's little pollen " + welkeDag + waar + ". Good news for hay fever!"));
+                if (veel.Count == 0) uit.Append(Engels.T("Er is " + welkeDag + waar + " weinig pollen in de lucht. Goed nieuws bij hooikoorts!", "There's little pollen " + welkeDag + waar + ". Good news for hay fever!"));
                 else
                 {
-                    uit.Append(Engels.T("Pollen " + welkeDag + waar + ": ", "Pollen " + welkeDag + waar + ": ")).Append(string.Join("; ", meerdere.ToArray())).Append(".");
+                    uit.Append(Engels.T("Pollen " + welkeDag + waar + ": ", "Pollen " + welkeDag + waar + ": ")).Append(string.Join("; ", veel.ToArray())).Append(".");
                     if (weinig.Count > 0) uit.Append(Engels.T(" Weinig: " + string.Join(", ", weinig.ToArray()) + ".", " Low: " + string.Join(", ", weinig.ToArray()) + "."));
                 }
             }
