@@ -206,8 +206,8 @@ namespace BeldeRel
         {
             string sleutel = code + "/" + b + "/" + h;
             if (sleutel == opgehaald && verzen != null) return;
-            List<KeyValuePair<int, string>> nieuw = Verzen(Gids.Json(Gids.Haal("https://api.getbible.net/v2/" + code + "/" + b + "/" + h + ".json")));
-            verzen = nieuw; opgehaald = sleutel;
+            verzen = Verzen(Gids.Json(Gids.Haal("https://api.getbible.net/v2/" + code + "/" + b + "/" + h + ".json")));
+            opgehaald = sleutel;
         }
 
         static List<KeyValuePair<int, string>> Verzen(object hoofdstukJson)
