@@ -368,11 +368,11 @@ namespace BeldeRel
                     if (doel <= nu) doel = doel.AddDays(1); // dat is al geweest, dus morgen
                     // Rounding up gives at least one second, so the timer never gets a zero
                     // interval.
-                    int duurtDuur = (int)Math.Ceiling((doel - nu).TotalSeconds);
-                    string tijd2 = uur + ":" + minuut.ToString("00");
-                    StartTimer(duurtDuur, "De wekker gaat! Het is " + tijd2 + ".");
-                    return "De wekker gaat " + (doel.Date > nu.Date ? "morgen " : "") + "om " + tijd2 +
-                           ". Dat is over " + Duur(duurtDuur) + ". Laat Maatje open staan. Typ timer stoppen om de wekker uit te zetten.";
+                    int wachttijd = (int)Math.Ceiling((doel - nu).TotalSeconds);
+                    string tijdTekst = uur + ":" + minuut.ToString("00");
+                    StartTimer(wachttijd, "De wekker gaat! Het is " + tijdTekst + ".");
+                    return "De wekker gaat " + (doel.Date > nu.Date ? "morgen " : "") + "om " + tijdTekst +
+                           ". Dat is over " + Duur(wachttijd) + ". Laat Maatje open staan. Typ timer stoppen om de wekker uit te zetten.";
                 });
             }
 
@@ -388,11 +388,11 @@ namespace BeldeRel
             // The cap keeps the milliseconds within int range. 86400 × 1000 = 86.400.000.
             if (duur > 86400) duur = 86400; // hoogstens een dag
 
-            int doelen = (int)duur;
+            int seconden = (int)duur;
             return Antwoord.Nu(() =>
             {
-                StartTimer(doelen, "De timer is klaar! " + Duur(doelen) + " zijn voorbij.");
-                return "De timer staat op " + Duur(doelen) + ". Ik waarschuw je als de tijd om is. Typ timer stoppen om hem te stoppen.";
+                StartTimer(seconden, "De timer is klaar! " + Duur(seconden) + " zijn voorbij.");
+                return "De timer staat op " + Duur(seconden) + ". Ik waarschuw je als de tijd om is. Typ timer stoppen om hem te stoppen.";
             });
         }
 

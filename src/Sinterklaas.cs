@@ -212,13 +212,13 @@ namespace BeldeRel
             {
                 // When both on and off are detected, off wins.
                 bool aan = v.Aan && !v.Uit;
-                bool wil1 = Regex.IsMatch(t, @"\bherinner|\bmelding");
+                bool wilHerinnering = Regex.IsMatch(t, @"\bherinner|\bmelding");
                 // "melding" sets both the reminder and the summary.
-                bool wil2 = Regex.IsMatch(t, @"\bsamenvatting|\bmelding");
-                if (wil1) Hulpjes.ZetInstelling("sinterklaasherinnering", aan ? "aan" : "uit");
-                if (wil2) Hulpjes.ZetInstelling("sinterklaassamenvatting", aan ? "aan" : "uit");
-                string wat = wil1 && wil2 ? Engels.T("de herinnering en de samenvatting", "the reminder and the summary")
-                    : wil1 ? Engels.T("de herinnering om vijf voor zes", "the reminder at five to six")
+                bool wilSamenvatting = Regex.IsMatch(t, @"\bsamenvatting|\bmelding");
+                if (wilHerinnering) Hulpjes.ZetInstelling("sinterklaasherinnering", aan ? "aan" : "uit");
+                if (wilSamenvatting) Hulpjes.ZetInstelling("sinterklaassamenvatting", aan ? "aan" : "uit");
+                string wat = wilHerinnering && wilSamenvatting ? Engels.T("de herinnering en de samenvatting", "the reminder and the summary")
+                    : wilHerinnering ? Engels.T("de herinnering om vijf voor zes", "the reminder at five to six")
                     : Engels.T("de samenvatting na het journaal", "the summary after the show");
                 return Antwoord.Info(Engels.T("Klaar. In de Sinterklaastijd krijg je " + wat + (aan ? " elke dag." : " niet meer."),
                     "Done. During the Sinterklaas season you'll " + (aan ? "get " + wat + " every day." : "no longer get " + wat + ".")));
@@ -355,7 +355,7 @@ namespace BeldeRel
             // The lambda reads DateTime.Now, not the nu of this method, which holds today's date
             // at midnight.
             Uitzending volgende = rooster == null ? null : rooster.Find(u => u.Eind > DateTime.Now);
-            Uitzending nu2 = rooster == null ? null : rooster.Find(u => u.Begin <= DateTime.Now && u.Eind > DateTime.Now);
+            Uitzending lopende = rooster == null ? null : rooster.Find(u => u.Begin <= DateTime.Now && u.Eind > DateTime.Now);
             StringBuilder sb = new StringBuilder();
 
             if (nu < begin)
@@ -385,8 +385,8 @@ namespace BeldeRel
             {
                 sb.Append(Engels.T("Het Sinterklaasjournaal is begonnen op " + Datum(begin, false) + ". Het is elke dag te zien op NPO 3.",
                     "The Sinterklaasjournaal started on " + Datum(begin, false) + ". It's on NPO 3 every day."));
-                if (nu2 != null) sb.Append(Engels.T(" Het is nu op " + nu2.Zender + ", tot " + Gids.TijdTekst(nu2.Eind) + ". Zeg: kijk het Sinterklaasjournaal.",
-                    " It's on " + nu2.Zender + " right now, until " + Gids.TijdTekst(nu2.Eind) + ". Say: watch the Sinterklaasjournaal."));
+                if (lopende != null) sb.Append(Engels.T(" Het is nu op " + lopende.Zender + ", tot " + Gids.TijdTekst(lopende.Eind) + ". Zeg: kijk het Sinterklaasjournaal.",
+                    " It's on " + lopende.Zender + " right now, until " + Gids.TijdTekst(lopende.Eind) + ". Say: watch the Sinterklaasjournaal."));
                 else if (volgende != null) sb.Append(Engels.T(" De volgende keer is " + Gids.WanneerTekstVoor(volgende.Begin) + " op " + volgende.Zender + ".",
                     " Next time: " + Gids.WanneerTekstVoor(volgende.Begin) + " on " + volgende.Zender + "."));
                 else sb.Append(Engels.T(" Meestal om 18:00 uur.", " Usually at 6 PM."));
@@ -452,8 +452,8 @@ namespace BeldeRel
         {
             try
             {
-                bool mag; // wordt hier niet gebruikt
-                List<Uitzending> intochten = Gids.Zoek("intocht sinterklaas", 15, false, out mag);
+                bool meer; // wordt hier niet gebruikt
+                List<Uitzending> intochten = Gids.Zoek("intocht sinterklaas", 15, false, out meer);
                 // The plain broadcast on NPO 3 comes first, then any NPO channel; titles with
                 // audio description are kept apart.
                 Uitzending nederlands = intochten.Find(x => x.Zender == "NPO 3" && !x.Titel.ToLowerInvariant().Contains("audiodescriptie"));
@@ -499,17 +499,17 @@ namespace BeldeRel
             for (int i = 0; i < koppen.Count; i++)
                 lijst.Append(i + 1).Append(". ").Append(koppen[i].Titel).Append(koppen[i].Bron.Length > 0 ? " (" + koppen[i].Bron + ")" : "").Append("\r\n");
 
-            string versla = null;
+            string verslag = null;
             if (Assistent.Klaar)
-                versla = Assistent.VraagEenmalig(Engels.T("Hieronder staan nieuwskoppen over het Sinterklaasjournaal " + wanneer + ". Vertel in drie tot vijf korte zinnen wat er gebeurde, in eenvoudige taal, alsof je het aan een kind vertelt. Gebruik alleen wat in de koppen staat en verzin niets. Noem geen namen van nieuwssites. Begin meteen met de samenvatting.\r\n\r\n",
+                verslag = Assistent.VraagEenmalig(Engels.T("Hieronder staan nieuwskoppen over het Sinterklaasjournaal " + wanneer + ". Vertel in drie tot vijf korte zinnen wat er gebeurde, in eenvoudige taal, alsof je het aan een kind vertelt. Gebruik alleen wat in de koppen staat en verzin niets. Noem geen namen van nieuwssites. Begin meteen met de samenvatting.\r\n\r\n",
                     "Below are Dutch news headlines about the Sinterklaasjournaal (a Dutch children's news show about Sinterklaas) " + wanneer + ". Tell in three to five short sentences, in English, what happened, in simple words. Only use what's in the headlines and don't make anything up. Don't mention news sites. Start with the summary right away.\r\n\r\n") + lijst);
 
             StringBuilder sb = new StringBuilder();
-            if (versla != null)
+            if (verslag != null)
             {
                 sb.Append(Engels.T("Het Sinterklaasjournaal " + wanneer + ". De assistent maakte deze samenvatting uit het nieuws:",
                     "The Sinterklaasjournaal " + wanneer + ". The assistant made this summary from the news:")).Append("\r\n");
-                sb.Append(versla.Trim()).Append("\r\n\r\n");
+                sb.Append(verslag.Trim()).Append("\r\n\r\n");
                 sb.Append(Engels.T("De nieuwsberichten:", "The news items (in Dutch):")).Append("\r\n").Append(lijst);
             }
             else

@@ -65,8 +65,7 @@ namespace BeldeRel
                     return false;
                 case Spel.Getal:
                 case Spel.Rekenen:
-                    int getal = GetalUit(t);
-                    return getal != int.MinValue;
+                    return GetalUit(t) != int.MinValue;
             }
             return false;
         }
@@ -370,11 +369,11 @@ namespace BeldeRel
         private static List<Vraag3> Landenvragen()
         {
             // Uit de landenlijst van de wereldklok: het werelddeel, en twee verkeerde
-            var klok = Wereldklok.LandenMetWerelddeel();
+            var landen = Wereldklok.LandenMetWerelddeel();
             string[] werelddelen = { "Europa", "Afrika", "Azië", "Noord-Amerika", "Zuid-Amerika", "Oceanië" };
             string[] engels = { "Europe", "Africa", "Asia", "North America", "South America", "Oceania" };
             var lijst = new List<Vraag3>();
-            foreach (var kv in klok)
+            foreach (var kv in landen)
             {
                 // Eilandjes en kleine gebiedjes zijn raar als vraag
                 if (Regex.IsMatch(kv.Key, @"eiland|Eiland|Island|Territor|Minor|Sint|Saint|Heard|Bouvet|Pitcairn|Tokelau|Wallis|Jersey|Guernsey|Man$")) continue;
@@ -478,11 +477,11 @@ namespace BeldeRel
 
         private static string GalgjeStand()
         {
-            var verg = new List<string>();
-            foreach (char c in woord) verg.Add(geraden.Contains(c) ? c.ToString() : Engels.T("streepje", "blank"));
+            var letters = new List<string>();
+            foreach (char c in woord) letters.Add(geraden.Contains(c) ? c.ToString() : Engels.T("streepje", "blank"));
             var fout = new List<string>();
             foreach (char c in geraden) if (woord.IndexOf(c) < 0) fout.Add(c.ToString());
-            return Engels.T("Het woord: ", "The word: ") + string.Join(", ", verg.ToArray()) + "." + Engels.T(" Nog " + kansen + (kansen == 1 ? " kans." : " kansen."), " " + kansen + " tries left.")
+            return Engels.T("Het woord: ", "The word: ") + string.Join(", ", letters.ToArray()) + "." + Engels.T(" Nog " + kansen + (kansen == 1 ? " kans." : " kansen."), " " + kansen + " tries left.")
                 + (fout.Count > 0 ? Engels.T(" Niet goed: " + string.Join(", ", fout.ToArray()) + ".", " Wrong: " + string.Join(", ", fout.ToArray()) + ".") : "");
         }
 

@@ -48,10 +48,10 @@ namespace BeldeRel
             long maanden = (235 * jaar - 234) / 19;
             // The parts of an hour that have passed; 25920 parts make up one day.
             long ruw = 12084 + 13753 * maanden;
-            long passover = 29 * maanden + ruw / 25920;
+            long dagen = 29 * maanden + ruw / 25920;
             // Moves the new year by one day when (3 × (days + 1)) % 7 is below 3, so it never
             // lands on one of those weekdays.
-            return (3 * (passover + 1)) % 7 >= 3 ? passover : passover + 1;
+            return (3 * (dagen + 1)) % 7 >= 3 ? dagen : dagen + 1;
         }
 
         /// <summary>Het aantal dagen (0, 1 of 2) dat het nieuwe jaar wordt uitgesteld.</summary>
@@ -77,32 +77,32 @@ namespace BeldeRel
             long d = DagenInJaar(jaar);
             // A 355/385-day year gives month 8 thirty days, and a 353/383-day year gives month 9
             // twenty-nine days. All other years keep 29 and 30.
-            bool korteJaar = (d == 355 || d == 385), langeJaar = (d == 353 || d == 383);
+            bool langeJaar = (d == 355 || d == 385), korteJaar = (d == 353 || d == 383);
             switch (maand)
             {
                 case 2: case 4: case 6: case 10: case 13: return 29;
                 case 12: if (!Schrikkeljaar(jaar)) return 29; break;
-                case 8: if (!korteJaar) return 29; break;
-                case 9: if (langeJaar) return 29; break;
+                case 8: if (!langeJaar) return 29; break;
+                case 9: if (korteJaar) return 29; break;
             }
             return 30;
         }
 
         public static long VastVanJoods(long jaar, int maand, int dag)
         {
-            long dag_ = Nieuwjaar(jaar) + dag - 1;
+            long vast = Nieuwjaar(jaar) + dag - 1;
             // The year starts at month 7 (Tishrei). Months 1 to 6 come after the months from 7 up
             // to the last month, so these are counted first.
             if (maand < 7)
             {
-                for (int m = 7; m <= LaatsteMaand(jaar); m++) dag_ += DagenInMaand(jaar, m);
-                for (int m = 1; m < maand; m++) dag_ += DagenInMaand(jaar, m);
+                for (int m = 7; m <= LaatsteMaand(jaar); m++) vast += DagenInMaand(jaar, m);
+                for (int m = 1; m < maand; m++) vast += DagenInMaand(jaar, m);
             }
             else
             {
-                for (int m = 7; m < maand; m++) dag_ += DagenInMaand(jaar, m);
+                for (int m = 7; m < maand; m++) vast += DagenInMaand(jaar, m);
             }
-            return dag_;
+            return vast;
         }
 
         public static DateTime Datum(long jaar, int maand, int dag) { return Datum(VastVanJoods(jaar, maand, dag)); }
