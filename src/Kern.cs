@@ -38,7 +38,7 @@ namespace BeldeRel
         static readonly int[] Bitrate2 = { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160, 0 };
 
         public volatile bool Bezig, Klinkt;     // en: het toestel speelt / je hoort al muziek
-        public long Frames;                      // en: hoevelijk frames zijn omgezet
+        public long Frames;                      // en: hoeveel frames zijn omgezet
         public int Piek, SampleRate, Kanalen;
         public int Kbps;                         // the first frame's bitrate, to convert time into bytes
         public long Vanaf;                       // start this many bytes further on (seeking); 0 if the station doesn't allow it
@@ -194,7 +194,7 @@ namespace BeldeRel
         }
 
         // De lengte van het mp3-frame op dit punt, of 0 als er geen frame staat.
-        // Ook hoevelijk samples per seconde en welke kanalen, dat melden ze daar voor zichzelf.
+        // Ook hoeveel samples per seconde en welke kanalen, dat melden ze daar voor zichzelf.
         static int FrameLengte(byte[] b, int i, out int rate, out int kanalen, out int kbps)
         {
             rate = 0; kanalen = 0; kbps = 0;

@@ -21,7 +21,7 @@ namespace BeldeRel
         private const int ExtraStromen  = 4;    // erbij bij een snelle lijn
         // Een ronde duurt 10 seconden, zoals bij Measurement Lab.
         private const double Seconden   = 10d;
-        private const double Opwarmen   = 1.5;  // deze tijd wordt niet geteld (TCP moet opspeelden)
+        private const double Opwarmen   = 1.5;  // deze tijd wordt niet geteld (TCP slow start)
         private const double Venster    = 1d;   // snelheid per seconde
         private const double ExtraNa    = 3d;   // na dit aantal seconden: wordt het te snel voor 4 stromen?
         private const double ExtraVanaf = 150d; // Mbit/s: dan 4 stromen erbij
