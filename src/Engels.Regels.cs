@@ -170,10 +170,10 @@ namespace BeldeRel
             V(@"^Er staan (\d+) programma's open: ", "$1 programs are open: ");
             V(@"^Ik maak op het bureaublad ", "I'll create on the desktop ");
             V(@"^Ik maak in (.+?), ", "I'll create in $1, ");
+            V(@"^Klaar! Ik heb de map (.+?) gemaakt (?:op het bureaublad|in (.+?))\.", "Done! I created the folder $1.");
             V(@"de map ([^,.]+)\.", "the folder $1.");
             V(@"(\d+) mappen: ", "$1 folders: ");
             V(@"^Waar moeten de mappen komen\?.*$", "Where should the folders go? For example: on the desktop, in documents, or on the usb stick.");
-            V(@"^Klaar! Ik heb de map (.+?) gemaakt (?:op het bureaublad|in (.+?))\.", "Done! I created the folder $1.");
             V(@"^Klaar! Ik heb (\d+) mappen gemaakt .*$", "Done! I created $1 folders.");
 
             // ---- Computer ----
